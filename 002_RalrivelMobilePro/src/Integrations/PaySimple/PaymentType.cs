@@ -1,0 +1,10 @@
+namespace Ralrivel.MobilePro.Integrations.PaySimple
+{
+    /// <summary>
+    /// PaySimple payment method.
+    /// </summary>
+    enum PaymentType
+    {
+        ACH, CreditCard
+    }
+}
