@@ -33,7 +33,7 @@ namespace Ralrivel.DataTransferService
 			XmlNode mainXmlNode = FENREBEXXmlHelper.CreateXmlDocumentMainXmlNode(this, "FENREBEX", "");
 			this.AppendAttribute(mainXmlNode, "xmlns:xsi", "http://www.w3.org/2001/XMLSchema-instance");
 
-			XmlNode directionXmlNode = FENREBEXXmlHelper.CreateXmlDocumentSubXmlNode(this, mainXmlNode, ((penmTransferDirection == TransferDirection.Inbound) ? "InboundData" : "OutboundData"), "");
+			XmlNode directionXmlNode = FENREBEXXmlHelper.CreateXmlDocumentSubXmlNode(this, mainXmlNode, ((penmTransferDirection == TransferDirection.INBOUND) ? "InboundData" : "OutboundData"), "");
 			FENREBEXXmlHelper.CreateXmlDocumentSubXmlNode(this, directionXmlNode, "Records", "");
 		}
 
@@ -67,7 +67,7 @@ namespace Ralrivel.DataTransferService
 
 			// The direction and Records nodes go in after the header attributes, which sit on the
 			// root rather than on these nodes.
-			XmlNode directionXmlNode = FENREBEXXmlHelper.CreateXmlDocumentSubXmlNode(this, mainXmlNode, ((penmTransferDirection == TransferDirection.Inbound) ? "InboundData" : "OutboundData"), "");
+			XmlNode directionXmlNode = FENREBEXXmlHelper.CreateXmlDocumentSubXmlNode(this, mainXmlNode, ((penmTransferDirection == TransferDirection.INBOUND) ? "InboundData" : "OutboundData"), "");
 			FENREBEXXmlHelper.CreateXmlDocumentSubXmlNode(this, directionXmlNode, "Records", "");
 		}
 
