@@ -4,6 +4,7 @@ using Ralrivel.MobilePro.Droid.Effects;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using FPEffects = Ralrivel.MobilePro.Utilities.Effects;
+using View = Android.Views.View;
 
 [assembly: ResolutionGroupName ("Ralrivel")]
 [assembly: ExportEffect (typeof (LongPressEffect), "LongPressEffect")]

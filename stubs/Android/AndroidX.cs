@@ -1,0 +1,101 @@
+// Stand-in for the AndroidX and Material libraries that 003 names: AndroidX.AppCompat.App.AppCompatActivity,
+// AndroidX.AppCompat.Resource, AndroidX.AppCompat.Widget.Toolbar, AndroidX.Core.Content.ContextCompat and
+// Google.Android.Material.Tabs.TabLayout.
+using Android.Content;
+
+namespace AndroidX.AppCompat.App
+{
+    /// <summary>An activity with the AppCompat look (action bar, material theme).</summary>
+    public class AppCompatActivity : Android.App.Activity
+    {
+    }
+}
+
+namespace AndroidX.AppCompat
+{
+    /// <summary>The resource ids of the AppCompat library; the app's own ids are in its Resource class.</summary>
+    public partial class Resource
+    {
+    }
+}
+
+namespace AndroidX.AppCompat.Widget
+{
+    /// <summary>The AppCompat action bar view.</summary>
+    public class Toolbar : Android.Views.ViewGroup
+    {
+        public Toolbar(Context pandContext) : base(pandContext) { }
+    }
+}
+
+namespace AndroidX.Core.Content
+{
+    public static class ContextCompat
+    {
+        /// <summary>The drawable resource of ID; the app's build holds no drawable resources, so every id is not found.</summary>
+        public static Android.Graphics.Drawables.Drawable GetDrawable(Context pandContext, int pintId) =>
+            throw new Android.Content.Res.Resources.NotFoundException("Resource ID #0x" + pintId.ToString("x"));
+    }
+}
+
+namespace Google.Android.Material.Tabs
+{
+    /// <summary>The strip of tabs of a tabbed page.</summary>
+    public class TabLayout : global::Android.Views.ViewGroup
+    {
+        public TabLayout(Context pandContext) : base(pandContext) { }
+    }
+}
+
+namespace AndroidX.Core.App
+{
+    /// <summary>A notification in the device's notification shade.</summary>
+    public class Notification : Java.Lang.Object
+    {
+        public string Title { get; internal set; }
+        public string Text { get; internal set; }
+        public bool Ongoing { get; internal set; }
+    }
+
+    public class NotificationCompat
+    {
+        public class Builder : Java.Lang.Object
+        {
+            readonly Notification mandNotification = new Notification();
+
+            public Builder(Context pandContext, string pstrChannelId) { }
+
+            public Builder SetContentTitle(string pstrTitle) { mandNotification.Title = pstrTitle; return this; }
+            public Builder SetContentText(string pstrText) { mandNotification.Text = pstrText; return this; }
+            public Builder SetOngoing(bool pblnOngoing) { mandNotification.Ongoing = pblnOngoing; return this; }
+            public Builder SetAutoCancel(bool pblnAutoCancel) => this;
+            public Notification Build() => mandNotification;
+        }
+    }
+
+    /// <summary>Posts notifications to the device, which shows them (DeviceHub.StandInDevice.Show("notification", ...)).</summary>
+    public class NotificationManagerCompat : Java.Lang.Object
+    {
+        static readonly NotificationManagerCompat mandInstance = new NotificationManagerCompat();
+        readonly System.Collections.Generic.Dictionary<int, Notification> mdicPosted = new System.Collections.Generic.Dictionary<int, Notification>();
+
+        public static NotificationManagerCompat From(Context pandContext) => mandInstance;
+
+        public void Notify(int pintId, Notification pandNotification)
+        {
+            mdicPosted[pintId] = pandNotification;
+            DeviceHub.StandInDevice.Show("notification", pandNotification.Title + (string.IsNullOrEmpty(pandNotification.Text) ? "" : ": " + pandNotification.Text));
+        }
+
+        public void Cancel(int pintId)
+        {
+            if (mdicPosted.TryGetValue(pintId, out var andNotification) && mdicPosted.Remove(pintId))
+                DeviceHub.StandInDevice.Show("notification", "removed: " + andNotification.Title);
+        }
+
+        public void CancelAll()
+        {
+            foreach (var intId in new System.Collections.Generic.List<int>(mdicPosted.Keys)) Cancel(intId);
+        }
+    }
+}

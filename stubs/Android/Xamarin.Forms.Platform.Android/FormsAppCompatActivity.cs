@@ -1,0 +1,87 @@
+// Stand-in for Xamarin.Forms.Platform.Android's FormsAppCompatActivity: LoadApplication, the application's
+// lifecycle (start, sleep, resume) from the activity's, the back key, and the page it shows: the page on top of
+// the application's modal stack or main page, told when it appears and disappears.
+using System.Collections.Generic;
+using System.Linq;
+using Android.OS;
+
+namespace Xamarin.Forms.Platform.Android
+{
+    public class FormsAppCompatActivity : AndroidX.AppCompat.App.AppCompatActivity
+    {
+        enum LifecycleState { None, OnCreate, OnStart, OnResume, OnPause, OnStop }
+
+        LifecycleState menmPreviousState, menmCurrentState;
+        List<Page> mlstShownPages = new List<Page>();
+
+        /// <summary>The Xamarin.Forms application this activity shows.</summary>
+        public Application FormsApplication { get; private set; }
+
+        /// <summary>The page the screen shows: the innermost current page of the top modal page or the main page.</summary>
+        public Page ShownPage => mlstShownPages.LastOrDefault();
+
+        protected void LoadApplication(Application pxamApplication)
+        {
+            FormsApplication = pxamApplication;
+            Application.SetCurrentApplication(pxamApplication);
+            pxamApplication.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(Application.MainPage)) UpdateShownPage(); };
+            UpdateShownPage();
+        }
+
+        protected override void OnCreate(Bundle savedInstanceState) => SetState(LifecycleState.OnCreate);
+        protected override void OnStart() => SetState(LifecycleState.OnStart);
+        protected override void OnResume() => SetState(LifecycleState.OnResume);
+        protected override void OnPause() => SetState(LifecycleState.OnPause);
+        protected override void OnStop() => SetState(LifecycleState.OnStop);
+
+        void SetState(LifecycleState penmState)
+        {
+            menmPreviousState = menmCurrentState;
+            menmCurrentState = penmState;
+            if (FormsApplication == null) return;
+            if (menmPreviousState == LifecycleState.OnCreate && menmCurrentState == LifecycleState.OnStart) FormsApplication.SendStart();
+            else if (menmPreviousState == LifecycleState.OnStop && menmCurrentState == LifecycleState.OnStart) FormsApplication.SendResume();
+            else if (menmPreviousState == LifecycleState.OnPause && menmCurrentState == LifecycleState.OnStop) FormsApplication.SendSleep();
+        }
+
+        /// <summary>The back key goes to the page on top; a modal page that does not take it is closed; else the activity finishes.</summary>
+        public override void OnBackPressed()
+        {
+            var lstModals = FormsApplication?.MainPage?.Navigation.ModalStack;
+            Page xamTop = lstModals?.LastOrDefault() ?? FormsApplication?.MainPage;
+            if (xamTop != null && xamTop.SendBackButtonPressed()) return;
+            if (lstModals != null && lstModals.Count > 0)
+            {
+                FormsApplication.MainPage.Navigation.PopModalAsync();
+                return;
+            }
+            base.OnBackPressed();
+        }
+
+        /// <summary>Works out the page shown now and sends Disappearing to the pages no longer shown and Appearing to the new ones, as the renderers do when a page is put on or taken off the screen.</summary>
+        public void UpdateShownPage()
+        {
+            var lstNow = new List<Page>();
+            Page xamPage = FormsApplication?.MainPage?.Navigation.ModalStack.LastOrDefault() ?? FormsApplication?.MainPage;
+            while (xamPage != null)
+            {
+                lstNow.Add(xamPage);
+                xamPage = InnerPage(xamPage);
+            }
+            foreach (var xamGone in mlstShownPages.Except(lstNow).Reverse().ToList()) xamGone.SendDisappearing();
+            var lstNew = lstNow.Except(mlstShownPages).ToList();
+            mlstShownPages = lstNow;
+            foreach (var xamCome in lstNew) xamCome.SendAppearing();
+        }
+
+        static Page InnerPage(Page pxamPage)
+        {
+            switch (pxamPage)
+            {
+                case IPageContainer<Page> xamContainer: return xamContainer.CurrentPage;
+                case FlyoutPage xamFlyout: return xamFlyout.IsPresented ? xamFlyout.Flyout : xamFlyout.Detail;
+                default: return null;
+            }
+        }
+    }
+}
