@@ -32,6 +32,7 @@ namespace Xamarin.Forms
             Device.SetIdiom(TargetIdiom.Phone);
             Device.SetFlowDirection(FlowDirection.LeftToRight);
             Registrar.RegisterAll(new[] { typeof(HandlerAttribute) });
+            DependencyService.Register<ISystemResourcesProvider, AndroidSystemResourcesProvider>();
 
             if (!IsInitialized)
             {
@@ -52,6 +53,22 @@ namespace Xamarin.Forms
             }
             IsInitialized = true;
         }
+    }
+
+    /// <summary>The device's text styles (Device.Styles), in Android's text sizes.</summary>
+    class AndroidSystemResourcesProvider : ISystemResourcesProvider
+    {
+        public IResourceDictionary GetSystemResources() => new ResourceDictionary
+        {
+            [Device.Styles.TitleStyleKey] = LabelStyle(NamedSize.Title),
+            [Device.Styles.SubtitleStyleKey] = LabelStyle(NamedSize.Subtitle),
+            [Device.Styles.BodyStyleKey] = LabelStyle(NamedSize.Body),
+            [Device.Styles.CaptionStyleKey] = LabelStyle(NamedSize.Caption),
+            [Device.Styles.ListItemTextStyleKey] = LabelStyle(NamedSize.Medium),
+            [Device.Styles.ListItemDetailTextStyleKey] = LabelStyle(NamedSize.Small),
+        };
+
+        static Style LabelStyle(NamedSize penmSize) => new Style(typeof(Label)) { Setters = { new Setter { Property = Label.FontSizeProperty, Value = Device.GetNamedSize(penmSize, typeof(Label)) } } };
     }
 
     /// <summary>The screen of the device: a 1080 x 1920 pixel phone at 2.625 pixels per unit.</summary>

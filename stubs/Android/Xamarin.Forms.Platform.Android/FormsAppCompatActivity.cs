@@ -58,7 +58,7 @@ namespace Xamarin.Forms.Platform.Android
             base.OnBackPressed();
         }
 
-        /// <summary>Works out the page shown now and sends Disappearing to the pages no longer shown and Appearing to the new ones, as the renderers do when a page is put on or taken off the screen.</summary>
+        /// <summary>Works out the page shown now and sends Disappearing to the pages no longer shown and Appearing to the new ones, which now have a renderer (IsPlatformEnabled), as the renderers do when a page is put on or taken off the screen.</summary>
         public void UpdateShownPage()
         {
             var lstNow = new List<Page>();
@@ -71,7 +71,11 @@ namespace Xamarin.Forms.Platform.Android
             foreach (var xamGone in mlstShownPages.Except(lstNow).Reverse().ToList()) xamGone.SendDisappearing();
             var lstNew = lstNow.Except(mlstShownPages).ToList();
             mlstShownPages = lstNow;
-            foreach (var xamCome in lstNew) xamCome.SendAppearing();
+            foreach (var xamCome in lstNew)
+            {
+                xamCome.IsPlatformEnabled = true;
+                xamCome.SendAppearing();
+            }
         }
 
         static Page InnerPage(Page pxamPage)

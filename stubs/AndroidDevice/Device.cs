@@ -1,0 +1,281 @@
+// Stand-in for the Android device: it starts the app's launcher activity (OnCreate, OnStart, OnResume), owns
+// the UI thread, and turns the person's commands (tap, type, back, show, wait, answer) and device inputs
+// (file, scan, location, push, permission, calendar) into what Android would do, then shows the screen.
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Android.App;
+using DeviceHub;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+
+namespace AndroidDevice
+{
+    public class Device
+    {
+        const string cstrAppAssembly = "Ralrivel.MobilePro.Droid";
+
+        readonly UIThread mthdUI = new UIThread();
+        Activity mandActivity;
+        VisualElement mxamFocused;
+
+        public FormsAppCompatActivity Activity => mandActivity as FormsAppCompatActivity;
+
+        /// <summary>The device's storage: the app's home and data folders and the providers' files.</summary>
+        public static void UseStorage(string pstrFolder)
+        {
+            Directory.CreateDirectory(pstrFolder);
+            Environment.SetEnvironmentVariable("HOME", pstrFolder);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(pstrFolder, ".local", "share"));
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(pstrFolder, ".config"));
+            Environment.SetEnvironmentVariable("TMPDIR", Path.Combine(pstrFolder, "cache"));
+            Directory.CreateDirectory(Path.Combine(pstrFolder, "cache"));
+            Android.Content.DeviceContentStore.StorageFolder = Path.Combine(pstrFolder, "media");
+        }
+
+        /// <summary>The activity the app's manifest marks as the launcher.</summary>
+        public static Type FindLauncherActivity() =>
+            Assembly.Load(cstrAppAssembly).GetTypes().FirstOrDefault(t => typeof(Activity).IsAssignableFrom(t) && t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
+
+        /// <summary>Opens the app as Android does when its icon is tapped; false with a message when it has no launcher activity.</summary>
+        public bool Start(out string pstrMessage)
+        {
+            var typActivity = FindLauncherActivity();
+            pstrMessage = typActivity == null ? "The app has no launcher activity (MainActivity is not in the build yet)." : null;
+            if (typActivity == null) return false;
+
+            mthdUI.Crashed += ex => StandInDevice.Show("crash", ex.GetType().Name + ": " + ex.Message + Environment.NewLine + ex.StackTrace);
+            mthdUI.AfterWork = () =>
+            {
+                Activity?.UpdateShownPage();
+                foreach (var xamPopup in Screen.OpenPopups()) xamPopup.IsPlatformEnabled = true;
+            };
+            mthdUI.Run(() =>
+            {
+                mandActivity = (Activity)Activator.CreateInstance(typActivity);
+                mandActivity.PerformCreate(null);
+                mandActivity.PerformStart();
+                mandActivity.PerformResume();
+            });
+            return true;
+        }
+
+        /// <summary>The screen as text, once the UI thread is quiet; what was shown since the last look is listed too.</summary>
+        public string ShowScreen()
+        {
+            mthdUI.WaitIdle();
+            return mthdUI.Run(() => Screen.Read(Activity?.ShownPage).Text(StandInDevice.TakeShown()));
+        }
+
+        /// <summary>Carries out one command line and returns the screen after it (or why it could not).</summary>
+        public string Execute(string pstrLine)
+        {
+            if (mandActivity.IsFinishing) return "the app is closed" + Environment.NewLine;
+            var arrParts = pstrLine.Trim().Split(new[] { ' ' }, 2);
+            string strArg = arrParts.Length > 1 ? arrParts[1].Trim() : "";
+            string strMessage = null;
+            switch (arrParts[0].ToLowerInvariant())
+            {
+                case "tap": strMessage = Tap(strArg); break;
+                case "type": strMessage = TypeText(strArg); break;
+                case "back":
+                    strMessage = Back();
+                    if (mandActivity.IsFinishing) return strMessage + Environment.NewLine;
+                    break;
+                case "show": break;
+                case "wait": Thread.Sleep(TimeSpan.FromSeconds(double.Parse(strArg, CultureInfo.InvariantCulture))); break;
+                case "answer": strMessage = Answer(strArg); break;
+                case "file":
+                case "scan":
+                case "location":
+                case "push":
+                case "permission":
+                    StandInDevice.SendInput(arrParts[0].ToLowerInvariant(), strArg);
+                    break;
+                case "calendar":
+                    Android.Content.DeviceContentStore.Add(Android.Provider.CalendarContract.Calendars.ContentUri.ToString(), new System.Collections.Generic.Dictionary<string, object>
+                    {
+                        [Android.Provider.CalendarContract.Calendars.InterfaceConsts.CalendarDisplayName] = strArg,
+                        [Android.Provider.CalendarContract.Calendars.InterfaceConsts.AccountName] = "device",
+                        [Android.Provider.CalendarContract.Calendars.InterfaceConsts.OwnerAccount] = "device",
+                    });
+                    break;
+                default:
+                    return "unknown command; commands: tap NAME|TEXT, type NAME TEXT, back, show, wait SECONDS, answer TEXT, file PATH, scan TEXT, location LAT,LON, push TEXT, permission granted|denied, calendar NAME" + Environment.NewLine;
+            }
+            return (strMessage == null ? "" : strMessage + Environment.NewLine) + ShowScreen();
+        }
+
+        string Answer(string pstrAnswer)
+        {
+            var dlg = StandInDevice.OpenDialogs.LastOrDefault();
+            if (dlg == null) return "no dialog is open";
+            StandInDevice.AnswerDialog(dlg.Buttons.FirstOrDefault(b => string.Equals(b, pstrAnswer, StringComparison.OrdinalIgnoreCase)) ?? pstrAnswer, dlg);
+            return null;
+        }
+
+        string Back()
+        {
+            var dlg = StandInDevice.OpenDialogs.LastOrDefault();
+            if (dlg != null)
+            {
+                StandInDevice.CloseDialog(dlg);
+                return null;
+            }
+            mthdUI.Run(() => mandActivity.OnBackPressed());
+            if (!mandActivity.IsFinishing) return null;
+            mthdUI.WaitIdle();
+            mthdUI.Run(() =>
+            {
+                mandActivity.PerformPause();
+                mandActivity.PerformStop();
+                mandActivity.PerformDestroy();
+            });
+            return "the app was closed";
+        }
+
+        /// <summary>The item on the screen named NAME (x:Name) or showing TEXT: open popups first, top one first, then the page.</summary>
+        ScreenItem Find(Screen pscrScreen, string pstrNameOrText, Func<ScreenItem, bool> pfncAlso = null)
+        {
+            var lstItems = Enumerable.Reverse(pscrScreen.PopupItems).Concat(pscrScreen.PageItems).Where(i => !(i.Target is Page)).ToList();
+            return lstItems.FirstOrDefault(i => string.Equals(i.Name, pstrNameOrText, StringComparison.OrdinalIgnoreCase))
+                ?? lstItems.FirstOrDefault(i => string.Equals(i.Text, pstrNameOrText, StringComparison.OrdinalIgnoreCase))
+                ?? (pfncAlso == null ? null : lstItems.FirstOrDefault(pfncAlso));
+        }
+
+        string Tap(string pstrTarget)
+        {
+            var dlg = StandInDevice.OpenDialogs.LastOrDefault();
+            if (dlg != null)
+            {
+                string strButton = dlg.Buttons.FirstOrDefault(b => string.Equals(b, pstrTarget, StringComparison.OrdinalIgnoreCase));
+                if (strButton == null) return "a dialog is open: tap one of its buttons (" + string.Join(" | ", dlg.Buttons) + ") or go back";
+                StandInDevice.AnswerDialog(strButton, dlg);
+                return null;
+            }
+            mthdUI.WaitIdle();
+            return mthdUI.Run(() =>
+            {
+                var item = Find(Screen.Read(Activity?.ShownPage), pstrTarget);
+                if (item == null) return "nothing on the screen is named or shows \"" + pstrTarget + "\"";
+                if (item.Target is VisualElement ve && !ve.IsEnabled) return item.Kind + " is disabled";
+                return TapItem(item);
+            });
+        }
+
+        string TapItem(ScreenItem pitmItem)
+        {
+            switch (pitmItem.Target)
+            {
+                case Button btn: ((IButtonController)btn).SendClicked(); return null;
+                case ImageButton ibt: ibt.SendClicked(); return null;
+                case Switch swt: swt.IsToggled = !swt.IsToggled; return null;
+                case CheckBox chk: chk.IsChecked = !chk.IsChecked; return null;
+                case ToolbarItem tbi: ((IMenuItemController)tbi).Activate(); return null;
+                case Picker pck: OpenPicker(pck); return null;
+                case Entry _:
+                case Editor _:
+                case SearchBar _:
+                    Focus((VisualElement)pitmItem.Target);
+                    return null;
+                case Cell cell when cell.Parent is ListView lv:
+                    var lstCells = lv.TemplatedItems.Cast<Cell>().ToList();
+                    if (lv.IsGroupingEnabled)
+                    {
+                        var tupIndex = lv.TemplatedItems.GetGroupAndIndexOfItem(cell.BindingContext);
+                        lv.NotifyRowTapped(tupIndex.Item1, tupIndex.Item2, cell);
+                    }
+                    else lv.NotifyRowTapped(lstCells.IndexOf(cell), cell);
+                    return null;
+                case Cell cell:
+                    typeof(Cell).GetMethod("OnTapped", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(cell, null);
+                    return null;
+            }
+            for (var xamElement = pitmItem.Target as Element; xamElement != null; xamElement = xamElement.Parent)
+            {
+                if (xamElement is View vw && vw.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
+                {
+                    foreach (var tgr in vw.GestureRecognizers.OfType<TapGestureRecognizer>().ToList()) tgr.SendTapped(vw);
+                    return null;
+                }
+            }
+            if (pitmItem.ItemOf != null)
+            {
+                for (var xamElement = pitmItem.Target as Element; xamElement != null; xamElement = xamElement.Parent)
+                    if (xamElement is SelectableItemsView siv) { Select(siv, pitmItem.ItemOf); return null; }
+                var colView = Screen.OpenPopups().Cast<Element>().Concat(new[] { Activity?.ShownPage }).Where(p => p != null)
+                    .SelectMany(p => p.Descendants()).OfType<SelectableItemsView>().FirstOrDefault(v => v.ItemsSource?.Cast<object>().Contains(pitmItem.ItemOf) == true);
+                if (colView != null) { Select(colView, pitmItem.ItemOf); return null; }
+            }
+            return "tapping " + pitmItem.Kind + " does nothing";
+        }
+
+        static void Select(SelectableItemsView pxamView, object pobjItem)
+        {
+            if (pxamView.SelectionMode == SelectionMode.Multiple)
+            {
+                if (!pxamView.SelectedItems.Remove(pobjItem)) pxamView.SelectedItems.Add(pobjItem);
+            }
+            else if (pxamView.SelectionMode == SelectionMode.Single) pxamView.SelectedItem = pobjItem;
+        }
+
+        /// <summary>Android's picker: a dialog listing the items; the chosen one becomes the selection.</summary>
+        void OpenPicker(Picker pxamPicker)
+        {
+            Focus(pxamPicker);
+            var lstItems = pxamPicker.Items.ToList();
+            StandInDevice.Ask("picker", pxamPicker.Title, null, lstItems.Concat(new[] { "Cancel" }).ToArray()).ContinueWith(t => StandInDevice.BeginInvokeOnUIThread(() =>
+            {
+                int intIndex = lstItems.IndexOf(t.Result);
+                if (intIndex >= 0) ((IElementController)pxamPicker).SetValueFromRenderer(Picker.SelectedIndexProperty, intIndex);
+                Focus(null);
+            }));
+        }
+
+        void Focus(VisualElement pxamElement)
+        {
+            if (mxamFocused == pxamElement) return;
+            if (mxamFocused != null) ((IElementController)mxamFocused).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+            mxamFocused = pxamElement;
+            if (pxamElement != null) ((IElementController)pxamElement).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
+        }
+
+        string TypeText(string pstrArgs)
+        {
+            var arrArgs = pstrArgs.Split(new[] { ' ' }, 2);
+            string strName = arrArgs[0], strText = arrArgs.Length > 1 ? arrArgs[1] : "";
+            var dlg = StandInDevice.OpenDialogs.LastOrDefault();
+            if (dlg != null)
+            {
+                if (!string.Equals(strName, "dialog", StringComparison.OrdinalIgnoreCase)) return "a dialog is open: type dialog TEXT, then answer with a button";
+                dlg.Text = strText;
+                return null;
+            }
+            mthdUI.WaitIdle();
+            return mthdUI.Run(() =>
+            {
+                var item = Find(Screen.Read(Activity?.ShownPage), strName, i => i.Target is Entry ent && string.Equals(ent.Placeholder, strName, StringComparison.OrdinalIgnoreCase));
+                if (item == null) return "nothing on the screen is named \"" + strName + "\"";
+                if (item.Target is VisualElement ve && !ve.IsEnabled) return item.Kind + " is disabled";
+                switch (item.Target)
+                {
+                    case Entry ent: if (ent.IsReadOnly) return "Entry is read-only"; Focus(ent); ent.Text = strText; return null;
+                    case Editor edt: if (edt.IsReadOnly) return "Editor is read-only"; Focus(edt); edt.Text = strText; return null;
+                    case SearchBar sb: Focus(sb); sb.Text = strText; return null;
+                    case EntryCell ec: ec.Text = strText; return null;
+                    case DatePicker dtp: dtp.Date = DateTime.Parse(strText, CultureInfo.CurrentCulture); return null;
+                    case TimePicker tmp: tmp.Time = TimeSpan.Parse(strText, CultureInfo.CurrentCulture); return null;
+                    case Picker pck:
+                        int intIndex = pck.Items.ToList().FindIndex(s => string.Equals(s, strText, StringComparison.OrdinalIgnoreCase));
+                        if (intIndex < 0) return "the picker has no item \"" + strText + "\"";
+                        ((IElementController)pck).SetValueFromRenderer(Picker.SelectedIndexProperty, intIndex);
+                        return null;
+                    default: return "cannot type into " + item.Kind;
+                }
+            });
+        }
+    }
+}
