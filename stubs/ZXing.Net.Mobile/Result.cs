@@ -8,7 +8,5 @@ namespace ZXing
 
         /// <summary>The decoded text of the code.</summary>
         public string Text { get; }
-
-        public override string ToString() => Text;
     }
 }
