@@ -4,6 +4,7 @@
 // permission answer), and the device's UI thread. stubs/AndroidDevice prints and feeds it.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 
@@ -36,6 +37,14 @@ namespace DeviceHub
         static readonly List<DeviceDialog> mlstDialogs = new List<DeviceDialog>();
         static readonly Dictionary<string, Queue<string>> mdicInputs = new Dictionary<string, Queue<string>>(StringComparer.OrdinalIgnoreCase);
         static readonly Dictionary<string, List<TaskCompletionSource<string>>> mdicWaiting = new Dictionary<string, List<TaskCompletionSource<string>>>(StringComparer.OrdinalIgnoreCase);
+        static readonly Dictionary<string, string> mdicLastInputs = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>The app's package name on the device (Xamarin.Android's default: the app assembly's name in lower case).</summary>
+        public static string AppPackageName { get; set; } = "ralrivel.mobilepro.droid";
+
+        /// <summary>The device's folder for the app's data (files, cache, kept settings): DEVICE_DATA_DIR, else a folder in the temp dir.</summary>
+        public static string DataDirectory { get; set; } = Environment.GetEnvironmentVariable("DEVICE_DATA_DIR") is string lstrDir && lstrDir.Length > 0
+            ? lstrDir : Path.Combine(Path.GetTempPath(), "standin-device");
 
         /// <summary>Runs an action on the device's UI thread; the device program sets it (inline until then).</summary>
         public static Action<Action> UIThreadDispatcher { get; set; } = a => a();
@@ -111,6 +120,7 @@ namespace DeviceHub
             TaskCompletionSource<string> waiter = null;
             lock (mobjLock)
             {
+                mdicLastInputs[pstrKind] = pstrValue;
                 if (mdicWaiting.TryGetValue(pstrKind, out var lst) && lst.Count > 0) { waiter = lst[0]; lst.RemoveAt(0); }
                 else if (InputSent == null || IsQueuedKind(pstrKind))
                 {
@@ -150,12 +160,18 @@ namespace DeviceHub
                 return mdicInputs.TryGetValue(pstrKind, out var q) && q.Count > 0 ? Cancelled(q.Dequeue()) : null;
         }
 
+        /// <summary>The last input of a kind the person gave the device, taken or not (a location, a setting); null when none.</summary>
+        public static string LastInput(string pstrKind)
+        {
+            lock (mobjLock) return mdicLastInputs.TryGetValue(pstrKind, out var lstrValue) ? Cancelled(lstrValue) : null;
+        }
+
         static string Cancelled(string pstrValue) => string.Equals(pstrValue, "cancel", StringComparison.OrdinalIgnoreCase) ? null : pstrValue;
 
         /// <summary>Forgets every shown item, dialog and input (a new device).</summary>
         public static void Reset()
         {
-            lock (mobjLock) { mlstShown.Clear(); mlstDialogs.Clear(); mdicInputs.Clear(); mdicWaiting.Clear(); }
+            lock (mobjLock) { mlstShown.Clear(); mlstDialogs.Clear(); mdicInputs.Clear(); mdicWaiting.Clear(); mdicLastInputs.Clear(); }
         }
     }
 }
