@@ -305,7 +305,7 @@ namespace Ralrivel.DataTransferService
 
         public void SetValue(string pstrFieldName, DateTime pstrValue) => SetValue(pstrFieldName, FormatFENREBEXDateTime(pstrValue));
         public void SetValue(string pstrFieldName, Int32 pintValue) => SetValue(pstrFieldName, pintValue.ToString(csysCurrentServerCultureInfo));
-        public void SetValue(string pstrFieldName, double pdblValue) => SetValue(pstrFieldName, pdblValue.ToString("N9", csysCurrentServerCultureInfo));
+        public void SetValue(string pstrFieldName, double pdblValue) => SetValue(pstrFieldName, pdblValue.ToString("F9", csysCurrentServerCultureInfo));
         public void SetValue(string pstrFieldName, bool pblnValue) => SetValue(pstrFieldName, pblnValue.ToString(csysCurrentServerCultureInfo));
         public void SetValue(string pstrFieldName, float pfltValue) => SetValue(pstrFieldName, pfltValue.ToString(csysCurrentServerCultureInfo));
         public void SetValue(string pstrFieldName, object pobjStringOrDBNull) => SetValue(pstrFieldName, pobjStringOrDBNull != System.DBNull.Value ? pobjStringOrDBNull.ToString() : string.Empty);
