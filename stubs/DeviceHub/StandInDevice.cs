@@ -122,7 +122,7 @@ namespace DeviceHub
             {
                 mdicLastInputs[pstrKind] = pstrValue;
                 if (mdicWaiting.TryGetValue(pstrKind, out var lst) && lst.Count > 0) { waiter = lst[0]; lst.RemoveAt(0); }
-                else if (InputSent == null || IsQueuedKind(pstrKind))
+                else if (InputSent == null || IsQueuedKind(pstrKind) || !mhstEventKinds.Contains(pstrKind))
                 {
                     if (!mdicInputs.TryGetValue(pstrKind, out var q)) mdicInputs[pstrKind] = q = new Queue<string>();
                     q.Enqueue(pstrValue);
@@ -136,6 +136,10 @@ namespace DeviceHub
         /// <summary>Kinds that stand-ins take by request (RequestInput), so they are kept until asked for.</summary>
         public static void RegisterRequestedKind(string pstrKind) { lock (mobjLock) mhstQueuedKinds.Add(pstrKind); }
         static bool IsQueuedKind(string pstrKind) => mhstQueuedKinds.Contains(pstrKind);
+        static readonly HashSet<string> mhstEventKinds = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        /// <summary>Kinds that stand-ins only hear as events (a location, a push): those are not kept for a later request
+        /// unless a stand-in also asks for them; every other input is kept until asked for.</summary>
+        public static void RegisterEventKind(string pstrKind) { lock (mobjLock) mhstEventKinds.Add(pstrKind); }
 
         /// <summary>A stand-in asks the device for an input: a kept one is returned at once, else it waits until the
         /// person sends one (null when the person cancels with an input of that kind holding "cancel").</summary>
