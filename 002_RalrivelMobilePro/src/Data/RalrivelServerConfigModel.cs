@@ -1,6 +1,5 @@
 using System;
 using Ralrivel.MobilePro.Core;
-using Ralrivel.MobilePro.Data.Application.KBDrawing;
 using Ralrivel.MobilePro.Data.Application.MProApplicationSetting;
 using Ralrivel.MobilePro.Services;
 using Ralrivel.MobilePro.Utilities;

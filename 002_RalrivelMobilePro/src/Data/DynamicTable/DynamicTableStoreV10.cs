@@ -11,8 +11,6 @@ using Ralrivel.MobilePro.Data.System.UploadSyncQueue;
 using Ralrivel.MobilePro.Utilities;
 using Ralrivel.MobilePro.UI.Pages.UploadSyncQueuePage;
 using Ralrivel.DataTransferService;
-using System.Web.Services.Description;
-using Ralrivel.MobilePro.UI.Pages.GetFromRalrivelPage;
 using System.Net;
 using Microsoft.Data.Sqlite;
 using Xamarin.Forms;
@@ -588,7 +586,7 @@ namespace Ralrivel.MobilePro.Data.DynamicTable
 									// The first host address is recorded in the request. An empty
 									// string is used when the device reports no address.
 									parrIPAddresses = SOAPWebServices.GetHostAddress();
-									doc = new FENREBEXCoreXmlDocument(TransferDirection.PULL, sqlMobileDBSchemaModelV10.mstrImportFENREBEXTransferName,
+									doc = new FENREBEXCoreXmlDocument(TransferDirection.INBOUND, sqlMobileDBSchemaModelV10.mstrImportFENREBEXTransferName,
 											parrIPAddresses.Length > 0 ? parrIPAddresses[0].ToString() : String.Empty,
 											DateTime.UtcNow, MobileProApp.Instance.msqlMProUserProfileModelV10.mstrUserID);
 								}

@@ -132,7 +132,7 @@ namespace Ralrivel.MobilePro.Data.MobileProSqliteConnection
 
             // A null result means no row came back, while DBNull means a row whose value is NULL.
             // Only the nullable types listed, plus string, may take either one.
-            if (resultObj == null || resultObj == System.DBNull.Value)
+            if (resultObj == null || resultObj == DBNull.Value)
             {
                 //Handle special case for DbNull return result
                 if (typeof(T) == typeof(DateTime?) ||
@@ -148,7 +148,7 @@ namespace Ralrivel.MobilePro.Data.MobileProSqliteConnection
                     throw new Exception($"Sqlite ExecuteScalar<T>() error. C# type <{typeof(T).Name}> does not support NULL value returned from query '{psqlSqliteCommand.CommandText}'");
                 }
             }
-            else if (typeof(T) == typeof(System.DateTime) && resultObj.GetType() == typeof(string))
+            else if (typeof(T) == typeof(DateTime) && resultObj.GetType() == typeof(string))
             {
                 //Convert DateTime string into C# DateTime object
                 resultObj = ((string)resultObj).Equals(FENREBEXRecordXmlNode.MIN_UTCSQLDATETIMELITERAL_1900_1_1) ? FENREBEXRecordXmlNode.MIN_SQLDATETIME_1900_1_1 : DateTime.Parse((string)resultObj);
@@ -267,7 +267,7 @@ namespace Ralrivel.MobilePro.Data.MobileProSqliteConnection
                         {
                             // The DateTime is replaced inside the caller's array. A caller that
                             // passed an array explicitly will see the string form afterwards.
-                            if (parrSqliteParameterOrValue[i] != null && parrSqliteParameterOrValue[i].GetType() == typeof(System.DateTime))
+                            if (parrSqliteParameterOrValue[i] != null && parrSqliteParameterOrValue[i].GetType() == typeof(DateTime))
                                 parrSqliteParameterOrValue[i] = FormatDateTimeForSqliteDB((DateTime)parrSqliteParameterOrValue[i]);
 
                             // A null value is bound as DBNull so that it reaches SQLite as NULL.

@@ -5,7 +5,7 @@ using Ralrivel.MobilePro.Data.Application.MProApplicationSetting;
 using Ralrivel.MobilePro.Data.MobileProSqliteConnection;
 using Ralrivel.MobilePro.Dependencies;
 using Ralrivel.MobilePro.Utilities.SyncSummaryLog;
-using static Ralrivel.MobilePro.Core.ServerSyncManager;
+using Ralrivel.MobilePro.Core.ServerSyncManager;
 using Ralrivel.MobilePro.UI.Pages;
 using Ralrivel.MobilePro.UI.Pages.CenterPage;
 using Ralrivel.MobilePro.UI.Pages.ChecklistPage;

@@ -1,9 +1,9 @@
 using Ralrivel.MobilePro.Core;
+using ServerSyncManager = Ralrivel.MobilePro.Core.ServerSyncManager;
 using Ralrivel.MobilePro.Data.DynamicTable;
 using Ralrivel.MobilePro.Data.MobileProSqliteConnection;
 using Ralrivel.MobilePro.Services.AttachmentSVC;
 using Ralrivel.MobilePro.Utilities.ClientProfile;
-using Ralrivel.MobilePro.Utilities.Popup;
 using Ralrivel.MobilePro.Utilities.SyncLog;
 using Ralrivel.MobilePro.Utilities.SysUtils;
 using System;

@@ -1,8 +1,6 @@
 using System;
-using Ralrivel.MobilePro.Data.DataAcquisition;
 using Ralrivel.MobilePro.Data.DynamicTable;
 using Ralrivel.MobilePro.Data.MobileProSqliteTransaction;
-using Ralrivel.MobilePro.Data.System.AppSecurity.TableFieldPermissions;
 using Ralrivel.MobilePro.Dependencies;
 using Xamarin.Forms;
 

@@ -124,8 +124,8 @@ namespace Ralrivel.MobilePro.Utilities.CalendarIntegrationManager
                 var lastCalendarSyncDate = profileHelper.GetLastCalendarSyncDate(sqlMobileProSqliteTransactionV10);
 
                 // Add and Update all modified appointment since the last calendar sync date
-                List<DynamicTableRecordV10> aflAppointmentDynamicTableRecords = fptDynamicTableStoreV10.FetchMultiple(sqlMobileProSqliteTransactionV10, "TimeSheetDetail", whereSQL: "MOBILEPROISHISTORY = 0 AND EmployeeCode = @EmployeeCode AND ModifyDate > @LastCalendarSyncDate",
-                                                                                   paramValues: new object[] { MobileProApp.Instance.msqlMProUserProfileModelV10.mstrEmployeeCode, lastCalendarSyncDate });
+                List<DynamicTableRecordV10> aflAppointmentDynamicTableRecords = fptDynamicTableStoreV10.FetchMultiple(sqlMobileProSqliteTransactionV10, "TimeSheetDetail", pstrFilterClause: "MOBILEPROISHISTORY = 0 AND EmployeeCode = @EmployeeCode AND ModifyDate > @LastCalendarSyncDate",
+                                                                                   parrFilterClauseParameters: new object[] { MobileProApp.Instance.msqlMProUserProfileModelV10.mstrEmployeeCode, lastCalendarSyncDate });
 
                 // If any appointment throws, the loop stops and the transaction rolls back. The
                 // sync date then stays put and the whole batch is retried on the next sync.

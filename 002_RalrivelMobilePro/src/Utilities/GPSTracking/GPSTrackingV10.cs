@@ -1,6 +1,5 @@
 using Ralrivel.MobilePro.Core;
 using Ralrivel.MobilePro.Data.MobileProSqliteConnection;
-using Ralrivel.MobilePro.Data.Sync;
 using System;
 using System.Threading.Tasks;
 

@@ -5,25 +5,17 @@ using Microsoft.Data.Sqlite;
 
 
 using Ralrivel.MobilePro.Core;
-using Ralrivel.MobilePro.Core.DBUpgrade;
+using ServerSyncManager = Ralrivel.MobilePro.Core.ServerSyncManager;
 using Ralrivel.MobilePro.Utilities;
-using Ralrivel.MobilePro.Data.SqliteExtensions;
 
 using Xamarin.Forms;
 using Xamarin.Essentials;
 
-using Ralrivel.MobilePro.Core.Settings;
 using Ralrivel.MobilePro.Data;
-using Ralrivel.MobilePro.Data.Sync;
-using Ralrivel.MobilePro.PreSyncUpgrade;
 using Ralrivel.DataTransferService;
 using Ralrivel.MobilePro.Data.MobileProSqliteConnection;
 using Ralrivel.MobilePro.Data.MobileProSqliteTransaction;
-using Ralrivel.MobilePro.Data.Sync.Authentication;
 using Ralrivel.MobilePro.Utilities.ErrorLog;
-using Ralrivel.MobilePro.Utilities.Sync;
-using Ralrivel.MobilePro.Utilities.PrintScan.ZPLCreator;
-using Ralrivel.MobilePro.Core.DatabaseDefinition;
 
 namespace Ralrivel.MobilePro.Utilities.SyncLog
 {
@@ -267,7 +259,7 @@ namespace Ralrivel.MobilePro.Utilities.SyncLog
             msysStopWatch.Stop();
             msysPageElapsedTimeSpan = msysStopWatch.Elapsed;
             msysAllPagesElapsedTimeSpan = msysAllPagesElapsedTimeSpan.Add(msysPageElapsedTimeSpan);
-            if (mintTotalRecordCount > 0 && this.ActiveErrorLogSeverity >= ErrorSeverity.Regular || this.ActiveErrorLogSeverity == ErrorSeverity.Verbose) {
+            if (mintTotalRecordCount > 0 && this.ActiveErrorLogSeverity >= ErrorSeverity.Warning || this.ActiveErrorLogSeverity == ErrorSeverity.Verbose) {
                 // On the last attachment the running total is shown, for example "12"; otherwise
                 // the page's own "+1" is shown.
                 strErrorMessage = pblnIsLastAttachmentToProcess ? this.TotalRecordCount.ToString() : ("+1");
@@ -292,7 +284,7 @@ namespace Ralrivel.MobilePro.Utilities.SyncLog
 
                 // Only the final attachment is logged at Regular. Each intermediate attachment is
                 // logged at Verbose, so a normal log gets one line per table.
-                ErrorLogger.LogError(pblnIsLastAttachmentToProcess ? ErrorSeverity.Regular : ErrorSeverity.Verbose, strErrorMessage, strErrorMessageDetails, StatusMessageType.Generic, psqlMobileProSqliteTransactionV10);
+                ErrorLogger.LogError(pblnIsLastAttachmentToProcess ? ErrorSeverity.Warning : ErrorSeverity.Verbose, strErrorMessage, strErrorMessageDetails, StatusMessageType.Generic, psqlMobileProSqliteTransactionV10);
             
             }
             if (pblnIsLastAttachmentToProcess) {
@@ -351,7 +343,7 @@ namespace Ralrivel.MobilePro.Utilities.SyncLog
                     , this.mintPageCount > 1 ? mintPageCount.ToString() : string.Empty, 
                     " Error ", this.menmSERVERSYNCTYPE.ToString(), " ", this.mstrSyncDescr, @" Sync Page #", mintPageCount.ToString(),
                         "\nFENREBEX Transfer: '", mstrFENREBEXTransferName, @"'" + "\n");
-                if (this.menmActiveErrorLogSeverity >= ErrorSeverity.Write) {
+                if (this.menmActiveErrorLogSeverity >= ErrorSeverity.Info) {
                     strErrorMessage = strErrorMessage + "\n" + xmlRequestFENREBEXXmlDocument.AsNicelyFormattedXmlString() + "\n";
                     strErrorMessage = strErrorMessage + "\n" + pxmlResponseFENREBEXXmlDocument.AsNicelyFormattedXmlString() + "\n";
                 }
@@ -416,7 +408,7 @@ namespace Ralrivel.MobilePro.Utilities.SyncLog
 
                 // A page with no records is logged at Info, so empty pages drop out of Regular
                 // logs.
-                ErrorLogger.LogError(RecordCount > 0 ? ErrorSeverity.Regular : ErrorSeverity.Info, strErrorMessage, strErrorMessageDetails, StatusMessageType.Generic);
+                ErrorLogger.LogError(RecordCount > 0 ? ErrorSeverity.Warning : ErrorSeverity.Info, strErrorMessage, strErrorMessageDetails, StatusMessageType.Generic);
             }
 
         }
@@ -428,7 +420,7 @@ namespace Ralrivel.MobilePro.Utilities.SyncLog
             var strErrorMessage = string.Empty;
             var strErrorMessageDetails = string.Empty;
 
-            if (this.TotalRecordCount > 0 && this.ActiveErrorLogSeverity >= ErrorSeverity.Regular || this.ActiveErrorLogSeverity == ErrorSeverity.Verbose) {
+            if (this.TotalRecordCount > 0 && this.ActiveErrorLogSeverity >= ErrorSeverity.Warning || this.ActiveErrorLogSeverity == ErrorSeverity.Verbose) {
                 // There is no space between the page number and the short description here, unlike
                 // the other sync lines.
                 strErrorMessage = string.Concat(this.TotalRecordCount.ToString(), "↑", this.mstrDBTableName, "⇅", (this.mintPageCount > 1 ? this.mintPageCount.ToString() : string.Empty), this.mstrAbbreviatedSyncDescr,
@@ -450,7 +442,7 @@ namespace Ralrivel.MobilePro.Utilities.SyncLog
                     "\n"
                 });
 
-                ErrorLogger.LogError(TotalRecordCount > 0 ? ErrorSeverity.Regular : ErrorSeverity.Info, strErrorMessage, strErrorMessageDetails, StatusMessageType.Generic);
+                ErrorLogger.LogError(TotalRecordCount > 0 ? ErrorSeverity.Warning : ErrorSeverity.Info, strErrorMessage, strErrorMessageDetails, StatusMessageType.Generic);
             }
             MobileProApp.Instance.mfptSyncSummaryLogV10.LogSyncInfo(this);
         }
@@ -468,7 +460,7 @@ namespace Ralrivel.MobilePro.Utilities.SyncLog
             // low severities.
             mintTotalRecordCount += RecordCount;
 
-            if (this.mintTotalRecordCount > 0 && this.ActiveErrorLogSeverity >= ErrorSeverity.Regular || this.ActiveErrorLogSeverity == ErrorSeverity.Verbose) {
+            if (this.mintTotalRecordCount > 0 && this.ActiveErrorLogSeverity >= ErrorSeverity.Warning || this.ActiveErrorLogSeverity == ErrorSeverity.Verbose) {
                 strErrorMessage = pxmlResponseFENREBEXXmlDocument.IsLastPageToProcess & pblnIsLastParentIDPageToProcess ? TotalRecordCount.ToString() : "+" + (RecordCount.ToString());
                 strErrorMessage = strErrorMessage +
                 "↓" + mstrDBTableName + "⇅" +
@@ -488,7 +480,7 @@ namespace Ralrivel.MobilePro.Utilities.SyncLog
                         " " + string.Format(@"Total FENREBEX WS only elapsed {0:00}:{1:00}.{2:000} M:S.mmm" + "\n", msysAllPagesPageWSCallOnlyElapsedTimeSpan.Minutes, msysAllPagesPageWSCallOnlyElapsedTimeSpan.Seconds, msysAllPagesPageWSCallOnlyElapsedTimeSpan.Milliseconds))
                         : string.Empty) +
                     "\n";
-                ErrorLogger.LogError(this.TotalRecordCount > 0 ? ErrorSeverity.Regular : ErrorSeverity.Info, strErrorMessage, strErrorMessageDetails, StatusMessageType.Generic, psqlMobileProSqliteTransactionV10);
+                ErrorLogger.LogError(this.TotalRecordCount > 0 ? ErrorSeverity.Warning : ErrorSeverity.Info, strErrorMessage, strErrorMessageDetails, StatusMessageType.Generic, psqlMobileProSqliteTransactionV10);
             }
 
             if (pxmlResponseFENREBEXXmlDocument.IsLastPageToProcess & pblnIsLastParentIDPageToProcess) {

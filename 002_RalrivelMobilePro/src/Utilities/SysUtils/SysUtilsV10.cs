@@ -10,7 +10,6 @@ using Xamarin.Essentials;
 
 using Ralrivel.DataTransferService;
 using Ralrivel.MobilePro.Utilities.SyncLog;
-using Ralrivel.MobilePro.Utilities.Notification;
 
 namespace Ralrivel.MobilePro.Utilities.SysUtils
 { 

@@ -152,23 +152,23 @@ namespace Ralrivel.MobilePro.Data.Application.GPSTracking
                             {
                                 if (keyValuePair.Value.IsValueNull())
                                 {
-                                    _ = currentRecordXmlNode.SetValueNull(keyValuePair.Key);
+                                    currentRecordXmlNode.SetValueNull(keyValuePair.Key);
                                 }
                                 else if (keyValuePair.Value.Value.GetType() == typeof(DateTime) || keyValuePair.Value.Value.GetType() == typeof(DateTime?))
                                 {
                                     // DateTimes are written to the upload XML as UTC, while the
                                     // local row keeps the local time set on ActivityDate.
-                                    _ = currentRecordXmlNode.SetValue(keyValuePair.Key, ((DateTime)keyValuePair.Value.Value).ToUniversalTime());
+                                    currentRecordXmlNode.SetValue(keyValuePair.Key, ((DateTime)keyValuePair.Value.Value).ToUniversalTime());
                                 }
                                 else if ((keyValuePair.Value.msqlMobileDBSchemaColumnModelV10 != null) && (keyValuePair.Value.msqlMobileDBSchemaColumnModelV10.menmDataType == SqlServerFieldDataType.BIT))
                                 {
                                     // BIT columns go out as "true" or "false"; any ValueInt other
                                     // than 1, null included, becomes "false".
-                                    _ = currentRecordXmlNode.SetValue(keyValuePair.Key, keyValuePair.Value.ValueInt == 1 ? "true" : "false");
+                                    currentRecordXmlNode.SetValue(keyValuePair.Key, keyValuePair.Value.ValueInt == 1 ? "true" : "false");
                                 }
                                 else
                                 {
-                                    _ = currentRecordXmlNode.SetValue(keyValuePair.Key, keyValuePair.Value.Value);
+                                    currentRecordXmlNode.SetValue(keyValuePair.Key, keyValuePair.Value.Value);
                                 }
                             }
                         }

@@ -283,17 +283,17 @@ namespace Ralrivel.MobilePro.Data.Application.MProApplicationSetting
         public MProApplicationSettingModelV10 LoadModelFromFENREBEXRecordXmlNode(FENREBEXRecordXmlNode pfptFENREBEXRecordXmlNode)
         {
             MProApplicationSettingModelV10 psqlApplicationSettingModelV10 = MobileProVersionFactory.CreateVersionedObject<MProApplicationSettingModelV10>();
-            psqlApplicationSettingModelV10.mstrSettingKey = pfptFENREBEXRecordXmlNode.GetValue<string>("SettingKey", null);
-            psqlApplicationSettingModelV10.mstrValue = pfptFENREBEXRecordXmlNode.GetValue<string>("Value", null);
-            psqlApplicationSettingModelV10.mstrOriginalValue = pfptFENREBEXRecordXmlNode.GetValue<string>("Value", null);
+            psqlApplicationSettingModelV10.mstrSettingKey = pfptFENREBEXRecordXmlNode.GetValue("SettingKey", null);
+            psqlApplicationSettingModelV10.mstrValue = pfptFENREBEXRecordXmlNode.GetValue("Value", null);
+            psqlApplicationSettingModelV10.mstrOriginalValue = pfptFENREBEXRecordXmlNode.GetValue("Value", null);
             // DataType has no default, so a record without it fails in Enum.Parse.
-            psqlApplicationSettingModelV10.menmDataType = (ApplicationSettingDataType)Enum.Parse(typeof(ApplicationSettingDataType), pfptFENREBEXRecordXmlNode.GetValue<string>("DataType", null));
-            psqlApplicationSettingModelV10.mstrComments = pfptFENREBEXRecordXmlNode.GetValue<string>("Comments", string.Empty);
-            psqlApplicationSettingModelV10.mstrSelectList = pfptFENREBEXRecordXmlNode.GetValue<string>("SelectList", string.Empty);
+            psqlApplicationSettingModelV10.menmDataType = (ApplicationSettingDataType)Enum.Parse(typeof(ApplicationSettingDataType), pfptFENREBEXRecordXmlNode.GetValue("DataType", null));
+            psqlApplicationSettingModelV10.mstrComments = pfptFENREBEXRecordXmlNode.GetValue("Comments", string.Empty);
+            psqlApplicationSettingModelV10.mstrSelectList = pfptFENREBEXRecordXmlNode.GetValue("SelectList", string.Empty);
             psqlApplicationSettingModelV10.mblnIsLocked = pfptFENREBEXRecordXmlNode.GetValueBoolean("IsLocked", false);
             psqlApplicationSettingModelV10.mintDisplayOrder = pfptFENREBEXRecordXmlNode.GetValueInteger("DisplayOrder", 0);
-            psqlApplicationSettingModelV10.mstrTextValue = pfptFENREBEXRecordXmlNode.GetValue<string>("TextValue", null);
-            psqlApplicationSettingModelV10.mstrLabel = pfptFENREBEXRecordXmlNode.GetValue<string>("Label", null);
+            psqlApplicationSettingModelV10.mstrTextValue = pfptFENREBEXRecordXmlNode.GetValue("TextValue", null);
+            psqlApplicationSettingModelV10.mstrLabel = pfptFENREBEXRecordXmlNode.GetValue("Label", null);
             return psqlApplicationSettingModelV10;
         }
 

@@ -1,4 +1,3 @@
-using Ralrivel.MobilePro.Data.Data_Access_Objects;
 using Ralrivel.MobilePro.Utilities;
 using Microsoft.Data.Sqlite;
 using System;
@@ -25,7 +24,7 @@ namespace Ralrivel.MobilePro.Data.System.FormField
             "            IsCustomized,IsActive,LookUpFormField,RelativeFormTabID,Tooltip,DesignNotes,EnableSelectListQuickAdd,NewRecordForm,EnableServerSideFiltering,\r\n" +
             "            QuickAddBaseTable,AbbreviatedLabel,LabelIcon,SecurityAllowRead,SecurityAllowModify,SecurityUserGroup,SecurityHasDependencies ,SecurityAllowQuickAdd ";
 
-        private const string cstrSQLITESELECTRECORDV25 = "SELECT " + cstrSQLITESELECTRECORDCOLUMNSV25 + " FROM " + Table.FormField.TABLENAME;
+        private const string cstrSQLITESELECTRECORDV25 = "SELECT " + cstrSQLITESELECTRECORDCOLUMNSV25 + " FROM " + cstrTABLENAME;
 
         /// <summary>
         /// Same order as the column list, so each value lands in its own column in the insert.
@@ -64,7 +63,7 @@ namespace Ralrivel.MobilePro.Data.System.FormField
         /// the 68-column layout.
         /// </summary>
         public FormFieldStoreV25() : 
-                base(Table.FormField.TABLENAME, cstrSQLITESELECTRECORDV25 , cstrSQLITEINSERTORREPLACERECORDV25)
+                base(cstrTABLENAME, cstrSQLITESELECTRECORDV25 , cstrSQLITEINSERTORREPLACERECORDV25)
         {
         }
 

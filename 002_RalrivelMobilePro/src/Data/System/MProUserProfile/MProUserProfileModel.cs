@@ -1,5 +1,4 @@
 using System;
-using Ralrivel.MobilePro.Data.Generic;
 using Ralrivel.DataTransferService;
 
 namespace Ralrivel.MobilePro.Data.System.MProUserProfile

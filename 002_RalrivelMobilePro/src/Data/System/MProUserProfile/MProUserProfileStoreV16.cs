@@ -6,8 +6,6 @@ using Ralrivel.DataTransferService;
 using Ralrivel.MobilePro.Data.MobileProSqliteConnection;
 using Ralrivel.MobilePro.Data.MobileProSqliteTransaction;
 using Ralrivel.MobilePro.Utilities;
-using Ralrivel.MobilePro.Utilities.FPMobileExceptionUtil;
-using Ralrivel.MobilePro.Data.SqliteSchemaTableDefinition;
 using Ralrivel.MobilePro.Data.SqliteSchemaUtil;
 using Ralrivel.MobilePro.Core;
 

@@ -39,7 +39,7 @@ namespace Ralrivel.MobilePro.Data.System.MobileDBSchema
         ///     Default constructor initializes most base class variables as well as Sql inset strings.
         /// </summary>
         public MobileDBSchemaColumnStoreV10() :
-            base(MobileDBSchemaColumnModelV10.MobileDBSchemaColumnTableName, cstrSQLITESELECTRECORDV10, cstrSQLITEINSERTORREPLACERECORDV10)
+            base(cstrTABLENAME, cstrSQLITESELECTRECORDV10, cstrSQLITEINSERTORREPLACERECORDV10)
         {
         }
 
@@ -58,7 +58,7 @@ namespace Ralrivel.MobilePro.Data.System.MobileDBSchema
         #region Sql Strings
         private const string cstrSQLITESELECTRECORDV10 =
             @"SELECT " + cstrSQLITESELECTRECORDCOLUMNSV10 +
-            @" FROM " + MobileDBSchemaColumnModelV10.MobileDBSchemaColumnTableName +
+            @" FROM " + cstrTABLENAME +
             @"";
 
         /// <summary>
@@ -82,7 +82,7 @@ namespace Ralrivel.MobilePro.Data.System.MobileDBSchema
             @"";
 
         private const string cstrSQLITEINSERTORREPLACERECORDV10 =
-            @"INSERT OR REPLACE INTO " + MobileDBSchemaColumnModelV10.MobileDBSchemaColumnTableName +
+            @"INSERT OR REPLACE INTO " + cstrTABLENAME +
             @" ( " + cstrSQLITEINSERTORREPLACERECORDPARAMSV10 +
             @" ) VALUES" +
             @" ( " + cstrSQLITEINSERTORREPLACERECORDPARAMSV10 +

@@ -26,7 +26,7 @@ namespace Ralrivel.MobilePro.Data.System.MobileDBSchema
             + ", ReferencedTable ";
         private const string cstrSQLITESELECTRECORDV24 =
             "SELECT " + cstrSQLITESELECTRECORDCOLUMNSV24 +
-            $" FROM {cstrMOBILEDBSCHEMACOLUMN}";
+            $" FROM {cstrTABLENAME}";
         /// <summary>
         /// Parameters are filled positionally from a list, so their order must follow the column
         /// list above.
@@ -35,12 +35,12 @@ namespace Ralrivel.MobilePro.Data.System.MobileDBSchema
             " @MobileDBSchemaNameColumnName, @ColumnName, @MobileDBSchemaName, @DataType, @IsIDField, @ReferencedColumn "
             + ", @ReferencedTable ";
         private const string cstrSQLITEINSERTORREPLACERECORDV24 =
-            $"INSERT OR REPLACE INTO {cstrMOBILEDBSCHEMACOLUMN} (" + cstrSQLITESELECTRECORDCOLUMNSV24 +
+            $"INSERT OR REPLACE INTO {cstrTABLENAME} (" + cstrSQLITESELECTRECORDCOLUMNSV24 +
             $") VALUES (" + cstrSQLITEINSERTORREPLACERECORDPARAMSV24 + ");";
 
         public MobileDBSchemaColumnStoreV24()
             : base(
-                cstrMOBILEDBSCHEMACOLUMN,
+                cstrTABLENAME,
                 cstrSQLITESELECTRECORDV24,
                 cstrSQLITEINSERTORREPLACERECORDV24
                 )

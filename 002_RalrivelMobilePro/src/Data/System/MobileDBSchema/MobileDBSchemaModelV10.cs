@@ -1,7 +1,6 @@
 using Ralrivel.DataTransferService;
 using Ralrivel.MobilePro.Core;
 using Ralrivel.MobilePro.Data.SqliteSchemaUtil;
-using Ralrivel.MobilePro.Data.Core;
 using System;
 
 namespace Ralrivel.MobilePro.Data.System.MobileDBSchema

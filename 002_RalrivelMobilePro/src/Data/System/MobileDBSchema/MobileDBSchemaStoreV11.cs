@@ -1,4 +1,3 @@
-using Ralrivel.MobilePro.Data.MobileProSqliteDatabase;
 using Ralrivel.MobilePro.Data.MobileProSqliteTransaction;
 using Ralrivel.MobilePro.Utilities;
 using Microsoft.Data.Sqlite;

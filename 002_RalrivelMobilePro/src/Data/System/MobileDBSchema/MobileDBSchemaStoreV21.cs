@@ -1,16 +1,13 @@
-using Ralrivel.DataTransferServiceShared.SharedModels;
 using Ralrivel.MobilePro.Core;
 using Ralrivel.MobilePro.Data.MobileProSqliteConnection;
 using Ralrivel.MobilePro.Data.MobileProSqliteTransaction;
 using Ralrivel.MobilePro.Data.SqliteSchemaUtil;
 using Ralrivel.MobilePro.Utilities;
 using Microsoft.Data.Sqlite;
-using MobileProShared;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
 using System.Linq;
-using static Ralrivel.MobilePro.Utilities.Utilities;
 
 namespace Ralrivel.MobilePro.Data.System.MobileDBSchema
 {

@@ -7,7 +7,7 @@ using Microsoft.Data.Sqlite;
 using System;
 using System.Linq;
 
-using static Ralrivel.MobilePro.Data.SQLiteExtensionMethods;
+using static Ralrivel.MobilePro.SQLiteExtensionMethods;
 
 namespace Ralrivel.MobilePro.Data.System.TableDef
 {

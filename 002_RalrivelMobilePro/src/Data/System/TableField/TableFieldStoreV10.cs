@@ -178,8 +178,8 @@ namespace Ralrivel.MobilePro.Data.System.TableField
                         tfmIterator.menmBindingType = (FieldBindingType) Enum.Parse(
                             typeof(FieldBindingType), sqldrReader.GetString((int) (fliIndex = FieldListIndex.BindingType)),
                             true);
-                        tfmIterator.menmDataType = (SysUtils.FieldDataType) Enum.Parse(
-                            typeof(SysUtils.FieldDataType), sqldrReader.GetString((int) (fliIndex = FieldListIndex.DataType)), true);
+                        tfmIterator.menmDataType = (Utilities.SysUtils.FieldDataType) Enum.Parse(
+                            typeof(Utilities.SysUtils.FieldDataType), sqldrReader.GetString((int) (fliIndex = FieldListIndex.DataType)), true);
                         tfmIterator.menmAlignment = (FieldAlignment) Enum.Parse(
                             typeof(FieldAlignment), sqldrReader.GetString((int) (fliIndex = FieldListIndex.Alignment)), true);
                         // DetailForm is one of three columns checked for NULL, along with

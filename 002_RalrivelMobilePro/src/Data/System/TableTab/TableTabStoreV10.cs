@@ -4,7 +4,6 @@ namespace Ralrivel.MobilePro.Data.System.TableTab
     using global::System.Collections.Generic;
     using Microsoft.Data.Sqlite;
     using Ralrivel.MobilePro.Core;
-    using Ralrivel.MobilePro.Data.SqliteStore;
     using Ralrivel.MobilePro.Data.MobileProSqliteConnection;
     using Ralrivel.MobilePro.Utilities;
 

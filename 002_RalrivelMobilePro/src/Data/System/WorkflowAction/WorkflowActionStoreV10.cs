@@ -9,7 +9,6 @@ using Ralrivel.MobilePro.Data.System;
 
 using Ralrivel.MobilePro.Data.MobileProSqliteConnection;
 using Ralrivel.MobilePro.Data.System.WorkflowActionSourceStatus;
-using Ralrivel.MobilePro.Utilities.FPDesigner;
 
 using Microsoft.Data.Sqlite;
 

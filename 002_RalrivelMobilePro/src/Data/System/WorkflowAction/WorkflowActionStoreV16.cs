@@ -1,4 +1,3 @@
-using Ralrivel.MobilePro.Data.System.WorkflowAction.Model;
 using Ralrivel.MobilePro.Utilities;
 using Microsoft.Data.Sqlite;
 using System;
@@ -19,7 +18,7 @@ namespace Ralrivel.MobilePro.Data.System.WorkflowAction {
                 "RequireCertificate, TransitionForm, BatchTable, CreateDate, ModifyDate, AllowTableTransition, TableTransitionForm, MobileEnabled, DisplaySequence, Description, \r\n                " +
                 "Enabled, ImageName, FPMobileAction, ChecklistEnabled, WorkflowFENREBEXTransferName, RevertToPreviousStatus, MultiSourceWorkflowAction, ProcessMultipleMaxRecords, \r\n                " +
                 "ReasonCodeFieldName, NotesFieldName, SecurityAllowModify, SecurityAllowDelete, IsCore, IsActive, IsCustomized , WorkflowUpdateExpression ";
-        private const string cstrSQLITESELECTRECORDV16 = @"SELECT " + cstrSQLITESELECTRECORDCOLUMNSV16 + @" FROM " + cstrSQLITETABLENAME;
+        private const string cstrSQLITESELECTRECORDV16 = @"SELECT " + cstrSQLITESELECTRECORDCOLUMNSV16 + @" FROM " + cstrTABLENAME;
 
         /// <summary>
         /// VALUES pair with the column list by position, so these 36 parameters must keep the same
@@ -29,7 +28,7 @@ namespace Ralrivel.MobilePro.Data.System.WorkflowAction {
                                                                 "@NextStatusCode, @ValidateFunctionName, @ActionSubName, @Password, @RequireCertificate, @TransitionForm, @BatchTable, @CreateDate, @ModifyDate, @AllowTableTransition, \r\n                " +
                                                                 "@TableTransitionForm, @MobileEnabled, @DisplaySequence, @Description, @Enabled, @ImageName, @FPMobileAction, @ChecklistEnabled, @WorkflowFENREBEXTransferName, \r\n                " +
                                                                 "@RevertToPreviousStatus, @MultiSourceWorkflowAction, @ProcessMultipleMaxRecords, @ReasonCodeFieldName, @NotesFieldName, @SecurityAllowModify, @SecurityAllowDelete, @IsCore, @IsActive, @IsCustomized , @WorkflowUpdateExpression ";
-        private const string cstrSQLITEINSERTORREPLACERECORDV16 = @"INSERT OR REPLACE INTO " + cstrSQLITETABLENAME + @" ( " + cstrSQLITESELECTRECORDCOLUMNSV16 + @") VALUES (" +
+        private const string cstrSQLITEINSERTORREPLACERECORDV16 = @"INSERT OR REPLACE INTO " + cstrTABLENAME + @" ( " + cstrSQLITESELECTRECORDCOLUMNSV16 + @") VALUES (" +
                                                                 cstrSQLITEINSERTORREPLACERECORDPARAMSV16 + @");";
 
         #endregion

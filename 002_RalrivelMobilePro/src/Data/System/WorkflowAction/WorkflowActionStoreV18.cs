@@ -1,4 +1,3 @@
-using Ralrivel.MobilePro.Data.System.WorkflowAction.Model;
 using Ralrivel.MobilePro.Utilities;
 using Microsoft.Data.Sqlite;
 using System;
@@ -19,7 +18,7 @@ namespace Ralrivel.MobilePro.Data.System.WorkflowAction {
                 "RequireCertificate, TransitionForm, BatchTable, CreateDate, ModifyDate, AllowTableTransition, TableTransitionForm, MobileEnabled, DisplaySequence, Description, \r\n                " +
                 "Enabled, ImageName, FPMobileAction, ChecklistEnabled, WorkflowFENREBEXTransferName, RevertToPreviousStatus, MultiSourceWorkflowAction, ProcessMultipleMaxRecords, \r\n                " +
                 "ReasonCodeFieldName, NotesFieldName, SecurityAllowModify, SecurityAllowDelete, IsCore, IsActive, IsCustomized , WorkflowUpdateExpression , ReportName, EmailTemplate";
-        private const string cstrSQLITESELECTRECORDV18 = @"SELECT " + cstrSQLITESELECTRECORDCOLUMNSV18 + @" FROM " + cstrSQLITETABLENAME;
+        private const string cstrSQLITESELECTRECORDV18 = @"SELECT " + cstrSQLITESELECTRECORDCOLUMNSV18 + @" FROM " + cstrTABLENAME;
 
         /// <summary>
         /// 38 parameters, paired by position with the 38 columns of
@@ -30,7 +29,7 @@ namespace Ralrivel.MobilePro.Data.System.WorkflowAction {
                                                                 "@NextStatusCode, @ValidateFunctionName, @ActionSubName, @Password, @RequireCertificate, @TransitionForm, @BatchTable, @CreateDate, @ModifyDate, @AllowTableTransition, \r\n                " +
                                                                 "@TableTransitionForm, @MobileEnabled, @DisplaySequence, @Description, @Enabled, @ImageName, @FPMobileAction, @ChecklistEnabled, @WorkflowFENREBEXTransferName, \r\n                " +
                                                                 "@RevertToPreviousStatus, @MultiSourceWorkflowAction, @ProcessMultipleMaxRecords, @ReasonCodeFieldName, @NotesFieldName, @SecurityAllowModify, @SecurityAllowDelete, @IsCore, @IsActive, @IsCustomized , @WorkflowUpdateExpression , @ReportName, @EmailTemplate";
-        private const string cstrSQLITEINSERTORREPLACERECORDV18 = @"INSERT OR REPLACE INTO " + cstrSQLITETABLENAME + @" ( " + cstrSQLITESELECTRECORDCOLUMNSV18 + @") VALUES (" +
+        private const string cstrSQLITEINSERTORREPLACERECORDV18 = @"INSERT OR REPLACE INTO " + cstrTABLENAME + @" ( " + cstrSQLITESELECTRECORDCOLUMNSV18 + @") VALUES (" +
                                                                 cstrSQLITEINSERTORREPLACERECORDPARAMSV18 +                @");";
 
         #endregion
@@ -77,17 +76,17 @@ namespace Ralrivel.MobilePro.Data.System.WorkflowAction {
             FieldListIndexV18? feldListReader = null;
             try {
                 feldListReader = FieldListIndexV18.ReportName;
-                psqlWorkflowActionModelV10.ReportName = psqlSqliteDataReader.GetString((int)feldListReader);
+                psqlWorkflowActionModelV10.mstrReportName = psqlSqliteDataReader.GetString((int)feldListReader);
 
                 feldListReader = FieldListIndexV18.EmailTemplate;
                 // EmailTemplate is read as a 32-bit integer, after ReportName is read as text. A
                 // failure here leaves ReportName already assigned on the model.
-                psqlWorkflowActionModelV10.EmailTemplate = psqlSqliteDataReader.GetInt32((int)feldListReader);
+                psqlWorkflowActionModelV10.mintEmailTemplate = psqlSqliteDataReader.GetInt32((int)feldListReader);
             }
             catch (Exception excException) {
                 // Same wrapping as V16, but the column name comes from feldListReader, so it tells
                 // the ReportName failure apart from the EmailTemplate one.
-                throw new MobileProException(FormatFetchDataExceptionMessage(psqlWorkflowActionModelV10?.ActionName, psqlWorkflowActionModelV10?.WorkFlowActionID, feldListReader?.ToString(), excException), excException,
+                throw new MobileProException(FormatFetchDataExceptionMessage(psqlWorkflowActionModelV10?.mstrActionName, psqlWorkflowActionModelV10?.mstrWorkFlowActionID, feldListReader?.ToString(), excException), excException,
                                                 StatusMessageType.Generic, MobileProExceptionDisplayType.DEFAULT);
             }
         }

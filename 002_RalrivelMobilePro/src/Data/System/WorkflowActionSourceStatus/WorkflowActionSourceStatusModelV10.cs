@@ -1,4 +1,3 @@
-using Ralrivel.MobilePro.Data.Shared;
 using Ralrivel.MobilePro.Utilities;
 using Microsoft.Data.Sqlite;
 using System;
