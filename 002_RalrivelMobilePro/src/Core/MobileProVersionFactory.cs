@@ -16,15 +16,15 @@ namespace Ralrivel.MobilePro.Core
 
         public static T CreateVersionedObject<T>()
         {
-            // Falls back to version 10 when no config is loaded or its version is UNDEFINED; the
+            // Falls back to version 10 when no config is loaded or its version is UNINITIALIZED; the
             // untyped overload below instead falls back when there is no active client profile.
-            return (T)CreateVersionedObject(typeof(T), MobileProApp.Instance.msqlRalrivelServerConfigModel != null && MobileProApp.Instance.msqlRalrivelServerConfigModel.ActiveMobileProVersion != Data.MobileProVersion.UNDEFINED ? MobileProApp.Instance.msqlRalrivelServerConfigModel.ActiveMobileProVersion : Data.MobileProVersion.MOBILEPROVERSION10);
+            return (T)CreateVersionedObject(typeof(T), MobileProApp.Instance.msqlRalrivelServerConfigModel != null && MobileProApp.Instance.msqlRalrivelServerConfigModel.ActiveMobileProVersion != Data.MobileProVersion.UNINITIALIZED ? MobileProApp.Instance.msqlRalrivelServerConfigModel.ActiveMobileProVersion : Data.MobileProVersion.TEN);
         }
 
 
         public static object CreateVersionedObject(Type psysObjectType)
         {
-            return CreateVersionedObject(psysObjectType, MobileProApp.Instance.msqlRalrivelServerConfigModel != null && MobileProApp.Instance.HasActiveClientProfile() ? MobileProApp.Instance.msqlRalrivelServerConfigModel.ActiveMobileProVersion : Data.MobileProVersion.MOBILEPROVERSION10);
+            return CreateVersionedObject(psysObjectType, MobileProApp.Instance.msqlRalrivelServerConfigModel != null && MobileProApp.Instance.HasActiveClientProfile() ? MobileProApp.Instance.msqlRalrivelServerConfigModel.ActiveMobileProVersion : Data.MobileProVersion.TEN);
         }
 
 

@@ -105,7 +105,7 @@ namespace Ralrivel.MobilePro.Core
                 {
                     enmRALRIVELSERVERUSERAUTHENTICATIONSTATUS = RALRIVELSERVERUSERAUTHENTICATIONSTATUS.USERAUTHENTICATEDFAILED;
                 }
-                else if (menmRalrivelServerMobileProVersion == MobileProVersion.UNDEFINED)
+                else if (menmRalrivelServerMobileProVersion == MobileProVersion.UNINITIALIZED)
                 {
                     enmRALRIVELSERVERUSERAUTHENTICATIONSTATUS = RALRIVELSERVERUSERAUTHENTICATIONSTATUS.CANNOTCONNECTOSERVER;
                 }

@@ -20,7 +20,7 @@ namespace Ralrivel.MobilePro.Services
         public MobileProVersion GetMobileProVersionNumber(string pstrRalrivelServerURL, string pstrUserID, string pstrUserPassword, out string pstrFENREBEXResponseErrorMessage, bool pblnBackgroundServerSync, int pintTimeoutInMilliseconds = (30000 / 2))
         {
             DataTransferService.FENREBEXCoreXmlDocument xmlFENREBEXCoreXmlDocumentRequest = new DataTransferService.FENREBEXCoreXmlDocument
-                (DataTransferService.TransferDirection.EXPORT);
+                (DataTransferService.TransferDirection.OUTBOUND);
             DataTransferService.FENREBEXCoreXmlDocument xmlFENREBEXCoreXmlDocumentResponse = new DataTransferService.FENREBEXCoreXmlDocument();
 
             MobileProVersion result = MobileProVersion.UNINITIALIZED;

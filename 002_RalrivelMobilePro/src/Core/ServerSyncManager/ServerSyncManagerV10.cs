@@ -32,7 +32,7 @@ namespace Ralrivel.MobilePro.Core.ServerSyncManager
                 // An UNDEFINED reply from the server is treated as version TEN, the lowest
                 // versioned object this class builds, so the factory below always gets a concrete
                 // version.
-                if (menmMobileProVersion == MobileProVersion.UNDEFINED)
+                if (menmMobileProVersion == MobileProVersion.UNINITIALIZED)
                 {
                     menmMobileProVersion = MobileProVersion.TEN;
                 }
@@ -53,7 +53,7 @@ namespace Ralrivel.MobilePro.Core.ServerSyncManager
                         throw new MobileProException(strServerMessage, StatusMessageType.Generic, MobileProExceptionDisplayType.DEFAULT);
                     }
                 }
-                else if (fptAuthenticateUserResult.menmRalrivelServerMobileProVersion != MobileProVersion.UNDEFINED)
+                else if (fptAuthenticateUserResult.menmRalrivelServerMobileProVersion != MobileProVersion.UNINITIALIZED)
                 {
                     fptAuthenticateUserResult.mdatUserAuthenticationTimestamp = DateTime.UtcNow;
                     // Get a ServerSyncManager for the correct Version...

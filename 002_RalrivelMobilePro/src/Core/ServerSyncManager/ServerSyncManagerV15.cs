@@ -1,32 +1,15 @@
 using Ralrivel.MobilePro.Data;
 using Ralrivel.MobilePro.Data.Application.MProApplicationSetting;
-using Ralrivel.MobilePro.Data.ClientProfile;
 using Ralrivel.MobilePro.Data.DeletedRecordLog;
 using Ralrivel.MobilePro.Data.DynamicTable;
-using Ralrivel.MobilePro.Data.DynamicTable.RawDataStorage;
-using Ralrivel.MobilePro.Data.FormTemplateVersion;
-using Ralrivel.MobilePro.Data.MProSystemObject;
-using Ralrivel.MobilePro.Data.System.ChecklistTemplateItem;
-using Ralrivel.MobilePro.Data.System.ChecklistTemplateVersion;
-using Ralrivel.MobilePro.Data.System.DashboardTabView;
-using Ralrivel.MobilePro.Data.System.Entity;
-using Ralrivel.MobilePro.Data.System.FormLayout;
 using Ralrivel.MobilePro.Data.System.FormTab;
-using Ralrivel.MobilePro.Data.System.FormTabView;
 using Ralrivel.MobilePro.Data.System.MenuEntry;
 using Ralrivel.MobilePro.Data.System.MobileDBSchema;
-using Ralrivel.MobilePro.Data.System.SystemVersion;
 using Ralrivel.MobilePro.Data.System.TableDef;
 using Ralrivel.MobilePro.Data.System.UploadSyncQueue;
-using Ralrivel.MobilePro.Data.System.WorkflowTemplateVersion;
-using Ralrivel.MobilePro.Data.SystemSQLiteObject;
-using Ralrivel.MobilePro.Data.UserGroups;
-using Ralrivel.MobilePro.Data.UserRestrictions;
-using Ralrivel.MobilePro.Data.UserTabView;
 using Ralrivel.MobilePro.Services.TransactionalHistorySVC;
 using Ralrivel.MobilePro.Services.TransactionalTablesSVC;
 using Ralrivel.MobilePro.Utilities;
-using RalrivelMobilePro_Xamarin.ServerSyncManager;
 using System.Threading;
 
 namespace Ralrivel.MobilePro.Core.ServerSyncManager
@@ -38,7 +21,7 @@ namespace Ralrivel.MobilePro.Core.ServerSyncManager
         /// </summary>
         protected override void SyncAllTransactionHistoryDataFromServer(CancellationToken psysCancellationToken, SERVERSYNCTYPE penmSERVERSYNCTYPE)
         {
-            if (MobileProApp.Instance.FetchApplicationSettingValue("MobilePro.HistoryRecordCount") != null && MobileProApp.Instance.FetchApplicationSettingValueInt("MobilePro.HistoryRecordCount") > 0)
+            if (MobileProApp.Instance.FetchApplicationSettingValue("MobilePro.HistoryRecordCount", null) != null && MobileProApp.Instance.FetchApplicationSettingValueInt("MobilePro.HistoryRecordCount") > 0)
             {
                 TransactionalHistorySVCV15 fptTransactionalHistorySVCV12 = MobileProVersionFactory.CreateVersionedObject<TransactionalHistorySVCV15>();
 

@@ -14,11 +14,11 @@ namespace Ralrivel.MobilePro.Core.ServerSyncManager
         {
             TransactionalHistorySVCV25 fptTransactionalHistorySVCV25 = MobileProVersionFactory.CreateVersionedObject<TransactionalHistorySVCV25>();
 
-            if (MobileProApp.Instance.FetchApplicationSettingValue("MobilePro.HistoryRecordCount") != null && MobileProApp.Instance.FetchApplicationSettingValueInt("MobilePro.HistoryRecordCount") > 0)
+            if (MobileProApp.Instance.FetchApplicationSettingValue("MobilePro.HistoryRecordCount", null) != null && MobileProApp.Instance.FetchApplicationSettingValueInt("MobilePro.HistoryRecordCount") > 0)
             {
                 //flag pending history syncs when automatic history sync is switched on
-                if (MobileProApp.Instance.FetchApplicationSettingValue("MobilePro.AutomaticHistorySync") != null
-                    && MobileProApp.Instance.FetchApplicationSettingValue("MobilePro.AutomaticHistorySync").Equals("Yes", StringComparison.CurrentCultureIgnoreCase))
+                if (MobileProApp.Instance.FetchApplicationSettingValue("MobilePro.AutomaticHistorySync", null) != null
+                    && MobileProApp.Instance.FetchApplicationSettingValue("MobilePro.AutomaticHistorySync", null).Equals("Yes", StringComparison.CurrentCultureIgnoreCase))
                 {
                     fptTransactionalHistorySVCV25.FindAndSetPendingHistorySync();
                 }

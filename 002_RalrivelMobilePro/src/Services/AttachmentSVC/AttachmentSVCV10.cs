@@ -6,16 +6,15 @@ using System.Threading;
 using Ralrivel.MobilePro.Core;
 using Ralrivel.MobilePro.Data;
 using Ralrivel.MobilePro.Data.Application.Attachment;
-using Ralrivel.MobilePro.Data.Application.KBDrawing;
 using Ralrivel.MobilePro.Data.Application.MProApplicationSetting;
 using Ralrivel.MobilePro.Data.DynamicTable;
-using Ralrivel.MobilePro.Data.KERServerSyncData;
-using Ralrivel.MobilePro.MPSvc;
 using Ralrivel.MobilePro.Utilities;
 using Ralrivel.MobilePro.Utilities.SyncLog;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using static Ralrivel.MobilePro.Core.ServerSyncManager;
+using Ralrivel.MobilePro.Core.ServerSyncManager;
+using MobileProSqliteConnection = Ralrivel.MobilePro.Data.MobileProSqliteConnection;
+using MobileProSqliteTransaction = Ralrivel.MobilePro.Data.MobileProSqliteTransaction;
 
 namespace Ralrivel.MobilePro.Services.AttachmentSVC
 {

@@ -72,7 +72,7 @@ namespace Ralrivel.MobilePro.Services.LookupTablesSVC
                 MobileProSqliteConnectionV10.Dispose(psqlMobileProSqliteConnectionV10);
 
                 psqlMobileDBSchemaColumnStoreV10 = MobileProVersionFactory.CreateVersionedObject<MobileDBSchemaColumnStoreV10>();
-                pxmlFENREBEXLookupCoreXmlDocument = new FENREBEXCoreXmlDocument(TransferDirection.Exporting);
+                pxmlFENREBEXLookupCoreXmlDocument = new FENREBEXCoreXmlDocument(TransferDirection.OUTBOUND);
                 // One request document and record node are reused for every request; each field
                 // below is overwritten before each call.
                 pxmlFENREBEXLookupRecordXmlNode = pxmlFENREBEXLookupCoreXmlDocument.AppendRecordXmlNode();

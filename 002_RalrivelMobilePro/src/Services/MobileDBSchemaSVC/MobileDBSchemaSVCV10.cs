@@ -17,7 +17,7 @@ using Ralrivel.MobilePro.Utilities.SysUtils;
 using Ralrivel.DataTransferService;
 using Ralrivel.MobilePro.MobileProWS.FENREBEXRecordXmlNodes.FMTReadMobileDBSchemaInExportXmlNode;
 using Ralrivel.MobilePro.MobileProWS.FENREBEXRecordXmlNodes.FMTReadMobileDBSchemaColumnInExportXmlNode;
-using static Ralrivel.MobilePro.Core.ServerSyncManager;
+using Ralrivel.MobilePro.Core.ServerSyncManager;
 using Microsoft.Data.Sqlite;
 using Ralrivel.MobilePro.Utilities.SyncLog;
 
@@ -57,7 +57,7 @@ namespace Ralrivel.MobilePro.Services.MobileDBSchemaSVC
                 // Schema pulls are logged under the same sync-log categories as metadata pulls.
                 fptSyncLog.Initialize(SyncDirection.Export, SERVERSYNCTYPE.SchemaAndMetadata, "MobileDBSchema", "MobileDBSchema", "MobileDBSchema", "RalrivelMobileProReadMobileDBSchema-InExport", psqlMobileProSqliteTransactionV10);
 
-                FENREBEXCoreXmlDocument fenrebexCoreXmlDocument = new FENREBEXCoreXmlDocument(TransferDirection.Export);
+                FENREBEXCoreXmlDocument fenrebexCoreXmlDocument = new FENREBEXCoreXmlDocument(TransferDirection.OUTBOUND);
                 FENREBEXRecordXmlNode fenrebexRecordXmlNode = fenrebexCoreXmlDocument.AppendRecordXmlNode();
                 fenrebexRecordXmlNode.SetValue("LastExportedModifyDate", pdatLastExportedModifyDate);
                 // An empty name asks the server for all schemas modified after the date, starting
@@ -438,7 +438,7 @@ namespace Ralrivel.MobilePro.Services.MobileDBSchemaSVC
                         fptSyncLog.Initialize(SyncDirection.Export, SERVERSYNCTYPE.SchemaAndMetadata, "Metadata", "Metadata", odcMobileDBSchemaModelV10.mstrName, odcMobileDBSchemaModelV10.mstrExportFENREBEXTransferName, psqlMobileProSqliteTransactionV10);
                         fstlMobileDBSchemaColumnModelV10 = null;
 
-                        xmlRequestFENREBEXCoreXmlDocument = new FENREBEXCoreXmlDocument(TransferDirection.Export);
+                        xmlRequestFENREBEXCoreXmlDocument = new FENREBEXCoreXmlDocument(TransferDirection.OUTBOUND);
                         xmlRequestFENREBEXRecordXmlNode = xmlRequestFENREBEXCoreXmlDocument.AppendRecordXmlNode();
                         ErrorLogger.ShowStatus("Retrieving " + odcMobileDBSchemaModelV10.mstrName + " configuration from Ralrivel server", 
                                                 ErrorSeverity.Info, 
@@ -916,13 +916,13 @@ namespace Ralrivel.MobilePro.Services.MobileDBSchemaSVC
                                 switch (psqlMobileDBSchemaModelV10.menmIDFieldDataType)
                                 {
                                     case SqlServerFieldDataType.INT:
-                                    case SqlServerFieldDataType.BIGINT:
-                                    case SqlServerFieldDataType.NEWSEQUENTIALID:
+                                    case SqlServerFieldDataType.SMALLINT:
+                                    case SqlServerFieldDataType.TINYINT:
                                         {
                                             // Only a record pending sync is fetched here, and only
                                             // for editable tables. A non-null record tells the
-                                            // column loop to keep dirty local values. Integer and
-                                            // sequential-ID keys are read as integers, and all
+                                            // column loop to keep dirty local values. Integer keys
+                                            // are read as integers, and all
                                             // other key types are read as text.
                                             if (ousDynamicTableStoreV10.IsPendingSync(psqlMobileProSqliteTransactionV10, psqlMobileDBSchemaModelV10, xmlResponseFENREBEXRecordXmlNode.GetValueInteger(strIDColumnName, null)) == true)
                                             {

@@ -3,7 +3,6 @@ using Ralrivel.MobilePro.Utilities;
 using Ralrivel.MobilePro.Data.SqliteSchemaUtil;
 using Ralrivel.MobilePro.Data.MobileProSqliteConnection;
 using Ralrivel.MobilePro.Data.MobileProSqliteTransaction;
-using Ralrivel.MobilePro.Core.ExceptionTracker;
 using Acr.UserDialogs;
 using Microsoft.Data.Sqlite;
 using Ralrivel.MobilePro.MobileProWS.FENREBEXRecordXmlNodes.FMTReadMobileDBSchemaInExportXmlNode;
@@ -12,8 +11,6 @@ using Ralrivel.DataTransferService;
 using Ralrivel.MobilePro.Utilities.SyncLog;
 using Ralrivel.MobilePro.Data.System.MobileDBSchemaColumn;
 using Ralrivel.MobilePro.MobileProWS.FENREBEXRecordXmlNodes.FMTReadMobileDBSchemaColumnInExportXmlNode;
-using Ralrivel.MobilePro.Data.FENREBEXRecord;
-using Ralrivel.MobilePro.Services.FilterData;
 using Xamarin.Forms;
 using Ralrivel.MobilePro.Core.ServerSyncManager;
 

@@ -93,10 +93,10 @@ namespace Ralrivel.MobilePro.Services.TransactionalHistorySVC
                 MobileDBSchemaSVCV15 svcMProMobileDBSchemaSVCV15 = MobileProVersionFactory.CreateVersionedObject<MobileDBSchemaSVCV15>();
 
                 SyncLogV10 syncLogV10 = MobileProVersionFactory.CreateVersionedObject<SyncLogV10>();
-                syncLogV10.Initialize(SyncDirection.Export, ServerSyncManager.SERVERSYNCTYPE.InitialHistory, "Init Hist", "Initial History", sqlMProMobileDBSchemaModelV15.mstrName,
+                syncLogV10.Initialize(SyncDirection.Export, Core.ServerSyncManager.SERVERSYNCTYPE.InitialHistory, "Init Hist", "Initial History", sqlMProMobileDBSchemaModelV15.mstrName,
                     sqlMProMobileDBSchemaModelV15.mstrExportHistoryFENREBEXTransferName);
 
-                xmlRequestFENREBEXCoreXmlDocument = new FENREBEXCoreXmlDocument(TransferDirection.OUT);
+                xmlRequestFENREBEXCoreXmlDocument = new FENREBEXCoreXmlDocument(TransferDirection.OUTBOUND);
                 xmlRequestFENREBEXRecordXmlNode = xmlRequestFENREBEXCoreXmlDocument.AppendRecordXmlNode();
                 xmlRequestFENREBEXRecordXmlNode.SetValue("AddressIDList", pstrCommaSeparatedAddressIDList);
                 xmlRequestFENREBEXRecordXmlNode.SetValue("LineIDList", pstrCommaSeparatedLineIDList);
@@ -317,10 +317,10 @@ namespace Ralrivel.MobilePro.Services.TransactionalHistorySVC
                 bool blnIsListNotEmpty;
 
                 SyncLogV10 syncLogV10 = MobileProVersionFactory.CreateVersionedObject<SyncLogV10>();
-                syncLogV10.Initialize(SyncDirection.Export, ServerSyncManager.SERVERSYNCTYPE.History, "History", "History", psqlMobileDBSchemaModelV15.mstrName, psqlMobileDBSchemaModelV15.mstrExportFENREBEXTransferName);
+                syncLogV10.Initialize(SyncDirection.Export, Core.ServerSyncManager.SERVERSYNCTYPE.History, "History", "History", psqlMobileDBSchemaModelV15.mstrName, psqlMobileDBSchemaModelV15.mstrExportFENREBEXTransferName);
 
 
-                xmlRequestFENREBEXCoreXmlDocument = new FENREBEXCoreXmlDocument(TransferDirection.OUT);
+                xmlRequestFENREBEXCoreXmlDocument = new FENREBEXCoreXmlDocument(TransferDirection.OUTBOUND);
                 xmlRequestFENREBEXRecordXmlNode = xmlRequestFENREBEXCoreXmlDocument.AppendRecordXmlNode();
                 
                 xmlRequestFENREBEXRecordXmlNode.SetValue("MobileProMobileDBSchemaName", psqlMobileDBSchemaModelV15.mstrName);

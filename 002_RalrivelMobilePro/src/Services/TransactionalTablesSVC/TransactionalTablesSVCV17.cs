@@ -7,8 +7,6 @@ using Ralrivel.MobilePro.Data.MobileProSqliteConnection;
 using Ralrivel.MobilePro.Data.MobileProSqliteTransaction;
 using Ralrivel.MobilePro.Data.System.MobileDBSchema;
 using Ralrivel.MobilePro.Data.System.MobileDBSchemaColumnFKReference;
-using Ralrivel.MobilePro.Data.System.MobileDBSystem13;
-using Ralrivel.MobilePro.Data.System.MobileDBSystem17;
 using Ralrivel.MobilePro.Data.System.MProUserProfile;
 using Ralrivel.MobilePro.Data.System.UploadSyncQueue;
 using Ralrivel.MobilePro.Utilities;

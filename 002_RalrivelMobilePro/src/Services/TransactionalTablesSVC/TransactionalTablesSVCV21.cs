@@ -4,7 +4,6 @@ using Ralrivel.MobilePro.Core;
 using Ralrivel.MobilePro.Data.MobileProSqliteTransaction;
 using Ralrivel.MobilePro.Data.System.MobileDBSchema;
 using Ralrivel.MobilePro.Data.System.MobileDBSchemaColumnFKReference;
-using Ralrivel.MobilePro.Data.System.MobileDBSystem17;
 using Ralrivel.MobilePro.Data.System.UploadSyncQueue;
 using Ralrivel.MobilePro.Utilities;
 

@@ -81,7 +81,7 @@ namespace Ralrivel.MobilePro.Services.TransactionalTablesSVC
                 sqlMobileDBSchemaColumnStoreV10 = MobileProVersionFactory.CreateVersionedObject<MobileDBSchemaColumnStoreV10>();
 
                 // Create the FENREBEX Export request document
-                xmlDownloadXmlDocument = new FENREBEXCoreXmlDocument(TransferDirection.Input); // Data going from server to local db
+                xmlDownloadXmlDocument = new FENREBEXCoreXmlDocument(TransferDirection.OUTBOUND); // Data going from server to local db
 
                 xmlFENREBEXRecordXmlNode = xmlDownloadXmlDocument.AppendRecordXmlNode();
                 xmlFENREBEXRecordXmlNode.SetValue("MobileProMobileDBSchemaName", sqlMobileDBSchemaModelV25.mstrName);
@@ -382,7 +382,7 @@ namespace Ralrivel.MobilePro.Services.TransactionalTablesSVC
                 MobileProSqliteConnectionV10.Dispose(sqlMobileProSqliteConnectionV10);
 
                 // Create the FENREBEX Export request document
-                var xmlDownloadXmlDocument = new FENREBEXCoreXmlDocument(TransferDirection.Input); // Data going from server to local db
+                var xmlDownloadXmlDocument = new FENREBEXCoreXmlDocument(TransferDirection.OUTBOUND); // Data going from server to local db
 
                 FENREBEXRecordXmlNode xmlFENREBEXRecordXmlNode = xmlDownloadXmlDocument.AppendRecordXmlNode();
                 // The minimum date and the default key ask the server for the record regardless of

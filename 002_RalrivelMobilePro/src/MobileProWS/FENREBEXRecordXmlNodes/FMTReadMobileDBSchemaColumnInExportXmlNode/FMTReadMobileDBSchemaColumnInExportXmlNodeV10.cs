@@ -22,7 +22,7 @@ namespace Ralrivel.MobilePro.MobileProWS.FENREBEXRecordXmlNodes.FMTReadMobileDBS
         {
             get
             {
-                return GetValue<string>("ColumnName");
+                return GetValue("ColumnName");
             }
             set
             {
@@ -36,7 +36,7 @@ namespace Ralrivel.MobilePro.MobileProWS.FENREBEXRecordXmlNodes.FMTReadMobileDBS
             {
                 // DataType is kept as the enum name text, so an unknown name in the record makes
                 // Enum.Parse throw.
-                return (SqlServerFieldDataType)System.Enum.Parse(typeof(SqlServerFieldDataType), GetValue<string>("DataType"));
+                return (SqlServerFieldDataType)System.Enum.Parse(typeof(SqlServerFieldDataType), GetValue("DataType"));
             }
 
             set
@@ -61,7 +61,7 @@ namespace Ralrivel.MobilePro.MobileProWS.FENREBEXRecordXmlNodes.FMTReadMobileDBS
         {
             get
             {
-                return GetValue<string>("ReferencedColumn");
+                return GetValue("ReferencedColumn");
             }
             set
             {

@@ -15,7 +15,7 @@ namespace Ralrivel.MobilePro.MobileProWS.FENREBEXRecordXmlNodes.FMTReadMobileDBS
             get
             {
                 // Defaults to an empty string when older records lack the field.
-                return GetValue<string>("ReferencedTable", "");
+                return GetValue("ReferencedTable", "");
             }
             set
             {

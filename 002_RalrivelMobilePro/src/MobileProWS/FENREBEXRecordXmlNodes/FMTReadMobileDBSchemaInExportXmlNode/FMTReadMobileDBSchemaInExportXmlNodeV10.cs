@@ -35,7 +35,7 @@ namespace Ralrivel.MobilePro.MobileProWS.FENREBEXRecordXmlNodes.FMTReadMobileDBS
         {
             get
             {
-                return GetValue<string>("Application");
+                return GetValue("Application");
             }
         }
 
@@ -51,7 +51,7 @@ namespace Ralrivel.MobilePro.MobileProWS.FENREBEXRecordXmlNodes.FMTReadMobileDBS
         {
             get
             {
-                return GetValue<string>("Entity");
+                return GetValue("Entity");
             }
         }
 
@@ -59,7 +59,7 @@ namespace Ralrivel.MobilePro.MobileProWS.FENREBEXRecordXmlNodes.FMTReadMobileDBS
         {
             get
             {
-                return GetValue<string>("ExportFENREBEXTransferName");
+                return GetValue("ExportFENREBEXTransferName");
             }
         }
 
@@ -69,7 +69,7 @@ namespace Ralrivel.MobilePro.MobileProWS.FENREBEXRecordXmlNodes.FMTReadMobileDBS
             {
                 // A missing IDFieldDataType falls back to UNIQUEIDENTIFIER, but an unknown name
                 // makes Enum.Parse throw.
-                return (Data.SqliteSchemaUtil.SqlServerFieldDataType)Enum.Parse(typeof(Data.SqliteSchemaUtil.SqlServerFieldDataType), GetValue<string>("IDFieldDataType", "UNIQUEIDENTIFIER"));
+                return (Data.SqliteSchemaUtil.SqlServerFieldDataType)Enum.Parse(typeof(Data.SqliteSchemaUtil.SqlServerFieldDataType), GetValue("IDFieldDataType", "UNIQUEIDENTIFIER"));
             }
         }
 
@@ -77,7 +77,7 @@ namespace Ralrivel.MobilePro.MobileProWS.FENREBEXRecordXmlNodes.FMTReadMobileDBS
         {
             get
             {
-                return GetValue<string>("IDFieldName");
+                return GetValue("IDFieldName");
             }
         }
         
@@ -85,7 +85,7 @@ namespace Ralrivel.MobilePro.MobileProWS.FENREBEXRecordXmlNodes.FMTReadMobileDBS
         {
             get
             {
-                return GetValue<string>("ImportFENREBEXTransferName");
+                return GetValue("ImportFENREBEXTransferName");
             }
         }
 
@@ -133,7 +133,7 @@ namespace Ralrivel.MobilePro.MobileProWS.FENREBEXRecordXmlNodes.FMTReadMobileDBS
         {
             get
             {
-                return GetValue<string>("Name");
+                return GetValue("Name");
             }
         }
         
@@ -141,7 +141,7 @@ namespace Ralrivel.MobilePro.MobileProWS.FENREBEXRecordXmlNodes.FMTReadMobileDBS
         {
             get
             {
-                return GetValue<string>("SQLStatement");
+                return GetValue("SQLStatement");
             }
         }
 
@@ -149,7 +149,7 @@ namespace Ralrivel.MobilePro.MobileProWS.FENREBEXRecordXmlNodes.FMTReadMobileDBS
         {
             get
             {
-                return GetValue<string>("SQLTableName");
+                return GetValue("SQLTableName");
             }
         }
 
@@ -159,7 +159,7 @@ namespace Ralrivel.MobilePro.MobileProWS.FENREBEXRecordXmlNodes.FMTReadMobileDBS
             {
                 // Unlike IDFieldDataType there is no default here, so a missing or unknown Type
                 // makes Enum.Parse throw.
-                return (MobileDBSchemaType)Enum.Parse(typeof(MobileDBSchemaType), GetValue<string>("Type"));
+                return (MobileDBSchemaType)Enum.Parse(typeof(MobileDBSchemaType), GetValue("Type"));
             }
         }
 
@@ -167,7 +167,7 @@ namespace Ralrivel.MobilePro.MobileProWS.FENREBEXRecordXmlNodes.FMTReadMobileDBS
         {
             get
             {
-                return GetValue<string>("SQLMobileDBSchemaTableName");
+                return GetValue("SQLMobileDBSchemaTableName");
             }
         }
 
@@ -175,7 +175,7 @@ namespace Ralrivel.MobilePro.MobileProWS.FENREBEXRecordXmlNodes.FMTReadMobileDBS
         {
             get
             {
-                return GetValue<string>("MenuEntryId");
+                return GetValue("MenuEntryId");
             }
         }
 
@@ -183,7 +183,7 @@ namespace Ralrivel.MobilePro.MobileProWS.FENREBEXRecordXmlNodes.FMTReadMobileDBS
         {
             get 
             {
-                return GetValue<string>("MenuEntrySQLiteRecordCountQuery");
+                return GetValue("MenuEntrySQLiteRecordCountQuery");
             }
         }
         

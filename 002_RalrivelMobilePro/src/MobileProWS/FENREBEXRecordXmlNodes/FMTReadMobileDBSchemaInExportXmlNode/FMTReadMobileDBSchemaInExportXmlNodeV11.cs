@@ -26,7 +26,7 @@ namespace Ralrivel.MobilePro.MobileProWS.FENREBEXRecordXmlNodes.FMTReadMobileDBS
         {
             get
             {
-                return GetValue<string>("SQLiteRecordDeleteStatement");
+                return GetValue("SQLiteRecordDeleteStatement");
             }
         }
     }

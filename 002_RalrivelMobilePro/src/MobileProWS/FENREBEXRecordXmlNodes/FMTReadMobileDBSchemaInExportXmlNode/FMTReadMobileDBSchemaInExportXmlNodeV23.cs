@@ -21,7 +21,7 @@ namespace Ralrivel.MobilePro.MobileProWS.FENREBEXRecordXmlNodes.FMTReadMobileDBS
         {
             get
             {
-                return GetValue<string>("RecordDescriptionTextSqlStatement");
+                return GetValue("RecordDescriptionTextSqlStatement");
             }
         }
 

@@ -10,7 +10,7 @@ namespace Ralrivel.MobilePro.MobileProWS.FENREBEXRecordXmlNodes.FMTReadMobileDBS
         {
             get
             {
-                return GetValue<string>("EntityAlias");
+                return GetValue("EntityAlias");
             }
         }
 

@@ -22,7 +22,7 @@ namespace Ralrivel.MobilePro.Services.UserAuthenticationSVC.FMTReadUserAuthentic
             {
                 // Throws if the response has no Status field, since Equals is called on the value
                 // returned.
-                return GetValue<string>("Status").Equals("Error", StringComparison.OrdinalIgnoreCase);
+                return GetValue("Status").Equals("Error", StringComparison.OrdinalIgnoreCase);
             }
         }
 
@@ -30,7 +30,7 @@ namespace Ralrivel.MobilePro.Services.UserAuthenticationSVC.FMTReadUserAuthentic
         {
             get
             {
-                return GetValue<string>("ErrorMessage");
+                return GetValue("ErrorMessage");
             }
         }
 
@@ -38,7 +38,7 @@ namespace Ralrivel.MobilePro.Services.UserAuthenticationSVC.FMTReadUserAuthentic
         {
             get
             {
-                return GetValue<string>("UserID");
+                return GetValue("UserID");
             }
         }
 
@@ -46,7 +46,7 @@ namespace Ralrivel.MobilePro.Services.UserAuthenticationSVC.FMTReadUserAuthentic
         {
             get
             {
-                return GetValue<string>("KBAccess");
+                return GetValue("KBAccess");
             }
         }
 
@@ -54,7 +54,7 @@ namespace Ralrivel.MobilePro.Services.UserAuthenticationSVC.FMTReadUserAuthentic
         {
             get
             {
-                return GetValue<string>("UserType");
+                return GetValue("UserType");
             }
         }
 
@@ -62,7 +62,7 @@ namespace Ralrivel.MobilePro.Services.UserAuthenticationSVC.FMTReadUserAuthentic
         {
             get
             {
-                return GetValue<string>("FPMobileGPSTracking");
+                return GetValue("FPMobileGPSTracking");
             }
         }
 
@@ -88,7 +88,7 @@ namespace Ralrivel.MobilePro.Services.UserAuthenticationSVC.FMTReadUserAuthentic
         {
             get
             {
-                return GetValue<string>("EmployeeCode");
+                return GetValue("EmployeeCode");
             }
         }
 
@@ -96,7 +96,7 @@ namespace Ralrivel.MobilePro.Services.UserAuthenticationSVC.FMTReadUserAuthentic
         {
             get
             {
-                return GetValue<string>("SessionInfoToken");
+                return GetValue("SessionInfoToken");
             }
         }
 
@@ -155,9 +155,9 @@ namespace Ralrivel.MobilePro.Services.UserAuthenticationSVC.FMTReadUserAuthentic
                 {
                     appSettingsFENREBEXRecordXmlNode = appSettingsFENREBEXChildTransferXmlNode.GetRecordXmlNode(i);
 
-                    if (string.Equals(appSettingsFENREBEXRecordXmlNode.GetValue<string>("SettingKey"), pstrAppSettingKey, StringComparison.OrdinalIgnoreCase))
+                    if (string.Equals(appSettingsFENREBEXRecordXmlNode.GetValue("SettingKey"), pstrAppSettingKey, StringComparison.OrdinalIgnoreCase))
                     {
-                        strValue = appSettingsFENREBEXRecordXmlNode.GetValue<string>("Value", "");
+                        strValue = appSettingsFENREBEXRecordXmlNode.GetValue("Value", "");
                         break;
                     }
                 }

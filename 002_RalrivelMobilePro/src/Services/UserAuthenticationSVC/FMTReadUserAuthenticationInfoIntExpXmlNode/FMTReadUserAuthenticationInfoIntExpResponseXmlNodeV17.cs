@@ -22,7 +22,7 @@ namespace Ralrivel.MobilePro.Services.UserAuthenticationSVC.FMTReadUserAuthentic
         {
             get
             {
-                return GetValue<string>("UserProfileMobileDeviceRecordID");
+                return GetValue("UserProfileMobileDeviceRecordID");
             }
         }
     }

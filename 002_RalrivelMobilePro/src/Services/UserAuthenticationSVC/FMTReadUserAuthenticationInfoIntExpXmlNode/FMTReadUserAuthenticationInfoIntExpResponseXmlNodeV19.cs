@@ -9,7 +9,7 @@ namespace Ralrivel.MobilePro.Services.UserAuthenticationSVC.FMTReadUserAuthentic
             get
             {
                 // Empty when an older server omits RalrivelVersion.
-                return GetValue<string>("RalrivelVersion", string.Empty);
+                return GetValue("RalrivelVersion", string.Empty);
             }
         }
     }

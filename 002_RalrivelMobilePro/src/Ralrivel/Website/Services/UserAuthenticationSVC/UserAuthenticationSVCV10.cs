@@ -33,7 +33,7 @@ namespace Ralrivel.Website.Services.UserAuthenticationSVC
         {
             // The request is a single export document holding one record, which is filled in
             // before the transfer is sent.
-            FENREBEXCoreXmlDocument fptRequestXmlDoc = new FENREBEXCoreXmlDocument(TransferDirection.Export);
+            FENREBEXCoreXmlDocument fptRequestXmlDoc = new FENREBEXCoreXmlDocument(TransferDirection.OUTBOUND);
             FENREBEXRecordXmlNode fptUserAuthenticationRecord = fptRequestXmlDoc.AppendRecordXmlNode();
             // This is a virtual call, so subclasses can add their own fields to the same record.
             // The record must already be appended to the document before this runs.
@@ -100,7 +100,7 @@ namespace Ralrivel.Website.Services.UserAuthenticationSVC
             IPAddress[] hostAddresses = SOAPWebServices.GetHostAddress();
             // The document header carries the transfer ID, the host address, the current UTC time
             // and the user ID.
-            FENREBEXCoreXmlDocument fptRequestXmlDoc = new FENREBEXCoreXmlDocument(TransferDirection.Export,
+            FENREBEXCoreXmlDocument fptRequestXmlDoc = new FENREBEXCoreXmlDocument(TransferDirection.INBOUND,
                 "RalrivelMobileProCreateUserTermsAndConditionsAgreement-IntImport",
                 hostAddresses.Length > 0 ? hostAddresses[0].ToString() : String.Empty, DateTime.UtcNow, pstrUserID);
             FENREBEXRecordXmlNode fptUserAuthenticationRecord = fptRequestXmlDoc.AppendRecordXmlNode();
