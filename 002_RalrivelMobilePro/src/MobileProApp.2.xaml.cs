@@ -90,6 +90,11 @@ namespace Ralrivel.MobilePro
         public volatile int mintActiveClientProfileCounter =
             1;
 
+        /// <summary>
+        /// One at a time: serializes the MessagingCenter handlers that change app state.
+        /// </summary>
+        private readonly SemaphoreSlim msysSerializeMessageCentreSemaphoreSlim = new SemaphoreSlim(1, 1);
+
         public MobileProApp()
         {
             InitializeComponent();

@@ -14,6 +14,30 @@ namespace Ralrivel.MobilePro.UI.Pages.AuditLogPage
 {
     public partial class AuditLogPageV10 : MobileProBasePageV10
     {
+        private CustomMobileProImageButton xxamErrorLogContextMenuImageButton;
+        private Grid xxamMainGrid;
+        private StackLayout xxamFilterStackLayout;
+        private Entry xxamSearchEntry;
+        private CustomMobileProImageButton xxamSearchButton;
+        private CustomMobileProImageButton xxamSearchClearButton;
+        private Picker xxamErrorSeverityPicker;
+        private CustomFrameV10 xxamDateRangeButtonFrame;
+        private CustomMobileProImageButton xxamDateRangeButton;
+        private RadPopup xxamDateRangePopup;
+        private StackLayout TableDateRangerFieldsStackLayout;
+        private RadDateTimePicker xxamFromRadDateTimePicker;
+        private RadDateTimePicker xxamToRadDateTimePicker;
+        private Button xxamDateRangeClearButton;
+        private Button xxamDateRangeOKButton;
+        private ScrollView xxamErrorListScrollView;
+        private StackLayout xxamErrorListRecordsStackLayout;
+        private CustomMobileProImageButton xxamFirstPageButton;
+        private CustomMobileProImageButton xxamPrevPageButton;
+        private Label xxamCurrentPageLabel;
+        private Label xxamTotalRowsLabel;
+        private CustomMobileProImageButton xxamNextPageButton;
+        private CustomMobileProImageButton xxamLastPageButton;
+
         /// <summary>
         /// Builds the page in code; fields are assigned here, so event handlers and resource
         /// lookups assume this ran first.

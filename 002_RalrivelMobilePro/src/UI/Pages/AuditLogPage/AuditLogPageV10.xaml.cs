@@ -585,11 +585,11 @@ namespace Ralrivel.MobilePro.UI.Pages.AuditLogPage
 
                         break;
                     case "Share Logs":
-                        await this.ShareErrorLogsOnAndroidDevice();
+                        await this.ShareMobileProLogs();
 
                         break;
                     case "Share Database":
-                        await this.ShareDBOnAndroidDevice();
+                        await this.ShareDatabase();
 
                         break;
                     case "Export Database":

@@ -24,23 +24,8 @@ using Xamarin.Forms.Xaml;
 
 namespace Ralrivel.MobilePro.UI.Pages.ChecklistPage
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ChecklistPageV10 : CenterPageV10
     {
-        //Variables
-        public List<ChecklistPageModelV10> mlstChecklistPageModelV10s;
-        protected DynamicTableRecordV10 mdicIncidentTaskDynamicFieldsV10s;
-
-        //Page data
-        public bool DisableChecklistItemValueChangeEvent { get; set; }
-        public Dictionary<string, ChecklistPageViewV10> mdicChecklistPageViewV10s;
-        public Dictionary<string, ChecklistItemFieldViewV10> mdicChecklistItemFieldViewV10s;
-        private List<string> mlstCachedChecklistPageIDs;
-
-        //Overlay
-        protected ChecklistPageViewV10 mxamVisibleChecklistPageViewV10;
-        private bool mblnOverlayShown;
-
         public void SetChecklistPageViewVisible(MobileProSqliteConnectionV10 psqlMobileProSqliteConnectionV10, ChecklistPageViewV10 pxamChecklistPageViewV10, bool pblnSetFirstItemSelected = true)
         {
             try

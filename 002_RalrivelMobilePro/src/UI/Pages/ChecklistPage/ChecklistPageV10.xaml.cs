@@ -53,12 +53,6 @@ namespace Ralrivel.MobilePro.UI.Pages.ChecklistPage
         protected string mstrSQLiteChecklistSearchFilterCondition { get; set; }
         private bool mblnOverlayShown = false;
 
-        /// <summary>
-        /// The modified state comes from the shared indicator that RefreshIsModifiedUI updates, not
-        /// from this page's own fields.
-        /// </summary>
-        public override bool IsModified => IsModifiedIndicator.IsModified;
-
         public ChecklistPageV10()
         {
             this.InitializeComponent();

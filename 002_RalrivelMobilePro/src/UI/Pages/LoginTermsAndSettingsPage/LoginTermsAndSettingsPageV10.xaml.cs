@@ -10,6 +10,7 @@ namespace Ralrivel.MobilePro.UI.Pages.LoginTermsAndSettingsPage
 	using Ralrivel.MobilePro.UI.Pages.ApplicationSettingsPage;
 	using Ralrivel.MobilePro.Utilities;
 
+	using Rg.Plugins.Popup.Pages;
 	using Rg.Plugins.Popup.Services;
 	using Xamarin.Forms;
 	using Xamarin.Forms.Xaml;
