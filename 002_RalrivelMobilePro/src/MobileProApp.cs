@@ -1,5 +1,3 @@
-using Ralrivel.DataTransferServiceShared.NetStandard2;
-using Ralrivel.DataTransferServiceShared.NetStandard2.XMLSchemaV16;
 using Ralrivel.MobilePro.Core;
 using Ralrivel.MobilePro.Core.ServerSyncManager;
 using Ralrivel.MobilePro.Data;

@@ -2,15 +2,10 @@ using System;
 using System.Threading.Tasks;
 using Ralrivel.MobilePro.Data;
 using Ralrivel.MobilePro.Data.MobileProSqliteConnection;
-using Ralrivel.MobilePro.UI.Toolkit.SystemForm.Popups.AJP;
-using Ralrivel.MobilePro.DSO.ServiceAPIProxy;
-using Ralrivel.MobilePro.DSO.SPsV10;
 using Ralrivel.MobilePro.Utilities;
 
-using Ralrivel.MobilePro.DSO;
 using Ralrivel.MobilePro.UI.Pages;
 using Ralrivel.MobilePro.UI.Toolkit.SystemForm.FormFields.FormFieldView;
-using Ralrivel.MobilePro.Utilities.Geo;
 using Acr.UserDialogs;
 using Xamarin.Essentials;
 using Ralrivel.MobilePro.UI.SystemPages.AppointmentPage;

@@ -2,7 +2,6 @@ using System;
 
 using Ralrivel.MobilePro.UI.Pages.SystemFormPage;
 using Ralrivel.MobilePro.Data;
-using Ralrivel.MobilePro.UI.Toolkit.SystemForm.Popups.AJP;
 using Ralrivel.MobilePro.Utilities;
 
 namespace Ralrivel.MobilePro.Customizations.ValtaLia.SystemForms

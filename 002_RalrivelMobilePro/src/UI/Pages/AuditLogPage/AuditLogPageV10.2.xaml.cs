@@ -3,7 +3,6 @@ using System.IO;
 using System.Threading.Tasks;
 using Ralrivel.MobilePro.Core;
 using Ralrivel.MobilePro.Data.Application.MProApplicationSetting;
-using Ralrivel.MobilePro.UI.Dialogs;
 using Ralrivel.MobilePro.UI.Toolkit.MobileProBasePage;
 using Ralrivel.MobilePro.Utilities;
 using Ralrivel.MobilePro.Utilities.ErrorLog;

@@ -1,12 +1,7 @@
 using Acr.UserDialogs;
-using Ralrivel.MobilePro.Database.DataReaders;
-using Ralrivel.MobilePro.Services.SyncControllers;
 using Ralrivel.MobilePro.UI.Toolkit.CustomMobileProImageButton;
-using Ralrivel.MobilePro.UI.Toolkit.CustomUserDialogsDialogs;
-using Ralrivel.MobilePro.UI.Toolkit.DataViewList;
 using Ralrivel.MobilePro.UI.Toolkit.MobileProBasePage;
 using Ralrivel.MobilePro.Utilities;
-using Ralrivel.MobilePro.ZebraBarcodeReaders;
 using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Services;
 using System;

@@ -1,7 +1,3 @@
-using Ralrivel.DataTransferServiceShared.NetStandard2.Ef6.Enums;
-using Ralrivel.DataTransferServiceShared.NetStandard2.Ef6.Tables;
-using Ralrivel.MobilePro.Database.MobileSQLite;
-using Ralrivel.MobilePro.UI.Pages.ChecklistPage.ChecklistItemRendererV10.ChecklistItemView;
 using Ralrivel.MobilePro.UI.Toolkit.Checklist.ChecklistItemFields.SignatureChecklistItemFieldView;
 using Ralrivel.MobilePro.UI.Toolkit.Checklist.ChecklistItemFields.TextChecklistItemFieldView;
 using Ralrivel.MobilePro.Utilities;

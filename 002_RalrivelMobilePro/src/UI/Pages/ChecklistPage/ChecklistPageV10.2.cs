@@ -1,8 +1,6 @@
 using System.Linq;
 
-using DataTransferServicesShared.Models;
 
-using Ralrivel.MobilePro.Model;
 using Ralrivel.MobilePro.Services;
 using Ralrivel.MobilePro.UI.Pages.CenterPage;
 using Ralrivel.MobilePro.UI.Pages.ChecklistPage;
@@ -10,8 +8,6 @@ using Ralrivel.MobilePro.UI.Toolkit;
 using Ralrivel.MobilePro.UI.Toolkit.CustomFrame;
 using Ralrivel.MobilePro.UI.Toolkit.CustomMobileProImageButton;
 using Ralrivel.MobilePro.UI.Toolkit.CustomScrollView;
-using Ralrivel.MobilePro.Utility;
-using Ralrivel.MobilePro.Utility.DynamicButtonManager;
 
 using Xamarin.Forms;
 

@@ -3,7 +3,6 @@ using Ralrivel.MobilePro.Data;
 using Ralrivel.MobilePro.Data.DynamicTable;
 using Ralrivel.MobilePro.Data.MobileProSqliteConnection;
 using Ralrivel.MobilePro.Data.MobileProSqliteTransaction;
-using Ralrivel.MobilePro.Data.Security.MProUserProfile;
 using Ralrivel.MobilePro.Data.System.ChecklistItem;
 using Ralrivel.MobilePro.Data.System.ChecklistPage;
 using Ralrivel.MobilePro.UI.Pages.CenterPage;

@@ -12,10 +12,6 @@ using Ralrivel.MobilePro.UI.Toolkit;
 using Ralrivel.MobilePro.Core;
 using Ralrivel.MobilePro.Services;
 using Ralrivel.MobilePro.UI.Pages.CenterPage;
-using Ralrivel.MobilePro.UI.Toolkit.Contact;
-using Ralrivel.MobilePro.UI.Toolkit.Resource;
-using Ralrivel.MobilePro.UI.Toolkit.Attachment;
-using Ralrivel.MobilePro.UI.Toolkit.CaseNote;
 using Ralrivel.MobilePro.UI.Toolkit.Checklist.ChecklistItemFieldView;
 using Ralrivel.MobilePro.UI.Toolkit.Checklist.ChecklistItemFields.LabelChecklistItemFieldView;
 using Ralrivel.MobilePro.UI.Toolkit.Checklist.ChecklistItemFields.NumberChecklistItemFieldView;
@@ -31,21 +27,13 @@ using Ralrivel.MobilePro.UI.Toolkit.Checklist.ChecklistItemFields.AttachmentChec
 using Ralrivel.MobilePro.UI.Toolkit.Checklist.ChecklistItemFields.SignatureChecklistItemFieldView;
 using Ralrivel.MobilePro.UI.Toolkit.Checklist.ChecklistItemFields.SmartFieldChecklistItemFieldView;
 using Ralrivel.MobilePro.Data;
-using Ralrivel.MobilePro.Data.SQLite;
 using Ralrivel.MobilePro.Data.DynamicTable;
 using Ralrivel.MobilePro.Data.MobileProSqliteTransaction;
-using Ralrivel.MobilePro.Data.MobileProService;
 using Ralrivel.MobilePro.Data.MobileProSqliteConnection;
 using Ralrivel.MobilePro.Data.System.ChecklistItem;
-using Ralrivel.MobilePro.Data.System.ChecklistItemSet;
 using Ralrivel.MobilePro.Data.System.ChecklistPage;
-using Ralrivel.MobilePro.Data.System.Category;
-using Ralrivel.MobilePro.Data.System.Contact;
 using Ralrivel.MobilePro.UI.Toolkit.Checklist.ChecklistPageView;
-using Ralrivel.MobilePro.UI.Toolkit.Checklist.ChecklistItemFields.AbstractChecklistItemFieldView;
 using Ralrivel.MobilePro.UI.Toolkit.Checklist.ChecklistItemFields;
-using Ralrivel.MobilePro.UI.Toolkit.Checklist.ChecklistItemFields.SmartFieldChecklistItemFieldView.SmartFieldItems;
-using Ralrivel.MobilePro.UI.Toolkit.PopUp;
 using Ralrivel.MobilePro.Utilities;
 
 namespace Ralrivel.MobilePro.UI.Pages.ChecklistPage

@@ -9,10 +9,6 @@ namespace Ralrivel.MobilePro.UI.Pages.ChecklistPage
 	using Ralrivel.MobilePro.Data.System.ChecklistPage;
 	using Ralrivel.MobilePro.Data.MobileProSqliteConnection;
 	using Ralrivel.MobilePro.UI.Pages.CenterPage;
-	using Ralrivel.MobilePro.UI.Pages.DetailPage;
-	using Ralrivel.MobilePro.UI.Toolkit.ActiveDataTables;
-	using Ralrivel.MobilePro.UI.Toolkit.ActiveDataTables.AllTask;
-	using Ralrivel.MobilePro.UI.Toolkit.ActiveDataTables.AllTaskEventTable;
 	using Ralrivel.MobilePro.UI.Toolkit.Checklist;
 	using Ralrivel.MobilePro.UI.Toolkit.Checklist.ChecklistItemFieldView;
 	using Ralrivel.MobilePro.UI.Toolkit.Checklist.ChecklistPageButtonView;

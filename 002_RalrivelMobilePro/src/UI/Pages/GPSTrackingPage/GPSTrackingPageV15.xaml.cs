@@ -1,13 +1,9 @@
 using Ralrivel.MobilePro.Core;
-using Ralrivel.MobilePro.Core.AppLocalizer;
 using Ralrivel.MobilePro.Data.Application.GPSTracking;
 using Ralrivel.MobilePro.Data.DynamicTable;
 using Ralrivel.MobilePro.Data.MobileProSqliteConnection;
 using Ralrivel.MobilePro.Data.MobileProSqliteTransaction;
 using Ralrivel.MobilePro.Data.System.MProUserProfile;
-using Ralrivel.MobilePro.UI.Toolkit.AlertPanel;
-using Ralrivel.MobilePro.UI.Toolkit.CustomButton;
-using Ralrivel.MobilePro.UI.Toolkit.CustomPicker;
 using Ralrivel.MobilePro.Utilities;
 using Ralrivel.MobilePro.Utilities.SysUtils;
 using Plugin.Geolocator;

@@ -1,4 +1,3 @@
-using Ralrivel.DataTransferServiceShared.Profile;
 using Ralrivel.MobilePro.UI.Toolkit.CustomFrame;
 using Ralrivel.MobilePro.UI.Toolkit.CustomLabel;
 using Ralrivel.MobilePro.UI.Toolkit.CustomMobileProImageButton;

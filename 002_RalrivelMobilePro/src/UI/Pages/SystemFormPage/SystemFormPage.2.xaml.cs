@@ -9,7 +9,6 @@ namespace Ralrivel.MobilePro.UI.Pages.SystemFormPage
     using System.Xml.Serialization;
     using Ralrivel.MobilePro.Core;
     using Ralrivel.MobilePro.Data;
-    using Ralrivel.MobilePro.Data.BusinessRule.Custom;
     using Ralrivel.MobilePro.Data.MobileProSqliteTransaction;
     using Ralrivel.MobilePro.Data.System.Form;
     using Ralrivel.MobilePro.Data.System.FormField;
@@ -20,7 +19,6 @@ namespace Ralrivel.MobilePro.UI.Pages.SystemFormPage
     using Ralrivel.MobilePro.UI.Pages.CenterPage;
     using Ralrivel.MobilePro.UI.Toolkit.CustomFrame;
     using Ralrivel.MobilePro.UI.Toolkit.CustomScrollView;
-    using Ralrivel.MobilePro.UI.Toolkit.SystemForm.ExpressionEnginePopup;
     using Ralrivel.MobilePro.UI.Toolkit.SystemForm.FormFields.FormFieldView;
     using Ralrivel.MobilePro.UI.Toolkit.SystemForm.FormFields.HeaderFormFieldView;
     using Ralrivel.MobilePro.UI.Toolkit.SystemForm.FormFields.TableFormFieldView;

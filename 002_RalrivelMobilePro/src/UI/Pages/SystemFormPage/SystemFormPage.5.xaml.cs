@@ -1,20 +1,12 @@
-using Ralrivel.MobilePro.Composite;
 using Ralrivel.MobilePro.Core;
 using Ralrivel.MobilePro.Data.Application.MProApplicationSetting;
 using Ralrivel.MobilePro.Data.DynamicTable;
 using Ralrivel.MobilePro.Data.MobileProSqliteConnection;
 using Ralrivel.MobilePro.Data.MobileProSqliteTransaction;
-using Ralrivel.MobilePro.Data.OnDemand;
-using Ralrivel.MobilePro.Data.System.DatasetDynamicFilter;
 using Ralrivel.MobilePro.Data.System.FormField;
-using Ralrivel.MobilePro.Data.System.FormFieldDynamicFilter;
 using Ralrivel.MobilePro.Data.System.MobileDBSchema;
-using Ralrivel.MobilePro.Data.System.SelectListOption;
 using Ralrivel.MobilePro.Data.System.WorkflowAction;
-using Ralrivel.MobilePro.UI.Behaviors.Numeric;
-using Ralrivel.MobilePro.UI.Behaviors.Picker;
 using Ralrivel.MobilePro.UI.Pages.CenterPage;
-using Ralrivel.MobilePro.UI.Pages.TransitionForm;
 using Ralrivel.MobilePro.UI.Toolkit.CustomFrame;
 using Ralrivel.MobilePro.UI.Toolkit.CustomLabel;
 using Ralrivel.MobilePro.Utilities;
@@ -27,7 +19,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using static Ralrivel.MobilePro.Data.Sync.SyncStoreV102.SyncJobModel;
-using Ralrivel.MobilePro.UI.Toolkit.ImageButton;
 namespace Ralrivel.MobilePro.UI.Pages.SystemFormPage
 {
     public partial class SystemFormPage : CenterPageV10

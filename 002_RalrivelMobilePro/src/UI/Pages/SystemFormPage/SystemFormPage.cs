@@ -5,7 +5,6 @@ using Ralrivel.MobilePro.Data.MobileProSqliteConnection;
 using Ralrivel.MobilePro.Data.System.MobileDBSchema;
 using Ralrivel.MobilePro.Data.SqliteSchemaUtil;
 using Ralrivel.MobilePro.Data.DynamicTable;
-using Ralrivel.MobilePro.Services.Logging;
 using Ralrivel.MobilePro.UI.Pages.CenterPage;
 using Ralrivel.MobilePro.UI.Toolkit.CustomFrame;
 using Ralrivel.MobilePro.UI.Toolkit.CustomMobileProImageButton;

@@ -1,8 +1,6 @@
 #region Using Directives
 
-using Ralrivel.DataTransferServiceShared;
 using Ralrivel.MobilePro.Core;
-using Ralrivel.MobilePro.Classes;
 using Ralrivel.MobilePro.Data;
 using Ralrivel.MobilePro.Data.System.UploadSyncQueue;
 using Ralrivel.MobilePro.UI.Toolkit.MobileProBasePage;

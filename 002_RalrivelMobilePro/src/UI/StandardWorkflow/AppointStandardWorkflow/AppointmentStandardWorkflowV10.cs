@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using Ralrivel.MobilePro.Core;
 using Xamarin.Forms;
-using Ralrivel.MobilePro.UI.Toolkit.MainDetailPage;
 using Ralrivel.MobilePro.Data.DynamicTable;
 using Ralrivel.MobilePro.Data.MobileProSqliteTransaction;
-using Ralrivel.MobilePro.Utility.DateTimeUtility;
 using Ralrivel.MobilePro.UI.Toolkit.SystemForm.FormFields.FormFieldView;
 using Ralrivel.MobilePro.UI.StandardWorkflow.MobileProStandardWorkflow;
 

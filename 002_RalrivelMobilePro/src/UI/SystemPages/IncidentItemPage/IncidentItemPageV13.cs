@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Ralrivel.MobilePro.Com.Ralrivel.WebService;
 using Ralrivel.MobilePro.Core;
 using Ralrivel.MobilePro.Data.DynamicTable;
 using Ralrivel.MobilePro.Data.System.WorkflowAction;

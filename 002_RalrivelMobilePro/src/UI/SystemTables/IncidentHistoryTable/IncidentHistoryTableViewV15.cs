@@ -7,7 +7,6 @@ using Ralrivel.MobilePro.UI.Pages.SystemFormPage;
 using Ralrivel.MobilePro.UI.Toolkit.SystemTable.TableView;
 using Xamarin.Forms;
 using Ralrivel.MobilePro.Data;
-using Ralrivel.MobilePro.Data.SystemForms.DynamicTableFormField;
 using Xamarin.Forms.Internals;
 
 namespace Ralrivel.MobilePro.UI.SystemTables.IncidentHistoryTable

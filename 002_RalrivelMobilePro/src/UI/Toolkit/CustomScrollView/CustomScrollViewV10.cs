@@ -3,7 +3,6 @@ using Xamarin.Forms;
 using Ralrivel.MobilePro.Core;
 using Xamarin.Essentials;
 using Ralrivel.MobilePro.Utilities;
-using Ralrivel.MobilePro.Utilities.LogFile;
 
 namespace Ralrivel.MobilePro.UI.Toolkit.CustomScrollView
 {

@@ -1,6 +1,5 @@
 using Ralrivel.MobilePro.Core;
 using Xamarin.Forms;
-using Ralrivel.MobilePro.Utilities.LogFile;
 using Ralrivel.MobilePro.Utilities;
 
 namespace Ralrivel.MobilePro.UI.Toolkit.CustomTabbedPage

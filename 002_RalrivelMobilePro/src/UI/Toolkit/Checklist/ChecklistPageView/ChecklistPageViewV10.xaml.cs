@@ -11,7 +11,6 @@ using Xamarin.Forms.PlatformConfiguration;
 using Ralrivel.MobilePro.Core;
 using Ralrivel.MobilePro.Utilities;
 using Ralrivel.MobilePro.Data.DynamicTable;
-using Ralrivel.MobilePro.Data.DynamicColumn;
 using Ralrivel.MobilePro.Data.MobileProSqliteConnection;
 using Ralrivel.MobilePro.Data.System.ChecklistPage;
 using Ralrivel.MobilePro.Data.System.ChecklistItem;

@@ -7,7 +7,6 @@ using Ralrivel.MobilePro.Data.System.FormTab;
 using Ralrivel.MobilePro.UI.Pages.SystemFormPage;
 using Ralrivel.MobilePro.UI.Toolkit.SystemForm.FormFields.FormFieldView;
 using Ralrivel.MobilePro.UI.Toolkit.SystemForm.FormSectionView;
-using Ralrivel.MobilePro.Utility;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -3,10 +3,7 @@ using Ralrivel.MobilePro.Core;
 using Ralrivel.MobilePro.Data.DynamicTable;
 using Ralrivel.MobilePro.Data.System.TableDef;
 using Ralrivel.MobilePro.Data.System.TableField;
-using Ralrivel.MobilePro.UI.Toolkit.AppLayout.AppToolbarItem;
-using Ralrivel.MobilePro.UI.Toolkit.AppLayout.MasterDetailPage;
 using Ralrivel.MobilePro.UI.Toolkit.SystemTable.TableFieldView;
-using Ralrivel.MobilePro.UI.Toolkit.SystemTable.TablePage;
 using Ralrivel.MobilePro.Utilities;
 using Newtonsoft.Json;
 using System.Collections.Generic;
@@ -15,21 +12,10 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Plugin.Geolocator;
 using Xamarin.Essentials;
-using Ralrivel.MobilePro.UI.Toolkit.Maps;
-using Ralrivel.MobilePro.UI.Toolkit.Common;
-using Ralrivel.MobilePro.Data.System.TableView;
-using Ralrivel.MobilePro.Utilities.DataTransferService;
-using Ralrivel.MobilePro.Data.System.TaskItem;
 using Ralrivel.MobilePro.Utilities.SysUtils;
 using Xamarin.Forms.Maps;
-using Ralrivel.MobilePro.Utilities.DynamicTable;
 using Plugin.FirebasePushNotification;
-using Ralrivel.MobilePro.Data.System.EventNotification;
-using Ralrivel.MobilePro.Data.System.PushNotificationMessage;
 using Acr.UserDialogs;
-using Ralrivel.MobilePro.Data.System.DeviceSettingsFile;
-using Ralrivel.MobilePro.UI.Toolkit.Common.QRCodeScanner;
-using Ralrivel.MobilePro.Data.DynamicRecord;
 
 namespace Ralrivel.MobilePro.UI.Toolkit.SystemTable.TableView
 {

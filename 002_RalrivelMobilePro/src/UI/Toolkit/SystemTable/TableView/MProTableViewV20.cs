@@ -4,7 +4,6 @@ using Ralrivel.MobilePro.Data.DynamicTable;
 using Ralrivel.MobilePro.Data.System.TableDef;
 using Ralrivel.MobilePro.Data.System.TableField;
 using Ralrivel.MobilePro.Utilities;
-using Ralrivel.MobilePro.Utilities.ClientAppVersion;
 using Ralrivel.MobilePro.Utilities.SysUtils;
 using System;
 using System.Collections.Generic;

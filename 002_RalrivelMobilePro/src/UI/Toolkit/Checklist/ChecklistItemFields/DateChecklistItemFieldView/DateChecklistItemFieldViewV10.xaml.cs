@@ -4,7 +4,6 @@ using Ralrivel.MobilePro.UI.Pages.ChecklistPage;
 using Ralrivel.MobilePro.UI.Toolkit.CustomNullableDatePicker;
 using Ralrivel.MobilePro.UI.Toolkit.Checklist.ChecklistItemFieldView;
 using Ralrivel.MobilePro.UI.Toolkit.Checklist.ChecklistPageView;
-using Ralrivel.MobilePro.UI.Toolkit.DynamicFormElement;
 using Ralrivel.MobilePro.Utilities.SysUtils;
 using System;
 using Xamarin.Forms;

@@ -1,6 +1,5 @@
 using System;
 
-using Ralrivel.DataTransferServiceShared.NetStandard2.DataTransferType;
 using Ralrivel.MobilePro.Data.DynamicTable;
 using Ralrivel.MobilePro.Data.MobileProSqliteConnection;
 using Ralrivel.MobilePro.UI.Pages.ChecklistPage;

@@ -1,5 +1,4 @@
 using Ralrivel.MobilePro.Core;
-using Ralrivel.MobilePro.Core.MobileProDirectory;
 using Ralrivel.MobilePro.Data.DynamicTable;
 using Ralrivel.MobilePro.Data.MobileProSqliteConnection;
 using System;

@@ -3,7 +3,6 @@ using SignaturePad.Forms;
 using Telerik.XamarinForms.ImageEditor;
 using System.IO;
 using System.Windows.Input;
-using Ralrivel.MobilePro.Data.MobileProIniFile;
 using System;
 using Ralrivel.MobilePro.UI.Toolkit.CustomMobileProImageButton;
 using Ralrivel.MobilePro.Data.MobileProSqliteTransaction;

@@ -1,10 +1,7 @@
 using Ralrivel.MobilePro.Core;
-using Ralrivel.MobilePro.CoreDataTransfer.System.DynamicTableField.Module;
 using Ralrivel.MobilePro.Data.System;
 using Ralrivel.MobilePro.Data.System.FormField;
 using Ralrivel.MobilePro.UI.Pages.SystemFormPage;
-using Ralrivel.MobilePro.UI.Pages.SystemNotesAthSampleEntryFormPage;
-using Ralrivel.MobilePro.UI.Pages.SystemSampleEntryFormPage;
 using Ralrivel.MobilePro.UI.Toolkit.SystemForm.FormFields.LabelFormFieldView;
 using Ralrivel.MobilePro.UI.Toolkit.SystemForm.FormFields.NotesFormFieldView;
 using Ralrivel.MobilePro.Utilities;

@@ -1,13 +1,7 @@
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using FENREBEXFormDesign;
-using Ralrivel.MobilePro.Data.FENREBEX;
 using Ralrivel.MobilePro.Data.System.FormField;
-using Ralrivel.MobilePro.Data.System.Sql;
-using Ralrivel.MobilePro.Data.SystemForm;
-using Ralrivel.MobilePro.Resources;
-using Ralrivel.MobilePro.UI.Events;
 using Ralrivel.MobilePro.UI.Pages.SystemFormPage;
 using Ralrivel.MobilePro.UI.Toolkit.CustomLabel;
 using Ralrivel.MobilePro.UI.Toolkit.CustomMobileProImageButton;

@@ -4,13 +4,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
 
-using Ralrivel.MobilePro.toolbox;
-using Ralrivel.MobilePro.UI.Toolkit.CustomMessageBox;
-using Ralrivel.MobilePro.UI.Toolkit.CustomPopup;
-using Ralrivel.MobilePro.UI.Toolkit.SystemForm.FormFields.BaseFormFieldView;
-using Ralrivel.MobilePro.UI.Toolkit.CustomMenuBar;
-using Ralrivel.MobilePro.UI.Toolkit.CustomIndicator;
-using Ralrivel.MobilePro.UI.Toolkit.CustomButton;
 using Ralrivel.MobilePro.UI.Toolkit.CustomMobileProImageButton;
 
 namespace Ralrivel.MobilePro.UI.Toolkit.SystemForm.FormFields.EmailFormFieldView

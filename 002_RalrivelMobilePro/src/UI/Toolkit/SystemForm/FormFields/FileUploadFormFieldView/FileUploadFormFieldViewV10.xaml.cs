@@ -2,7 +2,6 @@ using Ralrivel.MobilePro.Data.DynamicTable;
 using Ralrivel.MobilePro.Data.MobileProSqliteConnection;
 using Ralrivel.MobilePro.Core;
 using Ralrivel.MobilePro.UI.Toolkit.Checklist.ChecklistItemFields.AttachmentChecklistItemFieldView;
-using Ralrivel.MobilePro.UI.Toolkit.ErrorHandler;
 using Ralrivel.MobilePro.Utilities;
 using System;
 using System.Collections.Generic;

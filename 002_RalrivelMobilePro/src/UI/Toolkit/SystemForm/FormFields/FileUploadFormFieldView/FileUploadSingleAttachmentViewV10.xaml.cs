@@ -2,7 +2,6 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using Ralrivel.MobilePro.Class;
 using Ralrivel.MobilePro.UI.Toolkit.Checklist.ChecklistItemFields.AttachmentChecklistItemFieldView;
 using Ralrivel.MobilePro.UI.Toolkit.CustomMobileProImageButton;
 

@@ -4,13 +4,10 @@ using Xamarin.Forms.Xaml;
 using Ralrivel.MobilePro.Core;
 using Ralrivel.MobilePro.Data.System.Form;
 using Ralrivel.MobilePro.Data.System.FormField;
-using Ralrivel.MobilePro.UI.Toolkit.SystemForm.Forms;
-using Ralrivel.MobilePro.UI.Toolkit.SystemForm.Forms.FormView;
 using Ralrivel.MobilePro.UI.Toolkit.SystemForm.FormFields.FormFieldView;
 using Ralrivel.MobilePro.UI.Pages.SystemFormPage;
 using Ralrivel.MobilePro.Utilities.AttachmentUtility;
 using Ralrivel.MobilePro.Utilities;
-using Ralrivel.MobilePro.Utilities.LogUtility;
 
 namespace Ralrivel.MobilePro.UI.Toolkit.SystemForm.FormFields.LabelFormFieldView
 {

@@ -1,22 +1,14 @@
-using Ralrivel.MobilePro.BarcodeScanner;
 using Ralrivel.MobilePro.Data.DynamicTable;
 using Ralrivel.MobilePro.Data.MobileProSqliteConnection;
 using Ralrivel.MobilePro.Data.System.FormField;
-using Ralrivel.MobilePro.MobileProRulesEngine;
 using Ralrivel.MobilePro.UI.Pages.SystemFormPage;
-using Ralrivel.MobilePro.UI.Toolkit.AttributeEditor;
-using Ralrivel.MobilePro.UI.Toolkit.AttributeViewer;
-using Ralrivel.MobilePro.UI.Toolkit.ImageBox;
 using Ralrivel.MobilePro.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
-using Ralrivel.MobilePro.App;
 using Ralrivel.MobilePro.Core;
-using Ralrivel.MobilePro.UI.Toolkit.SearchableDropDown;
 using Rg.Plugins.Popup.Extensions;
-using Ralrivel.MobilePro.Data.DAQueryEngine;
 
 namespace Ralrivel.MobilePro.UI.Toolkit.SystemForm.FormFields.SelectFormFieldView
 {

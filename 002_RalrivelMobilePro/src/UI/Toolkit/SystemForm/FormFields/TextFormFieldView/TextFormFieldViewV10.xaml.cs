@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 using Ralrivel.MobilePro.Utilities;
 using Ralrivel.MobilePro.Utilities.SysUtils;
 using Ralrivel.MobilePro.Data.System.FormField;
-using Ralrivel.MobilePro.Data.System.DynamicTable;
 using Ralrivel.MobilePro.UI.Pages.SystemFormPage;
 
 namespace Ralrivel.MobilePro.UI.Toolkit.SystemForm.FormFields.TextFormFieldView

@@ -2,7 +2,6 @@ using System;
 using Ralrivel.DataTransferService;
 using Ralrivel.MobilePro.UI.Pages;
 using Ralrivel.MobilePro.Utilities;
-using Ralrivel.MobilePro.Utilities.DatabaseModels.GeneratedTables.System;
 using Ralrivel.MobilePro.Utilities.SysUtils;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,12 +1,7 @@
 using System;
 using Xamarin.Forms.Xaml;
-using Ralrivel.MobilePro.Utilities.AppUtils;
-using Ralrivel.MobilePro.Utilities.BAL;
 using Ralrivel.MobilePro.Utilities.SysUtils;
-using Ralrivel.MobilePro.Utilities.UIUtils;
-using Ralrivel.MobilePro.UI.Toolkit.SystemTable.TableColumnView;
 using Ralrivel.MobilePro.UI.Toolkit.SystemTable.TableFieldView;
-using Ralrivel.MobilePro.UI.Toolkit.SystemTable.TableItemsView;
 using Xamarin.Forms;
 using SignaturePad.Forms;
 
