@@ -17,6 +17,8 @@ using Ralrivel.MobilePro.Utilities.ClientProfile;
 using Ralrivel.MobilePro.Utilities.GPSTracking;
 using Plugin.FirebasePushNotification;
 using Xamarin.Forms;
+using MobileProSqliteTransaction = Ralrivel.MobilePro.Data.MobileProSqliteTransaction;
+using MobileProSqliteConnection = Ralrivel.MobilePro.Data.MobileProSqliteConnection;
 
 namespace Ralrivel.MobilePro
 {

@@ -27,6 +27,8 @@ using Ralrivel.MobilePro.Utilities.ClientProfile;
 using Ralrivel.MobilePro.UI.Toolkit.ActivityIndicatorPage;
 using Ralrivel.MobilePro.Utilities.CalendarIntegrationManager;
 using Rg.Plugins.Popup.Services;
+using MobileProSqliteTransaction = Ralrivel.MobilePro.Data.MobileProSqliteTransaction;
+using MobileProSqliteConnection = Ralrivel.MobilePro.Data.MobileProSqliteConnection;
 
 namespace Ralrivel.MobilePro
 {

@@ -11,7 +11,7 @@ using System.Timers;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static Ralrivel.MobilePro.Constants;
+using Ralrivel.MobilePro.Constants;
 
 
 namespace Ralrivel.MobilePro.UI.Pages.AuditLogPage

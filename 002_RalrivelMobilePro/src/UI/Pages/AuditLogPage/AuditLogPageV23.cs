@@ -4,7 +4,7 @@ using System.Timers;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static Ralrivel.MobilePro.Constants;
+using Ralrivel.MobilePro.Constants;
 using Ralrivel.MobilePro.UI.Toolkit.MobileProBasePage;
 using Ralrivel.MobilePro.Utilities;
 using Ralrivel.MobilePro.UI.Toolkit.CustomMobileProImageButton;

@@ -25,9 +25,6 @@ using Telerik.XamarinForms.Primitives;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static Ralrivel.MobilePro.Data.Checklist.RemediationItems.RemediationItemModel;
-using static Ralrivel.MobilePro.Data.Utility;
-using static Ralrivel.MobilePro.UI.Toolkit.Pickers.SearchablePicker.SearchablePickerView;
 
 namespace Ralrivel.MobilePro.UI.Pages.ChecklistPage {
     public partial class ChecklistPageV10 : CenterPageV10 {

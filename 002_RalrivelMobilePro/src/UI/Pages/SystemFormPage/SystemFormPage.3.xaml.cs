@@ -25,7 +25,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.AppleSpecific;
 using Xamarin.Forms.Xaml;
-using static Ralrivel.MobilePro.UI.Toolkit.SystemForm.FormFields.SurveyQuestionFormFieldView.SurveyQuestionFormFieldViewV10;
 
 namespace Ralrivel.MobilePro.UI.Pages.SystemFormPage
 {

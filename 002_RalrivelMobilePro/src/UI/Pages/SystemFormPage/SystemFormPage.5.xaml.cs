@@ -18,7 +18,6 @@ using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static Ralrivel.MobilePro.Data.Sync.SyncStoreV102.SyncJobModel;
 namespace Ralrivel.MobilePro.UI.Pages.SystemFormPage
 {
     public partial class SystemFormPage : CenterPageV10

@@ -20,6 +20,7 @@ using Telerik.XamarinForms.Input.AutoComplete;
 using Telerik.XamarinForms.Input.RadioButton;
 using System.Text.RegularExpressions;
 using Xamarin.Forms.Maps;
+using SysUtils = Ralrivel.MobilePro.Utilities.SysUtils;
 
 namespace Ralrivel.MobilePro.UI.Pages.SystemFormPage
 {

@@ -34,6 +34,7 @@ using Telerik.XamarinForms.Input;
 using Ralrivel.MobilePro.Data.System.WorkflowAction;
 using Ralrivel.MobilePro.Data.System.WorkflowProcess;
 using Ralrivel.MobilePro.Data.SqliteSchemaUtil;
+using SysUtils = Ralrivel.MobilePro.Utilities.SysUtils;
 
 namespace Ralrivel.MobilePro.UI.Pages.SystemFormPage
 {

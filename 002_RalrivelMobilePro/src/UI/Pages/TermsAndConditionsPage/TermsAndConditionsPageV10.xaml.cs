@@ -6,6 +6,7 @@ using Ralrivel.MobilePro.Data.Application.MProApplicationSetting;
 using Ralrivel.MobilePro.Utilities;
 using Ralrivel.MobilePro.UI.Toolkit;
 using Ralrivel.MobilePro.UI.Toolkit.MobileProBasePage;
+using MobileProSqliteConnection = Ralrivel.MobilePro.Data.MobileProSqliteConnection;
 
 
 namespace Ralrivel.MobilePro.UI.Pages.TermsAndConditionsPage

@@ -18,6 +18,7 @@ using Ralrivel.MobilePro.Data.DynamicTable;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using ServerSyncManager = Ralrivel.MobilePro.Core.ServerSyncManager;
 
 #endregion
 

@@ -21,6 +21,11 @@ namespace Ralrivel.MobilePro.UI.SystemPages.AttachmentPage
     using Ralrivel.MobilePro.Utilities.Email;
     using Xamarin.Essentials;
     using Xamarin.Forms;
+    using SysUtils = Ralrivel.MobilePro.Utilities.SysUtils;
+    using SqliteSchemaUtil = Ralrivel.MobilePro.Data.SqliteSchemaUtil;
+    using MobileProSqliteTransaction = Ralrivel.MobilePro.Data.MobileProSqliteTransaction;
+    using MobileProSqliteConnection = Ralrivel.MobilePro.Data.MobileProSqliteConnection;
+    using AttachmentUtility = Ralrivel.MobilePro.Utilities.AttachmentUtility;
 
     public class AttachmentPageV10 : SystemFormPage
     {

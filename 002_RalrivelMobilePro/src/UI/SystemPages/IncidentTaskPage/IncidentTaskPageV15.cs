@@ -7,7 +7,6 @@ using Ralrivel.MobilePro.UI.Toolkit.SystemTable.TableView;
 using Ralrivel.MobilePro.Utilities;
 using System;
 using System.Threading.Tasks;
-using static Ralrivel.MobilePro.Utilities.AnalyticsTracker.AnalyticsTrackerV10;
 
 namespace Ralrivel.MobilePro.UI.SystemPages.IncidentTaskPage
 {

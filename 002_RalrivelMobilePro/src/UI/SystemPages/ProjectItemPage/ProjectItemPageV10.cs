@@ -5,7 +5,6 @@ using Ralrivel.MobilePro.UI.Pages.SystemFormPage;
 using Ralrivel.MobilePro.Utilities;
 using System;
 using System.Threading.Tasks;
-using static Ralrivel.MobilePro.Utilities.AnalyticsTracker.AnalyticsTrackerV10;
 
 namespace Ralrivel.MobilePro.UI.SystemPages.ProjectItemPage
 {

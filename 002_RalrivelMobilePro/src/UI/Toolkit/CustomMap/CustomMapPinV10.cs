@@ -8,6 +8,7 @@ using Ralrivel.MobilePro.Data;
 using Ralrivel.MobilePro.Data.DynamicTable;
 using Ralrivel.MobilePro.Utilities;
 using Ralrivel.MobilePro.Utilities.SysUtils;
+using MobileProSqliteTransaction = Ralrivel.MobilePro.Data.MobileProSqliteTransaction;
 
 namespace Ralrivel.MobilePro.UI.Toolkit.CustomMap
 {

@@ -12,6 +12,7 @@ using System;
 using System.IO;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using AttachmentUtility = Ralrivel.MobilePro.Utilities.AttachmentUtility;
 
 namespace Ralrivel.MobilePro.UI.Toolkit.Checklist.ChecklistItemFields.AttachmentChecklistItemFieldView
 {

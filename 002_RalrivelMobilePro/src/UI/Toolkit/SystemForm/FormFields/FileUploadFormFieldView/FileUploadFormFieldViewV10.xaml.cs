@@ -15,6 +15,7 @@ using Ralrivel.MobilePro.UI.Pages.AttachmentViewerPage;
 using Xamarin.Essentials;
 using System.Threading.Tasks;
 using Ralrivel.MobilePro.Dependencies;
+using AttachmentUtility = Ralrivel.MobilePro.Utilities.AttachmentUtility;
 
 namespace Ralrivel.MobilePro.UI.Toolkit.SystemForm.FormFields.FileUploadFormFieldView
 {

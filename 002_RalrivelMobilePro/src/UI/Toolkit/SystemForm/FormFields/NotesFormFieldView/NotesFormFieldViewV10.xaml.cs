@@ -4,7 +4,6 @@ using Ralrivel.MobilePro.Utilities;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static Ralrivel.MobilePro.Data.System.FormField.FormFieldCollection;
 
 namespace Ralrivel.MobilePro.UI.Toolkit.SystemForm.FormFields.NotesFormFieldView
 {

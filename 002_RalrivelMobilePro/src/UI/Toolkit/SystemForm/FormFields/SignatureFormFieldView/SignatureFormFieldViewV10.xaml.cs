@@ -6,6 +6,7 @@ using System.IO;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using SysUtils = Ralrivel.MobilePro.Utilities.SysUtils;
 
 namespace Ralrivel.MobilePro.UI.Toolkit.SystemForm.FormFields.SignatureFormFieldView
 {
