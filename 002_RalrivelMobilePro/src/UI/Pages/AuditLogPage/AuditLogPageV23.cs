@@ -4,15 +4,10 @@ using System.Timers;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static Ralrivel.MobilePro.Constants;
+using Ralrivel.MobilePro.Constants;
 using Ralrivel.MobilePro.UI.Toolkit.MobileProBasePage;
-using Ralrivel.MobilePro.UI.Toolkit.DataViewList;
-using Ralrivel.MobilePro.UI.Toolkit.CustomUserDialogsDialogs;
-using Ralrivel.MobilePro.ZebraBarcodeReaders;
-using Ralrivel.MobilePro.Services.SyncControllers;
 using Ralrivel.MobilePro.Utilities;
 using Ralrivel.MobilePro.UI.Toolkit.CustomMobileProImageButton;
-using Ralrivel.MobilePro.Database.DataReaders;
 using Xamarin.Essentials;
 using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Services;

@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Ralrivel.DataTransferModel.Checklist;
-using Ralrivel.DataTransferModel.Helper;
 using Ralrivel.MobilePro.Core;
 using Ralrivel.MobilePro.Data;
-using Ralrivel.MobilePro.Data.ChecklistTemplate;
 using Ralrivel.MobilePro.Data.DynamicTable;
 using Ralrivel.MobilePro.Data.MobileProSqliteConnection;
 using Ralrivel.MobilePro.Data.MobileProSqliteTransaction;
@@ -52,12 +49,6 @@ namespace Ralrivel.MobilePro.UI.Pages.ChecklistPage
         protected string mstrCurrentChecklistSearchText { get; set; }
         protected string mstrSQLiteChecklistSearchFilterCondition { get; set; }
         private bool mblnOverlayShown = false;
-
-        /// <summary>
-        /// The modified state comes from the shared indicator that RefreshIsModifiedUI updates, not
-        /// from this page's own fields.
-        /// </summary>
-        public override bool IsModified => IsModifiedIndicator.IsModified;
 
         public ChecklistPageV10()
         {
