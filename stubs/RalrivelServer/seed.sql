@@ -1,0 +1,295 @@
+-- Seed of the Ralrivel server stand-in: loaded into a fresh in-memory database at each start.
+-- Column types are the SQL Server type names the app's MobileDBSchemaColumn rows carry; dates are
+-- FENREBEX date text (yyyy-MM-ddTHH:mm:ss.fff, UTC).
+
+-- ---------------------------------------------------------------- server and users
+CREATE TABLE ServerSetting (SettingKey NVARCHAR PRIMARY KEY, Value NVARCHAR NOT NULL);
+INSERT INTO ServerSetting VALUES ('MobileProVersion', '25'), ('RalrivelVersion', '2026.1 (stand-in)');
+
+CREATE TABLE RalrivelUser (
+    UserID NVARCHAR PRIMARY KEY COLLATE NOCASE, Password NVARCHAR NOT NULL, KBAccess NVARCHAR NOT NULL DEFAULT 'Internal',
+    UserType NVARCHAR NOT NULL DEFAULT 'Employee', FPMobileGPSTracking NVARCHAR NOT NULL DEFAULT 'Default Off',
+    WipeMobileDataOnNextLogin INT NOT NULL DEFAULT 0, LockOutUser INT NOT NULL DEFAULT 0, EmployeeCode NVARCHAR NOT NULL);
+INSERT INTO RalrivelUser (UserID, Password, EmployeeCode) VALUES ('tech', 'tech123', 'EMP001');
+INSERT INTO RalrivelUser (UserID, Password, EmployeeCode, LockOutUser) VALUES ('locked', 'locked123', 'EMP002', 1);
+
+CREATE TABLE UserSession (SessionInfoToken NVARCHAR PRIMARY KEY, UserID NVARCHAR NOT NULL, CreateDate DATETIME NOT NULL);
+CREATE TABLE UserProfileMobileDevice (ID INTEGER PRIMARY KEY AUTOINCREMENT, UserID NVARCHAR NOT NULL, AppInstallDate NVARCHAR NOT NULL,
+    OS NVARCHAR, OSVersion NVARCHAR, AppVersion NVARCHAR, DeviceModel NVARCHAR, LastLoginDate DATETIME, UNIQUE (UserID, AppInstallDate));
+CREATE TABLE UserTermsAndConditionsAgreement (ID INTEGER PRIMARY KEY AUTOINCREMENT, UserID NVARCHAR NOT NULL, AcceptanceDateTime DATETIME NOT NULL);
+
+-- ---------------------------------------------------------------- application settings (MobilePro.*)
+CREATE TABLE MobileProApplicationSetting (SettingKey NVARCHAR PRIMARY KEY, Value NVARCHAR NOT NULL, DataType NVARCHAR NOT NULL,
+    Comments NVARCHAR NOT NULL DEFAULT '', SelectList NVARCHAR NOT NULL DEFAULT '', IsLocked INT NOT NULL DEFAULT 1,
+    DisplayOrder INT NOT NULL DEFAULT 0, TextValue NVARCHAR, Label NVARCHAR, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
+INSERT INTO MobileProApplicationSetting (SettingKey, Value, DataType, SelectList, IsLocked, DisplayOrder, TextValue, Label) VALUES
+ ('MobilePro.ErrorLoggingErrorSeverity', 'Info', 'Select', 'Error,Warning,Info,Verbose', 0, 1, NULL, 'Error logging level'),
+ ('MobilePro.NotificationErrorSeverity', 'Error', 'Select', 'Error,Warning,Info,Verbose', 0, 2, NULL, 'Notify errors at level'),
+ ('MobilePro.ProjectSyncLevel', 'My Projects', 'Select', 'My Projects,All Projects', 0, 3, NULL, 'Project sync level'),
+ ('MobilePro.EnableCalendar', 'No', 'Select', 'Yes,No', 0, 4, NULL, 'Copy appointments to the calendar'),
+ ('MobilePro.CalendarName', 'Ralrivel MobilePro', 'String', '', 0, 5, NULL, 'Calendar name'),
+ ('MobilePro.CalendarReminderOffsetInMins', '15', 'Integer', '', 0, 6, NULL, 'Calendar reminder (minutes)'),
+ ('MobilePro.BackgroundSyncFrequencyMinutes', '15', 'Integer', '', 1, 10, NULL, 'Background sync every (minutes)'),
+ ('MobilePro.KeepHistoryInDays', '30', 'Integer', '', 1, 11, NULL, 'Keep history (days)'),
+ ('MobilePro.SyncAheadInDays', '14', 'Integer', '', 1, 12, NULL, 'Sync ahead (days)'),
+ ('MobilePro.HistoryRecordCount', '5', 'Integer', '', 1, 13, NULL, 'History records per item'),
+ ('MobilePro.AutomaticHistorySync', 'Yes', 'Select', 'Yes,No', 1, 14, NULL, 'Automatic history sync'),
+ ('MobilePro.AttachmentSyncLevel', 'Always', 'Select', 'Always,Wifi Only,On Demand', 1, 15, NULL, 'Attachment sync'),
+ ('MobilePro.MaxAttachmentSize', '10485760', 'Integer', '', 1, 16, NULL, 'Largest attachment (bytes)'),
+ ('MobilePro.ImageScalingResolution', '1024x768@1', 'String', '', 1, 17, NULL, 'Image scaling'),
+ ('MobilePro.SaveToPhotoAlbum', 'No', 'Select', 'Yes,No', 1, 18, NULL, 'Save photos to the album'),
+ ('MobilePro.StartServerSyncOnSave', 'Yes', 'Select', 'Yes,No', 1, 19, NULL, 'Sync on save'),
+ ('MobilePro.EnableTableRowWorkFlowButtons', 'Yes', 'Select', 'Yes,No', 1, 20, NULL, 'Workflow buttons in table rows'),
+ ('MobilePro.GPSTrackingEnabled', 'Yes', 'Select', 'Yes,No', 1, 21, NULL, 'GPS tracking'),
+ ('MobilePro.EnableAnalytics', 'No', 'Select', 'Yes,No', 1, 22, NULL, 'Analytics'),
+ ('MobilePro.LongPressEffect', 'Yes', 'Select', 'Yes,No', 1, 23, NULL, 'Long press menus'),
+ ('MobilePro.SupportEmailAddress', 'support@ralrivel.example', 'String', '', 1, 24, NULL, 'Support e-mail'),
+ ('MobilePro.MobileDBZipPassword', 'RalrivelSupport', 'String', '', 1, 25, NULL, 'Database export password'),
+ ('MobilePro.MinAppVersion', '', 'String', '', 1, 26, NULL, 'Minimum app version'),
+ ('MobilePro.MinAppVersionDeadline', '', 'Date', '', 1, 27, NULL, 'Minimum app version deadline'),
+ ('MobilePro.TermsAndConditions', '', 'Text', '', 1, 28,
+  'Ralrivel MobilePro terms and conditions. By tapping Agree you accept that the records you enter on this device are sent to your company''s Ralrivel server, and that the app may record your location while GPS tracking is on during your shift.',
+  'Terms and Conditions');
+
+-- ---------------------------------------------------------------- the schema the app syncs
+CREATE TABLE MobileDBSchema (
+    Name NVARCHAR PRIMARY KEY, Type NVARCHAR NOT NULL DEFAULT 'TABLE', Application NVARCHAR NOT NULL, Entity NVARCHAR NOT NULL,
+    EntityAlias NVARCHAR NOT NULL DEFAULT '', DependencyOrder INT NOT NULL, SQLTableName NVARCHAR NOT NULL, SQLStatement NVARCHAR NOT NULL DEFAULT '',
+    IDFieldName NVARCHAR NOT NULL DEFAULT 'ID', IDFieldDataType NVARCHAR NOT NULL DEFAULT 'UNIQUEIDENTIFIER',
+    ExportFENREBEXTransferName NVARCHAR NOT NULL, ImportFENREBEXTransferName NVARCHAR NOT NULL DEFAULT '', ExportHistoryFENREBEXTransferName NVARCHAR NOT NULL DEFAULT '',
+    IsLookupTable INT NOT NULL DEFAULT 0, IsMetadataTable INT NOT NULL DEFAULT 0, IsEditableTable INT NOT NULL DEFAULT 0,
+    MenuEntryId NVARCHAR NOT NULL DEFAULT '', MenuEntrySQLiteRecordCountQuery NVARCHAR NOT NULL DEFAULT '', SQLMobileDBSchemaTableName NVARCHAR NOT NULL DEFAULT '',
+    SQLiteRecordDeleteStatement NVARCHAR NOT NULL DEFAULT '', RecordDescriptionTextSqlStatement NVARCHAR NOT NULL DEFAULT '',
+    IsActive INT NOT NULL DEFAULT 1, IsReferenced INT NOT NULL DEFAULT 1, IsRequired INT NOT NULL DEFAULT 1,
+    LastSyncDate DATETIME NOT NULL DEFAULT '1900-01-01T00:00:00.000', ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
+
+INSERT INTO MobileDBSchema (Name, Application, Entity, DependencyOrder, SQLTableName, IDFieldName, IDFieldDataType, ExportFENREBEXTransferName, IsMetadataTable) VALUES
+ ('MenuEntry', 'RalrivelSys', 'Menu Entry', 1, 'MenuEntry', 'ID', 'UNIQUEIDENTIFIER', 'RalrivelMobileProReadRalrivelSys-MenuEntry-InExport', 1),
+ ('Form', 'RalrivelSys', 'Form', 2, 'Form', 'ID', 'UNIQUEIDENTIFIER', 'RalrivelMobileProReadRalrivelSys-Form-InExport', 1),
+ ('FormTab', 'RalrivelSys', 'Form Tab', 3, 'FormTab', 'ID', 'UNIQUEIDENTIFIER', 'RalrivelMobileProReadRalrivelSys-FormTab-InExport', 1),
+ ('FormSection', 'RalrivelSys', 'Form Section', 4, 'FormSection', 'ID', 'UNIQUEIDENTIFIER', 'RalrivelMobileProReadRalrivelSys-FormSection-InExport', 1),
+ ('FormField', 'RalrivelSys', 'Form Field', 5, 'FormField', 'ID', 'UNIQUEIDENTIFIER', 'RalrivelMobileProReadRalrivelSys-FormField-InExport', 1),
+ ('TableDef', 'RalrivelSys', 'Table', 6, 'TableDef', 'ID', 'UNIQUEIDENTIFIER', 'RalrivelMobileProReadRalrivelSys-TableDef-InExport', 1),
+ ('TableField', 'RalrivelSys', 'Table Field', 7, 'TableField', 'ID', 'UNIQUEIDENTIFIER', 'RalrivelMobileProReadRalrivelSys-TableField-InExport', 1),
+ ('Tab', 'RalrivelSys', 'Table Tab', 8, 'Tab', 'ID', 'UNIQUEIDENTIFIER', 'RalrivelMobileProReadRalrivelSys-Tab-InExport', 1),
+ ('WorkflowProcess', 'RalrivelSys', 'Workflow Process', 9, 'WorkflowProcess', 'WorkFlowProcessCode', 'NVARCHAR', 'RalrivelMobileProReadRalrivelSys-WorkflowProcess-InExport', 1),
+ ('WorkFlowActions', 'RalrivelSys', 'Workflow Action', 10, 'WorkFlowActions', 'WorkFlowActionID', 'UNIQUEIDENTIFIER', 'RalrivelMobileProReadRalrivelSys-WorkFlowActions-InExport', 1),
+ ('WorkflowStatus', 'RalrivelSys', 'Workflow Status', 11, 'WorkflowStatus', 'ID', 'UNIQUEIDENTIFIER', 'RalrivelMobileProReadRalrivelSys-WorkflowStatus-InExport', 1),
+ ('WorkflowActionSourceStatus', 'RalrivelSys', 'Workflow Action Source Status', 12, 'WorkflowActionSourceStatus', 'ID', 'UNIQUEIDENTIFIER', 'RalrivelMobileProReadRalrivelSys-WorkflowActionSourceStatus-InExport', 1),
+ ('MobileDBSchemaHierarchy', 'RalrivelSys', 'Mobile DB Schema Hierarchy', 13, 'MobileDBSchemaHierarchy', 'ID', 'UNIQUEIDENTIFIER', 'RalrivelMobileProReadRalrivelSys-MobileDBSchemaHierarchy-InExport', 1),
+ ('MobileDBSchemaColumnFKReference', 'RalrivelSys', 'Mobile DB Schema Column FK Reference', 14, 'MobileDBSchemaColumnFKReference', 'ID', 'UNIQUEIDENTIFIER', 'RalrivelMobileProReadRalrivelSys-MobileDBSchemaColumnFKReference-InExport', 1),
+ ('EmailTemplate', 'RalrivelSys', 'Email Template', 15, 'EmailTemplate', 'ID', 'INT', 'RalrivelMobileProReadRalrivelSys-EmailTemplate-InExport', 1);
+
+INSERT INTO MobileDBSchema (Name, Application, Entity, DependencyOrder, SQLTableName, IDFieldName, IDFieldDataType, ExportFENREBEXTransferName, ImportFENREBEXTransferName, ExportHistoryFENREBEXTransferName,
+    IsLookupTable, IsEditableTable, MenuEntryId, MenuEntrySQLiteRecordCountQuery, RecordDescriptionTextSqlStatement) VALUES
+ ('Address', 'RalrivelApp', 'Address', 20, 'Address', 'ID', 'INT', 'RalrivelMobileProReadRalrivelApp-Address-InExport', '', '', 1, 0, '', '', ''),
+ ('Incident', 'RalrivelApp', 'Incident', 21, 'Incident', 'ID', 'INT', 'RalrivelMobileProReadRalrivelApp-Incident-InExport', 'RalrivelMobileProUpdateRalrivelApp-Incident-InImport', 'RalrivelMobileProReadRalrivelApp-IncidentHistory-InExport',
+  0, 1, '6c1d8a20-0000-4000-8000-000000000002', 'SELECT COUNT(*) FROM Incident WHERE MOBILEPROISHISTORY = 0', 'SELECT IncidentNumber FROM Incident WHERE ID = @ID'),
+ ('IncidentTask', 'RalrivelApp', 'Incident Task', 22, 'IncidentTask', 'ID', 'INT', 'RalrivelMobileProReadRalrivelApp-IncidentTask-InExport', 'RalrivelMobileProUpdateRalrivelApp-IncidentTask-InImport', '',
+  0, 1, '6c1d8a20-0000-4000-8000-000000000005', 'SELECT COUNT(*) FROM IncidentTask WHERE MOBILEPROISHISTORY = 0', 'SELECT Description FROM IncidentTask WHERE ID = @ID'),
+ ('ChecklistPage', 'RalrivelApp', 'Checklist Page', 23, 'ChecklistPage', 'ID', 'NVARCHAR', 'RalrivelMobileProReadRalrivelApp-ChecklistPage-InExport', '', '', 0, 0, '', '', ''),
+ ('ChecklistItem', 'RalrivelApp', 'Checklist Item', 24, 'ChecklistItem', 'ID', 'NVARCHAR', 'RalrivelMobileProReadRalrivelApp-ChecklistItem-InExport', 'RalrivelMobileProUpdateRalrivelApp-ChecklistItem-InImport', '', 0, 1, '', '', ''),
+ ('Timesheetdetail', 'RalrivelApp', 'Appointment', 25, 'Timesheetdetail', 'ID', 'INT', 'RalrivelMobileProReadRalrivelApp-Timesheetdetail-InExport', 'RalrivelMobileProUpdateRalrivelApp-Timesheetdetail-InImport', '',
+  0, 1, '6c1d8a20-0000-4000-8000-000000000001', 'SELECT COUNT(*) FROM Timesheetdetail WHERE MOBILEPROISHISTORY = 0', 'SELECT Subject FROM Timesheetdetail WHERE ID = @ID');
+
+-- ---------------------------------------------------------------- metadata tables
+CREATE TABLE MenuEntry (ID UNIQUEIDENTIFIER PRIMARY KEY, RootMenuGroup NVARCHAR NOT NULL DEFAULT 'Main', MenuGroup NVARCHAR NOT NULL, Description NVARCHAR NOT NULL DEFAULT '',
+    Type NVARCHAR NOT NULL, Target NVARCHAR NOT NULL, Image NVARCHAR NOT NULL DEFAULT 'menu_document.png', DisplayName NVARCHAR NOT NULL, DisplayOrder INT NOT NULL,
+    Visible INT NOT NULL DEFAULT 1, Entity NVARCHAR NOT NULL DEFAULT '', CreateDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000', ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
+INSERT INTO MenuEntry (ID, MenuGroup, Description, Type, Target, Image, DisplayName, DisplayOrder, Entity) VALUES
+ ('6c1d8a20-0000-4000-8000-000000000001', 'Main', 'My appointments', 'table', 'MPRO_APPOINTMENTS', 'menu_agenda.png', 'Appointments', 1, 'Appointment'),
+ ('6c1d8a20-0000-4000-8000-000000000002', 'Main', 'Open incidents', 'table', 'MPRO_INCIDENTS', 'menu_clipboard.png', 'Incidents', 2, 'Incident'),
+ ('6c1d8a20-0000-4000-8000-000000000003', 'Main', 'Today''s appointments on the map', 'map', 'Timesheetdetail', 'menu_map.png', 'Map', 3, 'Appointment'),
+ ('6c1d8a20-0000-4000-8000-000000000004', 'Main', 'Tasks and new appointments', 'submenu', 'FieldService', 'menu_submenu.png', 'Field Service', 4, ''),
+ ('6c1d8a20-0000-4000-8000-000000000005', 'FieldService', 'Incident tasks and checklists', 'table', 'MPRO_INCIDENTTASKS', 'menu_assign.png', 'Incident Tasks', 1, 'Incident Task'),
+ ('6c1d8a20-0000-4000-8000-000000000006', 'FieldService', 'Book a new appointment', 'form', 'MPRO_APPOINTMENT', 'menu_briefcase.png', 'New Appointment', 2, 'Appointment'),
+ ('6c1d8a20-0000-4000-8000-000000000007', 'Main', 'Ralrivel support pages', 'webpage', 'https://support.ralrivel.example/mobilepro', 'menu_external.png', 'Support Website', 5, '');
+
+CREATE TABLE Form (ID UNIQUEIDENTIFIER PRIMARY KEY, FormName NVARCHAR NOT NULL, Application NVARCHAR NOT NULL DEFAULT 'RalrivelApp', Width INT NOT NULL DEFAULT 0,
+    Title NVARCHAR NOT NULL, BaseTable NVARCHAR NOT NULL, UpdateTable NVARCHAR NOT NULL, IDField NVARCHAR NOT NULL DEFAULT 'ID', LinkField NVARCHAR NOT NULL DEFAULT '',
+    Rows INT NOT NULL DEFAULT 0, Align NVARCHAR NOT NULL DEFAULT 'Left', UpdateExpression NVARCHAR NOT NULL DEFAULT '', DeleteProcedure NVARCHAR NOT NULL DEFAULT '',
+    InitialMode NVARCHAR NOT NULL DEFAULT 'EDIT', WorkFlowProcessCode NVARCHAR, AllowAdd INT NOT NULL DEFAULT 1, AllowModify INT NOT NULL DEFAULT 1, AllowDelete INT NOT NULL DEFAULT 0,
+    CreateDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000', ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000', TitleField NVARCHAR NOT NULL DEFAULT '',
+    ReportName NVARCHAR NOT NULL DEFAULT '', MobileObjectType INT NOT NULL DEFAULT 0, TimeZoneField NVARCHAR NOT NULL DEFAULT '', DefaultFirstRecord INT NOT NULL DEFAULT 0,
+    HelpURL NVARCHAR NOT NULL DEFAULT '', FormFieldLayoutMode INT NOT NULL DEFAULT 1, WebResourceUri NVARCHAR NOT NULL DEFAULT '', Entity NVARCHAR NOT NULL,
+    CodeBehindAssembly NVARCHAR NOT NULL DEFAULT '', DesignNotes NVARCHAR NOT NULL DEFAULT '', ApplicationFeatureActiveMode NVARCHAR NOT NULL DEFAULT '',
+    AllowReminders INT NOT NULL DEFAULT 0, ClientType NVARCHAR NOT NULL DEFAULT 'Mobile', FormFeatureIsActive INT NOT NULL DEFAULT 1, IsCore INT NOT NULL DEFAULT 1,
+    IsActive INT NOT NULL DEFAULT 1, IsCustomized INT NOT NULL DEFAULT 0, WorkFlowStatusField NVARCHAR NOT NULL DEFAULT '', SecurityAllowAdd INT NOT NULL DEFAULT 1,
+    SecurityAllowDelete INT NOT NULL DEFAULT 1, SecurityAllowModify INT NOT NULL DEFAULT 1, SecurityAllowRead INT NOT NULL DEFAULT 1, SecurityAllowTabs INT NOT NULL DEFAULT 1,
+    SecurityApplySessionFilter INT NOT NULL DEFAULT 0, WorkflowExpression NVARCHAR NOT NULL DEFAULT '', DependentEntities NVARCHAR NOT NULL DEFAULT '');
+INSERT INTO Form (ID, FormName, Title, BaseTable, UpdateTable, TitleField, WorkFlowProcessCode, WorkFlowStatusField, Entity, CodeBehindAssembly) VALUES
+ ('0f0a0000-0000-4000-8000-000000000001', 'MPRO_APPOINTMENT', 'Appointment', 'Timesheetdetail', 'Timesheetdetail', 'Subject', 'APPOINTMENT', 'Status', 'Appointment', 'Ralrivel.MobilePro.UI.SystemPages.AppointmentPage.AppointmentPageV10'),
+ ('0f0a0000-0000-4000-8000-000000000002', 'MPRO_INCIDENT', 'Incident', 'Incident', 'Incident', 'IncidentNumber', NULL, '', 'Incident', ''),
+ ('0f0a0000-0000-4000-8000-000000000003', 'MPRO_INCIDENTTASK', 'Incident Task', 'IncidentTask', 'IncidentTask', 'Description', NULL, '', 'Incident Task', 'Ralrivel.MobilePro.UI.SystemPages.IncidentTaskPage.IncidentTaskPageV15');
+
+CREATE TABLE FormTab (ID UNIQUEIDENTIFIER PRIMARY KEY, FormName NVARCHAR NOT NULL, TabName NVARCHAR NOT NULL, TabOrder INT NOT NULL DEFAULT 1, DisplayLabel NVARCHAR NOT NULL,
+    Hidden INT NOT NULL DEFAULT 0, NumberOfColumns INT NOT NULL DEFAULT 1, Column1Width INT NOT NULL DEFAULT 100, Column2Width INT NOT NULL DEFAULT 0, Column3Width INT NOT NULL DEFAULT 0,
+    Column4Width INT NOT NULL DEFAULT 0, Column5Width INT NOT NULL DEFAULT 0, Column1Columns INT NOT NULL DEFAULT 1, Column2Columns INT NOT NULL DEFAULT 0, Column3Columns INT NOT NULL DEFAULT 0,
+    Column4Columns INT NOT NULL DEFAULT 0, Column5Columns INT NOT NULL DEFAULT 0, InitialState NVARCHAR NOT NULL DEFAULT 'EXPANDED',
+    CreateDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000', ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000', TabFeatureIsActive INT NOT NULL DEFAULT 1,
+    IsCore INT NOT NULL DEFAULT 1, IsActive INT NOT NULL DEFAULT 1, IsCustomized INT NOT NULL DEFAULT 0);
+INSERT INTO FormTab (ID, FormName, TabName, DisplayLabel) VALUES
+ ('0f0b0000-0000-4000-8000-000000000001', 'MPRO_APPOINTMENT', 'General', 'General'),
+ ('0f0b0000-0000-4000-8000-000000000002', 'MPRO_INCIDENT', 'General', 'General'),
+ ('0f0b0000-0000-4000-8000-000000000003', 'MPRO_INCIDENTTASK', 'General', 'General');
+
+CREATE TABLE FormSection (ID UNIQUEIDENTIFIER PRIMARY KEY, FormName NVARCHAR NOT NULL, FormTabID UNIQUEIDENTIFIER NOT NULL, TabColumn INT NOT NULL DEFAULT 1, DisplayOrder INT NOT NULL DEFAULT 1,
+    ShowTitle INT NOT NULL DEFAULT 1, Title NVARCHAR NOT NULL, ColumnSpan INT NOT NULL DEFAULT 1, Hidden INT NOT NULL DEFAULT 0, NumberOfColumns INT NOT NULL DEFAULT 1,
+    CreateDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000', ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000', Collapsible INT NOT NULL DEFAULT 0,
+    InitialState NVARCHAR NOT NULL DEFAULT 'EXPANDED', MaximumWidth INT NOT NULL DEFAULT 0, LabelWidth INT NOT NULL DEFAULT 120, SectionFeatureIsActive INT NOT NULL DEFAULT 1,
+    IsCore INT NOT NULL DEFAULT 1, IsActive INT NOT NULL DEFAULT 1, IsCustomized INT NOT NULL DEFAULT 0);
+INSERT INTO FormSection (ID, FormName, FormTabID, Title) VALUES
+ ('0f0c0000-0000-4000-8000-000000000001', 'MPRO_APPOINTMENT', '0f0b0000-0000-4000-8000-000000000001', 'Appointment'),
+ ('0f0c0000-0000-4000-8000-000000000002', 'MPRO_INCIDENT', '0f0b0000-0000-4000-8000-000000000002', 'Incident'),
+ ('0f0c0000-0000-4000-8000-000000000003', 'MPRO_INCIDENTTASK', '0f0b0000-0000-4000-8000-000000000003', 'Task');
+
+CREATE TABLE FormField (ID UNIQUEIDENTIFIER PRIMARY KEY, FormName NVARCHAR NOT NULL, TabName NVARCHAR, FieldName NVARCHAR NOT NULL, ControlType NVARCHAR NOT NULL DEFAULT 'Text',
+    BindingType NVARCHAR NOT NULL DEFAULT 'Data', JoinTable NVARCHAR NOT NULL DEFAULT '', JoinAlias NVARCHAR NOT NULL DEFAULT '', JoinFieldName NVARCHAR NOT NULL DEFAULT '',
+    DependentOnField NVARCHAR NOT NULL DEFAULT '', TabOrder INT NOT NULL, Row INT NOT NULL, Col INT NOT NULL DEFAULT 1, Width INT NOT NULL DEFAULT 200, Height INT NOT NULL DEFAULT 0,
+    Label NVARCHAR NOT NULL, LabelWidth INT NOT NULL DEFAULT 120, DataType NVARCHAR NOT NULL DEFAULT 'String', Alignment NVARCHAR NOT NULL DEFAULT 'Left', DefaultValue NVARCHAR NOT NULL DEFAULT '',
+    Hidden INT NOT NULL DEFAULT 0, ReadOnlyAdd INT NOT NULL DEFAULT 0, ReadOnlyModify INT NOT NULL DEFAULT 0, Required INT NOT NULL DEFAULT 0, ProtectExpression NVARCHAR NOT NULL DEFAULT '',
+    ValidateExpression NVARCHAR NOT NULL DEFAULT '', LookUpTable NVARCHAR, LookUpLinkField NVARCHAR NOT NULL DEFAULT '', LookupReturnField NVARCHAR NOT NULL DEFAULT '', DetailForm NVARCHAR,
+    IDField NVARCHAR NOT NULL DEFAULT '', LinkField NVARCHAR NOT NULL DEFAULT '', SelectList NVARCHAR NOT NULL DEFAULT '', OnChange NVARCHAR NOT NULL DEFAULT '', OnClick NVARCHAR NOT NULL DEFAULT '',
+    CreateDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000', ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000', MaxLength INT NOT NULL DEFAULT 0,
+    AutoPostBack INT NOT NULL DEFAULT 0, HasDependency INT NOT NULL DEFAULT 0, RelativeFormSectionID UNIQUEIDENTIFIER, RelativeRow INT NOT NULL DEFAULT 0, RelativeColumn INT NOT NULL DEFAULT 1,
+    RelativeColumnSpan INT NOT NULL DEFAULT 1, VisibleInSummary INT NOT NULL DEFAULT 0, RelativeDisplayRegion INT NOT NULL DEFAULT 0, RelativeHeaderRow INT NOT NULL DEFAULT 0,
+    RelativeHeaderColumn INT NOT NULL DEFAULT 0, RelativeHeaderColumnSpan INT NOT NULL DEFAULT 0, FieldFeatureIsActive INT NOT NULL DEFAULT 1, IsCore INT NOT NULL DEFAULT 1,
+    IsCustomized INT NOT NULL DEFAULT 0, IsActive INT NOT NULL DEFAULT 1, LookUpFormField NVARCHAR NOT NULL DEFAULT '', RelativeFormTabID UNIQUEIDENTIFIER, Tooltip NVARCHAR NOT NULL DEFAULT '',
+    DesignNotes NVARCHAR NOT NULL DEFAULT '', EnableSelectListQuickAdd INT NOT NULL DEFAULT 0, NewRecordForm NVARCHAR NOT NULL DEFAULT '', EnableServerSideFiltering INT NOT NULL DEFAULT 0,
+    QuickAddBaseTable NVARCHAR NOT NULL DEFAULT '', AbbreviatedLabel NVARCHAR NOT NULL DEFAULT '', LabelIcon NVARCHAR NOT NULL DEFAULT '', SecurityAllowRead INT NOT NULL DEFAULT 1,
+    SecurityAllowModify INT NOT NULL DEFAULT 1, SecurityUserGroup NVARCHAR NOT NULL DEFAULT '', SecurityHasDependencies INT NOT NULL DEFAULT 0, SecurityAllowQuickAdd INT NOT NULL DEFAULT 0);
+INSERT INTO FormField (ID, FormName, TabName, FieldName, ControlType, TabOrder, Row, Label, DataType, Required, ReadOnlyModify, Hidden, SelectList, RelativeFormSectionID, RelativeRow, RelativeFormTabID) VALUES
+ ('0f0d0000-0000-4000-8000-000000000001', 'MPRO_APPOINTMENT', 'General', 'ID', 'Text', 1, 1, 'ID', 'Integer', 0, 1, 1, '', '0f0c0000-0000-4000-8000-000000000001', 1, '0f0b0000-0000-4000-8000-000000000001'),
+ ('0f0d0000-0000-4000-8000-000000000002', 'MPRO_APPOINTMENT', 'General', 'Subject', 'Text', 2, 2, 'Subject', 'String', 1, 0, 0, '', '0f0c0000-0000-4000-8000-000000000001', 2, '0f0b0000-0000-4000-8000-000000000001'),
+ ('0f0d0000-0000-4000-8000-000000000003', 'MPRO_APPOINTMENT', 'General', 'StartDateTime', 'DateTime', 3, 3, 'Start', 'DateTime', 1, 0, 0, '', '0f0c0000-0000-4000-8000-000000000001', 3, '0f0b0000-0000-4000-8000-000000000001'),
+ ('0f0d0000-0000-4000-8000-000000000004', 'MPRO_APPOINTMENT', 'General', 'EndDateTime', 'DateTime', 4, 4, 'End', 'DateTime', 1, 0, 0, '', '0f0c0000-0000-4000-8000-000000000001', 4, '0f0b0000-0000-4000-8000-000000000001'),
+ ('0f0d0000-0000-4000-8000-000000000005', 'MPRO_APPOINTMENT', 'General', 'FullAddress', 'Text', 5, 5, 'Address', 'String', 0, 0, 0, '', '0f0c0000-0000-4000-8000-000000000001', 5, '0f0b0000-0000-4000-8000-000000000001'),
+ ('0f0d0000-0000-4000-8000-000000000006', 'MPRO_APPOINTMENT', 'General', 'Status', 'Text', 6, 6, 'Status', 'String', 0, 1, 0, '', '0f0c0000-0000-4000-8000-000000000001', 6, '0f0b0000-0000-4000-8000-000000000001'),
+ ('0f0d0000-0000-4000-8000-000000000011', 'MPRO_INCIDENT', 'General', 'IncidentNumber', 'Text', 1, 1, 'Incident #', 'String', 1, 1, 0, '', '0f0c0000-0000-4000-8000-000000000002', 1, '0f0b0000-0000-4000-8000-000000000002'),
+ ('0f0d0000-0000-4000-8000-000000000012', 'MPRO_INCIDENT', 'General', 'CompanyName', 'Text', 2, 2, 'Company', 'String', 1, 0, 0, '', '0f0c0000-0000-4000-8000-000000000002', 2, '0f0b0000-0000-4000-8000-000000000002'),
+ ('0f0d0000-0000-4000-8000-000000000013', 'MPRO_INCIDENT', 'General', 'FullAddress', 'Text', 3, 3, 'Address', 'String', 0, 0, 0, '', '0f0c0000-0000-4000-8000-000000000002', 3, '0f0b0000-0000-4000-8000-000000000002'),
+ ('0f0d0000-0000-4000-8000-000000000014', 'MPRO_INCIDENT', 'General', 'Status', 'Select', 4, 4, 'Status', 'String', 1, 0, 0, 'Open,In Progress,Closed', '0f0c0000-0000-4000-8000-000000000002', 4, '0f0b0000-0000-4000-8000-000000000002'),
+ ('0f0d0000-0000-4000-8000-000000000021', 'MPRO_INCIDENTTASK', 'General', 'Description', 'Text', 1, 1, 'Task', 'String', 1, 0, 0, '', '0f0c0000-0000-4000-8000-000000000003', 1, '0f0b0000-0000-4000-8000-000000000003'),
+ ('0f0d0000-0000-4000-8000-000000000022', 'MPRO_INCIDENTTASK', 'General', 'Status', 'Select', 2, 2, 'Status', 'String', 1, 0, 0, 'Open,Completed', '0f0c0000-0000-4000-8000-000000000003', 2, '0f0b0000-0000-4000-8000-000000000003'),
+ ('0f0d0000-0000-4000-8000-000000000023', 'MPRO_INCIDENTTASK', 'General', 'ChecklistButton', 'Button', 3, 3, 'Checklist', 'String', 0, 0, 0, '', '0f0c0000-0000-4000-8000-000000000003', 3, '0f0b0000-0000-4000-8000-000000000003');
+UPDATE FormField SET BindingType = 'Unbound', OnClick = 'LoadPage(type:checklist,Document:ChecklistPage,LinkField:IncidentTaskID,LinkValue:{ID})' WHERE FieldName = 'ChecklistButton';
+
+CREATE TABLE TableDef (TableName NVARCHAR NOT NULL, ID UNIQUEIDENTIFIER PRIMARY KEY, IDField NVARCHAR NOT NULL DEFAULT 'ID', Title NVARCHAR NOT NULL, BaseTable NVARCHAR NOT NULL,
+    UpdateTable NVARCHAR NOT NULL, DefaultSortField NVARCHAR NOT NULL DEFAULT '', DefaultSortOrder NVARCHAR NOT NULL DEFAULT 'ASC', Rows INT NOT NULL DEFAULT 25, Align NVARCHAR NOT NULL DEFAULT 'Left',
+    LinkField NVARCHAR NOT NULL DEFAULT '', DefaultFilter NVARCHAR NOT NULL DEFAULT '', DefaultTab INT NOT NULL DEFAULT 0, FirstTabLabel NVARCHAR NOT NULL DEFAULT 'All', Searchable INT NOT NULL DEFAULT 1,
+    NewRecordForm NVARCHAR NOT NULL DEFAULT '', UpdateExpression NVARCHAR NOT NULL DEFAULT '', DeleteProcedure NVARCHAR NOT NULL DEFAULT '', LabelField NVARCHAR NOT NULL DEFAULT '',
+    WorkFlowProcessCode NVARCHAR, AllowAdd INT NOT NULL DEFAULT 1, AllowModify INT NOT NULL DEFAULT 1, AllowDelete INT NOT NULL DEFAULT 0,
+    CreateDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000', ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000', AdvancedSearchForm NVARCHAR NOT NULL DEFAULT '',
+    SecondarySortField NVARCHAR NOT NULL DEFAULT '', RefreshInterval INT NOT NULL DEFAULT 0, TimeZoneField INT NOT NULL DEFAULT 0, WebResourceUri NVARCHAR NOT NULL DEFAULT '', Entity NVARCHAR NOT NULL,
+    CodeBehindAssembly NVARCHAR NOT NULL DEFAULT '', ClientType NVARCHAR NOT NULL DEFAULT 'Mobile', ApplicationFeatureActiveMode NVARCHAR NOT NULL DEFAULT '', TableFeatureIsActive INT NOT NULL DEFAULT 1,
+    IsCore INT NOT NULL DEFAULT 1, IsActive INT NOT NULL DEFAULT 1, IsCustomized INT NOT NULL DEFAULT 0, WorkFlowStatusField NVARCHAR, SecurityAllowAdd INT NOT NULL DEFAULT 1,
+    SecurityAllowDelete INT NOT NULL DEFAULT 1, SecurityAllowModify INT NOT NULL DEFAULT 1, SecurityAllowRead INT NOT NULL DEFAULT 1, SecurityAllowTabs INT NOT NULL DEFAULT 1,
+    SecurityApplySessionFilter INT NOT NULL DEFAULT 0, TransferName NVARCHAR NOT NULL DEFAULT '', GroupByDefaultSortField INT NOT NULL DEFAULT 0, DependentEntities NVARCHAR NOT NULL DEFAULT '');
+INSERT INTO TableDef (TableName, ID, Title, BaseTable, UpdateTable, DefaultSortField, NewRecordForm, LabelField, WorkFlowProcessCode, WorkFlowStatusField, Entity) VALUES
+ ('MPRO_APPOINTMENTS', '0f0e0000-0000-4000-8000-000000000001', 'Appointments', 'Timesheetdetail', 'Timesheetdetail', 'StartDateTime', 'MPRO_APPOINTMENT', 'Subject', 'APPOINTMENT', 'Status', 'Appointment'),
+ ('MPRO_INCIDENTS', '0f0e0000-0000-4000-8000-000000000002', 'Incidents', 'Incident', 'Incident', 'IncidentNumber', 'MPRO_INCIDENT', 'IncidentNumber', NULL, NULL, 'Incident'),
+ ('MPRO_INCIDENTTASKS', '0f0e0000-0000-4000-8000-000000000003', 'Incident Tasks', 'IncidentTask', 'IncidentTask', 'Description', 'MPRO_INCIDENTTASK', 'Description', NULL, NULL, 'Incident Task');
+
+CREATE TABLE TableField (ID UNIQUEIDENTIFIER PRIMARY KEY, TableName NVARCHAR NOT NULL, FieldName NVARCHAR NOT NULL, ColumnHeading NVARCHAR NOT NULL, Col INT NOT NULL, Width INT NOT NULL DEFAULT 150,
+    ControlType NVARCHAR NOT NULL DEFAULT 'Text', BindingType NVARCHAR NOT NULL DEFAULT 'Data', DataType NVARCHAR NOT NULL DEFAULT 'String', Alignment NVARCHAR NOT NULL DEFAULT 'Left', DetailForm NVARCHAR,
+    LinkField NVARCHAR NOT NULL DEFAULT '', JoinTable NVARCHAR NOT NULL DEFAULT '', JoinAlias NVARCHAR NOT NULL DEFAULT '', JoinFieldName NVARCHAR NOT NULL DEFAULT '', Searchable INT NOT NULL DEFAULT 1,
+    CalculateTotal INT NOT NULL DEFAULT 0, DependentOnField NVARCHAR NOT NULL DEFAULT '', DefaultValue NVARCHAR NOT NULL DEFAULT '', ReadOnlyAdd INT NOT NULL DEFAULT 0, ReadOnlyModify INT NOT NULL DEFAULT 0,
+    Hidden INT NOT NULL DEFAULT 0, DisplayInNavigationView INT NOT NULL DEFAULT 1, Required INT NOT NULL DEFAULT 0, ProtectExpression NVARCHAR NOT NULL DEFAULT '', ValidateExpression NVARCHAR NOT NULL DEFAULT '',
+    LookUpTable NVARCHAR, LookUpLinkField NVARCHAR NOT NULL DEFAULT '', SelectList NVARCHAR NOT NULL DEFAULT '', SearchSelectList NVARCHAR NOT NULL DEFAULT '', OnChange NVARCHAR NOT NULL DEFAULT '',
+    OnClick NVARCHAR NOT NULL DEFAULT '', CreateDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000', ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000', Tooltip NVARCHAR NOT NULL DEFAULT '',
+    EnableSelectListQuickAdd INT NOT NULL DEFAULT 0, NewRecordForm NVARCHAR NOT NULL DEFAULT '', HasDependency INT NOT NULL DEFAULT 0, UDFTableColumnField NVARCHAR, FieldFeatureIsActive INT NOT NULL DEFAULT 1,
+    IsCore INT NOT NULL DEFAULT 1, IsActive INT NOT NULL DEFAULT 1, IsCustomized INT NOT NULL DEFAULT 0, LabelIcon NVARCHAR NOT NULL DEFAULT '', SecurityAllowRead INT NOT NULL DEFAULT 1,
+    SecurityAllowModify INT NOT NULL DEFAULT 1, SecurityUserGroup NVARCHAR NOT NULL DEFAULT '');
+INSERT INTO TableField (ID, TableName, FieldName, ColumnHeading, Col, DataType, DetailForm, LinkField) VALUES
+ ('0f0f0000-0000-4000-8000-000000000001', 'MPRO_APPOINTMENTS', 'Subject', 'Subject', 1, 'String', 'MPRO_APPOINTMENT', 'ID'),
+ ('0f0f0000-0000-4000-8000-000000000002', 'MPRO_APPOINTMENTS', 'StartDateTime', 'Start', 2, 'DateTime', NULL, ''),
+ ('0f0f0000-0000-4000-8000-000000000003', 'MPRO_APPOINTMENTS', 'Status', 'Status', 3, 'String', NULL, ''),
+ ('0f0f0000-0000-4000-8000-000000000011', 'MPRO_INCIDENTS', 'IncidentNumber', 'Incident #', 1, 'String', 'MPRO_INCIDENT', 'ID'),
+ ('0f0f0000-0000-4000-8000-000000000012', 'MPRO_INCIDENTS', 'CompanyName', 'Company', 2, 'String', NULL, ''),
+ ('0f0f0000-0000-4000-8000-000000000013', 'MPRO_INCIDENTS', 'Status', 'Status', 3, 'String', NULL, ''),
+ ('0f0f0000-0000-4000-8000-000000000021', 'MPRO_INCIDENTTASKS', 'Description', 'Task', 1, 'String', 'MPRO_INCIDENTTASK', 'ID'),
+ ('0f0f0000-0000-4000-8000-000000000022', 'MPRO_INCIDENTTASKS', 'Status', 'Status', 2, 'String', NULL, '');
+
+CREATE TABLE Tab (ID UNIQUEIDENTIFIER PRIMARY KEY, ObjectName NVARCHAR NOT NULL, TabName NVARCHAR NOT NULL, Query NVARCHAR NOT NULL, ApplySessionFilter INT NOT NULL DEFAULT 0,
+    DisplayLabel NVARCHAR NOT NULL, CreateDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000', ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000', Hidden INT NOT NULL DEFAULT 0,
+    TabOrder INT NOT NULL, CodeBehindAssembly NVARCHAR NOT NULL DEFAULT '', IsActive INT NOT NULL DEFAULT 1, IsCore INT NOT NULL DEFAULT 1, IsCustomized INT NOT NULL DEFAULT 0);
+INSERT INTO Tab (ID, ObjectName, TabName, Query, DisplayLabel, TabOrder) VALUES
+ ('0f100000-0000-4000-8000-000000000001', 'MPRO_APPOINTMENTS', 'Today', 'date(StartDateTime) = date(''now'')', 'Today', 1),
+ ('0f100000-0000-4000-8000-000000000002', 'MPRO_INCIDENTS', 'Open', 'Status <> ''Closed''', 'Open', 1);
+
+CREATE TABLE WorkflowProcess (WorkFlowProcessCode NVARCHAR PRIMARY KEY, Description NVARCHAR NOT NULL, Application NVARCHAR NOT NULL DEFAULT 'RalrivelApp', BaseTable NVARCHAR NOT NULL,
+    Entity NVARCHAR NOT NULL, IDField NVARCHAR NOT NULL DEFAULT 'ID', StatusField NVARCHAR NOT NULL, Script NVARCHAR NOT NULL DEFAULT '', MobileScript NVARCHAR NOT NULL DEFAULT '',
+    AsyncBusinessObjectCodeBehindAssembly NVARCHAR NOT NULL DEFAULT '', CreateDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000', ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000',
+    WorkflowProcessFeatureIsActive INT NOT NULL DEFAULT 1, IsCore INT NOT NULL DEFAULT 1, IsActive INT NOT NULL DEFAULT 1, IsCustomized INT NOT NULL DEFAULT 0);
+INSERT INTO WorkflowProcess (WorkFlowProcessCode, Description, BaseTable, Entity, StatusField) VALUES ('APPOINTMENT', 'Appointment workflow', 'Timesheetdetail', 'Appointment', 'Status');
+
+CREATE TABLE WorkFlowActions (WorkFlowActionID UNIQUEIDENTIFIER PRIMARY KEY, WorkFlowProcessCode NVARCHAR NOT NULL, ActionName NVARCHAR NOT NULL, DisplayText NVARCHAR NOT NULL,
+    ActionType NVARCHAR NOT NULL DEFAULT 'Transition', StatusCode NVARCHAR, NextStatusCode NVARCHAR, ValidateFunctionName NVARCHAR, ActionSubName NVARCHAR, Password NVARCHAR,
+    RequireCertificate INT NOT NULL DEFAULT 0, TransitionForm NVARCHAR, BatchTable NVARCHAR, CreateDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000',
+    ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000', AllowTableTransition INT NOT NULL DEFAULT 0, TableTransitionForm NVARCHAR, MobileEnabled INT NOT NULL DEFAULT 1,
+    DisplaySequence INT NOT NULL, Description NVARCHAR NOT NULL DEFAULT '', Enabled INT NOT NULL DEFAULT 1, ImageName NVARCHAR NOT NULL DEFAULT '', FPMobileAction NVARCHAR,
+    ChecklistEnabled INT NOT NULL DEFAULT 0, WorkflowFENREBEXTransferName NVARCHAR, RevertToPreviousStatus INT NOT NULL DEFAULT 0, MultiSourceWorkflowAction INT NOT NULL DEFAULT 0,
+    ProcessMultipleMaxRecords INT NOT NULL DEFAULT 0, ReasonCodeFieldName NVARCHAR NOT NULL DEFAULT '', NotesFieldName NVARCHAR NOT NULL DEFAULT '', SecurityAllowModify INT NOT NULL DEFAULT 1,
+    SecurityAllowDelete INT NOT NULL DEFAULT 1, IsCore INT NOT NULL DEFAULT 1, IsActive INT NOT NULL DEFAULT 1, IsCustomized INT NOT NULL DEFAULT 0,
+    WorkflowUpdateExpression NVARCHAR NOT NULL DEFAULT '', ReportName NVARCHAR NOT NULL DEFAULT '', EmailTemplate INT NOT NULL DEFAULT 0, Geocode INT NOT NULL DEFAULT 0);
+INSERT INTO WorkFlowActions (WorkFlowActionID, WorkFlowProcessCode, ActionName, DisplayText, StatusCode, NextStatusCode, DisplaySequence, Description, Geocode) VALUES
+ ('0f110000-0000-4000-8000-000000000001', 'APPOINTMENT', 'Complete', 'Complete', 'Scheduled', 'Completed', 1, 'Mark the appointment completed', 1);
+
+CREATE TABLE WorkflowStatus (ID UNIQUEIDENTIFIER PRIMARY KEY, WorkFlowProcessCode NVARCHAR NOT NULL, StatusCode NVARCHAR NOT NULL, Description NVARCHAR NOT NULL, DisplaySequence INT NOT NULL,
+    IsInitialStatus INT NOT NULL DEFAULT 0, CreateDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000', ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
+INSERT INTO WorkflowStatus (ID, WorkFlowProcessCode, StatusCode, Description, DisplaySequence, IsInitialStatus) VALUES
+ ('0f120000-0000-4000-8000-000000000001', 'APPOINTMENT', 'Scheduled', 'Scheduled', 1, 1),
+ ('0f120000-0000-4000-8000-000000000002', 'APPOINTMENT', 'Completed', 'Completed', 2, 0);
+
+CREATE TABLE WorkflowActionSourceStatus (ID UNIQUEIDENTIFIER PRIMARY KEY, WorkFlowProcessCode NVARCHAR NOT NULL, ActionName NVARCHAR NOT NULL, StatusCode NVARCHAR NOT NULL,
+    CreateDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000', ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000', IsCore INT NOT NULL DEFAULT 1, IsActive INT NOT NULL DEFAULT 1,
+    IsCustomized INT NOT NULL DEFAULT 0, SecurityAllowRead INT NOT NULL DEFAULT 1, SecurityAllowModify INT NOT NULL DEFAULT 1, SecurityAllowDelete INT NOT NULL DEFAULT 1);
+INSERT INTO WorkflowActionSourceStatus (ID, WorkFlowProcessCode, ActionName, StatusCode) VALUES ('0f130000-0000-4000-8000-000000000001', 'APPOINTMENT', 'Complete', 'Scheduled');
+
+CREATE TABLE MobileDBSchemaHierarchy (ID UNIQUEIDENTIFIER PRIMARY KEY, ParentMobileDBSchemaName NVARCHAR NOT NULL, ChildMobileDBSchemaName NVARCHAR NOT NULL,
+    CreateDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000', ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
+INSERT INTO MobileDBSchemaHierarchy (ID, ParentMobileDBSchemaName, ChildMobileDBSchemaName) VALUES
+ ('0f140000-0000-4000-8000-000000000001', 'Incident', 'IncidentTask'),
+ ('0f140000-0000-4000-8000-000000000002', 'Incident', 'Timesheetdetail'),
+ ('0f140000-0000-4000-8000-000000000003', 'IncidentTask', 'ChecklistPage'),
+ ('0f140000-0000-4000-8000-000000000004', 'ChecklistPage', 'ChecklistItem');
+
+CREATE TABLE EmailTemplate (ID INT PRIMARY KEY, Name NVARCHAR NOT NULL, Subject NVARCHAR NOT NULL, Body NVARCHAR NOT NULL,
+    CreateDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000', ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
+INSERT INTO EmailTemplate (ID, Name, Subject, Body) VALUES (1, 'Appointment report', 'Appointment {Subject}', 'Dear customer, the appointment {Subject} is complete.');
+
+-- ---------------------------------------------------------------- business tables (rows: issue 8)
+CREATE TABLE Address (ID INT PRIMARY KEY, FullAddress NVARCHAR NOT NULL, CompanyName NVARCHAR NOT NULL DEFAULT '', Latitude DECIMAL, Longitude DECIMAL,
+    ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
+CREATE TABLE Incident (ID INT PRIMARY KEY, IncidentNumber NVARCHAR NOT NULL, AddressID INT REFERENCES Address (ID), CompanyName NVARCHAR NOT NULL DEFAULT '',
+    FullAddress NVARCHAR NOT NULL DEFAULT '', Latitude DECIMAL, Longitude DECIMAL, EmployeeCode NVARCHAR NOT NULL DEFAULT '', Status NVARCHAR NOT NULL DEFAULT 'Open',
+    StatusInfo NVARCHAR NOT NULL DEFAULT '', ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
+CREATE TABLE IncidentTask (ID INT PRIMARY KEY, IncidentID INT NOT NULL REFERENCES Incident (ID), Description NVARCHAR NOT NULL, Status NVARCHAR NOT NULL DEFAULT 'Open',
+    EmployeeCode NVARCHAR NOT NULL DEFAULT '', ChecklistVersionDate DATETIME, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
+CREATE TABLE ChecklistPage (ID NVARCHAR PRIMARY KEY, IncidentTaskID INT NOT NULL REFERENCES IncidentTask (ID), PageNumber INT NOT NULL, Name NVARCHAR NOT NULL,
+    CreateDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000', ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
+CREATE TABLE ChecklistItem (ID NVARCHAR PRIMARY KEY, ChecklistPageID NVARCHAR NOT NULL REFERENCES ChecklistPage (ID), IncidentTaskID INT NOT NULL REFERENCES IncidentTask (ID),
+    ItemNumber INT NOT NULL, Question NVARCHAR NOT NULL, AnswerFormat NVARCHAR NOT NULL DEFAULT 'Text', Answer NVARCHAR NOT NULL DEFAULT '', IsRequired INT NOT NULL DEFAULT 0,
+    IsCompleted INT NOT NULL DEFAULT 0, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
+CREATE TABLE Timesheetdetail (ID INT PRIMARY KEY, IncidentID INT REFERENCES Incident (ID), EmployeeCode NVARCHAR NOT NULL, Subject NVARCHAR NOT NULL,
+    StartDateTime DATETIME NOT NULL, EndDateTime DATETIME NOT NULL, FullAddress NVARCHAR NOT NULL DEFAULT '', Latitude DECIMAL, Longitude DECIMAL,
+    Status NVARCHAR NOT NULL DEFAULT 'Scheduled', StatusInfo NVARCHAR NOT NULL DEFAULT '', ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
+
+-- ---------------------------------------------------------------- columns of every schema table, from the tables above
+CREATE TABLE MobileDBSchemaColumn (MobileDBSchemaName NVARCHAR NOT NULL, ColumnName NVARCHAR NOT NULL, DataType NVARCHAR NOT NULL, IsIDField INT NOT NULL,
+    ReferencedColumn NVARCHAR NOT NULL, ReferencedTable NVARCHAR NOT NULL, Ordinal INT NOT NULL, PRIMARY KEY (MobileDBSchemaName, ColumnName));
+-- DependentEntities of Form and TableDef is added by the app itself to the Form and Table entities.
+INSERT INTO MobileDBSchemaColumn
+SELECT s.Name, c.name, upper(c.type), c.pk > 0, coalesce(f."to", ''), coalesce(f."table", ''), c.cid
+FROM MobileDBSchema s JOIN pragma_table_info(s.SQLTableName) c LEFT JOIN pragma_foreign_key_list(s.SQLTableName) f ON f."from" = c.name
+WHERE NOT (s.Entity IN ('Form', 'Table') AND c.name = 'DependentEntities');
+
+CREATE TABLE MobileDBSchemaColumnFKReference (ID UNIQUEIDENTIFIER PRIMARY KEY, TableName NVARCHAR NOT NULL, ColumnName NVARCHAR NOT NULL, ReferencedTableName NVARCHAR NOT NULL,
+    ReferencedColumnName NVARCHAR NOT NULL, CreateDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000', ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
+INSERT INTO MobileDBSchemaColumnFKReference (ID, TableName, ColumnName, ReferencedTableName, ReferencedColumnName)
+SELECT lower(hex(randomblob(4)) || '-' || hex(randomblob(2)) || '-4' || substr(hex(randomblob(2)), 2) || '-8' || substr(hex(randomblob(2)), 2) || '-' || hex(randomblob(6))),
+       MobileDBSchemaName, ColumnName, ReferencedTable, ReferencedColumn
+FROM MobileDBSchemaColumn WHERE ReferencedTable <> '';
+-- The FK reference rows are themselves a schema table, so their columns are listed too.
+INSERT INTO MobileDBSchemaColumn
+SELECT 'MobileDBSchemaColumnFKReference', c.name, upper(c.type), c.pk > 0, '', '', c.cid FROM pragma_table_info('MobileDBSchemaColumnFKReference') c;
