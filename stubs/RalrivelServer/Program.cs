@@ -20,6 +20,9 @@ namespace RalrivelServer
         #region Constants
         /// <summary>The error text the app looks for when the user or password is wrong.</summary>
         public const string cstrCredentialsNotValidErrorMessage = "Credentials not valid";
+
+        /// <summary>Path of the transfer service under the server URL (FPDSTWS.cstrFENREBEXTransferServicePath).</summary>
+        public const string cstrFENREBEXTransferServicePath = "/services/FPDTSWS.asmx";
         #endregion
 
         #region Fields
@@ -127,8 +130,9 @@ namespace RalrivelServer
         }
 
         /// <summary>
-        /// A POST is one transfer: its body is the request document; the transfer name and credentials
-        /// come from the query string (TransferName, UserID, Password), else from the document header.
+        /// A POST to the transfer service path is one transfer, in the app's FPDSTWS wire form: the
+        /// body is the request document; the headers FENREBEX-TransferName, FENREBEX-UserID and
+        /// FENREBEX-Password (each URI-escaped) carry the transfer name and credentials.
         /// </summary>
         private void HandleRequest(HttpListenerContext phttpHttpListenerContext)
         {
@@ -144,7 +148,7 @@ namespace RalrivelServer
                     strRequestText = sysStreamReader.ReadToEnd();
                 }
 
-                if (httpRequest.HttpMethod != "POST" || string.IsNullOrWhiteSpace(strRequestText))
+                if (httpRequest.HttpMethod != "POST" || httpRequest.Url.AbsolutePath.Equals(cstrFENREBEXTransferServicePath, StringComparison.OrdinalIgnoreCase) == false)
                 {
                     httpResponse.StatusCode = 404;
                     strResponseText = string.Empty;
@@ -152,11 +156,8 @@ namespace RalrivelServer
                 else
                 {
                     FENREBEXCoreXmlDocument xmlRequestXmlDocument = new FENREBEXCoreXmlDocument(strRequestText);
-                    string strTransferName = FirstNonEmpty(httpRequest.QueryString["TransferName"], httpRequest.Headers["TransferName"], xmlRequestXmlDocument.TransferName);
-                    string strUserID = FirstNonEmpty(httpRequest.QueryString["UserID"], httpRequest.Headers["UserID"], xmlRequestXmlDocument.RalrivelUserId);
-                    string strPassword = FirstNonEmpty(httpRequest.QueryString["Password"], httpRequest.Headers["Password"], null);
-
-                    strResponseText = ExecuteFENREBEXTransfer(strTransferName, strUserID, strPassword, xmlRequestXmlDocument).OuterXml;
+                    strResponseText = ExecuteFENREBEXTransfer(HeaderValue(httpRequest, "FENREBEX-TransferName"), HeaderValue(httpRequest, "FENREBEX-UserID"),
+                        HeaderValue(httpRequest, "FENREBEX-Password"), xmlRequestXmlDocument).OuterXml;
                     httpResponse.ContentType = "text/xml; charset=utf-8";
                 }
             }
@@ -172,16 +173,9 @@ namespace RalrivelServer
             httpResponse.Close();
         }
 
-        private static string FirstNonEmpty(params string[] parrValues)
+        private static string HeaderValue(HttpListenerRequest phttpHttpListenerRequest, string pstrHeaderName)
         {
-            foreach (string strValue in parrValues)
-            {
-                if (string.IsNullOrEmpty(strValue) == false)
-                {
-                    return strValue;
-                }
-            }
-            return string.Empty;
+            return Uri.UnescapeDataString(phttpHttpListenerRequest.Headers[pstrHeaderName] ?? string.Empty);
         }
         #endregion
     }

@@ -92,31 +92,15 @@ namespace RalrivelServer
 
         #region Users
         /// <summary>
-        /// True when the user exists and the password matches, given plain or DES3-encrypted as the
-        /// app sends it. A locked-out user still passes here; the authentication transfer reports the lock.
+        /// True when the user exists and the password matches, sent plain or as the app encrypts it
+        /// (PublicDES3Crypto.EncryptString, which gives the same text for the same password). A
+        /// locked-out user still passes here; the authentication transfer reports the lock.
         /// </summary>
         public bool CredentialsValid(string pstrUserID, string pstrPassword)
         {
             object objPassword = ExecuteScalar("SELECT Password FROM RalrivelUser WHERE UserID = @UserID", pstrUserID ?? string.Empty);
-            return objPassword != null && objPassword.ToString() == DecryptPassword(pstrPassword);
-        }
-
-        private static string DecryptPassword(string pstrPassword)
-        {
-            if (string.IsNullOrEmpty(pstrPassword))
-            {
-                return string.Empty;
-            }
-
-            try
-            {
-                string strDecryptedPassword = PublicDES3Crypto.DecryptString(pstrPassword, out bool blnSuccessfullyDecrypted);
-                return blnSuccessfullyDecrypted ? strDecryptedPassword : pstrPassword;
-            }
-            catch (Exception)
-            {
-                return pstrPassword;
-            }
+            return objPassword != null && string.IsNullOrEmpty(pstrPassword) == false &&
+                (pstrPassword == objPassword.ToString() || pstrPassword == PublicDES3Crypto.EncryptString(objPassword.ToString()));
         }
 
         /// <summary>
