@@ -23,6 +23,9 @@ namespace RalrivelServer
 
         /// <summary>Path of the transfer service under the server URL (FPDSTWS.cstrFENREBEXTransferServicePath).</summary>
         public const string cstrFENREBEXTransferServicePath = "/services/FPDTSWS.asmx";
+
+        /// <summary>Path of the document download the app's attachment sync GETs.</summary>
+        public const string cstrKBOutputDocumentPath = "/KBOutputDocument.aspx";
         #endregion
 
         #region Fields
@@ -107,6 +110,18 @@ namespace RalrivelServer
 
             return xmlResponseXmlDocument;
         }
+
+        /// <summary>
+        /// A stored document, or its thumbnail, for a session token the server gave at sign-in; null
+        /// when refused.
+        /// </summary>
+        public byte[] ReadDocument(string pstrDocumentIndex, string pstrSessionInfoToken, bool pblnThumbnail)
+        {
+            lock (mobjDatabaseLock)
+            {
+                return int.TryParse(pstrDocumentIndex, out int intDocumentIndex) ? mfptTransferHandlers.ReadDocument(intDocumentIndex, pstrSessionInfoToken, pblnThumbnail) : null;
+            }
+        }
         #endregion
 
         #region HTTP
@@ -148,7 +163,17 @@ namespace RalrivelServer
                     strRequestText = sysStreamReader.ReadToEnd();
                 }
 
-                if (httpRequest.HttpMethod != "POST" || httpRequest.Url.AbsolutePath.Equals(cstrFENREBEXTransferServicePath, StringComparison.OrdinalIgnoreCase) == false)
+                if (httpRequest.HttpMethod == "GET" && httpRequest.Url.AbsolutePath.Equals(cstrKBOutputDocumentPath, StringComparison.OrdinalIgnoreCase))
+                {
+                    byte[] arrDocumentBytes = ReadDocument(httpRequest.QueryString["documentindex"], httpRequest.QueryString["sessioninfotoken"], httpRequest.QueryString["Thumbnail"] == "1");
+                    httpResponse.StatusCode = arrDocumentBytes == null ? 403 : 200;
+                    httpResponse.ContentType = "application/octet-stream";
+                    httpResponse.ContentLength64 = arrDocumentBytes?.Length ?? 0;
+                    httpResponse.OutputStream.Write(arrDocumentBytes ?? new byte[0], 0, arrDocumentBytes?.Length ?? 0);
+                    httpResponse.Close();
+                    return;
+                }
+                else if (httpRequest.HttpMethod != "POST" || httpRequest.Url.AbsolutePath.Equals(cstrFENREBEXTransferServicePath, StringComparison.OrdinalIgnoreCase) == false)
                 {
                     httpResponse.StatusCode = 404;
                     strResponseText = string.Empty;

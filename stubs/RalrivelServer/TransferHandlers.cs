@@ -11,7 +11,7 @@ namespace RalrivelServer
     /// <summary>
     /// The transfers of the Ralrivel server, answered from its database.
     /// </summary>
-    public class TransferHandlers
+    public partial class TransferHandlers
     {
         #region Constants
         public const string cstrReadMobileProVersionNumberTransferName = "RalrivelMobileProReadMobileProVersionNumber-IntExport";
@@ -20,6 +20,8 @@ namespace RalrivelServer
         public const string cstrCreateUserTermsAndConditionsAgreementTransferName = "RalrivelMobileProCreateUserTermsAndConditionsAgreement-IntImport";
         public const string cstrReadMobileDBSchemaTransferName = "RalrivelMobileProReadMobileDBSchema-InExport";
         public const string cstrReadMobileDBSchemaColumnTransferName = "RalrivelMobileProReadMobileDBSchemaColumn-InExport";
+        public const string cstrInitialIncidentHistoryTransferName = "RalrivelMobileProReadRalrivelApp-InitialIncidentHistory-InExport";
+        public const string cstrBusinessCentralInventoryTransferName = "BusinessCentralInventoryTransfer-InExport";
 
         /// <summary>Rows per page of a table export; the app asks again until IsLastPageToProcess.</summary>
         public const int cintExportPageSize = 100;
@@ -64,16 +66,14 @@ namespace RalrivelServer
                 case cstrReadMobileDBSchemaTransferName:
                     ReadMobileDBSchema(fptRequestRecord, xmlResponseXmlDocument);
                     break;
+                case cstrInitialIncidentHistoryTransferName:
+                    ExportIncidentHistoryPage(fptRequestRecord, xmlResponseXmlDocument);
+                    break;
+                case cstrBusinessCentralInventoryTransferName:
+                    TransferInventory(fptRequestRecord, xmlResponseXmlDocument.AppendRecordXmlNode());
+                    break;
                 default:
-                    using (SqliteDataReader sqlSchemaReader = ExecuteReader("SELECT SQLTableName, IDFieldName, IDFieldDataType FROM MobileDBSchema WHERE ExportFENREBEXTransferName = @TransferName", pstrTransferName))
-                    {
-                        if (sqlSchemaReader.Read() == false)
-                        {
-                            xmlResponseXmlDocument.AppendErrorRecord("Cannot find Active FENREBEX Transfer '" + pstrTransferName + "'");
-                            break;
-                        }
-                        ExportTablePage(sqlSchemaReader.GetString(0), sqlSchemaReader.GetString(1), sqlSchemaReader.GetString(2), fptRequestRecord, xmlResponseXmlDocument);
-                    }
+                    ExecuteTableTransfer(pstrTransferName, pxmlRequestXmlDocument, xmlResponseXmlDocument);
                     break;
             }
 
@@ -224,43 +224,13 @@ namespace RalrivelServer
             pxmlResponseXmlDocument.IsLastPageToProcess = true;
         }
 
-        /// <summary>
-        /// One page of a table's rows after (LastExportedModifyDate, LastExportedPrimaryKey), in that
-        /// order, with every column of the server's table.
-        /// </summary>
-        private void ExportTablePage(string pstrSQLTableName, string pstrIDFieldName, string pstrIDFieldDataType, FENREBEXRecordXmlNode pfptRequestRecord, FENREBEXCoreXmlDocument pxmlResponseXmlDocument)
-        {
-            string strLastExportedModifyDate = NormalizeDateTime(pfptRequestRecord.GetValue("LastExportedModifyDate", FENREBEXRecordXmlNode.MIN_SQLDATETIMELITERAL_1900_1_1));
-            string strLastExportedPrimaryKey = pfptRequestRecord.GetValue("LastExportedPrimaryKey", string.Empty);
-            object objLastExportedPrimaryKey = strLastExportedPrimaryKey;
-            if (pstrIDFieldDataType == "INT" || pstrIDFieldDataType == "SMALLINT" || pstrIDFieldDataType == "TINYINT")
-            {
-                objLastExportedPrimaryKey = long.TryParse(strLastExportedPrimaryKey, out long lngKey) ? lngKey : 0L;
-            }
-
-            int intRowCount = 0;
-            using (SqliteDataReader sqlRowReader = ExecuteReader(
-                "SELECT * FROM [" + pstrSQLTableName + "] WHERE ModifyDate > @Date OR (ModifyDate = @Date AND [" + pstrIDFieldName + "] > @Key) " +
-                "ORDER BY ModifyDate, [" + pstrIDFieldName + "] LIMIT " + (cintExportPageSize + 1),
-                strLastExportedModifyDate, objLastExportedPrimaryKey))
-            {
-                while (sqlRowReader.Read() && intRowCount < cintExportPageSize)
-                {
-                    AppendRow(pxmlResponseXmlDocument.AppendRecordXmlNode(), sqlRowReader);
-                    intRowCount++;
-                }
-
-                // A row left over means there is at least one more page.
-                pxmlResponseXmlDocument.IsLastPageToProcess = intRowCount < cintExportPageSize || sqlRowReader.Read() == false;
-            }
-        }
         #endregion
 
         #region Database helpers
         /// <summary>
         /// Writes every column of the current row as a field of the record; NULL becomes xsi:nil.
         /// </summary>
-        private static void AppendRow(FENREBEXRecordXmlNode pfptRecord, SqliteDataReader psqlSqliteDataReader)
+        internal static void AppendRow(FENREBEXRecordXmlNode pfptRecord, SqliteDataReader psqlSqliteDataReader)
         {
             for (int intColumn = 0; intColumn < psqlSqliteDataReader.FieldCount; intColumn++)
             {
@@ -285,7 +255,7 @@ namespace RalrivelServer
             return DateTime.Parse(pstrDateTime, CultureInfo.InvariantCulture, enmDateTimeStyles).ToString(cstrFENREBEXDateTimeFormat, CultureInfo.InvariantCulture);
         }
 
-        private static string NowText()
+        internal static string NowText()
         {
             return DateTime.UtcNow.ToString(cstrFENREBEXDateTimeFormat, CultureInfo.InvariantCulture);
         }
@@ -313,12 +283,12 @@ namespace RalrivelServer
         /// <summary>
         /// The command is left to the reader: disposing it would close the reader.
         /// </summary>
-        private SqliteDataReader ExecuteReader(string pstrSQL, params object[] parrParameterValues)
+        internal SqliteDataReader ExecuteReader(string pstrSQL, params object[] parrParameterValues)
         {
             return CreateCommand(pstrSQL, parrParameterValues).ExecuteReader();
         }
 
-        private object ExecuteScalar(string pstrSQL, params object[] parrParameterValues)
+        internal object ExecuteScalar(string pstrSQL, params object[] parrParameterValues)
         {
             using (SqliteCommand sqlSqliteCommand = CreateCommand(pstrSQL, parrParameterValues))
             {
@@ -326,7 +296,7 @@ namespace RalrivelServer
             }
         }
 
-        private int ExecuteNonQuery(string pstrSQL, params object[] parrParameterValues)
+        internal int ExecuteNonQuery(string pstrSQL, params object[] parrParameterValues)
         {
             using (SqliteCommand sqlSqliteCommand = CreateCommand(pstrSQL, parrParameterValues))
             {

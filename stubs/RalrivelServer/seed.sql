@@ -15,8 +15,11 @@ INSERT INTO RalrivelUser (UserID, Password, EmployeeCode, LockOutUser) VALUES ('
 
 CREATE TABLE UserSession (SessionInfoToken NVARCHAR PRIMARY KEY, UserID NVARCHAR NOT NULL, CreateDate DATETIME NOT NULL);
 CREATE TABLE UserProfileMobileDevice (ID INTEGER PRIMARY KEY AUTOINCREMENT, UserID NVARCHAR NOT NULL, AppInstallDate NVARCHAR NOT NULL,
-    OS NVARCHAR, OSVersion NVARCHAR, AppVersion NVARCHAR, DeviceModel NVARCHAR, LastLoginDate DATETIME, UNIQUE (UserID, AppInstallDate));
+    OS NVARCHAR, OSVersion NVARCHAR, AppVersion NVARCHAR, DeviceModel NVARCHAR, LastLoginDate DATETIME, LastSequence INT, UNIQUE (UserID, AppInstallDate));
 CREATE TABLE UserTermsAndConditionsAgreement (ID INTEGER PRIMARY KEY AUTOINCREMENT, UserID NVARCHAR NOT NULL, AcceptanceDateTime DATETIME NOT NULL);
+CREATE TABLE AttachmentDocument (DocumentIndex INT PRIMARY KEY, Content BLOB NOT NULL, Thumbnail BLOB);
+CREATE TABLE ItemLocationQuantity (BCItemNumber NVARCHAR NOT NULL, Location NVARCHAR NOT NULL, Quantity INT NOT NULL, PRIMARY KEY (BCItemNumber, Location));
+INSERT INTO ItemLocationQuantity VALUES ('PUMP-100', 'MAIN', 12), ('PUMP-100', 'VAN-01', 1), ('FILTER-20', 'MAIN', 40);
 
 -- ---------------------------------------------------------------- application settings (MobilePro.*)
 CREATE TABLE MobileProApplicationSetting (SettingKey NVARCHAR PRIMARY KEY, Value NVARCHAR NOT NULL, DataType NVARCHAR NOT NULL,
@@ -61,7 +64,7 @@ CREATE TABLE MobileDBSchema (
     MenuEntryId NVARCHAR NOT NULL DEFAULT '', MenuEntrySQLiteRecordCountQuery NVARCHAR NOT NULL DEFAULT '', SQLMobileDBSchemaTableName NVARCHAR NOT NULL DEFAULT '',
     SQLiteRecordDeleteStatement NVARCHAR NOT NULL DEFAULT '', RecordDescriptionTextSqlStatement NVARCHAR NOT NULL DEFAULT '',
     IsActive INT NOT NULL DEFAULT 1, IsReferenced INT NOT NULL DEFAULT 1, IsRequired INT NOT NULL DEFAULT 1,
-    LastSyncDate DATETIME NOT NULL DEFAULT '1900-01-01T00:00:00.000', ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
+    SyncDateFieldName NVARCHAR NOT NULL DEFAULT '', LastSyncDate DATETIME NOT NULL DEFAULT '1900-01-01T00:00:00.000', ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
 
 INSERT INTO MobileDBSchema (Name, Application, Entity, DependencyOrder, SQLTableName, IDFieldName, IDFieldDataType, ExportFENREBEXTransferName, IsMetadataTable) VALUES
  ('MenuEntry', 'RalrivelSys', 'Menu Entry', 1, 'MenuEntry', 'ID', 'UNIQUEIDENTIFIER', 'RalrivelMobileProReadRalrivelSys-MenuEntry-InExport', 1),
@@ -81,16 +84,21 @@ INSERT INTO MobileDBSchema (Name, Application, Entity, DependencyOrder, SQLTable
  ('EmailTemplate', 'RalrivelSys', 'Email Template', 15, 'EmailTemplate', 'ID', 'INT', 'RalrivelMobileProReadRalrivelSys-EmailTemplate-InExport', 1);
 
 INSERT INTO MobileDBSchema (Name, Application, Entity, DependencyOrder, SQLTableName, IDFieldName, IDFieldDataType, ExportFENREBEXTransferName, ImportFENREBEXTransferName, ExportHistoryFENREBEXTransferName,
-    IsLookupTable, IsEditableTable, MenuEntryId, MenuEntrySQLiteRecordCountQuery, RecordDescriptionTextSqlStatement) VALUES
- ('Address', 'RalrivelApp', 'Address', 20, 'Address', 'ID', 'INT', 'RalrivelMobileProReadRalrivelApp-Address-InExport', '', '', 1, 0, '', '', ''),
+    IsLookupTable, IsEditableTable, MenuEntryId, MenuEntrySQLiteRecordCountQuery, RecordDescriptionTextSqlStatement, SyncDateFieldName) VALUES
+ ('Address', 'RalrivelApp', 'Address', 20, 'Address', 'ID', 'INT', 'RalrivelMobileProReadRalrivelApp-Address-InExport', '', '', 1, 0, '', '', '', ''),
+ ('NotificationRecipient', 'RalrivelApp', 'Notification Recipient', 20, 'NotificationRecipient', 'ID', 'INT', 'RalrivelMobileProReadRalrivelApp-NotificationRecipient-InExport', '', '', 1, 0, '', '', '', ''),
+ ('ShiftHours', 'RalrivelApp', 'Shift Hours', 20, 'ShiftHours', 'ID', 'INT', 'RalrivelMobileProReadRalrivelApp-ShiftHours-InExport', '', '', 1, 0, '', '', '', ''),
+ ('UserProfile', 'RalrivelSys', 'User Profile', 20, 'UserProfile', 'UserID', 'NVARCHAR', 'RalrivelMobileProReadRalrivelSys-UserProfile-InExport', 'RalrivelMobileProUpdateRalrivelSys-UserProfile-InImport', '', 0, 1, '', '', '', ''),
  ('Incident', 'RalrivelApp', 'Incident', 21, 'Incident', 'ID', 'INT', 'RalrivelMobileProReadRalrivelApp-Incident-InExport', 'RalrivelMobileProUpdateRalrivelApp-Incident-InImport', 'RalrivelMobileProReadRalrivelApp-IncidentHistory-InExport',
-  0, 1, '6c1d8a20-0000-4000-8000-000000000002', 'SELECT COUNT(*) FROM Incident WHERE MOBILEPROISHISTORY = 0', 'SELECT IncidentNumber FROM Incident WHERE ID = @ID'),
+  0, 1, '6c1d8a20-0000-4000-8000-000000000002', 'SELECT COUNT(*) FROM Incident WHERE MOBILEPROISHISTORY = 0', 'SELECT IncidentNumber FROM Incident WHERE ID = @ID', ''),
  ('IncidentTask', 'RalrivelApp', 'Incident Task', 22, 'IncidentTask', 'ID', 'INT', 'RalrivelMobileProReadRalrivelApp-IncidentTask-InExport', 'RalrivelMobileProUpdateRalrivelApp-IncidentTask-InImport', '',
-  0, 1, '6c1d8a20-0000-4000-8000-000000000005', 'SELECT COUNT(*) FROM IncidentTask WHERE MOBILEPROISHISTORY = 0', 'SELECT Description FROM IncidentTask WHERE ID = @ID'),
- ('ChecklistPage', 'RalrivelApp', 'Checklist Page', 23, 'ChecklistPage', 'ID', 'NVARCHAR', 'RalrivelMobileProReadRalrivelApp-ChecklistPage-InExport', '', '', 0, 0, '', '', ''),
- ('ChecklistItem', 'RalrivelApp', 'Checklist Item', 24, 'ChecklistItem', 'ID', 'NVARCHAR', 'RalrivelMobileProReadRalrivelApp-ChecklistItem-InExport', 'RalrivelMobileProUpdateRalrivelApp-ChecklistItem-InImport', '', 0, 1, '', '', ''),
+  0, 1, '6c1d8a20-0000-4000-8000-000000000005', 'SELECT COUNT(*) FROM IncidentTask WHERE MOBILEPROISHISTORY = 0', 'SELECT Description FROM IncidentTask WHERE ID = @ID', ''),
+ ('ChecklistPage', 'RalrivelApp', 'Checklist Page', 23, 'ChecklistPage', 'ID', 'NVARCHAR', 'RalrivelMobileProReadRalrivelApp-ChecklistPage-InExport', '', '', 0, 0, '', '', '', ''),
+ ('ChecklistItem', 'RalrivelApp', 'Checklist Item', 24, 'ChecklistItem', 'ID', 'NVARCHAR', 'RalrivelMobileProReadRalrivelApp-ChecklistItem-InExport', 'RalrivelMobileProUpdateRalrivelApp-ChecklistItem-InImport', '', 0, 1, '', '', '', ''),
  ('Timesheetdetail', 'RalrivelApp', 'Appointment', 25, 'Timesheetdetail', 'ID', 'INT', 'RalrivelMobileProReadRalrivelApp-Timesheetdetail-InExport', 'RalrivelMobileProUpdateRalrivelApp-Timesheetdetail-InImport', '',
-  0, 1, '6c1d8a20-0000-4000-8000-000000000001', 'SELECT COUNT(*) FROM Timesheetdetail WHERE MOBILEPROISHISTORY = 0', 'SELECT Subject FROM Timesheetdetail WHERE ID = @ID');
+  0, 1, '6c1d8a20-0000-4000-8000-000000000001', 'SELECT COUNT(*) FROM Timesheetdetail WHERE MOBILEPROISHISTORY = 0', 'SELECT Subject FROM Timesheetdetail WHERE ID = @ID', 'StartDateTime'),
+ ('Attachment', 'RalrivelApp', 'Attachment', 26, 'Attachment', 'DocumentIndex', 'INT', 'RalrivelMobileProReadRalrivelApp-Attachment-InExport', 'RalrivelMobileProUpdateRalrivelApp-Attachment-InImport', '', 0, 1, '', '', 'SELECT DocumentName FROM Attachment WHERE DocumentIndex = @ID', ''),
+ ('MobileGPSActivity', 'RalrivelApp', 'Mobile GPS Activity', 27, 'MobileGPSActivity', 'record', 'INT', 'RalrivelMobileProReadRalrivelApp-MobileGPSActivity-InExport', 'RalrivelMobileProUpdateRalrivelApp-MobileGPSActivity-InImport', '', 0, 1, '', '', '', 'ActivityDate');
 
 -- ---------------------------------------------------------------- metadata tables
 CREATE TABLE MenuEntry (ID UNIQUEIDENTIFIER PRIMARY KEY, RootMenuGroup NVARCHAR NOT NULL DEFAULT 'Main', MenuGroup NVARCHAR NOT NULL, Description NVARCHAR NOT NULL DEFAULT '',
@@ -103,6 +111,7 @@ INSERT INTO MenuEntry (ID, MenuGroup, Description, Type, Target, Image, DisplayN
  ('6c1d8a20-0000-4000-8000-000000000004', 'Main', 'Tasks and new appointments', 'submenu', 'FieldService', 'menu_submenu.png', 'Field Service', 4, ''),
  ('6c1d8a20-0000-4000-8000-000000000005', 'FieldService', 'Incident tasks and checklists', 'table', 'MPRO_INCIDENTTASKS', 'menu_assign.png', 'Incident Tasks', 1, 'Incident Task'),
  ('6c1d8a20-0000-4000-8000-000000000006', 'FieldService', 'Book a new appointment', 'form', 'MPRO_APPOINTMENT', 'menu_briefcase.png', 'New Appointment', 2, 'Appointment'),
+ ('6c1d8a20-0000-4000-8000-000000000008', 'FieldService', 'Parts and prices, live from the server', 'table', 'MPRO_PARTSCATALOG', 'menu_expenses.png', 'Parts Catalog', 3, 'Parts Catalog'),
  ('6c1d8a20-0000-4000-8000-000000000007', 'Main', 'Ralrivel support pages', 'webpage', 'https://support.ralrivel.example/mobilepro', 'menu_external.png', 'Support Website', 5, '');
 
 CREATE TABLE Form (ID UNIQUEIDENTIFIER PRIMARY KEY, FormName NVARCHAR NOT NULL, Application NVARCHAR NOT NULL DEFAULT 'RalrivelApp', Width INT NOT NULL DEFAULT 0,
@@ -188,7 +197,11 @@ CREATE TABLE TableDef (TableName NVARCHAR NOT NULL, ID UNIQUEIDENTIFIER PRIMARY 
 INSERT INTO TableDef (TableName, ID, Title, BaseTable, UpdateTable, DefaultSortField, NewRecordForm, LabelField, WorkFlowProcessCode, WorkFlowStatusField, Entity) VALUES
  ('MPRO_APPOINTMENTS', '0f0e0000-0000-4000-8000-000000000001', 'Appointments', 'Timesheetdetail', 'Timesheetdetail', 'StartDateTime', 'MPRO_APPOINTMENT', 'Subject', 'APPOINTMENT', 'Status', 'Appointment'),
  ('MPRO_INCIDENTS', '0f0e0000-0000-4000-8000-000000000002', 'Incidents', 'Incident', 'Incident', 'IncidentNumber', 'MPRO_INCIDENT', 'IncidentNumber', NULL, NULL, 'Incident'),
- ('MPRO_INCIDENTTASKS', '0f0e0000-0000-4000-8000-000000000003', 'Incident Tasks', 'IncidentTask', 'IncidentTask', 'Description', 'MPRO_INCIDENTTASK', 'Description', NULL, NULL, 'Incident Task');
+ ('MPRO_INCIDENTTASKS', '0f0e0000-0000-4000-8000-000000000003', 'Incident Tasks', 'IncidentTask', 'IncidentTask', 'Description', 'MPRO_INCIDENTTASK', 'Description', NULL, NULL, 'Incident Task'),
+ ('MPRO_NOTIFICATIONRECIPIENT', '0f0e0000-0000-4000-8000-000000000004', 'Notification Recipients', 'NotificationRecipient', 'NotificationRecipient', 'UserName', '', 'UserName', NULL, NULL, 'Notification Recipient'),
+ ('MPRO_PARTSCATALOG', '0f0e0000-0000-4000-8000-000000000005', 'Parts Catalog', 'PartsCatalog', 'PartsCatalog', 'Description', '', 'Description', NULL, NULL, 'Parts Catalog');
+UPDATE TableDef SET CodeBehindAssembly = 'Ralrivel.MobilePro.UI.SystemTables.NotificationRecipientsTable.NotificationRecipientsTableV18', AllowAdd = 0 WHERE TableName = 'MPRO_NOTIFICATIONRECIPIENT';
+UPDATE TableDef SET TransferName = 'RalrivelMobileProReadRalrivelApp-PartsCatalog-LiveExport', AllowAdd = 0, AllowModify = 0 WHERE TableName = 'MPRO_PARTSCATALOG';
 
 CREATE TABLE TableField (ID UNIQUEIDENTIFIER PRIMARY KEY, TableName NVARCHAR NOT NULL, FieldName NVARCHAR NOT NULL, ColumnHeading NVARCHAR NOT NULL, Col INT NOT NULL, Width INT NOT NULL DEFAULT 150,
     ControlType NVARCHAR NOT NULL DEFAULT 'Text', BindingType NVARCHAR NOT NULL DEFAULT 'Data', DataType NVARCHAR NOT NULL DEFAULT 'String', Alignment NVARCHAR NOT NULL DEFAULT 'Left', DetailForm NVARCHAR,
@@ -208,7 +221,12 @@ INSERT INTO TableField (ID, TableName, FieldName, ColumnHeading, Col, DataType, 
  ('0f0f0000-0000-4000-8000-000000000012', 'MPRO_INCIDENTS', 'CompanyName', 'Company', 2, 'String', NULL, ''),
  ('0f0f0000-0000-4000-8000-000000000013', 'MPRO_INCIDENTS', 'Status', 'Status', 3, 'String', NULL, ''),
  ('0f0f0000-0000-4000-8000-000000000021', 'MPRO_INCIDENTTASKS', 'Description', 'Task', 1, 'String', 'MPRO_INCIDENTTASK', 'ID'),
- ('0f0f0000-0000-4000-8000-000000000022', 'MPRO_INCIDENTTASKS', 'Status', 'Status', 2, 'String', NULL, '');
+ ('0f0f0000-0000-4000-8000-000000000022', 'MPRO_INCIDENTTASKS', 'Status', 'Status', 2, 'String', NULL, ''),
+ ('0f0f0000-0000-4000-8000-000000000031', 'MPRO_NOTIFICATIONRECIPIENT', 'UserName', 'Name', 1, 'String', NULL, ''),
+ ('0f0f0000-0000-4000-8000-000000000032', 'MPRO_NOTIFICATIONRECIPIENT', 'UserEmail', 'E-mail', 2, 'String', NULL, ''),
+ ('0f0f0000-0000-4000-8000-000000000041', 'MPRO_PARTSCATALOG', 'BCItemNumber', 'Item', 1, 'String', NULL, ''),
+ ('0f0f0000-0000-4000-8000-000000000042', 'MPRO_PARTSCATALOG', 'Description', 'Description', 2, 'String', NULL, ''),
+ ('0f0f0000-0000-4000-8000-000000000043', 'MPRO_PARTSCATALOG', 'UnitPrice', 'Price', 3, 'Money', NULL, '');
 
 CREATE TABLE Tab (ID UNIQUEIDENTIFIER PRIMARY KEY, ObjectName NVARCHAR NOT NULL, TabName NVARCHAR NOT NULL, Query NVARCHAR NOT NULL, ApplySessionFilter INT NOT NULL DEFAULT 0,
     DisplayLabel NVARCHAR NOT NULL, CreateDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000', ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000', Hidden INT NOT NULL DEFAULT 0,
@@ -250,7 +268,6 @@ CREATE TABLE MobileDBSchemaHierarchy (ID UNIQUEIDENTIFIER PRIMARY KEY, ParentMob
     CreateDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000', ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
 INSERT INTO MobileDBSchemaHierarchy (ID, ParentMobileDBSchemaName, ChildMobileDBSchemaName) VALUES
  ('0f140000-0000-4000-8000-000000000001', 'Incident', 'IncidentTask'),
- ('0f140000-0000-4000-8000-000000000002', 'Incident', 'Timesheetdetail'),
  ('0f140000-0000-4000-8000-000000000003', 'IncidentTask', 'ChecklistPage'),
  ('0f140000-0000-4000-8000-000000000004', 'ChecklistPage', 'ChecklistItem');
 
@@ -258,31 +275,90 @@ CREATE TABLE EmailTemplate (ID INT PRIMARY KEY, Name NVARCHAR NOT NULL, Subject 
     CreateDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000', ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
 INSERT INTO EmailTemplate (ID, Name, Subject, Body) VALUES (1, 'Appointment report', 'Appointment {Subject}', 'Dear customer, the appointment {Subject} is complete.');
 
--- ---------------------------------------------------------------- business tables (rows: issue 8)
-CREATE TABLE Address (ID INT PRIMARY KEY, FullAddress NVARCHAR NOT NULL, CompanyName NVARCHAR NOT NULL DEFAULT '', Latitude DECIMAL, Longitude DECIMAL,
-    ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
-CREATE TABLE Incident (ID INT PRIMARY KEY, IncidentNumber NVARCHAR NOT NULL, AddressID INT REFERENCES Address (ID), CompanyName NVARCHAR NOT NULL DEFAULT '',
+-- ---------------------------------------------------------------- business tables and records
+-- Business columns take defaults: what a record must hold is the Required mark of the form fields.
+-- MobileProRecordIsDeleted is the server's own deletion flag, answered with each row but no column on the device.
+CREATE TABLE Address (ID INT PRIMARY KEY, FullAddress NVARCHAR NOT NULL DEFAULT '', CompanyName NVARCHAR NOT NULL DEFAULT '', Latitude DECIMAL, Longitude DECIMAL,
+    MobileProRecordIsDeleted INT NOT NULL DEFAULT 0, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
+INSERT INTO Address (ID, FullAddress, CompanyName, Latitude, Longitude) VALUES
+ (1, '12 Harbour Road, Portside', 'Portside Marina', 51.5072, -0.1276),
+ (2, '480 Mill Lane, Eastfield', 'Eastfield Dairy', 51.5155, -0.0922);
+
+CREATE TABLE NotificationRecipient (ID INT PRIMARY KEY, UserName NVARCHAR NOT NULL DEFAULT '', UserEmail NVARCHAR NOT NULL DEFAULT '',
+    MobileProRecordIsDeleted INT NOT NULL DEFAULT 0, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
+INSERT INTO NotificationRecipient (ID, UserName, UserEmail) VALUES (1, 'Service Desk', 'servicedesk@ralrivel.example'), (2, 'Portside Marina office', 'office@portside.example');
+
+CREATE TABLE ShiftHours (ID INT PRIMARY KEY, EmployeeCode NVARCHAR NOT NULL DEFAULT '', WeekDay NVARCHAR NOT NULL DEFAULT '', StartTimeOfDay INT NOT NULL DEFAULT 480,
+    EndTimeOfDay INT NOT NULL DEFAULT 1020, MobileProRecordIsDeleted INT NOT NULL DEFAULT 0, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
+INSERT INTO ShiftHours (ID, EmployeeCode, WeekDay) VALUES (1, 'EMP001', 'Monday'), (2, 'EMP001', 'Tuesday'), (3, 'EMP001', 'Wednesday'), (4, 'EMP001', 'Thursday'), (5, 'EMP001', 'Friday');
+
+CREATE TABLE UserProfile (UserID NVARCHAR PRIMARY KEY, UserName NVARCHAR NOT NULL DEFAULT '', EmployeeCode NVARCHAR NOT NULL DEFAULT '', UserEmail NVARCHAR NOT NULL DEFAULT '',
+    FPMobileGPSTrackingStatus NVARCHAR NOT NULL DEFAULT '', ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
+INSERT INTO UserProfile (UserID, UserName, EmployeeCode, UserEmail) VALUES ('tech', 'Terry Tech', 'EMP001', 'terry.tech@ralrivel.example');
+
+CREATE TABLE Incident (ID INT PRIMARY KEY, IncidentNumber NVARCHAR NOT NULL DEFAULT '', AddressID INT REFERENCES Address (ID), CompanyName NVARCHAR NOT NULL DEFAULT '',
     FullAddress NVARCHAR NOT NULL DEFAULT '', Latitude DECIMAL, Longitude DECIMAL, EmployeeCode NVARCHAR NOT NULL DEFAULT '', Status NVARCHAR NOT NULL DEFAULT 'Open',
-    StatusInfo NVARCHAR NOT NULL DEFAULT '', ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
-CREATE TABLE IncidentTask (ID INT PRIMARY KEY, IncidentID INT NOT NULL REFERENCES Incident (ID), Description NVARCHAR NOT NULL, Status NVARCHAR NOT NULL DEFAULT 'Open',
-    EmployeeCode NVARCHAR NOT NULL DEFAULT '', ChecklistVersionDate DATETIME, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
-CREATE TABLE ChecklistPage (ID NVARCHAR PRIMARY KEY, IncidentTaskID INT NOT NULL REFERENCES IncidentTask (ID), PageNumber INT NOT NULL, Name NVARCHAR NOT NULL,
-    CreateDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000', ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
-CREATE TABLE ChecklistItem (ID NVARCHAR PRIMARY KEY, ChecklistPageID NVARCHAR NOT NULL REFERENCES ChecklistPage (ID), IncidentTaskID INT NOT NULL REFERENCES IncidentTask (ID),
-    ItemNumber INT NOT NULL, Question NVARCHAR NOT NULL, AnswerFormat NVARCHAR NOT NULL DEFAULT 'Text', Answer NVARCHAR NOT NULL DEFAULT '', IsRequired INT NOT NULL DEFAULT 0,
-    IsCompleted INT NOT NULL DEFAULT 0, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
-CREATE TABLE Timesheetdetail (ID INT PRIMARY KEY, IncidentID INT REFERENCES Incident (ID), EmployeeCode NVARCHAR NOT NULL, Subject NVARCHAR NOT NULL,
-    StartDateTime DATETIME NOT NULL, EndDateTime DATETIME NOT NULL, FullAddress NVARCHAR NOT NULL DEFAULT '', Latitude DECIMAL, Longitude DECIMAL,
-    Status NVARCHAR NOT NULL DEFAULT 'Scheduled', StatusInfo NVARCHAR NOT NULL DEFAULT '', ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
+    StatusInfo NVARCHAR NOT NULL DEFAULT '', CreateDate DATETIME NOT NULL DEFAULT (strftime('%Y-%m-%dT%H:%M:%f', 'now')), MobileProRecordIsDeleted INT NOT NULL DEFAULT 0,
+    ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
+INSERT INTO Incident (ID, IncidentNumber, AddressID, CompanyName, FullAddress, Latitude, Longitude, EmployeeCode, Status, CreateDate) VALUES
+ (1001, 'INC-1001', 1, 'Portside Marina', '12 Harbour Road, Portside', 51.5072, -0.1276, 'EMP001', 'Open', '2026-11-30T09:00:00.000'),
+ (1002, 'INC-1002', 2, 'Eastfield Dairy', '480 Mill Lane, Eastfield', 51.5155, -0.0922, 'EMP001', 'In Progress', '2026-12-01T10:30:00.000'),
+ (901, 'INC-0901', 1, 'Portside Marina', '12 Harbour Road, Portside', 51.5072, -0.1276, 'EMP001', 'Closed', '2026-06-02T08:00:00.000'),
+ (902, 'INC-0902', 2, 'Eastfield Dairy', '480 Mill Lane, Eastfield', 51.5155, -0.0922, 'EMP002', 'Closed', '2026-07-15T13:00:00.000');
+
+CREATE TABLE IncidentTask (ID INT PRIMARY KEY, IncidentID INT REFERENCES Incident (ID), Description NVARCHAR NOT NULL DEFAULT '', Status NVARCHAR NOT NULL DEFAULT 'Open',
+    EmployeeCode NVARCHAR NOT NULL DEFAULT '', ChecklistVersionDate DATETIME, MobileProRecordIsDeleted INT NOT NULL DEFAULT 0, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
+INSERT INTO IncidentTask (ID, IncidentID, Description, EmployeeCode, ChecklistVersionDate) VALUES (2001, 1001, 'Annual pump inspection', 'EMP001', '2026-11-30T09:05:00.000');
+
+CREATE TABLE ChecklistPage (ID NVARCHAR PRIMARY KEY, IncidentTaskID INT REFERENCES IncidentTask (ID), PageNumber INT NOT NULL DEFAULT 1, Name NVARCHAR NOT NULL DEFAULT '',
+    CreateDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000', MobileProRecordIsDeleted INT NOT NULL DEFAULT 0, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
+INSERT INTO ChecklistPage (ID, IncidentTaskID, PageNumber, Name) VALUES ('CP-2001-1', 2001, 1, 'Safety'), ('CP-2001-2', 2001, 2, 'Pump');
+
+CREATE TABLE ChecklistItem (ID NVARCHAR PRIMARY KEY, ChecklistPageID NVARCHAR REFERENCES ChecklistPage (ID), IncidentTaskID INT REFERENCES IncidentTask (ID),
+    ItemNumber INT NOT NULL DEFAULT 1, Question NVARCHAR NOT NULL DEFAULT '', AnswerFormat NVARCHAR NOT NULL DEFAULT 'Text', Answer NVARCHAR NOT NULL DEFAULT '', SelectList NVARCHAR NOT NULL DEFAULT '',
+    Notes NVARCHAR NOT NULL DEFAULT '', Help NVARCHAR NOT NULL DEFAULT '', IsRequired INT NOT NULL DEFAULT 0, IsCompleted INT NOT NULL DEFAULT 0, IsRepeatable INT NOT NULL DEFAULT 0,
+    MobileProRecordIsDeleted INT NOT NULL DEFAULT 0, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
+INSERT INTO ChecklistItem (ID, ChecklistPageID, IncidentTaskID, ItemNumber, Question, AnswerFormat, SelectList, Help, IsRequired) VALUES
+ ('CI-2001-1', 'CP-2001-1', 2001, 1, 'Pump isolated and locked out?', 'Radio', 'Yes,No', 'Lock the isolator and keep the key.', 1),
+ ('CI-2001-2', 'CP-2001-1', 2001, 2, 'Site notes', 'Notes', '', '', 0),
+ ('CI-2001-3', 'CP-2001-2', 2001, 1, 'Discharge pressure (bar)', 'Number', '', 'Read the gauge at full flow.', 1),
+ ('CI-2001-4', 'CP-2001-2', 2001, 2, 'Customer signature', 'Signature', '', '', 1);
+
+CREATE TABLE Timesheetdetail (ID INT PRIMARY KEY, IncidentID INT REFERENCES Incident (ID), EmployeeCode NVARCHAR NOT NULL DEFAULT '', Subject NVARCHAR NOT NULL DEFAULT '',
+    StartDateTime DATETIME, EndDateTime DATETIME, FullAddress NVARCHAR NOT NULL DEFAULT '', Latitude DECIMAL, Longitude DECIMAL,
+    Status NVARCHAR NOT NULL DEFAULT 'Scheduled', StatusInfo NVARCHAR NOT NULL DEFAULT '', MobileProRecordIsDeleted INT NOT NULL DEFAULT 0, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
+-- Today and tomorrow, as of the server's start.
+INSERT INTO Timesheetdetail (ID, IncidentID, EmployeeCode, Subject, StartDateTime, EndDateTime, FullAddress, Latitude, Longitude) VALUES
+ (3001, 1001, 'EMP001', 'Pump inspection at Portside Marina', strftime('%Y-%m-%dT09:00:00.000', 'now'), strftime('%Y-%m-%dT11:00:00.000', 'now'), '12 Harbour Road, Portside', 51.5072, -0.1276),
+ (3002, 1002, 'EMP001', 'Chiller repair at Eastfield Dairy', strftime('%Y-%m-%dT13:00:00.000', 'now'), strftime('%Y-%m-%dT15:30:00.000', 'now'), '480 Mill Lane, Eastfield', 51.5155, -0.0922),
+ (3003, 1002, 'EMP001', 'Chiller follow-up at Eastfield Dairy', strftime('%Y-%m-%dT10:00:00.000', 'now', '+1 day'), strftime('%Y-%m-%dT11:00:00.000', 'now', '+1 day'), '480 Mill Lane, Eastfield', 51.5155, -0.0922),
+ (3004, NULL, 'EMP002', 'Depot stock count', strftime('%Y-%m-%dT08:00:00.000', 'now'), strftime('%Y-%m-%dT09:00:00.000', 'now'), 'Depot', NULL, NULL);
+
+CREATE TABLE Attachment (DocumentIndex INT PRIMARY KEY, LinkType NVARCHAR NOT NULL DEFAULT '', LinkValue NVARCHAR NOT NULL DEFAULT '', DocumentName NVARCHAR NOT NULL DEFAULT '',
+    DocumentType NVARCHAR NOT NULL DEFAULT '', Description NVARCHAR NOT NULL DEFAULT '', KBAccess NVARCHAR NOT NULL DEFAULT 'Internal', DocumentTable NVARCHAR NOT NULL DEFAULT '',
+    DocumentKey NVARCHAR NOT NULL DEFAULT '', Document TEXT NOT NULL DEFAULT '', MobileProFilePath NVARCHAR NOT NULL DEFAULT '', MobileProIsDownloaded INT NOT NULL DEFAULT 0,
+    MobileProRecordIsDeleted INT NOT NULL DEFAULT 0, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
+INSERT INTO Attachment (DocumentIndex, LinkType, LinkValue, DocumentName, DocumentType, Description) VALUES
+ (5001, 'Incident', '1001', 'pump-room-notes.txt', 'text/plain', 'Pump room access notes');
+INSERT INTO AttachmentDocument (DocumentIndex, Content) VALUES (5001, CAST('Pump room: key at the marina office. Isolator on the north wall.' AS BLOB));
+
+CREATE TABLE MobileGPSActivity (record INT PRIMARY KEY, ActivityDate DATETIME, EmployeeCode NVARCHAR NOT NULL DEFAULT '', UserID NVARCHAR NOT NULL DEFAULT '',
+    DeviceID NVARCHAR NOT NULL DEFAULT '', ActivityType NVARCHAR NOT NULL DEFAULT '', Latitude DECIMAL, Longitude DECIMAL, Accuracy DECIMAL, Speed DECIMAL, Altitude DECIMAL,
+    BatteryLevel NVARCHAR NOT NULL DEFAULT '', BatteryIsCharging INT NOT NULL DEFAULT 0, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
+
+-- A live table, read page by page from the server (TableDef.TransferName) and kept on no device.
+CREATE TABLE PartsCatalog (ID INT PRIMARY KEY, BCItemNumber NVARCHAR NOT NULL, Description NVARCHAR NOT NULL, UnitPrice DECIMAL NOT NULL, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
+INSERT INTO PartsCatalog (ID, BCItemNumber, Description, UnitPrice) VALUES (1, 'PUMP-100', 'Centrifugal pump 1.5 kW', 420.0), (2, 'FILTER-20', 'Inlet filter 20 micron', 18.5), (3, 'SEAL-7', 'Mechanical seal kit', 64.0);
 
 -- ---------------------------------------------------------------- columns of every schema table, from the tables above
 CREATE TABLE MobileDBSchemaColumn (MobileDBSchemaName NVARCHAR NOT NULL, ColumnName NVARCHAR NOT NULL, DataType NVARCHAR NOT NULL, IsIDField INT NOT NULL,
     ReferencedColumn NVARCHAR NOT NULL, ReferencedTable NVARCHAR NOT NULL, Ordinal INT NOT NULL, PRIMARY KEY (MobileDBSchemaName, ColumnName));
--- DependentEntities of Form and TableDef is added by the app itself to the Form and Table entities.
+-- DependentEntities of Form and TableDef is added by the app itself to the Form and Table entities;
+-- MobileProRecordIsDeleted stays on the server.
 INSERT INTO MobileDBSchemaColumn
 SELECT s.Name, c.name, upper(c.type), c.pk > 0, coalesce(f."to", ''), coalesce(f."table", ''), c.cid
 FROM MobileDBSchema s JOIN pragma_table_info(s.SQLTableName) c LEFT JOIN pragma_foreign_key_list(s.SQLTableName) f ON f."from" = c.name
-WHERE NOT (s.Entity IN ('Form', 'Table') AND c.name = 'DependentEntities');
+WHERE NOT (s.Entity IN ('Form', 'Table') AND c.name = 'DependentEntities') AND c.name <> 'MobileProRecordIsDeleted';
 
 CREATE TABLE MobileDBSchemaColumnFKReference (ID UNIQUEIDENTIFIER PRIMARY KEY, TableName NVARCHAR NOT NULL, ColumnName NVARCHAR NOT NULL, ReferencedTableName NVARCHAR NOT NULL,
     ReferencedColumnName NVARCHAR NOT NULL, CreateDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000', ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');

@@ -14,7 +14,7 @@ namespace Ralrivel.MobilePro.Tests.Server
     /// <summary>
     /// The server stand-in answers each transfer over HTTP in the app's FPDSTWS wire form, from its seeded database.
     /// </summary>
-    public class RalrivelServerTests : IDisposable
+    public partial class RalrivelServerTests : IDisposable
     {
         private const string cstrMinimumDate = "1900-01-01T00:00:00.000";
         private readonly RalrivelServerHost mfptServer;
