@@ -14,20 +14,14 @@ using Ralrivel.MobilePro.Core;
 using Ralrivel.MobilePro.Core.ServerSyncManager;
 using Ralrivel.MobilePro.Data;
 using Ralrivel.MobilePro.UI.Pages;
-using Ralrivel.MobilePro.Data.ActiveClientProfile;
-using Ralrivel.MobilePro.Data.GPSActivity;
 using Ralrivel.MobilePro.Utilities;
 using Ralrivel.MobilePro.Utilities.ClientProfile;
-using Ralrivel.MobilePro.Utilities.Constants;
-using Ralrivel.MobilePro.Utilities.JSON;
 using Ralrivel.MobilePro.Data.System.MobileDBSchema;
 using Ralrivel.MobilePro.Data.System.MobileDBSchemaColumn;
-using Ralrivel.MobilePro.Data.System.MobileDBSchemaChangeLogEntry;
 using Ralrivel.MobilePro.Data.MobileProSqliteTransaction;
 using Ralrivel.MobilePro.Dependencies;
 using Ralrivel.MobilePro.Utilities.GPSTracking;
 using System.IO;
-using Ralrivel.DataTransferServiceShared;
 using Ralrivel.MobilePro.Utilities.Analytics;
 using Acr.UserDialogs;
 using Plugin.FirebasePushNotification;
@@ -89,6 +83,11 @@ namespace Ralrivel.MobilePro
         /// </summary>
         public volatile int mintActiveClientProfileCounter =
             1;
+
+        /// <summary>
+        /// One at a time: serializes the MessagingCenter handlers that change app state.
+        /// </summary>
+        private readonly SemaphoreSlim msysSerializeMessageCentreSemaphoreSlim = new SemaphoreSlim(1, 1);
 
         public MobileProApp()
         {

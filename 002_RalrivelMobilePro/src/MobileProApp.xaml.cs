@@ -8,7 +8,6 @@ using Ralrivel.MobilePro.Utilities;
 using System.Linq;
 using Xamarin.Essentials;
 using Ralrivel.MobilePro.UI.Pages.CenterPage;
-using Ralrivel.MobilePro.Utilities.PowerBI.ReportEmbedding;
 using System.Data;
 using Plugin.FirebasePushNotification;
 using Ralrivel.MobilePro.Data.System.MobileDBSchema;
@@ -18,23 +17,18 @@ using Ralrivel.MobilePro.Core;
 using Ralrivel.MobilePro.Data;
 using Ralrivel.MobilePro.UI.Toolkit;
 using Ralrivel.MobilePro.UI.Toolkit.ConfirmationPage;
-using Ralrivel.MobilePro.UI.Toolkit.DateTimeEditorPopup;
-using Ralrivel.MobilePro.UI.Toolkit.EditForm;
 using Ralrivel.MobilePro.UI.Toolkit.ErrorPage;
-using Ralrivel.MobilePro.UI.Toolkit.IndividualImagePopup;
-using Ralrivel.MobilePro.UI.Toolkit.ListForm;
 using Ralrivel.MobilePro.UI.Toolkit.ToastControl;
 using Ralrivel.MobilePro.Data.Application.MProApplicationSetting;
-using Ralrivel.MobilePro.UI.Pages.Login;
 using Ralrivel.MobilePro.Utilities.Analytics;
 using Ralrivel.MobilePro.Data.System.MobileDBSchemaColumn;
 using Ralrivel.MobilePro.Utilities.GPSTracking;
 using Ralrivel.MobilePro.Utilities.ClientProfile;
-using Ralrivel.MobilePro.UI.Pages.ExtendedServerDataSyncPage;
-using Ralrivel.MobilePro.UI.Pages.AttachmentSyncPage;
 using Ralrivel.MobilePro.UI.Toolkit.ActivityIndicatorPage;
 using Ralrivel.MobilePro.Utilities.CalendarIntegrationManager;
 using Rg.Plugins.Popup.Services;
+using MobileProSqliteTransaction = Ralrivel.MobilePro.Data.MobileProSqliteTransaction;
+using MobileProSqliteConnection = Ralrivel.MobilePro.Data.MobileProSqliteConnection;
 
 namespace Ralrivel.MobilePro
 {

@@ -1,12 +1,7 @@
 using Acr.UserDialogs;
-using Ralrivel.MobilePro.Database.DataReaders;
-using Ralrivel.MobilePro.Services.SyncControllers;
 using Ralrivel.MobilePro.UI.Toolkit.CustomMobileProImageButton;
-using Ralrivel.MobilePro.UI.Toolkit.CustomUserDialogsDialogs;
-using Ralrivel.MobilePro.UI.Toolkit.DataViewList;
 using Ralrivel.MobilePro.UI.Toolkit.MobileProBasePage;
 using Ralrivel.MobilePro.Utilities;
-using Ralrivel.MobilePro.ZebraBarcodeReaders;
 using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Services;
 using System;
@@ -16,7 +11,7 @@ using System.Timers;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static Ralrivel.MobilePro.Constants;
+using Ralrivel.MobilePro.Constants;
 
 
 namespace Ralrivel.MobilePro.UI.Pages.AuditLogPage

@@ -4,9 +4,6 @@ using System.Text;
 using System.Threading.Tasks;
 using Ralrivel.MobilePro.Constants;
 using Ralrivel.MobilePro.Core;
-using Ralrivel.MobilePro.Extensions;
-using Ralrivel.MobilePro.UI.Dialogs;
-using Ralrivel.MobilePro.UI.Pages.ErrorLogPage;
 using Ralrivel.MobilePro.Utilities;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -585,11 +582,11 @@ namespace Ralrivel.MobilePro.UI.Pages.AuditLogPage
 
                         break;
                     case "Share Logs":
-                        await this.ShareErrorLogsOnAndroidDevice();
+                        await this.ShareMobileProLogs();
 
                         break;
                     case "Share Database":
-                        await this.ShareDBOnAndroidDevice();
+                        await this.ShareDatabase();
 
                         break;
                     case "Export Database":

@@ -1,30 +1,21 @@
 using Ralrivel.MobilePro.Core;
 using Ralrivel.MobilePro.Data;
 using Ralrivel.MobilePro.Data.DynamicTable;
-using Ralrivel.MobilePro.Data.MobileProSqliteCommand;
 using Ralrivel.MobilePro.Data.MobileProSqliteConnection;
-using Ralrivel.MobilePro.Data.MobileProSqliteParameter;
 using Ralrivel.MobilePro.Data.MobileProSqliteTransaction;
-using Ralrivel.MobilePro.Data.System.ExtendedTab.ExtendedTabField;
 using Ralrivel.MobilePro.Data.System.Field;
 using Ralrivel.MobilePro.Data.System.Form;
 using Ralrivel.MobilePro.Data.System.FormField;
 using Ralrivel.MobilePro.Data.System.MobileDBSchema;
-using Ralrivel.MobilePro.Data.System.MobileDBSchema.MobileDBField;
-using Ralrivel.MobilePro.Data.System.SqliteSquence.SqliteSequenceField;
 using Ralrivel.MobilePro.Data.System.WorkflowAction;
-using Ralrivel.MobilePro.Data.System.WorkflowAction.WorkflowActionField;
 using Ralrivel.MobilePro.Data.System.WorkflowProcess;
 using Ralrivel.MobilePro.UI.Pages.CenterPage;
-using Ralrivel.MobilePro.UI.Toolkit.StatusMessage;
 using Ralrivel.MobilePro.UI.Toolkit.SystemForm.FormFields;
 using Ralrivel.MobilePro.UI.Toolkit.SystemForm.FormFields.FormFieldView;
 using Ralrivel.MobilePro.UI.Toolkit.SystemForm.FormFields.TableFormFieldView;
 using Ralrivel.MobilePro.UI.Toolkit.SystemForm.FormTabView;
 using Ralrivel.MobilePro.Utilities;
 using Ralrivel.MobilePro.Utilities.ErrorLog;
-using Ralrivel.MobilePro.Utilities.Geo;
-using Ralrivel.MobilePro.Utilities.XFUtil;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -34,7 +25,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.AppleSpecific;
 using Xamarin.Forms.Xaml;
-using static Ralrivel.MobilePro.UI.Toolkit.SystemForm.FormFields.SurveyQuestionFormFieldView.SurveyQuestionFormFieldViewV10;
 
 namespace Ralrivel.MobilePro.UI.Pages.SystemFormPage
 {

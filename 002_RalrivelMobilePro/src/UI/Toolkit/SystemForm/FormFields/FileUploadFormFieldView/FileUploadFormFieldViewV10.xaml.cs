@@ -2,7 +2,6 @@ using Ralrivel.MobilePro.Data.DynamicTable;
 using Ralrivel.MobilePro.Data.MobileProSqliteConnection;
 using Ralrivel.MobilePro.Core;
 using Ralrivel.MobilePro.UI.Toolkit.Checklist.ChecklistItemFields.AttachmentChecklistItemFieldView;
-using Ralrivel.MobilePro.UI.Toolkit.ErrorHandler;
 using Ralrivel.MobilePro.Utilities;
 using System;
 using System.Collections.Generic;
@@ -16,6 +15,7 @@ using Ralrivel.MobilePro.UI.Pages.AttachmentViewerPage;
 using Xamarin.Essentials;
 using System.Threading.Tasks;
 using Ralrivel.MobilePro.Dependencies;
+using AttachmentUtility = Ralrivel.MobilePro.Utilities.AttachmentUtility;
 
 namespace Ralrivel.MobilePro.UI.Toolkit.SystemForm.FormFields.FileUploadFormFieldView
 {
