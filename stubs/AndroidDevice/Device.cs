@@ -24,10 +24,11 @@ namespace AndroidDevice
 
         public FormsAppCompatActivity Activity => mandActivity as FormsAppCompatActivity;
 
-        /// <summary>The device's storage: the app's home and data folders and the providers' files.</summary>
+        /// <summary>The device's storage: the app's home and data folders, the stand-ins' kept values and the providers' files.</summary>
         public static void UseStorage(string pstrFolder)
         {
             Directory.CreateDirectory(pstrFolder);
+            StandInDevice.DataDirectory = pstrFolder;
             Environment.SetEnvironmentVariable("HOME", pstrFolder);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(pstrFolder, ".local", "share"));
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(pstrFolder, ".config"));

@@ -1,7 +1,8 @@
 // Stand-in for the Android device, run from a terminal: it opens the app and prints its screen, then reads one
-// command a line from standard input and prints the screen after each. Options: --data DIR (the device's storage).
+// command a line from standard input and prints the screen after each. Options: --data DIR (the device's storage; else DEVICE_DATA_DIR or a folder in the temp dir).
 using System;
 using System.IO;
+using DeviceHub;
 
 namespace AndroidDevice
 {
@@ -10,7 +11,7 @@ namespace AndroidDevice
         public static int Main(string[] args)
         {
             int intData = Array.IndexOf(args, "--data");
-            Device.UseStorage(intData >= 0 && intData + 1 < args.Length ? Path.GetFullPath(args[intData + 1]) : Path.Combine(Path.GetTempPath(), "ralrivel-android-device"));
+            Device.UseStorage(intData >= 0 && intData + 1 < args.Length ? Path.GetFullPath(args[intData + 1]) : StandInDevice.DataDirectory);
 
             var dev = new Device();
             if (!dev.Start(out string strMessage))
