@@ -161,8 +161,12 @@ namespace Android.Graphics
         /// <summary>The decoded image, or null when the data is no image.</summary>
         public static Bitmap DecodeByteArray(byte[] parrData, int pintOffset, int pintLength, Options pandOptions)
         {
-            var skiBitmap = SKBitmap.Decode(new ReadOnlySpan<byte>(parrData, pintOffset, pintLength));
-            return skiBitmap == null ? null : new Bitmap(skiBitmap);
+            using (var skiData = SKData.CreateCopy(new ReadOnlySpan<byte>(parrData, pintOffset, pintLength)))
+            using (var skiCodec = SKCodec.Create(skiData))
+            {
+                var skiBitmap = skiCodec == null ? null : SKBitmap.Decode(skiCodec);
+                return skiBitmap == null ? null : new Bitmap(skiBitmap);
+            }
         }
 
         public static Bitmap DecodeByteArray(byte[] parrData, int pintOffset, int pintLength) => DecodeByteArray(parrData, pintOffset, pintLength, null);

@@ -126,7 +126,13 @@ namespace AndroidDevice
                 StandInDevice.CloseDialog(dlg);
                 return null;
             }
-            mthdUI.Run(() => mandActivity.OnBackPressed());
+            // Android's back key goes to the popup plugin first (Rg.Plugins.Popup's Popup.SendBackPressed), which hands it on to the activity when no popup is shown.
+            var mthSendBackPressed = Type.GetType("Rg.Plugins.Popup.Popup, Rg.Plugins.Popup")?.GetMethod("SendBackPressed");
+            mthdUI.Run(() =>
+            {
+                if (mthSendBackPressed != null) mthSendBackPressed.Invoke(null, new object[] { (Action)mandActivity.OnBackPressed });
+                else mandActivity.OnBackPressed();
+            });
             if (!mandActivity.IsFinishing) return null;
             mthdUI.WaitIdle();
             mthdUI.Run(() =>
@@ -161,6 +167,12 @@ namespace AndroidDevice
             return mthdUI.Run(() =>
             {
                 var item = Find(Screen.Read(Activity?.ShownPage), pstrTarget);
+                if (item == null && string.Equals(pstrTarget, "background", StringComparison.OrdinalIgnoreCase) && Screen.OpenPopups().Count > 0)
+                {
+                    // a tap on the dimmed background around the top popup (Rg.Plugins.Popup's Popup.SendBackgroundClicked)
+                    Type.GetType("Rg.Plugins.Popup.Popup, Rg.Plugins.Popup").GetMethod("SendBackgroundClicked").Invoke(null, null);
+                    return null;
+                }
                 if (item == null) return "nothing on the screen is named or shows \"" + pstrTarget + "\"";
                 if (item.Target is VisualElement ve && !ve.IsEnabled) return item.Kind + " is disabled";
                 return TapItem(item);
