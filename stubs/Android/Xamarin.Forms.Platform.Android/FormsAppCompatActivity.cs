@@ -74,6 +74,7 @@ namespace Xamarin.Forms.Platform.Android
             foreach (var xamCome in lstNew)
             {
                 xamCome.IsPlatformEnabled = true;
+                if (xamCome is FlyoutPage xamFlyoutPage && xamFlyoutPage.Flyout != null) xamFlyoutPage.Flyout.IsPlatformEnabled = true;
                 xamCome.SendAppearing();
             }
         }
