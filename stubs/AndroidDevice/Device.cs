@@ -30,8 +30,9 @@ namespace AndroidDevice
             Directory.CreateDirectory(pstrFolder);
             StandInDevice.DataDirectory = pstrFolder;
             Environment.SetEnvironmentVariable("HOME", pstrFolder);
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(pstrFolder, ".local", "share"));
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(pstrFolder, ".config"));
+            // the app's files folder (LocalApplicationData) exists from installation on, as on Android
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateDirectory(Path.Combine(pstrFolder, ".local", "share")).FullName);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(pstrFolder, ".config")).FullName);
             Environment.SetEnvironmentVariable("TMPDIR", Path.Combine(pstrFolder, "cache"));
             Directory.CreateDirectory(Path.Combine(pstrFolder, "cache"));
             Android.Content.DeviceContentStore.StorageFolder = Path.Combine(pstrFolder, "media");

@@ -13,20 +13,25 @@ namespace AndroidDevice
             int intData = Array.IndexOf(args, "--data");
             Device.UseStorage(intData >= 0 && intData + 1 < args.Length ? Path.GetFullPath(args[intData + 1]) : StandInDevice.DataDirectory);
 
+            // The app's own console output is the device's log (Android's logcat): it goes to standard error, the screen to standard output.
+            TextWriter sysScreen = Console.Out;
+            Console.SetOut(Console.Error);
+
             var dev = new Device();
             if (!dev.Start(out string strMessage))
             {
-                Console.Error.WriteLine(strMessage);
+                sysScreen.WriteLine(strMessage);
                 return 2;
             }
-            Console.Write(dev.ShowScreen());
+            sysScreen.Write(dev.ShowScreen());
 
             string strLine;
             while ((strLine = Console.ReadLine()) != null)
             {
                 if (strLine.Trim().Length == 0 || strLine.TrimStart().StartsWith("#")) continue;
-                Console.WriteLine("> " + strLine.Trim());
-                Console.Write(dev.Execute(strLine));
+                sysScreen.WriteLine("> " + strLine.Trim());
+                sysScreen.Write(dev.Execute(strLine));
+                sysScreen.Flush();
             }
             return 0;
         }

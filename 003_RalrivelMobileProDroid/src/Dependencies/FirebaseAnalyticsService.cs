@@ -56,7 +56,7 @@ namespace Ralrivel.MobilePro.Droid.Dependencies
 
                 if (MobileProApp.Instance != null && MobileProApp.Instance.HasActiveClientProfile())
                 {
-                    ErrorLogger.LogError(ErrorSeverity.Normal, "Error trying to Log Event with ID: '" + pstrEventId + "'", ex);
+                    ErrorLogger.LogError(ErrorSeverity.Error, "Error trying to Log Event with ID: '" + pstrEventId + "'", ex);
                 }
             }
         }
@@ -78,7 +78,7 @@ namespace Ralrivel.MobilePro.Droid.Dependencies
 
                 if (MobileProApp.Instance != null && MobileProApp.Instance.HasActiveClientProfile())
                 {
-                    ErrorLogger.LogError(ErrorSeverity.Normal, "Error trying to set Screen Name.", ex);
+                    ErrorLogger.LogError(ErrorSeverity.Error, "Error trying to set Screen Name.", ex);
                 }
             }
         }
@@ -101,7 +101,7 @@ namespace Ralrivel.MobilePro.Droid.Dependencies
 
                 if (MobileProApp.Instance != null && MobileProApp.Instance.HasActiveClientProfile())
                 {
-                    ErrorLogger.LogError(ErrorSeverity.Normal, "Error trying to set Screen Name.", ex);
+                    ErrorLogger.LogError(ErrorSeverity.Error, "Error trying to set Screen Name.", ex);
                 }
             }
         }
@@ -134,7 +134,7 @@ namespace Ralrivel.MobilePro.Droid.Dependencies
 
                 if (MobileProApp.Instance != null && MobileProApp.Instance.HasActiveClientProfile())
                 {
-                    ErrorLogger.LogError(ErrorSeverity.Normal, "Error trying to set Analytics User properties.", ex);
+                    ErrorLogger.LogError(ErrorSeverity.Error, "Error trying to set Analytics User properties.", ex);
                 }
             }
         }

@@ -70,7 +70,7 @@ namespace Ralrivel.MobilePro.Droid.Gestures
                 if (MobileProApp.Instance != null && MobileProApp.Instance.HasActiveClientProfile())
                 {
                     //Record Error if there is a crash
-                    ErrorLogger.LogError(ErrorSeverity.Normal, "App Crash. Swipe Operation Exception Encountered.", ex);
+                    ErrorLogger.LogError(ErrorSeverity.Error, "App Crash. Swipe Operation Exception Encountered.", ex);
                 }
             }
 
