@@ -52,7 +52,9 @@ namespace AndroidDevice
             mthdUI.Crashed += ex => StandInDevice.Show("crash", ex.GetType().Name + ": " + ex.Message + Environment.NewLine + ex.StackTrace);
             mthdUI.AfterWork = () =>
             {
+                Page xamShownBefore = Activity?.ShownPage;
                 Activity?.UpdateShownPage();
+                if (Activity?.ShownPage != xamShownBefore) Focus(null);
                 foreach (var xamPopup in Screen.OpenPopups()) xamPopup.IsPlatformEnabled = true;
             };
             mthdUI.Run(() =>
