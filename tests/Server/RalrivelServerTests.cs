@@ -4,15 +4,15 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
-using System.Text;
 using Ralrivel.DataTransferService;
+using Ralrivel.MobilePro.Utilities;
 using RalrivelServer;
 using Xunit;
 
 namespace Ralrivel.MobilePro.Tests.Server
 {
     /// <summary>
-    /// The server stand-in answers each transfer over HTTP in the app's FPDSTWS wire form, from its seeded database.
+    /// The server stand-in answers each transfer the app's FPDSTWS sends over HTTP, from its seeded database.
     /// </summary>
     public partial class RalrivelServerTests : IDisposable
     {
@@ -37,19 +37,10 @@ namespace Ralrivel.MobilePro.Tests.Server
             mfptServer.Dispose();
         }
 
-        /// <summary>POSTs the request document with the transfer name and credentials in headers, as FPDSTWS sends it.</summary>
+        /// <summary>Runs the transfer through the app's own client, FPDSTWS, as a sign-in does (password DES3-encrypted).</summary>
         private FENREBEXCoreXmlDocument Transfer(string pstrTransferName, FENREBEXCoreXmlDocument pxmlRequest, string pstrUserID = "tech", string pstrPassword = null)
         {
-            var httpRequest = new HttpRequestMessage(HttpMethod.Post, mfptServer.ServerURL + "/services/FPDTSWS.asmx")
-            {
-                Content = new StringContent(pxmlRequest.OuterXml, Encoding.UTF8, "text/xml")
-            };
-            httpRequest.Headers.Add("FENREBEX-TransferName", Uri.EscapeDataString(pstrTransferName));
-            httpRequest.Headers.Add("FENREBEX-UserID", Uri.EscapeDataString(pstrUserID));
-            httpRequest.Headers.Add("FENREBEX-Password", Uri.EscapeDataString(pstrPassword ?? PublicDES3Crypto.EncryptString("tech123")));
-            HttpResponseMessage httpResponse = mhttpClient.Send(httpRequest);
-            Assert.Equal(HttpStatusCode.OK, httpResponse.StatusCode);
-            return new FENREBEXCoreXmlDocument(httpResponse.Content.ReadAsStringAsync().Result);
+            return FPDSTWS.ExecuteFENREBEXTransfer(mfptServer.ServerURL, pstrTransferName, pxmlRequest, pstrUserID, pstrPassword ?? PublicDES3Crypto.EncryptString("tech123"), 10000, false);
         }
 
         private static FENREBEXCoreXmlDocument Request(params (string Name, string Value)[] parrFields)
