@@ -408,10 +408,10 @@ namespace RalrivelServer
                     strFieldName.Equals("ModifyDate", StringComparison.OrdinalIgnoreCase) == false && strFieldName.StartsWith("MobilePro", StringComparison.OrdinalIgnoreCase) == false)
                 {
                     object objValue = pfptRequestRecord.ValueIsNull(strFieldName) ? null : ConvertValue(pfptRequestRecord.GetValue(strFieldName), pfptSchemaTable.mdicColumnTypes[strFieldName]);
-                    if (strFieldName.Equals("Document", StringComparison.OrdinalIgnoreCase) && objValue != null)
+                    if ((strFieldName == "Document" || strFieldName == "Thumbnail") && string.IsNullOrEmpty(objValue as string) == false)
                     {
-                        // The document itself is kept apart; the row keeps no copy of it.
-                        StoreDocument(objID, Convert.FromBase64String(objValue.ToString()));
+                        // The document and its thumbnail are kept apart, for KBOutputDocument.aspx; the row keeps no copy.
+                        StoreDocument(objID, strFieldName == "Document" ? "Content" : "Thumbnail", Convert.FromBase64String(objValue.ToString()));
                         objValue = string.Empty;
                     }
                     ExecuteNonQuery("UPDATE " + strTable + " SET [" + strFieldName + "] = @Value WHERE " + strID + " = @ID", objValue, objID);
@@ -473,9 +473,10 @@ namespace RalrivelServer
             }
         }
 
-        private void StoreDocument(object pobjDocumentIndex, byte[] parrContent)
+        private void StoreDocument(object pobjDocumentIndex, string pstrColumnName, byte[] parrContent)
         {
-            ExecuteNonQuery("INSERT OR REPLACE INTO AttachmentDocument (DocumentIndex, Content) VALUES (@DocumentIndex, @Content)", pobjDocumentIndex, parrContent);
+            ExecuteNonQuery("INSERT OR IGNORE INTO AttachmentDocument (DocumentIndex, Content) VALUES (@DocumentIndex, x'')", pobjDocumentIndex);
+            ExecuteNonQuery("UPDATE AttachmentDocument SET [" + pstrColumnName + "] = @Content WHERE DocumentIndex = @DocumentIndex", parrContent, pobjDocumentIndex);
         }
 
         /// <summary>
@@ -486,7 +487,7 @@ namespace RalrivelServer
             long lngDocumentIndex = Convert.ToInt64(ExecuteScalar("SELECT coalesce(max(DocumentIndex), 0) + 1 FROM Attachment"));
             ExecuteNonQuery("INSERT INTO Attachment (DocumentIndex, LinkType, LinkValue, DocumentName, DocumentType, Description, ModifyDate) VALUES (@DocumentIndex, @LinkType, @LinkValue, @DocumentName, 'image/png', @Description, @ModifyDate)",
                 lngDocumentIndex, pfptSchemaTable.mstrEntity.Replace(" ", string.Empty), Convert.ToString(pobjID, CultureInfo.InvariantCulture), "Signature_" + pstrFieldName + ".png", "Signature " + pstrFieldName, NowText());
-            StoreDocument(lngDocumentIndex, Convert.FromBase64String(pstrBase64Image));
+            StoreDocument(lngDocumentIndex, "Content", Convert.FromBase64String(pstrBase64Image));
         }
 
         /// <summary>

@@ -180,8 +180,8 @@ INSERT INTO FormField (ID, FormName, TabName, FieldName, ControlType, TabOrder, 
  ('0f0d0000-0000-4000-8000-000000000014', 'MPRO_INCIDENT', 'General', 'Status', 'Select', 4, 4, 'Status', 'String', 1, 0, 0, 'Open,In Progress,Closed', '0f0c0000-0000-4000-8000-000000000002', 4, '0f0b0000-0000-4000-8000-000000000002'),
  ('0f0d0000-0000-4000-8000-000000000021', 'MPRO_INCIDENTTASK', 'General', 'Description', 'Text', 1, 1, 'Task', 'String', 1, 0, 0, '', '0f0c0000-0000-4000-8000-000000000003', 1, '0f0b0000-0000-4000-8000-000000000003'),
  ('0f0d0000-0000-4000-8000-000000000022', 'MPRO_INCIDENTTASK', 'General', 'Status', 'Select', 2, 2, 'Status', 'String', 1, 0, 0, 'Open,Completed', '0f0c0000-0000-4000-8000-000000000003', 2, '0f0b0000-0000-4000-8000-000000000003'),
- ('0f0d0000-0000-4000-8000-000000000023', 'MPRO_INCIDENTTASK', 'General', 'ChecklistButton', 'Button', 3, 3, 'Checklist', 'String', 0, 0, 0, '', '0f0c0000-0000-4000-8000-000000000003', 3, '0f0b0000-0000-4000-8000-000000000003');
-UPDATE FormField SET BindingType = 'Unbound', OnClick = 'LoadPage(type:checklist,Document:ChecklistPage,LinkField:IncidentTaskID,LinkValue:{ID})' WHERE FieldName = 'ChecklistButton';
+ ('0f0d0000-0000-4000-8000-000000000023', 'MPRO_INCIDENTTASK', 'General', 'btn_checklist', 'Button', 3, 3, 'Checklist', 'String', 0, 0, 0, '', '0f0c0000-0000-4000-8000-000000000003', 3, '0f0b0000-0000-4000-8000-000000000003');
+UPDATE FormField SET BindingType = 'Unbound', OnClick = 'LoadPage(Type:CHECKLIST,Document:MPRO_CHECKLIST,ID:[ID],TITLE:[Description])' WHERE FieldName = 'btn_checklist';
 
 CREATE TABLE TableDef (TableName NVARCHAR NOT NULL, ID UNIQUEIDENTIFIER PRIMARY KEY, IDField NVARCHAR NOT NULL DEFAULT 'ID', Title NVARCHAR NOT NULL, BaseTable NVARCHAR NOT NULL,
     UpdateTable NVARCHAR NOT NULL, DefaultSortField NVARCHAR NOT NULL DEFAULT '', DefaultSortOrder NVARCHAR NOT NULL DEFAULT 'ASC', Rows INT NOT NULL DEFAULT 25, Align NVARCHAR NOT NULL DEFAULT 'Left',
@@ -314,15 +314,20 @@ CREATE TABLE ChecklistPage (ID NVARCHAR PRIMARY KEY, IncidentTaskID INT REFERENC
     CreateDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000', MobileProRecordIsDeleted INT NOT NULL DEFAULT 0, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
 INSERT INTO ChecklistPage (ID, IncidentTaskID, PageNumber, Name) VALUES ('CP-2001-1', 2001, 1, 'Safety'), ('CP-2001-2', 2001, 2, 'Pump');
 
-CREATE TABLE ChecklistItem (ID NVARCHAR PRIMARY KEY, ChecklistPageID NVARCHAR REFERENCES ChecklistPage (ID), IncidentTaskID INT REFERENCES IncidentTask (ID),
-    ItemNumber INT NOT NULL DEFAULT 1, Question NVARCHAR NOT NULL DEFAULT '', AnswerFormat NVARCHAR NOT NULL DEFAULT 'Text', Answer NVARCHAR NOT NULL DEFAULT '', SelectList NVARCHAR NOT NULL DEFAULT '',
-    Notes NVARCHAR NOT NULL DEFAULT '', Help NVARCHAR NOT NULL DEFAULT '', IsRequired INT NOT NULL DEFAULT 0, IsCompleted INT NOT NULL DEFAULT 0, IsRepeatable INT NOT NULL DEFAULT 0,
+CREATE TABLE ChecklistItem (ID NVARCHAR PRIMARY KEY, IncidentTaskID INT REFERENCES IncidentTask (ID), ChecklistPageID NVARCHAR REFERENCES ChecklistPage (ID),
+    ParentChecklistItemID NVARCHAR NOT NULL DEFAULT '', CategoryCode NVARCHAR NOT NULL DEFAULT '', StepNumber INT NOT NULL DEFAULT 1, TaskDescription NVARCHAR NOT NULL DEFAULT '',
+    Notes NVARCHAR NOT NULL DEFAULT '', AnswerFormat NVARCHAR NOT NULL DEFAULT 'Text', AllowedValues NVARCHAR NOT NULL DEFAULT '', IsRequired BIT NOT NULL DEFAULT 0,
+    IsDeliverable BIT NOT NULL DEFAULT 0, IsHeader BIT NOT NULL DEFAULT 0, IsRepeatable BIT NOT NULL DEFAULT 0, RepeatLabel NVARCHAR NOT NULL DEFAULT '', SmartAnswer NVARCHAR NOT NULL DEFAULT '',
+    IsCustomerRequired BIT NOT NULL DEFAULT 0, ChecklistTemplateItemRecord INT NOT NULL DEFAULT 0, Value NVARCHAR NOT NULL DEFAULT '', DocumentIndex INT NOT NULL DEFAULT 0,
+    IsCompleted BIT NOT NULL DEFAULT 0, Status NVARCHAR NOT NULL DEFAULT 'Open', IsReceived BIT NOT NULL DEFAULT 0, CreateDate DATETIME NOT NULL DEFAULT '2026-11-30T09:05:00.000',
+    ModifiedByUser NVARCHAR NOT NULL DEFAULT '', IsRejected BIT NOT NULL DEFAULT 0, PerformSync BIT NOT NULL DEFAULT 0, CopiedFromChecklistItemID NVARCHAR NOT NULL DEFAULT '',
+    HelpDocumentIndex INT NOT NULL DEFAULT 0, HelpText NVARCHAR NOT NULL DEFAULT '', SortSequence INT NOT NULL DEFAULT 1, SmartAnswerTemplate NVARCHAR NOT NULL DEFAULT '',
     MobileProRecordIsDeleted INT NOT NULL DEFAULT 0, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
-INSERT INTO ChecklistItem (ID, ChecklistPageID, IncidentTaskID, ItemNumber, Question, AnswerFormat, SelectList, Help, IsRequired) VALUES
- ('CI-2001-1', 'CP-2001-1', 2001, 1, 'Pump isolated and locked out?', 'Radio', 'Yes,No', 'Lock the isolator and keep the key.', 1),
- ('CI-2001-2', 'CP-2001-1', 2001, 2, 'Site notes', 'Notes', '', '', 0),
- ('CI-2001-3', 'CP-2001-2', 2001, 1, 'Discharge pressure (bar)', 'Number', '', 'Read the gauge at full flow.', 1),
- ('CI-2001-4', 'CP-2001-2', 2001, 2, 'Customer signature', 'Signature', '', '', 1);
+INSERT INTO ChecklistItem (ID, IncidentTaskID, ChecklistPageID, StepNumber, SortSequence, TaskDescription, AnswerFormat, AllowedValues, HelpText, IsRequired, IsRepeatable, RepeatLabel) VALUES
+ ('CI-2001-1', 2001, 'CP-2001-1', 1, 1, 'Pump isolated and locked out?', 'Radio', 'Yes,No', 'Lock the isolator and keep the key.', 1, 0, ''),
+ ('CI-2001-2', 2001, 'CP-2001-1', 2, 2, 'Site notes', 'Notes', '', '', 0, 0, ''),
+ ('CI-2001-3', 2001, 'CP-2001-2', 1, 1, 'Discharge pressure (bar)', 'Number', '', 'Read the gauge at full flow.', 1, 1, 'Add another reading'),
+ ('CI-2001-4', 2001, 'CP-2001-2', 2, 2, 'Customer signature', 'Signature', '', '', 1, 0, '');
 
 CREATE TABLE Timesheetdetail (ID INT PRIMARY KEY, IncidentID INT REFERENCES Incident (ID), EmployeeCode NVARCHAR NOT NULL DEFAULT '', Subject NVARCHAR NOT NULL DEFAULT '',
     StartDateTime DATETIME, EndDateTime DATETIME, FullAddress NVARCHAR NOT NULL DEFAULT '', Latitude DECIMAL, Longitude DECIMAL,
@@ -336,7 +341,7 @@ INSERT INTO Timesheetdetail (ID, IncidentID, EmployeeCode, Subject, StartDateTim
 
 CREATE TABLE Attachment (DocumentIndex INT PRIMARY KEY, LinkType NVARCHAR NOT NULL DEFAULT '', LinkValue NVARCHAR NOT NULL DEFAULT '', DocumentName NVARCHAR NOT NULL DEFAULT '',
     DocumentType NVARCHAR NOT NULL DEFAULT '', Description NVARCHAR NOT NULL DEFAULT '', KBAccess NVARCHAR NOT NULL DEFAULT 'Internal', DocumentTable NVARCHAR NOT NULL DEFAULT '',
-    DocumentKey NVARCHAR NOT NULL DEFAULT '', Document TEXT NOT NULL DEFAULT '', MobileProFilePath NVARCHAR NOT NULL DEFAULT '', MobileProIsDownloaded INT NOT NULL DEFAULT 0,
+    DocumentKey NVARCHAR NOT NULL DEFAULT '', Document TEXT NOT NULL DEFAULT '', Thumbnail TEXT NOT NULL DEFAULT '', MobileProFilePath NVARCHAR NOT NULL DEFAULT '', MobileProIsDownloaded INT NOT NULL DEFAULT 0,
     MobileProRecordIsDeleted INT NOT NULL DEFAULT 0, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
 INSERT INTO Attachment (DocumentIndex, LinkType, LinkValue, DocumentName, DocumentType, Description) VALUES
  (5001, 'Incident', '1001', 'pump-room-notes.txt', 'text/plain', 'Pump room access notes');
