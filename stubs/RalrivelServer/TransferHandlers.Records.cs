@@ -402,9 +402,18 @@ namespace RalrivelServer
                 ExecuteNonQuery("INSERT INTO " + strTable + " (" + strID + ", ModifyDate) VALUES (@ID, @ModifyDate)", objID, NowText());
             }
 
+            // The action is checked against the status the server holds, and then owns the status
+            // field: the status the device shows after the action is not taken from the record.
+            string strWorkflowStatusField = string.Empty;
+            if (pfptRequestRecord.ValueExists("FENREBEXWorkflowProcessCode") && pfptRequestRecord.ValueExists("FENREBEXWorkflowProcessAction"))
+            {
+                strWorkflowStatusField = ApplyWorkflowAction(strTable, strID, objID, pfptRequestRecord.GetValue("FENREBEXWorkflowProcessCode"), pfptRequestRecord.GetValue("FENREBEXWorkflowProcessAction"));
+            }
+
             foreach (string strFieldName in pfptRequestRecord.GetAllValueFieldNames())
             {
                 if (pfptSchemaTable.mdicColumnTypes.ContainsKey(strFieldName) && strFieldName.Equals(pfptSchemaTable.mstrIDFieldName, StringComparison.OrdinalIgnoreCase) == false &&
+                    strFieldName.Equals(strWorkflowStatusField, StringComparison.OrdinalIgnoreCase) == false &&
                     strFieldName.Equals("ModifyDate", StringComparison.OrdinalIgnoreCase) == false && strFieldName.StartsWith("MobilePro", StringComparison.OrdinalIgnoreCase) == false)
                 {
                     object objValue = pfptRequestRecord.ValueIsNull(strFieldName) ? null : ConvertValue(pfptRequestRecord.GetValue(strFieldName), pfptSchemaTable.mdicColumnTypes[strFieldName]);
@@ -422,11 +431,6 @@ namespace RalrivelServer
                 }
             }
 
-            if (pfptRequestRecord.ValueExists("FENREBEXWorkflowProcessCode") && pfptRequestRecord.ValueExists("FENREBEXWorkflowProcessAction"))
-            {
-                ApplyWorkflowAction(strTable, strID, objID, pfptRequestRecord.GetValue("FENREBEXWorkflowProcessCode"), pfptRequestRecord.GetValue("FENREBEXWorkflowProcessAction"));
-            }
-
             CheckRequiredFields(pfptSchemaTable, objID);
             ExecuteNonQuery("UPDATE " + strTable + " SET ModifyDate = @ModifyDate WHERE " + strID + " = @ID", NowText(), objID);
             return objID;
@@ -436,7 +440,8 @@ namespace RalrivelServer
         /// Sets the record's status to the action's next status, when the action may start from the
         /// record's current status.
         /// </summary>
-        private void ApplyWorkflowAction(string pstrTable, string pstrID, object pobjID, string pstrWorkflowProcessCode, string pstrActionName)
+        /// <returns>the status field of the workflow process</returns>
+        private string ApplyWorkflowAction(string pstrTable, string pstrID, object pobjID, string pstrWorkflowProcessCode, string pstrActionName)
         {
             string strStatusField = Convert.ToString(ExecuteScalar("SELECT StatusField FROM WorkflowProcess WHERE WorkFlowProcessCode = @Code", pstrWorkflowProcessCode));
             object objNextStatus = ExecuteScalar("SELECT NextStatusCode FROM WorkFlowActions WHERE WorkFlowProcessCode = @Code AND ActionName = @Action", pstrWorkflowProcessCode, pstrActionName);
@@ -452,6 +457,7 @@ namespace RalrivelServer
             }
 
             ExecuteNonQuery("UPDATE " + pstrTable + " SET [" + strStatusField + "] = @Status WHERE " + pstrID + " = @ID", objNextStatus, pobjID);
+            return strStatusField;
         }
 
         /// <summary>

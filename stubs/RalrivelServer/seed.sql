@@ -127,7 +127,7 @@ CREATE TABLE Form (ID UNIQUEIDENTIFIER PRIMARY KEY, FormName NVARCHAR NOT NULL, 
     SecurityAllowDelete INT NOT NULL DEFAULT 1, SecurityAllowModify INT NOT NULL DEFAULT 1, SecurityAllowRead INT NOT NULL DEFAULT 1, SecurityAllowTabs INT NOT NULL DEFAULT 1,
     SecurityApplySessionFilter INT NOT NULL DEFAULT 0, WorkflowExpression NVARCHAR NOT NULL DEFAULT '', DependentEntities NVARCHAR NOT NULL DEFAULT '');
 INSERT INTO Form (ID, FormName, Title, BaseTable, UpdateTable, TitleField, WorkFlowProcessCode, WorkFlowStatusField, Entity, CodeBehindAssembly) VALUES
- ('0f0a0000-0000-4000-8000-000000000001', 'MPRO_APPOINTMENT', 'Appointment', 'Timesheetdetail', 'Timesheetdetail', 'Subject', 'APPOINTMENT', 'Status', 'Appointment', 'Ralrivel.MobilePro.UI.SystemPages.AppointmentPage.AppointmentPageV10'),
+ ('0f0a0000-0000-4000-8000-000000000001', 'MPRO_APPOINTMENT', 'Appointment', 'Timesheetdetail', 'Timesheetdetail', 'Subject', 'APPOINTMENT', 'Status', 'Appointment', ''),
  ('0f0a0000-0000-4000-8000-000000000002', 'MPRO_INCIDENT', 'Incident', 'Incident', 'Incident', 'IncidentNumber', NULL, '', 'Incident', ''),
  ('0f0a0000-0000-4000-8000-000000000003', 'MPRO_INCIDENTTASK', 'Incident Task', 'IncidentTask', 'IncidentTask', 'Description', NULL, '', 'Incident Task', 'Ralrivel.MobilePro.UI.SystemPages.IncidentTaskPage.IncidentTaskPageV15');
 

@@ -77,7 +77,7 @@ namespace Ralrivel.MobilePro.Tests.Server
         [Fact]
         public void WorkflowActionMovesTheStatusOnlyFromItsSourceStatus()
         {
-            var xmlComplete = Request(("ID", "3001"), ("FENREBEXWorkflowProcessCode", "APPOINTMENT"), ("FENREBEXWorkflowProcessAction", "Complete"));
+            var xmlComplete = Request(("ID", "3001"), ("Status", "Completed"), ("FENREBEXWorkflowProcessCode", "APPOINTMENT"), ("FENREBEXWorkflowProcessAction", "Complete"));
 
             Assert.Equal("Success", Transfer(cstrAppointmentImport, xmlComplete).GetRecordXmlNode(0).GetValue("Status"));
             Assert.Equal("Completed", ExportAppointments().GetRecordXmlNode(2).GetValue("Status"));
