@@ -42,8 +42,8 @@ namespace RalrivelServer
 
         #region Dispatch
         /// <summary>
-        /// Answers one transfer by its name; a name that is neither a fixed transfer nor a table's
-        /// export transfer in MobileDBSchema is refused as the server refuses an inactive transfer.
+        /// Answers one transfer by its name: the fixed transfers here, else the transfers that the
+        /// MobileDBSchema rows and table defs name (see ExecuteTableTransfer).
         /// </summary>
         public FENREBEXCoreXmlDocument Execute(string pstrTransferName, string pstrUserID, FENREBEXCoreXmlDocument pxmlRequestXmlDocument)
         {
