@@ -1,8 +1,6 @@
 #region Using Directives
 
-using Ralrivel.DataTransferServiceShared;
 using Ralrivel.MobilePro.Core;
-using Ralrivel.MobilePro.Classes;
 using Ralrivel.MobilePro.Data;
 using Ralrivel.MobilePro.Data.System.UploadSyncQueue;
 using Ralrivel.MobilePro.UI.Toolkit.MobileProBasePage;
@@ -20,6 +18,7 @@ using Ralrivel.MobilePro.Data.DynamicTable;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using ServerSyncManager = Ralrivel.MobilePro.Core.ServerSyncManager;
 
 #endregion
 
