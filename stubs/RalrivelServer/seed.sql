@@ -368,8 +368,7 @@ WHERE NOT (s.Entity IN ('Form', 'Table') AND c.name = 'DependentEntities') AND c
 CREATE TABLE MobileDBSchemaColumnFKReference (ID UNIQUEIDENTIFIER PRIMARY KEY, TableName NVARCHAR NOT NULL, ColumnName NVARCHAR NOT NULL, ReferencedTableName NVARCHAR NOT NULL,
     ReferencedColumnName NVARCHAR NOT NULL, CreateDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000', ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
 INSERT INTO MobileDBSchemaColumnFKReference (ID, TableName, ColumnName, ReferencedTableName, ReferencedColumnName)
-SELECT lower(hex(randomblob(4)) || '-' || hex(randomblob(2)) || '-4' || substr(hex(randomblob(2)), 2) || '-8' || substr(hex(randomblob(2)), 2) || '-' || hex(randomblob(6))),
-       MobileDBSchemaName, ColumnName, ReferencedTable, ReferencedColumn
+SELECT printf('0f150000-0000-4000-8000-%012d', row_number() OVER (ORDER BY MobileDBSchemaName, ColumnName)), MobileDBSchemaName, ColumnName, ReferencedTable, ReferencedColumn
 FROM MobileDBSchemaColumn WHERE ReferencedTable <> '';
 -- The FK reference rows are themselves a schema table, so their columns are listed too.
 INSERT INTO MobileDBSchemaColumn
