@@ -12,8 +12,17 @@ using Xunit;
 namespace Ralrivel.MobilePro.Tests.Server
 {
     /// <summary>
+    /// Runs alone: the HTTP calls of a running server would upset the timing that the FPDSTWS timeout test relies on.
+    /// </summary>
+    [CollectionDefinition(nameof(RalrivelServerTests), DisableParallelization = true)]
+    public class RalrivelServerTestsCollection
+    {
+    }
+
+    /// <summary>
     /// The server stand-in answers each transfer the app's FPDSTWS sends over HTTP, from its seeded database.
     /// </summary>
+    [Collection(nameof(RalrivelServerTests))]
     public partial class RalrivelServerTests : IDisposable
     {
         private const string cstrMinimumDate = "1900-01-01T00:00:00.000";
