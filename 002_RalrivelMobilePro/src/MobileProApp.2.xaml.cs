@@ -413,7 +413,7 @@ namespace Ralrivel.MobilePro
                         // Logout resets the app with the login page, deletes the local Sqlite
                         // database and drops message subscriptions, so nothing from the previous
                         // user remains on the device.
-                        this.ApplicationReset(LoadLoginPage: true, DeleteLocalSqliteDatabase: true, UnregisterMessageCenterSubscriptions: true);
+                        this.ApplicationReset(pblnRestartApplicationGotoLoginPage: true, pblnDeleteActiveClientProfile: true, pblnSelectActiveClientConfig: true);
                         msysSerializeMessageCentreSemaphoreSlim.Release();
                     });
                 }

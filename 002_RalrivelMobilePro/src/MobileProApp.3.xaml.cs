@@ -470,7 +470,7 @@ namespace Ralrivel.MobilePro
                     // Those statuses are handled again once the new profile begins syncing.
                     if (fptServerAuthUserResult.LoginStatus ==
                         RALRIVELSERVERUSERAUTHENTICATIONSTATUS
-                            .USERAUTHENTICATED ||
+                            .SUCCESS ||
                         fptServerAuthUserResult.LoginStatus ==
                         RALRIVELSERVERUSERAUTHENTICATIONSTATUS
                             .MOBILEPROVERSIONDOWNGRADE ||
@@ -522,7 +522,7 @@ namespace Ralrivel.MobilePro
             // ignored, so the profile reset always continues.
             try
             {
-                GPSTrackingV10.StopGPSTracking().Wait();
+                GPSTrackingV10.StopGPSTracking(null, true).Wait();
 
                 if (CalendarIntegrationManagerV10.mblnCalendarIntegrationActive)
                 {
@@ -675,9 +675,9 @@ namespace Ralrivel.MobilePro
 
             if (HasActiveClientProfile())
             {
-                // Only Core and Differential completions schedule the next sync. A pending sync
+                // Only Initial and Differential completions schedule the next sync. A pending sync
                 // type, when one is set, takes priority over the default background sync.
-                if (pfptServerSyncCompleted.menmSERVERSYNCTYPE == ServerSyncManager.SERVERSYNCTYPE.Core ||
+                if (pfptServerSyncCompleted.menmSERVERSYNCTYPE == ServerSyncManager.SERVERSYNCTYPE.Initial ||
                     pfptServerSyncCompleted.menmSERVERSYNCTYPE == ServerSyncManager.SERVERSYNCTYPE.Differential)
                 {
                     ScheduleRalrivelServerSync(menmPendingSERVERDATASYNCTYPE.HasValue

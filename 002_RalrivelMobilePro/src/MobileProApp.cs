@@ -291,8 +291,8 @@ namespace Ralrivel.MobilePro
 
                 // The user profile is reloaded through the versioned store for the now-current
                 // ActiveMobileProVersion, so later code sees the upgraded shape.
-                MProUserProfileStoreV10 sqlMProUserProfileStoreV10 = MobileProVersionFactory.CreateVersionedObject<MProUserProfileStoreV10>(this.msqlRalrivelServerConfigModel.ActiveMobileProVersion);
-                msqlMProUserProfileModelV10 = sqlMProUserProfileStoreV10.Fetch(psqlMobileProSqliteTransactionV10);
+                MProUserProfileStoreV10 sqlVersionedMProUserProfileStoreV10 = MobileProVersionFactory.CreateVersionedObject<MProUserProfileStoreV10>(this.msqlRalrivelServerConfigModel.ActiveMobileProVersion);
+                msqlMProUserProfileModelV10 = sqlVersionedMProUserProfileStoreV10.Fetch(psqlMobileProSqliteTransactionV10);
 
             }
             catch (Exception appException)
@@ -550,7 +550,7 @@ namespace Ralrivel.MobilePro
                                                 {
                                                     // These waits block the timer callback, and they do
                                                     // so while the sync lock is held.
-                                                    GPSTrackingV10.StartOrStopGPSTracking(sqlMobileProSqliteTransactionV10).Wait();
+                                                    GPSTrackingV10.StartOrStopGPSTracking(sqlMobileProSqliteTransactionV10, false).Wait();
                                                     GPSTrackingV10.UpdateGPSTrackingStatus(sqlMobileProSqliteTransactionV10).Wait();
 
                                                     sqlMobileProSqliteTransactionV10.CommitSqliteTransaction();

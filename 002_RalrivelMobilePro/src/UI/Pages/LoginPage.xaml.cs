@@ -115,7 +115,7 @@ namespace Ralrivel.MobilePro.UI.Pages
 
         private void OnXxamCancelButton_Clicked(object sender, EventArgs e)
         {
-            MobileProApp.Instance.ApplicationReset(eCloseApp: false, eDeleteCurrentClientProfile: true, eLogoutLocalUser: true);
+            MobileProApp.Instance.ApplicationReset(pblnRestartApplicationGotoLoginPage: false, pblnDeleteActiveClientProfile: true, pblnSelectActiveClientConfig: true);
         }
 
         private async void OnXxamLoginButton_Clicked(object sender, EventArgs e)
@@ -145,25 +145,25 @@ namespace Ralrivel.MobilePro.UI.Pages
                             await EnqueuePageIsBusy("Connecting to Ralrivel Web server");
 
 
-                            oRalrivelServerLoginResult = ServerSyncManagerV10.ValidateMobileProVersionAndLoginToServer(xxamRalrivelServerURLEntry.Text, xxamUserIDEntry.Text, xxamUserPasswordEntry.Text, eForceServerProfileDataDownload: false);
+                            oRalrivelServerLoginResult = ServerSyncManagerV10.ValidateMobileProVersionAndLoginToServer(xxamRalrivelServerURLEntry.Text, xxamUserIDEntry.Text, xxamUserPasswordEntry.Text, pblnBackgroundServerSync: false);
 
                             if (oRalrivelServerLoginResult.mfptFMTReadUserAuthenticationInfoIntExpResponseXmlNodeV10 != null
                                 && oRalrivelServerLoginResult.mfptFMTReadUserAuthenticationInfoIntExpResponseXmlNodeV10.ApplicationSettingsFENREBEXChildTransferXmlNode() != null
-                                && MobileProApp.Instance.IsMinAppVersionUpgradeRequired(sServerValue: oRalrivelServerLoginResult.mfptFMTReadUserAuthenticationInfoIntExpResponseXmlNodeV10.GetMobileProMinAppVersionAppSetting(),
-                                                                                     sServerDeadLine: oRalrivelServerLoginResult.mfptFMTReadUserAuthenticationInfoIntExpResponseXmlNodeV10.GetMobileProMinAppVersionDeadlineAppSetting()))
+                                && MobileProApp.Instance.IsMinAppVersionUpgradeRequired(pstrMinAppVersionAppSetting: oRalrivelServerLoginResult.mfptFMTReadUserAuthenticationInfoIntExpResponseXmlNodeV10.GetMobileProMinAppVersionAppSetting(),
+                                                                                     pstrMinAppVersionDeadlineAppSetting: oRalrivelServerLoginResult.mfptFMTReadUserAuthenticationInfoIntExpResponseXmlNodeV10.GetMobileProMinAppVersionDeadlineAppSetting()))
                             {
-                                ErrorLogger.ShowErrorDialogue(eErrorSeverity: ErrorSeverity.Error,
-                                                                        sStatusMessage: "Please upgrade MobilePro App via the app store.",
-                                                                        eMessageType: StatusMessageType.Generic);
+                                ErrorLogger.ShowErrorDialogue(penmErrorSeverity: ErrorSeverity.Error,
+                                                                        pstrErrorMessage: "Please upgrade MobilePro App via the app store.",
+                                                                        penmErrorType: StatusMessageType.Generic);
                             }
                             else
                             {
                                 if (MobileProApp.Instance.HasActiveClientProfile() && oRalrivelServerLoginResult.LoginStatus == RALRIVELSERVERUSERAUTHENTICATIONSTATUS.MOBILEPROVERSIONDOWNGRADE)
                                 {
-                                    blnUserDidNotAbortLogin = await ShowConfirmationDialogue(eErrorSeverity: ErrorSeverity.Warning,
-                                                                                                        sStatusMessage: oRalrivelServerLoginResult.LoginStatusMessage() + "\nContunue with login?",
-                                                                                                        eMessageType: StatusMessageType.Generic,
-                                                                                                        blnAppendTimeStampToErrorLogFileName: false);
+                                    blnUserDidNotAbortLogin = await ShowConfirmationDialogue(penmErrorSeverity: ErrorSeverity.Warning,
+                                                                                                        pstrErrorMessage: oRalrivelServerLoginResult.LoginStatusMessage() + "\nContunue with login?",
+                                                                                                        penmErrorType: StatusMessageType.Generic,
+                                                                                                        pblnNoCancel: false);
                                 }
 
 
@@ -172,7 +172,7 @@ namespace Ralrivel.MobilePro.UI.Pages
                                     if (oRalrivelServerLoginResult.LoginStatus == RALRIVELSERVERUSERAUTHENTICATIONSTATUS.MOBILEPROVERSIONDOWNGRADE
                                         || oRalrivelServerLoginResult.LoginStatus == RALRIVELSERVERUSERAUTHENTICATIONSTATUS.FORCECLIENTPROFILERESET)
                                     {
-                                        MobileProApp.Instance.ApplicationReset(eCloseApp: true);
+                                        MobileProApp.Instance.ApplicationReset(pblnRestartApplicationGotoLoginPage: true);
                                     }
 
                                     if (oRalrivelServerLoginResult.LoginStatus == RALRIVELSERVERUSERAUTHENTICATIONSTATUS.SUCCESS
@@ -197,10 +197,10 @@ namespace Ralrivel.MobilePro.UI.Pages
 
                                         string strErrorDialogueMessage = oRalrivelServerLoginResult.LoginStatusMessage();
 
-                                        ErrorLogger.ShowErrorDialogue(eErrorSeverity: ErrorSeverity.Error,
-                                                                sStatusMessage: strErrorDialogueMessage,
-                                                                sErrorMessage: oRalrivelServerLoginResult.ServerUserAuthenticationErrorMessage,
-                                                                eMessageType: StatusMessageType.ServerSync);
+                                        ErrorLogger.ShowErrorDialogue(penmErrorSeverity: ErrorSeverity.Error,
+                                                                pstrErrorMessage: strErrorDialogueMessage,
+                                                                pstrDetailedMessage: oRalrivelServerLoginResult.ServerUserAuthenticationErrorMessage,
+                                                                penmErrorType: StatusMessageType.ServerSync);
                                     }
                                 }
                             }
@@ -210,8 +210,8 @@ namespace Ralrivel.MobilePro.UI.Pages
                     }
                     else
                     {
-                        ErrorLogger.ShowErrorDialogue(eErrorSeverity: ErrorSeverity.Error,
-                                                                sStatusMessage: "Server URL and User ID cannot be blank", eMessageType: StatusMessageType.Generic);
+                        ErrorLogger.ShowErrorDialogue(penmErrorSeverity: ErrorSeverity.Error,
+                                                                pstrErrorMessage: "Server URL and User ID cannot be blank", penmErrorType: StatusMessageType.Generic);
                     }
 
                 }
@@ -242,12 +242,12 @@ namespace Ralrivel.MobilePro.UI.Pages
                     }
 
 
-                    ErrorLogger.ShowErrorDialogue(eErrorSeverity: ErrorSeverity.Error,
-                                                                        sStatusMessage: sErrorDialogueTitle,
-                                                                        sAdditionalStatusMessage: sErrorDialogueMessage,
-                                                                        ex: exc,
-                                                                        eMessageType: StatusMessageType.Generic,
-                                                                        blnAppendTimeStampToErrorLogFileName: true);
+                    ErrorLogger.ShowErrorDialogue(penmErrorSeverity: ErrorSeverity.Error,
+                                                                        pstrErrorMessage: sErrorDialogueTitle,
+                                                                        pstrDetailedMessage: sErrorDialogueMessage,
+                                                                        psysException: exc,
+                                                                        penmErrorType: StatusMessageType.Generic,
+                                                                        pblnShowConnectionErrors: true);
 
 
                 }
@@ -273,10 +273,10 @@ namespace Ralrivel.MobilePro.UI.Pages
             }
             catch (Exception exc)
             {
-                ErrorLogger.ShowErrorDialogue(eErrorSeverity: ErrorSeverity.Error,
-                                        sStatusMessage: "Error when trying to remove spaces in Server URL",
-                                        ex: exc,
-                                        eMessageType: StatusMessageType.Generic);
+                ErrorLogger.ShowErrorDialogue(penmErrorSeverity: ErrorSeverity.Error,
+                                        pstrErrorMessage: "Error when trying to remove spaces in Server URL",
+                                        psysException: exc,
+                                        penmErrorType: StatusMessageType.Generic);
             }
 
         }

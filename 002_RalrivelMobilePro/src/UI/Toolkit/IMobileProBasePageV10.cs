@@ -70,8 +70,8 @@ namespace Ralrivel.MobilePro.UI.Toolkit
         /// <summary>
         /// Enqueues a BusyIndicator on the MobilePage.
         /// </summary>
-        /// <param name="pstrActivityMessagepfptStatusInfo">Task status message</param>
-        Task EnqueuePageIsBusy(String pstrActivityMessagepfptStatusInfo);
+        /// <param name="pstrActivityMessage">Task status message</param>
+        Task EnqueuePageIsBusy(String pstrActivityMessage);
 
         /// <summary>
         /// Dequeues a BusyIndicator from the Mobile page. If optional parameter is provided, it will dequeue all BusyIndicators.

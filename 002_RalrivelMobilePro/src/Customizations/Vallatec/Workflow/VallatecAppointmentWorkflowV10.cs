@@ -63,7 +63,7 @@ namespace Ralrivel.MobilePro.Customizations.Vallatec.Workflow
                             sqlWorkflowProcessModelV10 = sqlWorkflowProcessStore.Fetch(mfptWorkflowManagerV10.CurrentWorkflowTransaction, "INCIDENT_PROT");
                             sqlWorkflowActionModelV10 = sqlWorkflowActionStore.FetchByProcessCodeAndActionName(mfptWorkflowManagerV10.CurrentWorkflowTransaction, "INCIDENT_PROT", "Working On");
 
-                            wfmWorkflowManager.Initialize(sqlWorkflowActionModelV10, sqlWorkflowProcessModelV10, dtrIncident);
+                            wfmWorkflowManager.Initialize(sqlWorkflowActionModelV10, sqlWorkflowProcessModelV10, dtrIncident, mfptBusinessObjectCenterPageV10);
                             wfmWorkflowManager.CurrentGeoLocation = mfptWorkflowManagerV10.CurrentGeoLocation;
                             // The nested workflow runs inside the current workflow transaction and
                             // uses the caller's geolocation, so its changes commit or roll back

@@ -10,6 +10,7 @@ using Ralrivel.MobilePro.Utilities;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using MobileProBasePage = Ralrivel.MobilePro.UI.Toolkit.MobileProBasePage;
 
 namespace Ralrivel.MobilePro.UI.Pages.CalendarIntegrationPage
 {

@@ -28,6 +28,7 @@ using System.Threading.Tasks;
 using Telerik.XamarinForms.Input;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using AttachmentUtility = Ralrivel.MobilePro.Utilities.AttachmentUtility;
 
 namespace Ralrivel.MobilePro.UI.Pages.ChecklistPage
 {
@@ -181,7 +182,7 @@ namespace Ralrivel.MobilePro.UI.Pages.ChecklistPage
                     pxamAttachmentChecklistItemFieldViewV10.DocumentName,
                     Convert.ToBase64String(System.IO.File.ReadAllBytes(pxamAttachmentChecklistItemFieldViewV10.TemporaryAttachmentFilePath)), false,
                     MobileProApp.Instance.FetchApplicationSettingValue("MobilePro.SaveToPhotoAlbum", "No", psqlMobileProSqliteTransactionV10).Equals("Yes", StringComparison.CurrentCultureIgnoreCase)
-                    && pxamAttachmentChecklistItemFieldViewV10.AttachmentMode == AttachmentChecklistItemMode.CaptureFile
+                    && pxamAttachmentChecklistItemFieldViewV10.AttachmentMode == AttachmentUtility.AttachmentMode.Camera
                     && pxamAttachmentChecklistItemFieldViewV10.AttachmentFileType == FileType.Image);
             }
             // --- Blanked out the attachment field

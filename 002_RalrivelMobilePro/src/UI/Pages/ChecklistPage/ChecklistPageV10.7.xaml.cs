@@ -19,7 +19,7 @@ namespace Ralrivel.MobilePro.UI.Pages.ChecklistPage
         // Private Methods
 
         //  Try to refresh any attachment field views to replace the old record attachments with the new item record attachments.		
-        private async Task UpdateChecklistAttachments( string pstrSQLTableName, object pobjOldIDValue, object pobjNewIDValue )
+        public async Task UpdateChecklistAttachments( string pstrSQLTableName, object pobjOldIDValue, object pobjNewIDValue )
         {
             try
             {

@@ -125,7 +125,7 @@ namespace Ralrivel.MobilePro.UI.Pages.ChecklistPage
                 switch (pstrAction)
                 {
                     case "Cancel Changes":
-                        await this.RefreshPage("Checklist Item", blnReloadFromSourceData: true, blnAlwaysReload: true);
+                        await this.RefreshPage("Checklist Item", pblnRefreshDataImmediately: true, pblnRefreshDirtyChecklistRecords: true);
                         break;
 
                     case "Revert Offline Changes":
@@ -139,7 +139,7 @@ namespace Ralrivel.MobilePro.UI.Pages.ChecklistPage
 
                         // The page is reloaded from source so that the views show the reverted
                         // rows instead of the in-memory edits.
-                        await RefreshPage("Checklist Item", blnReloadFromSourceData: true, blnAlwaysReload: true);
+                        await RefreshPage("Checklist Item", pblnRefreshDataImmediately: true, pblnRefreshDirtyChecklistRecords: true);
                         break;
 
                     case "Close Checklist":
@@ -227,17 +227,17 @@ namespace Ralrivel.MobilePro.UI.Pages.ChecklistPage
             xamHeaderFormFieldViewV10.initalize("Checklist Template", this.mdicIncidentTaskDynamicFieldsV10s["ChecklistTemplate"].ValueString);
             // The header has two rows. The template and task number sit side by side, and the work
             // order number spans both columns below them.
-            xxamHeaderSummaryFieldsGrid.Children.Add(xamHeaderFormFieldViewV10, column: 0, row: 0);
+            xxamHeaderSummaryFieldsGrid.Children.Add(xamHeaderFormFieldViewV10, left: 0, top: 0);
             Grid.SetColumnSpan(xamHeaderFormFieldViewV10, 1);
 
             xamHeaderFormFieldViewV10 = new HeaderFormFieldViewV10();
             xamHeaderFormFieldViewV10.initalize("Task Number", this.mdicIncidentTaskDynamicFieldsV10s["TaskNumber"].IsValueNull() ? "" : this.mdicIncidentTaskDynamicFieldsV10s["TaskNumber"].ValueInt.ToString());
-            xxamHeaderSummaryFieldsGrid.Children.Add(xamHeaderFormFieldViewV10, column: 1, row: 0);
+            xxamHeaderSummaryFieldsGrid.Children.Add(xamHeaderFormFieldViewV10, left: 1, top: 0);
             Grid.SetColumnSpan(xamHeaderFormFieldViewV10, 1);
 
             xamHeaderFormFieldViewV10 = new HeaderFormFieldViewV10();
             xamHeaderFormFieldViewV10.initalize("W/O Num.", this.mdicIncidentTaskDynamicFieldsV10s["IncidentNumber"].IsValueNull() ? "" : this.mdicIncidentTaskDynamicFieldsV10s["IncidentNumber"].ValueInt.ToString());
-            xxamHeaderSummaryFieldsGrid.Children.Add(xamHeaderFormFieldViewV10, column: 0, row: 1);
+            xxamHeaderSummaryFieldsGrid.Children.Add(xamHeaderFormFieldViewV10, left: 0, top: 1);
             Grid.SetColumnSpan(xamHeaderFormFieldViewV10, 2);
         }
 

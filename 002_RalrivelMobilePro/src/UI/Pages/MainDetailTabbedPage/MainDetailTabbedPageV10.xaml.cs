@@ -884,11 +884,10 @@ namespace Ralrivel.MobilePro.UI.Pages.MainDetailTabbedPage
                         }
                         if (xamCenterPageV1 is ChecklistPageV10)
                         {
-                            ((ChecklistPageV10)xamCenterPageV1).UpdateIDField(
-                                pfptServerSyncRecordPrimaryKeySwappedEvent.mlstOldIDValues[intIndex],
-                                pfptServerSyncRecordPrimaryKeySwappedEvent.mlstNewIDValues[intIndex],
+                            ((ChecklistPageV10)xamCenterPageV1).UpdateChecklistAttachments(
                                 pfptServerSyncRecordPrimaryKeySwappedEvent.SQLTableNames[intIndex],
-                                pfptServerSyncRecordPrimaryKeySwappedEvent.mlstIDFieldColumnNames[intIndex]);
+                                pfptServerSyncRecordPrimaryKeySwappedEvent.mlstOldIDValues[intIndex],
+                                pfptServerSyncRecordPrimaryKeySwappedEvent.mlstNewIDValues[intIndex]);
                         }
                         
                         if (xamCenterPageV1 is SystemTablePageV10 xamSystemTablePageV10)
@@ -1180,7 +1179,7 @@ namespace Ralrivel.MobilePro.UI.Pages.MainDetailTabbedPage
 
                 PaymentComplete xamPaymentComplete = JsonConvert.DeserializeObject<PaymentComplete>(pstrPaymentCompleteResponse);
 
-                if (xamPaymentComplete.Status == PaymentStatus.Success)
+                if (xamPaymentComplete.Status == PaymentStatus.Authorized)
                 {
                     sqlMobileProSqliteTransaction = MobileProApp.Instance.BeginSqliteTransaction();
 

@@ -209,13 +209,13 @@ namespace Ralrivel.MobilePro.UI.Pages.MapPage
                     if (this.mintFilterRecordTypeIndex == 1 || this.mintFilterRecordTypeIndex == 2)
                     {
                         lsqlMobileProSqliteConnectionV10 = MobileProApp.Instance.OpenSqliteConnection();
-                        llstDynamicTableRecord = lsqlDynamicTableStore.FetchMultiple(lsqlMobileProSqliteConnectionV10, "Incident", null, BuildWhereClause(CUSTOMMAPPINTYPE.INCIDENT), MobileProApp.Instance.msqlMProUserProfileModelV10.mstrEmployeeCode);
+                        llstDynamicTableRecord = lsqlDynamicTableStore.FetchMultiple(lsqlMobileProSqliteConnectionV10, "Incident", null, BuildWhereClause(CUSTOMMAPPINTYPE.INCIDENT), new object[] { MobileProApp.Instance.msqlMProUserProfileModelV10.mstrEmployeeCode });
 
                         MobileProSqliteConnectionV10.Dispose(lsqlMobileProSqliteConnectionV10);
                         // When both types are shown, only earlier incident pins are cleared, so
                         // the appointment pins just rendered stay on the map. When incidents are
                         // shown alone, everything is cleared.
-                        await this.xxamCustomMapV10.RenderPinsOnMap(CUSTOMMAPPINTYPE.INCIDENT, this.mintFilterRecordTypeIndex == 1 ? CLEARMAPPINTYPE.ALL : CLEARMAPPINTYPE.ALLINCIDENT, true, llstDynamicTableRecord);
+                        await this.xxamCustomMapV10.RenderPinsOnMap(CUSTOMMAPPINTYPE.INCIDENT, this.mintFilterRecordTypeIndex == 1 ? CLEARMAPPINTYPE.ALL : CLEARMAPPINTYPE.ENTITYSPECIFIC, true, llstDynamicTableRecord);
                     }
 
                     // Update Carousal
@@ -441,7 +441,7 @@ namespace Ralrivel.MobilePro.UI.Pages.MapPage
                 this.xxamCarousalStatusLabel.Text = pmapCustomMapPinV10.Status;
                 this.xxamCopyCarousalStatusLabel.Text = this.xxamCarousalStatusLabel.Text;
 
-                this.xxamCustomMapV10.SetCenter(pmapCustomMapPinV10, blnAnimate: true);
+                this.xxamCustomMapV10.SetCenter(pmapCustomMapPinV10);
 
                 // Set before the transition, because UpdatePagination inside it relies on this
                 // value.

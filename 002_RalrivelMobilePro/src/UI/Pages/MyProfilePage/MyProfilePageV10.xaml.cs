@@ -372,7 +372,7 @@ namespace Ralrivel.MobilePro.UI.Pages.MyProfilePage
 
 				// These three statuses all count as a usable login; any other status shows the
 				// server's error and leaves the profile untouched.
-				if (mfptAuthenticateUserResult.LoginStatus == RALRIVELSERVERUSERAUTHENTICATIONSTATUS.AUTHENTICATED
+				if (mfptAuthenticateUserResult.LoginStatus == RALRIVELSERVERUSERAUTHENTICATIONSTATUS.SUCCESS
 					|| mfptAuthenticateUserResult.LoginStatus == RALRIVELSERVERUSERAUTHENTICATIONSTATUS.MOBILEPROVERSIONDOWNGRADE
 					|| mfptAuthenticateUserResult.LoginStatus == RALRIVELSERVERUSERAUTHENTICATIONSTATUS.USERNOTIFIEDMOBILEUPDATEREQUIRED)
 				{

@@ -123,7 +123,7 @@ namespace Ralrivel.MobilePro.UI.Pages.SystemFormPage
             }
 
             // create the header frame fields
-            List<FormFieldModelV10> llstFormFieldMetaDataModelV10s = this.mlstFormFieldModelV10s.FindAll(lsqlFormFieldModelV10 => lsqlFormFieldModelV10.menmRelativeDisplayRegion != RELATIVE_DISPLAY_REGION.NONE);
+            List<FormFieldModelV10> llstFormFieldMetaDataModelV10s = this.mlstFormFieldModelV10s.FindAll(lsqlFormFieldModelV10 => lsqlFormFieldModelV10.menmRelativeDisplayRegion != RelativeDisplayRegion.BODY);
             // Header fields are sorted by row and then by column, so they are added to the grid in
             // reading order.
             llstFormFieldMetaDataModelV10s = llstFormFieldMetaDataModelV10s.OrderBy(lsqlFormFieldModelV10 => lsqlFormFieldModelV10.mintRelativeHeaderRow).ThenBy(lsqlFormFieldModelV10 => lsqlFormFieldModelV10.mintRelativeHeaderColumn).ToList();
@@ -179,7 +179,7 @@ namespace Ralrivel.MobilePro.UI.Pages.SystemFormPage
                 // read-only here.
                 if (this.mfptCenterPageConfigV10.Mode == MODE.MODIFY
                     || this.mfptCenterPageConfigV10.Mode == MODE.DEFAULT
-                    || (this.mfptCenterPageConfigV10.Mode == MODE.NONE && this.menumOrignalMode != MODE.NONE))
+                    || (this.mfptCenterPageConfigV10.Mode == MODE.INQUIRE && this.menumOrignalMode != MODE.INQUIRE))
                 {
                     try
                     {

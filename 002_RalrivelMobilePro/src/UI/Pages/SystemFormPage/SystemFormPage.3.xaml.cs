@@ -23,7 +23,6 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using Xamarin.Forms.PlatformConfiguration.AppleSpecific;
 using Xamarin.Forms.Xaml;
 
 namespace Ralrivel.MobilePro.UI.Pages.SystemFormPage
@@ -313,7 +312,7 @@ namespace Ralrivel.MobilePro.UI.Pages.SystemFormPage
                     ApplyFormEditMode();
 
                     // The user is not allowed to add new records with this form
-                    if (mfptCenterPageConfigV10.Mode == MODE.NONE)
+                    if (mfptCenterPageConfigV10.Mode == MODE.INQUIRE)
                     {
                         if (menumOrignalMode == MODE.SELECTLISTQUICKADD && ((mxamParentCenterPageV10 as CenterPageV10) != null) && ((mxamParentCenterPageV10 as CenterPageV10) is SystemFormPage))
                         {

@@ -64,7 +64,7 @@ namespace Ralrivel.MobilePro.UI.Pages.SystemFormPage
                     mfptCenterPageConfigV10.ID = "";
                     DynamicTableFieldRecordV10[msqlFormModelV10.mstrIDField].ValueString = "";
                 }
-                else if (msqlMobileDBSchemaModelV10.menmIDFieldDataType == SqlServerFieldDataType.INTEGER)
+                else if (msqlMobileDBSchemaModelV10.menmIDFieldDataType == SqlServerFieldDataType.INT)
                 {
                     lsqlMobileProSqliteConnectionV10 = MobileProApp.Instance.OpenSqliteConnection();
                     // Find the lowest ID in Mobile DB first and then compare it with 

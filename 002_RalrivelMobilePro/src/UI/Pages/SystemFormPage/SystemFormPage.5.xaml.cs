@@ -18,6 +18,7 @@ using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Ralrivel.MobilePro.Data.SqliteSchemaUtil;
 namespace Ralrivel.MobilePro.UI.Pages.SystemFormPage
 {
     public partial class SystemFormPage : CenterPageV10
@@ -332,7 +333,7 @@ namespace Ralrivel.MobilePro.UI.Pages.SystemFormPage
                 trans = MobileProApp.Instance.BeginSqliteTransaction();
                 MProApplicationSettingStoreV10 sqlApplicationSettingStoreV10 = MobileProVersionFactory.CreateVersionedObject<MProApplicationSettingStoreV10>();
                 //update primary keys if there are changes
-                if (msqlMobileDBSchemaModelV10.menmIDFieldDataType == DBSchemaIDFieldDataType.INTEGER && RecordID != null && (int)RecordID < 0)
+                if (msqlMobileDBSchemaModelV10.menmIDFieldDataType == SqlServerFieldDataType.INT && RecordID != null && (int)RecordID < 0)
                 {
                     // The mapping is shared app-wide, so every read and removal goes through the
                     // same lock; the await below happens outside it.
@@ -406,7 +407,7 @@ namespace Ralrivel.MobilePro.UI.Pages.SystemFormPage
                         fptWorkflowManagerV10.Initialize(mfptCenterPageConfigV10.msqlWorkflowActionModelV10, mfptCenterPageConfigV10.msqlWorkflowProcessModelV10, DynamicTableFieldRecordV10, this);
                         // This first pass runs inside the save transaction so its field changes
                         // are written with the record; a failure here rolls back the whole save.
-                        fptWorkflowManagerV10.Do_Workflow(pblnIsSaveProcess: false, ptransPendingData: trans);
+                        fptWorkflowManagerV10.Do_Workflow(pblnDataCommitted: false, psqlMobileProSqliteTransactionV10: trans);
                         entity = mfptCenterPageConfigV10.msqlWorkflowProcessModelV10.mstrWorkFlowProcessCode;
                     }
 
@@ -445,7 +446,7 @@ namespace Ralrivel.MobilePro.UI.Pages.SystemFormPage
                     {
                         // The second pass runs only after commit, without a transaction, so
                         // actions that save other workflows see this record already stored.
-                        fptWorkflowManagerV10.Do_Workflow(pblnIsSaveProcess: true, ptransPendingData: null); //perform them after save to assure actions of another WF are saved too
+                        fptWorkflowManagerV10.Do_Workflow(pblnDataCommitted: true, psqlMobileProSqliteTransactionV10: null); //perform them after save to assure actions of another WF are saved too
                     }
 
                     //6.Post-Save Actions

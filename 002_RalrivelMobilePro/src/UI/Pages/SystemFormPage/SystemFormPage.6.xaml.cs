@@ -24,6 +24,7 @@ namespace Ralrivel.MobilePro.UI.Pages.SystemFormPage
 	using Ralrivel.MobilePro.UI.Toolkit.Workflow.WorkflowActionButtonView;
 	using Ralrivel.MobilePro.UI.Toolkit.WorkflowManager;
 	using Ralrivel.MobilePro.Utilities;
+	using Ralrivel.MobilePro.Data.SqliteSchemaUtil;
 
 	public partial class SystemFormPage : CenterPage.CenterPageV10
     {
@@ -100,7 +101,7 @@ namespace Ralrivel.MobilePro.UI.Pages.SystemFormPage
                                         throw new MobileProException("The current status is no longer " + DynamicTableFieldRecordV10["Status"].UnmodifiedValueString + ". The status has been updated from the server to " + DynamicTableFieldRecordV10["Status"].OriginalValueString + ".", StatusMessageType.Generic, MobileProExceptionDisplayType.DEFAULT);
                                     }
 
-                                    await LoadPageData(mfptCenterPageConfigV10, transaction: sqlMobileProSqliteTransactionV10);
+                                    await LoadPageData(mfptCenterPageConfigV10, psqlMobileProSqliteTransactionV10: sqlMobileProSqliteTransactionV10);
                                 }
 
                                 // The action only proceeds when the record's status equals the
@@ -109,16 +110,16 @@ namespace Ralrivel.MobilePro.UI.Pages.SystemFormPage
                                 if (DynamicTableFieldRecordV10["Status"].ValueString.Equals(fptWorkflowActionModelV10.mstrStatusCode, StringComparison.OrdinalIgnoreCase))
                                 {
                                     fptWorkflowManagerV10.Initialize(
-                                        pfptWorkflowActionModelV10: fptWorkflowActionModelV10,
-                                        pfptWorkflowProcessModelV10: msqlWorkflowProcessModelV10,
-                                        pdicDynamicTableRecordV10: DynamicTableFieldRecordV10,
-                                        pxamFormPageView: this
+                                        psqlWorkflowActionModelV10: fptWorkflowActionModelV10,
+                                        psqlWorkflowProcessModelV10: msqlWorkflowProcessModelV10,
+                                        pdictRecordData: DynamicTableFieldRecordV10,
+                                        pfptBusinessObject: this
                                     );
 
                                     // The first pass runs inside the transaction, so its writes
                                     // roll back together with the record update if anything later
                                     // throws.
-                                    fptWorkflowManagerV10.Do_Workflow(pblnValidateActionOnly: false, transaction: sqlMobileProSqliteTransactionV10);
+                                    fptWorkflowManagerV10.Do_Workflow(pblnDataCommitted: false, psqlMobileProSqliteTransactionV10: sqlMobileProSqliteTransactionV10);
                                     // Clear the sync error flag and text so the record is queued
                                     // as a clean change.
                                     DynamicTableFieldRecordV10["MOBILEPROSYNCERROROCCURRED"].ValueInt = 0;
@@ -131,7 +132,7 @@ namespace Ralrivel.MobilePro.UI.Pages.SystemFormPage
                                     sqlDynamicTableStoreV10.CommitModifiedValues(DynamicTableFieldRecordV10);
                                     // The validate-only pass runs after commit and without a
                                     // transaction, against the committed values.
-                                    fptWorkflowManagerV10.Do_Workflow(pblnValidateActionOnly: true);
+                                    fptWorkflowManagerV10.Do_Workflow(pblnDataCommitted: true, psqlMobileProSqliteTransactionV10: null);
                                     // These helpers are also called in catch and finally,
                                     // sometimes with null, so they must accept null and repeated
                                     // calls.
@@ -451,10 +452,10 @@ namespace Ralrivel.MobilePro.UI.Pages.SystemFormPage
 			else
 			{
 				ErrorLogger.ShowErrorDialogue(
-					pfptErrorSeverity: ErrorSeverity.Error, 
+					penmErrorSeverity: ErrorSeverity.Error, 
 					pstrErrorMessage: (String.IsNullOrEmpty(pxamTableFormFieldViewV10.mxamMProTableView.msqlTableDefModelV10.mstrLinkField)) ? "LinkField on the Table '" + pxamTableFormFieldViewV10.mxamMProTableView.msqlTableDefModelV10.mstrTableName + "' is missing." :
 						"Lookup Link Field on the Form Field '" + pxamTableFormFieldViewV10.msqlFormFieldModelV10.mstrFieldName + "' is missing.",
-					pfptStatusMessageType: StatusMessageType.Sqlite
+					penmErrorType: StatusMessageType.Sqlite
 				);
 			}
 		}
@@ -534,7 +535,7 @@ namespace Ralrivel.MobilePro.UI.Pages.SystemFormPage
 		{
 			Int32? lnum = null;
 
-			if (pstrSQLTableName.Equals(this.msqlFormModelV10.mstrBaseTable, StringComparison.CurrentCultureIgnoreCase) && this.mfptCenterPageConfigV10.Mode == MODE.ADD && this.msqlMobileDBSchemaModelV10.menmIDFieldDataType == SqliteDataTypes.INT_DATA_TYPE &&
+			if (pstrSQLTableName.Equals(this.msqlFormModelV10.mstrBaseTable, StringComparison.CurrentCultureIgnoreCase) && this.mfptCenterPageConfigV10.Mode == MODE.ADD && this.msqlMobileDBSchemaModelV10.menmIDFieldDataType == SqlServerFieldDataType.INT &&
 				this.DynamicTableFieldRecordV10 != null && this.DynamicTableFieldRecordV10.ContainsKey(this.msqlFormModelV10.mstrIDField))
 			{
 				lnum = this.DynamicTableFieldRecordV10[this.msqlFormModelV10.mstrIDField].ValueInt;
@@ -554,11 +555,11 @@ namespace Ralrivel.MobilePro.UI.Pages.SystemFormPage
 					if (!pxamFormTabViewV10.mblnIsTabLoaded)
 					{
 						pxamFormTabViewV10.LoadFormTabView(
-							xpftParentFormPage: this,
-							pftFormTabModel: pxamFormTabViewV10.msqlFormTabModelV10,
-							plstFormSectionModels: this.mlstFormSectionModelV10s,
-							plstFormFieldModels: this.mlstFormFieldModelV10s,
-							pdicFormFieldViewV10s: this.mdicFormFieldViewV10s
+							pxamSystemFormPage: this,
+							psqlFormTabModelV10: pxamFormTabViewV10.msqlFormTabModelV10,
+							plstFormSectionModelV10s: this.mlstFormSectionModelV10s,
+							plstFormFieldModelV10s: this.mlstFormFieldModelV10s,
+							pdicFormFieldViews: this.mdicFormFieldViewV10s
 						);
 					}
 

@@ -29,6 +29,7 @@ using Ralrivel.MobilePro.Data.MobileProSqliteConnection;
 using Ralrivel.MobilePro.Data.MobileProSqliteTransaction;
 using System.Runtime.CompilerServices;
 using Xamarin.Essentials;
+using Xamarin.Forms.Xaml;
 using Ralrivel.MobilePro.UI.Toolkit.CustomMobileProImageButton;
 using Telerik.XamarinForms.Input;
 using Ralrivel.MobilePro.Data.System.WorkflowAction;

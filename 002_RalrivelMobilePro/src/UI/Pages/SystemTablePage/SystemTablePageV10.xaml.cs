@@ -97,7 +97,7 @@ namespace Ralrivel.MobilePro.UI.Pages.SystemTablePage
 		public override async Task RefreshPage(string pstrEntity, bool pblnRefreshDataImmediately, bool pblnLoadDirtyFormFields = true)
 		{
 			//Call parent method
-			await base.RefreshPage(pstrEntity, pblnRefreshDataImmediately, pblnLoadDirtyFormFields: true);
+			await base.RefreshPage(pstrEntity, pblnRefreshDataImmediately, pblnRefreshDirtyFormFields: true);
 
 			// A change to the table's own entity or to any entity listed in mstrDependentEntities
 			// marks the rows stale. The dependent list is matched by substring, so a name
@@ -126,7 +126,7 @@ namespace Ralrivel.MobilePro.UI.Pages.SystemTablePage
 			try
 			{
 				//Scroll table to the top.
-				await mxamMProTableView.ScrollToTop(pblnSelectRow: true);
+				await mxamMProTableView.ScrollToTop(pblnAnimate: true);
 			}
 			catch (Exception loException)
 			{

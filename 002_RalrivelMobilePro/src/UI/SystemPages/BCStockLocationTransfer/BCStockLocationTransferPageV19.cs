@@ -177,7 +177,7 @@ namespace Ralrivel.MobilePro.UI.SystemPages.BCStockLocationTransfer
                 // The first host address is sent when one exists, otherwise an empty string; the
                 // request time is UTC while the receipt and shipment dates below use local time.
                 xmlFENREBEXCoreRequestXmlDocument = new FENREBEXCoreXmlDocument(
-                    TransferDirection.Export,
+                    TransferDirection.OUTBOUND,
                     "BusinessCentralInventoryTransfer-InExport",
                     arrHostAddresses.Length > 0 ? arrHostAddresses[0].ToString() : String.Empty,
                     DateTime.UtcNow,

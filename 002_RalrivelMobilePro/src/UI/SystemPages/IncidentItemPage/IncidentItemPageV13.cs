@@ -8,7 +8,6 @@ using Ralrivel.MobilePro.UI.Pages.SystemFormPage;
 using Ralrivel.MobilePro.UI.Toolkit.SystemForm.FormFields.FormFieldView;
 using Ralrivel.MobilePro.Data.MobileProSqliteTransaction;
 using Ralrivel.MobilePro.Data.MobileProSqliteConnection;
-using static Ralrivel.MobilePro.UI.Toolkit.SystemForm.MSSql.DynamicEntityDialogGeneratorV10;
 using Ralrivel.MobilePro.Utilities;
 
 namespace Ralrivel.MobilePro.UI.SystemPages.IncidentItemPage

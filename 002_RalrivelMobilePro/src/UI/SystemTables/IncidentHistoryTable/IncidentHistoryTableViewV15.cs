@@ -38,7 +38,7 @@ namespace Ralrivel.MobilePro.UI.SystemTables.IncidentHistoryTable
                     // table data has already loaded.
                     try
                     {
-                        var strNumHistoryFromSettings = MobileProApp.Instance.FetchApplicationSettingValue("MobilePro.HistoryRecordCount");
+                        var strNumHistoryFromSettings = MobileProApp.Instance.FetchApplicationSettingValue("MobilePro.HistoryRecordCount", null);
                         // A missing setting, or a count of zero or less, turns off the history
                         // fetch entirely.
                         if (strNumHistoryFromSettings != null)

@@ -12,6 +12,7 @@ using Ralrivel.MobilePro.Utilities;
 using Ralrivel.MobilePro.Core;
 using Ralrivel.MobilePro.Utilities.GPSTracking;
 using Xamarin.Essentials;
+using Map = Xamarin.Forms.Maps.Map;
 
 namespace Ralrivel.MobilePro.UI.Toolkit.CustomMap
 {

@@ -11,47 +11,6 @@ using Xamarin.Forms;
 namespace Ralrivel.MobilePro.UI.Toolkit.MobileProBasePage
 {
     /// <summary>
-    /// Shared contract for both base page types, so a screen can show dialogues, busy indicators
-    /// and toasts without knowing whether it is a content page or a master-detail page.
-    /// </summary>
-    public interface IMobileProBasePageV10
-    {
-        /// <summary>
-        /// Confirmation overloads return true only when the user picks yes or confirm; pblnNoCancel
-        /// switches the button set between cancel/confirm and yes/no.
-        /// </summary>
-        Task<bool> ShowConfirmationDialogue(ErrorSeverity penmErrorSeverity, string pstrErrorMessage, StatusMessageType penmErrorType = StatusMessageType.Generic, bool pblnNoCancel = false);
-        Task<bool> ShowConfirmationDialogue(ErrorSeverity penmErrorSeverity, string pstrErrorMessage, Exception psysException, StatusMessageType penmErrorType = StatusMessageType.Generic, bool pblnNoCancel = false);
-        Task<bool> ShowConfirmationDialogue(ErrorSeverity penmErrorSeverity, string pstrErrorMessage, string mstrErrorDetails, StatusMessageType penmErrorType = StatusMessageType.Generic, bool pblnNoCancel = false);
-        /// <summary>
-        /// Full confirmation overload that the shorter ones forward to; the exception is optional
-        /// here, so a call with only a message and one string argument binds to the string-details
-        /// overload, not this one.
-        /// </summary>
-        Task<bool> ShowConfirmationDialogue(ErrorSeverity penmErrorSeverity, string pstrErrorMessage, string pstrDetailedMessage, Exception psysException = null, StatusMessageType penmErrorType = StatusMessageType.Generic, bool pblnNoCancel = false);
-
-        Task ShowErrorDialogue(ErrorInfo pfptErrorInfo);
-        Task ShowErrorDialogue(ErrorSeverity penmErrorSeverity, string pstrErrorMessage, StatusMessageType penmErrorType = StatusMessageType.Generic);
-        Task ShowErrorDialogue(ErrorSeverity penmErrorSeverity, string pstrErrorMessage, Exception psysException, StatusMessageType penmErrorType = StatusMessageType.Generic);
-        Task ShowErrorDialogue(ErrorSeverity penmErrorSeverity, string pstrErrorMessage, string pstrDetailedMessage, StatusMessageType penmErrorType = StatusMessageType.Generic);
-        /// <summary>
-        /// No defaults on the last two parameters, which keeps this signature distinct from the
-        /// detailed-message overload above when the exception is left out.
-        /// </summary>
-        Task ShowErrorDialogue(ErrorSeverity penmErrorSeverity, string pstrErrorMessage, string pstrDetailedMessage, Exception psysException, StatusMessageType penmErrorType);
-
-        /// <summary>
-        /// Enqueue and dequeue are meant to be paired: each enqueue adds one busy message, and each
-        /// dequeue removes one unless pblnDequeueAll is set.
-        /// </summary>
-        Task EnqueuePageIsBusy(string pstrActivityMessage);
-        Task DequeuePageIsBusy(bool pblnDequeueAll = false);
-
-        void ShowStatusMessage(StatusInfo pfptStatusInfo);
-        void ShowStatusMessage(string pstrStatusMessage, ErrorSeverity penmStatusSeverity = ErrorSeverity.Info, StatusMessageType penmStatusType = StatusMessageType.Generic);
-    }
-
-    /// <summary>
     /// Base content page that records screen size and orientation on every layout pass and routes
     /// all dialogues, busy indicators and toasts to the app-wide pages held by
     /// MobileProApp.Instance.

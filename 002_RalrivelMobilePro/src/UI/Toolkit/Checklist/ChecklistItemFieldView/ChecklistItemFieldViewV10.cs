@@ -249,7 +249,7 @@ namespace Ralrivel.MobilePro.UI.Toolkit.Checklist.ChecklistItemFieldView
                 }
                 foreach (DynamicTableFieldV10 fptDynamicTableFieldV10 in mdicDynamicChecklistItemV10.Values)
                 {
-                    if (fptDynamicTableFieldV10.IsModified)
+                    if (fptDynamicTableFieldV10.IsModified())
                     {
                         return true;
                     }
@@ -259,11 +259,25 @@ namespace Ralrivel.MobilePro.UI.Toolkit.Checklist.ChecklistItemFieldView
         }
 
         /// <summary>
-        /// Saved on the device but not yet sent to the server (MOBILEPROISPENDINGSYNC = 1).
+        /// Holds a value that differs from the one last received from the server, so it is still
+        /// to be sent.
         /// </summary>
         public bool IsDirty
         {
-            get { return mdicDynamicChecklistItemV10 != null && mdicDynamicChecklistItemV10.ContainsKey("MOBILEPROISPENDINGSYNC") && RecordInt("MOBILEPROISPENDINGSYNC") == 1; }
+            get
+            {
+                if (mdicDynamicChecklistItemV10 != null)
+                {
+                    foreach (DynamicTableFieldV10 fptDynamicTableFieldV10 in mdicDynamicChecklistItemV10.Values)
+                    {
+                        if (fptDynamicTableFieldV10.IsDirty())
+                        {
+                            return true;
+                        }
+                    }
+                }
+                return false;
+            }
         }
 
         public string ItemID { get { return mdicDynamicChecklistItemV10?["ID"].ValueString; } }

@@ -62,7 +62,7 @@ namespace Ralrivel.MobilePro.UI.Toolkit.SystemTable.TableView
 
                 // An empty host list sends an empty address string instead of failing on the array
                 // index.
-                FENREBEXCoreXmlDocument xmlFENREBEXCoreRequestXmlDocument = new FENREBEXCoreXmlDocument(TransferDirection.SVR2AD, sqlTableDefModelV20.mstrTransferName, ipaddress.Length > 0 ? ipaddress[0].ToString() : string.Empty, DateTime.UtcNow, MobileProApp.Instance.msqlMProUserProfileModelV10.mstrUserID);
+                FENREBEXCoreXmlDocument xmlFENREBEXCoreRequestXmlDocument = new FENREBEXCoreXmlDocument(TransferDirection.OUTBOUND, sqlTableDefModelV20.mstrTransferName, ipaddress.Length > 0 ? ipaddress[0].ToString() : string.Empty, DateTime.UtcNow, MobileProApp.Instance.msqlMProUserProfileModelV10.mstrUserID);
                 FENREBEXRecordXmlNode xmlFENREBEXRecordXmlNode = xmlFENREBEXCoreRequestXmlDocument.AppendRecordXmlNode();
                 xmlFENREBEXRecordXmlNode.SetValue("FENREBEXSortColumn", pstrSortField);
                 xmlFENREBEXRecordXmlNode.SetValue("FENREBEXSortDirection", pstrSortDirection);

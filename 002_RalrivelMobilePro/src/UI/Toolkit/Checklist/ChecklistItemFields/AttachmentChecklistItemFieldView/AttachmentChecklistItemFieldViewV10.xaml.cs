@@ -374,7 +374,7 @@ namespace Ralrivel.MobilePro.UI.Toolkit.Checklist.ChecklistItemFields.Attachment
                     {
                         // Only image extensions get a preview, scaled to 120 by 120 from the
                         // picked bytes.
-                        byte[] arrThumbnailFileData = AttachmentUtilities.ResizeImage(xamAttachmentDataPickedInfo.marrFileData, 120, 120);
+                        byte[] arrThumbnailFileData = AttachmentUtilities.ResizeImage(xamAttachmentDataPickedInfo.marrFileData, 120, 120, 1.0);
                         // The factory builds a new MemoryStream on every call, so the source can
                         // be read more than once.
                         xamAttachmentChecklistItemFieldViewV10.AttachmentImageSource = ImageSource.FromStream(() => new MemoryStream(arrThumbnailFileData));

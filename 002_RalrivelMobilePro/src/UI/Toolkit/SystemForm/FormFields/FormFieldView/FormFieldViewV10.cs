@@ -1116,12 +1116,12 @@ namespace Ralrivel.MobilePro.UI.Toolkit.SystemForm.FormFields.FormFieldView
             var xamSystemFormOverlayStackLayout = ActiveSystemFormPageV10.FindByName<StackLayout>("xxamSystemFormOverlayStackLayout");
             var xamSystemFormOverlayTitleLabel = ActiveSystemFormPageV10.FindByName<Label>("xxamOverlayTitleLabel");
             xamSystemFormOverlayTitleLabel.Text = "Lookup Table";
-            ActiveSystemFormPageV10.FindByName<CustomMobileProImageButton>("xxamOverlayCloseImageButton").IsVisible = true;
+            ActiveSystemFormPageV10.FindByName<CustomMobileProImageButton.CustomMobileProImageButton>("xxamOverlayCloseImageButton").IsVisible = true;
 
             var strLookupTable = default(String);
             var xamLookupLinkFormFieldViewV10 = default(FormFieldViewV10);
 
-            var xamLookupFieldBrowseButton = this.FindByName<CustomMobileProImageButton>("xxamLookupFieldBrowseButton");
+            var xamLookupFieldBrowseButton = this.FindByName<CustomMobileProImageButton.CustomMobileProImageButton>("xxamLookupFieldBrowseButton");
             var xamLookupFieldActivityIndicator = this.FindByName<ActivityIndicator>("xxamLookupFieldActivityIndicator");
 
             // StartUIEvent gates this handler so that only a successful start runs it, and

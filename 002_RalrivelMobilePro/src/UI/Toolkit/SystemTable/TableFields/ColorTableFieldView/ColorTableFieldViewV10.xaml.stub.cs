@@ -1,3 +1,4 @@
+using Xamarin.Forms;
 namespace Ralrivel.MobilePro.UI.Toolkit.SystemTable.TableFields.ColorTableFieldView {
     
     

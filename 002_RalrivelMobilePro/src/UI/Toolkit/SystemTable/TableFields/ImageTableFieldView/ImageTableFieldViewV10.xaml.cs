@@ -65,13 +65,13 @@ namespace Ralrivel.MobilePro.UI.Toolkit.SystemTable.TableFields.ImageTableFieldV
                     {
                         // The stored value is relative to the client profile. For example,
                         // "Attachment/a/b.jpg" becomes the absolute path of "a/b.jpg".
-                        strImageFilePath    =   MobileProApp.Instance.mfptClientProfileHelperAPI.GetAttachmentAbsoluteFilePath(relativePath: strImageFilePath);
+                        strImageFilePath    =   MobileProApp.Instance.mfptClientProfileHelperAPI.GetAttachmentAbsoluteFilePath(pstrFileName: strImageFilePath);
                         if   (File.Exists(path: strImageFilePath))
                         {
                             // Is a thumbnail image available
-                            if   (File.Exists(AttachmentUtilities.GetThumbnailPath(fullPathName: strImageFilePath)))
+                            if   (File.Exists(AttachmentUtilities.GetThumbnailPath(pstrFilePath: strImageFilePath)))
                             {
-                                this.xxamImageTableFieldViewImage.Source   =   ImageSource.FromFile(file: AttachmentUtilities.GetThumbnailPath(fullPathName: strImageFilePath));
+                                this.xxamImageTableFieldViewImage.Source   =   ImageSource.FromFile(file: AttachmentUtilities.GetThumbnailPath(pstrFilePath: strImageFilePath));
                             }
                             else if   (string.Equals(a: Path.GetExtension(strImageFilePath), b: ".pdf", comparisonType: StringComparison.CurrentCultureIgnoreCase))
                             {
@@ -237,13 +237,13 @@ namespace Ralrivel.MobilePro.UI.Toolkit.SystemTable.TableFields.ImageTableFieldV
                                 // above is dequeued even when the dialogue itself throws.
                                 try
                                 {
-                                    await MobileProApp.Instance.MainMobileProBasePage.EnqueuePageIsBusy(busyText: "Syncing attachment");
+                                    await MobileProApp.Instance.MainMobileProBasePage.EnqueuePageIsBusy(pstrActivityMessage: "Syncing attachment");
 
                                     int?    intRecordId =   this.mxamParentTableRowViewV10.mdicTableFieldViewV10s["DocumentIndex"].DynamicTableFieldV10.ValueInt;
                                     // If DocumentIndex has no integer value, .Value throws. The
                                     // inner catch shows that as a sync error, and the busy
                                     // indicator is still dequeued by the outer finally.
-                                    AttachmentUtilities.SyncAttachmentFromServer(recordId: intRecordId.Value);
+                                    AttachmentUtilities.SyncAttachmentFromServer(pintDocumentIndex: intRecordId.Value);
                                 }
                                 catch   (Exception e1231231579)
                                 {
@@ -254,17 +254,17 @@ namespace Ralrivel.MobilePro.UI.Toolkit.SystemTable.TableFields.ImageTableFieldV
                             {
                                 // Exactly one dequeue runs for each sync attempt, matching the
                                 // single enqueue above.
-                                await MobileProApp.Instance.MainMobileProBasePage.DequeuePageIsBusy(scrollToTop: false);
+                                await MobileProApp.Instance.MainMobileProBasePage.DequeuePageIsBusy(pblnDequeueAll: false);
                             }
                         }
                         else if (!string.IsNullOrWhiteSpace(value: this.msqlTableFieldModelV10.mstrOnClick))
                         {
                             // Replace any parameters used in the OnClick string with the values for this row
-                            string              strCenterPageConfig     =   this.mxamParentTableView.mxamParentCenterPageV10.ReplaceParameters(value: this.msqlTableFieldModelV10.mstrOnClick, dictionary: this.mxamParentTableRowViewV10.mdicDynamicTableRecordV10);
-                            CenterPageConfigV10 fptCenterPageConfigV10  =   this.mxamParentTableView.mxamParentCenterPageV10.InitializeCenterPageConfigFromOnClick(onClickCenterPageConfigString: strCenterPageConfig);
+                            string              strCenterPageConfig     =   this.mxamParentTableView.mxamParentCenterPageV10.ReplaceParameters(pstrParameter: this.msqlTableFieldModelV10.mstrOnClick, pdictRecordData: this.mxamParentTableRowViewV10.mdicDynamicTableRecordV10);
+                            CenterPageConfigV10 fptCenterPageConfigV10  =   this.mxamParentTableView.mxamParentCenterPageV10.InitializeCenterPageConfigFromOnClick(pstrOnClickMetadata: strCenterPageConfig);
 
                             // Fire a message to the MainDetailPage instance telling it to load a new center page with the specified config settings
-                            MessagingCenter.Send<Object, CenterPageConfigV10>(sender: this, message: "MAINDETAILPAGEV1_MESSAGE__LOADPAGE", model: fptCenterPageConfigV10);
+                            MessagingCenter.Send<Object, CenterPageConfigV10>(sender: this, message: "MAINDETAILPAGEV1_MESSAGE__LOADPAGE", args: fptCenterPageConfigV10);
 
                             // Setting this before the finally block below keeps the UI-event lock
                             // held after the tap handler returns. The PAGELOADED subscription
