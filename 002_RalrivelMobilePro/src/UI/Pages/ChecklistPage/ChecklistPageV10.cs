@@ -283,7 +283,7 @@ namespace Ralrivel.MobilePro.UI.Pages.ChecklistPage
 						foreach (var xamCachedModifiedChecklistItemFieldViewV10 in xamChecklistPageViewV10.mdicCachedModifiedChecklistItemFieldViewV10s.Values)
 						{
 							sqlMobileProSqliteConnectionV10 = MobileProApp.Instance.OpenSqliteConnection();
-							DynamicTableRecordV10 dicChecklistItemDynamicTableFieldV10s = sqlChecklistItemStoreV10.FetchByID(sqlMobileProSqliteConnectionV10, xamCachedModifiedChecklistItemFieldViewV10.ItemID);
+							DynamicTableRecordV10 dicChecklistItemDynamicTableFieldV10s = (DynamicTableRecordV10)sqlChecklistItemStoreV10.FetchByID(sqlMobileProSqliteConnectionV10, xamCachedModifiedChecklistItemFieldViewV10.ItemID);
 							MobileProSqliteConnectionV10.Dispose(sqlMobileProSqliteConnectionV10);
 							if (dicChecklistItemDynamicTableFieldV10s is object)
 							{

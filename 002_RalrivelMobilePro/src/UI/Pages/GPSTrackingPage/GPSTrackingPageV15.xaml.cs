@@ -141,16 +141,15 @@ namespace Ralrivel.MobilePro.UI.Pages.GPSTrackingPage
             }
             catch (Exception)
             {
-                // Disposing here and again in finally relies on Dispose taking the reference by
-                // ref, which lets the second call see the cleared reference.
-                MobileProSqliteConnectionV10.Dispose(ref sqlMobileProSqliteConnection);
+                // Disposing here and again in finally is safe: a second Dispose does nothing.
+                MobileProSqliteConnectionV10.Dispose(sqlMobileProSqliteConnection);
                 xxamTrackingStatusStackLayout.BackgroundColor = Color.Red;
                 xxamTrackingStatusLabel.Text = "Please come back to this page once sync is complete.";
                 xxamGPSTrackingSettingSwitch.InputTransparent = true;
             }
             finally
             {
-                MobileProSqliteConnectionV10.Dispose(ref sqlMobileProSqliteConnection);
+                MobileProSqliteConnectionV10.Dispose(sqlMobileProSqliteConnection);
             }
 
         }
@@ -225,14 +224,14 @@ namespace Ralrivel.MobilePro.UI.Pages.GPSTrackingPage
             }
             catch (Exception ex)
             {
-                MobileProSqliteTransactionV10.RollbackAndDisposeTransaction(ref sqlMobileProSqliteTransaction);
+                MobileProSqliteTransactionV10.RollbackAndDisposeTransaction(sqlMobileProSqliteTransaction);
                 ErrorLogger.ShowErrorDialogue(ErrorSeverity.Error, "Error switching GPSTracking setting.", ex, StatusMessageType.Sqlite);
             }
             finally
             {
                 // Runs after a successful commit as well, so RollbackAndDisposeTransaction must
                 // also serve as the plain dispose for a committed transaction.
-                MobileProSqliteTransactionV10.RollbackAndDisposeTransaction(ref sqlMobileProSqliteTransaction);
+                MobileProSqliteTransactionV10.RollbackAndDisposeTransaction(sqlMobileProSqliteTransaction);
             }
         }
 
