@@ -402,16 +402,25 @@ namespace RalrivelServer
                 ExecuteNonQuery("INSERT INTO " + strTable + " (" + strID + ", ModifyDate) VALUES (@ID, @ModifyDate)", objID, NowText());
             }
 
+            // The action is checked against the status the server holds, and then owns the status
+            // field: the status the device shows after the action is not taken from the record.
+            string strWorkflowStatusField = string.Empty;
+            if (pfptRequestRecord.ValueExists("FENREBEXWorkflowProcessCode") && pfptRequestRecord.ValueExists("FENREBEXWorkflowProcessAction"))
+            {
+                strWorkflowStatusField = ApplyWorkflowAction(strTable, strID, objID, pfptRequestRecord.GetValue("FENREBEXWorkflowProcessCode"), pfptRequestRecord.GetValue("FENREBEXWorkflowProcessAction"));
+            }
+
             foreach (string strFieldName in pfptRequestRecord.GetAllValueFieldNames())
             {
                 if (pfptSchemaTable.mdicColumnTypes.ContainsKey(strFieldName) && strFieldName.Equals(pfptSchemaTable.mstrIDFieldName, StringComparison.OrdinalIgnoreCase) == false &&
+                    strFieldName.Equals(strWorkflowStatusField, StringComparison.OrdinalIgnoreCase) == false &&
                     strFieldName.Equals("ModifyDate", StringComparison.OrdinalIgnoreCase) == false && strFieldName.StartsWith("MobilePro", StringComparison.OrdinalIgnoreCase) == false)
                 {
                     object objValue = pfptRequestRecord.ValueIsNull(strFieldName) ? null : ConvertValue(pfptRequestRecord.GetValue(strFieldName), pfptSchemaTable.mdicColumnTypes[strFieldName]);
-                    if (strFieldName.Equals("Document", StringComparison.OrdinalIgnoreCase) && objValue != null)
+                    if ((strFieldName == "Document" || strFieldName == "Thumbnail") && string.IsNullOrEmpty(objValue as string) == false)
                     {
-                        // The document itself is kept apart; the row keeps no copy of it.
-                        StoreDocument(objID, Convert.FromBase64String(objValue.ToString()));
+                        // The document and its thumbnail are kept apart, for KBOutputDocument.aspx; the row keeps no copy.
+                        StoreDocument(objID, strFieldName == "Document" ? "Content" : "Thumbnail", Convert.FromBase64String(objValue.ToString()));
                         objValue = string.Empty;
                     }
                     ExecuteNonQuery("UPDATE " + strTable + " SET [" + strFieldName + "] = @Value WHERE " + strID + " = @ID", objValue, objID);
@@ -420,11 +429,6 @@ namespace RalrivelServer
                 {
                     StoreSignature(pfptSchemaTable, objID, strFieldName.Substring("Signature_".Length, strFieldName.Length - "Signature_".Length - "_Base64Image".Length), pfptRequestRecord.GetValue(strFieldName));
                 }
-            }
-
-            if (pfptRequestRecord.ValueExists("FENREBEXWorkflowProcessCode") && pfptRequestRecord.ValueExists("FENREBEXWorkflowProcessAction"))
-            {
-                ApplyWorkflowAction(strTable, strID, objID, pfptRequestRecord.GetValue("FENREBEXWorkflowProcessCode"), pfptRequestRecord.GetValue("FENREBEXWorkflowProcessAction"));
             }
 
             CheckRequiredFields(pfptSchemaTable, objID);
@@ -436,7 +440,8 @@ namespace RalrivelServer
         /// Sets the record's status to the action's next status, when the action may start from the
         /// record's current status.
         /// </summary>
-        private void ApplyWorkflowAction(string pstrTable, string pstrID, object pobjID, string pstrWorkflowProcessCode, string pstrActionName)
+        /// <returns>the status field of the workflow process</returns>
+        private string ApplyWorkflowAction(string pstrTable, string pstrID, object pobjID, string pstrWorkflowProcessCode, string pstrActionName)
         {
             string strStatusField = Convert.ToString(ExecuteScalar("SELECT StatusField FROM WorkflowProcess WHERE WorkFlowProcessCode = @Code", pstrWorkflowProcessCode));
             object objNextStatus = ExecuteScalar("SELECT NextStatusCode FROM WorkFlowActions WHERE WorkFlowProcessCode = @Code AND ActionName = @Action", pstrWorkflowProcessCode, pstrActionName);
@@ -452,6 +457,7 @@ namespace RalrivelServer
             }
 
             ExecuteNonQuery("UPDATE " + pstrTable + " SET [" + strStatusField + "] = @Status WHERE " + pstrID + " = @ID", objNextStatus, pobjID);
+            return strStatusField;
         }
 
         /// <summary>
@@ -473,9 +479,10 @@ namespace RalrivelServer
             }
         }
 
-        private void StoreDocument(object pobjDocumentIndex, byte[] parrContent)
+        private void StoreDocument(object pobjDocumentIndex, string pstrColumnName, byte[] parrContent)
         {
-            ExecuteNonQuery("INSERT OR REPLACE INTO AttachmentDocument (DocumentIndex, Content) VALUES (@DocumentIndex, @Content)", pobjDocumentIndex, parrContent);
+            ExecuteNonQuery("INSERT OR IGNORE INTO AttachmentDocument (DocumentIndex, Content) VALUES (@DocumentIndex, x'')", pobjDocumentIndex);
+            ExecuteNonQuery("UPDATE AttachmentDocument SET [" + pstrColumnName + "] = @Content WHERE DocumentIndex = @DocumentIndex", parrContent, pobjDocumentIndex);
         }
 
         /// <summary>
@@ -486,7 +493,7 @@ namespace RalrivelServer
             long lngDocumentIndex = Convert.ToInt64(ExecuteScalar("SELECT coalesce(max(DocumentIndex), 0) + 1 FROM Attachment"));
             ExecuteNonQuery("INSERT INTO Attachment (DocumentIndex, LinkType, LinkValue, DocumentName, DocumentType, Description, ModifyDate) VALUES (@DocumentIndex, @LinkType, @LinkValue, @DocumentName, 'image/png', @Description, @ModifyDate)",
                 lngDocumentIndex, pfptSchemaTable.mstrEntity.Replace(" ", string.Empty), Convert.ToString(pobjID, CultureInfo.InvariantCulture), "Signature_" + pstrFieldName + ".png", "Signature " + pstrFieldName, NowText());
-            StoreDocument(lngDocumentIndex, Convert.FromBase64String(pstrBase64Image));
+            StoreDocument(lngDocumentIndex, "Content", Convert.FromBase64String(pstrBase64Image));
         }
 
         /// <summary>
