@@ -129,11 +129,6 @@ namespace Android.App
             DismissEvent?.Invoke(this, EventArgs.Empty);
         }
 
-        public void Dismiss()
-        {
-            if (mdlgShown != null) StandInDevice.CloseDialog(mdlgShown);
-        }
-
         public class Builder : Java.Lang.Object
         {
             readonly AlertDialog mandDialog;

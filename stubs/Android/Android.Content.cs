@@ -17,8 +17,6 @@ namespace Android.Net
         public static Uri Parse(string pstrUri) => new Uri(pstrUri);
         public string LastPathSegment => mstrUri.TrimEnd('/').Split('/').Last();
         public override string ToString() => mstrUri;
-        public override bool Equals(object obj) => obj is Uri uri && uri.mstrUri == mstrUri;
-        public override int GetHashCode() => mstrUri.GetHashCode();
     }
 }
 
@@ -27,11 +25,9 @@ namespace Android.Database
     /// <summary>Rows that a content resolver query returns, read one at a time.</summary>
     public interface ICursor : IDisposable
     {
-        int Count { get; }
         bool MoveToNext();
         string GetString(int pintColumn);
         long GetLong(int pintColumn);
-        void Close();
     }
 }
 
@@ -231,12 +227,10 @@ namespace Android.Content
 
             public StoreCursor(List<Dictionary<string, object>> plstRows, string[] parrColumns) { mlstRows = plstRows; marrColumns = parrColumns; }
 
-            public int Count => mlstRows.Count;
             public bool MoveToNext() => ++mintPosition < mlstRows.Count;
             object Value(int pintColumn) => mlstRows[mintPosition].TryGetValue(marrColumns[pintColumn], out var obj) ? obj : null;
             public string GetString(int pintColumn) => Value(pintColumn)?.ToString();
             public long GetLong(int pintColumn) => Convert.ToInt64(Value(pintColumn) ?? 0L);
-            public void Close() { }
             public void Dispose() { }
         }
     }

@@ -92,7 +92,6 @@ namespace Android.Graphics
     {
         internal SKMatrix mskiMatrix = SKMatrix.CreateIdentity();
         public bool PostRotate(float pfltDegrees) { mskiMatrix = mskiMatrix.PostConcat(SKMatrix.CreateRotationDegrees(pfltDegrees)); return true; }
-        public bool PostScale(float pfltScaleX, float pfltScaleY) { mskiMatrix = mskiMatrix.PostConcat(SKMatrix.CreateScale(pfltScaleX, pfltScaleY)); return true; }
     }
 
     public class Bitmap : Java.Lang.Object
@@ -180,7 +179,6 @@ namespace Android.Graphics
         public Canvas(Bitmap pandBitmap) { mandBitmap = pandBitmap; mskiCanvas = new SKCanvas(pandBitmap.mskiBitmap); }
 
         public int Height => mandBitmap.Height;
-        public int Width => mandBitmap.Width;
 
         public void DrawColor(Color pandColor, PorterDuff.Mode penmMode) { mskiCanvas.DrawColor(pandColor.ToSkia(), PorterDuff.ToSkia(penmMode)); mskiCanvas.Flush(); }
         public void DrawBitmap(Bitmap pandBitmap, float pfltLeft, float pfltTop, Paint pandPaint) { mskiCanvas.DrawBitmap(pandBitmap.mskiBitmap, pfltLeft, pfltTop, pandPaint?.mskiPaint); mskiCanvas.Flush(); }

@@ -10,8 +10,6 @@ namespace Android.OS
         readonly Dictionary<string, object> mdicValues = new Dictionary<string, object>();
 
         public void PutString(string pstrKey, string pstrValue) => mdicValues[pstrKey] = pstrValue;
-        public string GetString(string pstrKey) => mdicValues.TryGetValue(pstrKey, out var obj) ? obj as string : null;
-        public ICollection<string> KeySet() => mdicValues.Keys;
         public override string ToString() => "{" + string.Join(", ", mdicValues.Select(kv => kv.Key + "=" + kv.Value)) + "}";
     }
 }

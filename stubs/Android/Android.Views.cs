@@ -49,7 +49,6 @@ namespace Android.Views
         public int ChildCount => mlstChildren.Count;
         public View GetChildAt(int pintIndex) => pintIndex >= 0 && pintIndex < mlstChildren.Count ? mlstChildren[pintIndex] : null;
         public void AddView(View pandChild) => mlstChildren.Add(pandChild);
-        public void RemoveView(View pandChild) => mlstChildren.Remove(pandChild);
 
         /// <summary>Places the children within left, top, right, bottom.</summary>
         protected virtual void OnLayout(bool pblnChanged, int l, int t, int r, int b)

@@ -38,7 +38,6 @@ namespace Java.Util
         TimeZone(TimeZoneInfo psysTimeZone) { msysTimeZone = psysTimeZone; }
 
         public static TimeZone Default => new TimeZone(TimeZoneInfo.Local);
-        public string ID => msysTimeZone.Id;
         public override string ToString() => msysTimeZone.Id;
     }
 }

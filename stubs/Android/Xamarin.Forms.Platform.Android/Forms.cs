@@ -22,11 +22,9 @@ namespace Xamarin.Forms
         static readonly object mobjSubscriber = new object();
 
         public static bool IsInitialized { get; private set; }
-        public static Context Context { get; private set; }
 
         public static void Init(Context pandActivity, Bundle pandBundle)
         {
-            Context = pandActivity;
             Device.PlatformServices = new AndroidPlatformServices(pandActivity);
             Device.Info = new AndroidDeviceInfo();
             Device.SetIdiom(TargetIdiom.Phone);
