@@ -1,6 +1,6 @@
 // Stand-in for the Android device: it starts the app's launcher activity (OnCreate, OnStart, OnResume), owns
 // the UI thread, and turns the person's commands (tap, type, back, show, wait, answer) and device inputs
-// (file, scan, location, push, permission, calendar) into what Android would do, then shows the screen.
+// (file, scan, location, push, permission, network, orientation, calendar ...) into what Android would do, then shows the screen.
 using System;
 using System.Globalization;
 using System.IO;
@@ -97,6 +97,10 @@ namespace AndroidDevice
                 case "location":
                 case "push":
                 case "permission":
+                case "push-opened":
+                case "network":
+                case "energysaver":
+                case "orientation":
                     StandInDevice.SendInput(arrParts[0].ToLowerInvariant(), strArg);
                     break;
                 case "calendar":
@@ -108,7 +112,7 @@ namespace AndroidDevice
                     });
                     break;
                 default:
-                    return "unknown command; commands: tap NAME|TEXT, type NAME TEXT, back, show, wait SECONDS, answer TEXT, file PATH, scan TEXT, location LAT,LON, push TEXT, permission granted|denied, calendar NAME" + Environment.NewLine;
+                    return "unknown command; commands: tap NAME|TEXT, type NAME TEXT, back, show, wait SECONDS, answer TEXT, file PATH, scan TEXT, location LAT,LON, push TEXT, push-opened TEXT, permission granted|denied, network WiFi|Cellular|..., energysaver on|off, orientation Portrait|Landscape, calendar NAME" + Environment.NewLine;
             }
             return (strMessage == null ? "" : strMessage + Environment.NewLine) + ShowScreen();
         }
