@@ -59,11 +59,13 @@ namespace AndroidDevice
         /// <summary>The popups open on the device, bottom first (the Rg.Plugins.Popup stand-in's PopupNavigation stack).</summary>
         public static IList<Page> OpenPopups()
         {
-            var typNavigation = Type.GetType("Rg.Plugins.Popup.Services.PopupNavigation, Rg.Plugins.Popup");
-            var objInstance = typNavigation?.GetProperty("Instance", BindingFlags.Public | BindingFlags.Static)?.GetValue(null);
+            var objInstance = mlazPopupNavigation.Value;
             var colStack = objInstance?.GetType().GetProperty("PopupStack")?.GetValue(objInstance) as IEnumerable;
             return colStack?.OfType<Page>().ToList() ?? new List<Page>();
         }
+
+        static readonly Lazy<object> mlazPopupNavigation = new Lazy<object>(() =>
+            Type.GetType("Rg.Plugins.Popup.Services.PopupNavigation, Rg.Plugins.Popup")?.GetProperty("Instance", BindingFlags.Public | BindingFlags.Static)?.GetValue(null));
 
         public string Text(IList<ShownItem> plstShown)
         {
