@@ -288,6 +288,13 @@ namespace Ralrivel.MobilePro.UI.Pages.SystemFormPage
 
 			xxamWrapperSystemFormAbsoluteLayout.Children.Add(xxamSystemFormOverlayGrid);
 
+			// Form field views find the overlay by name, as on a page built from XAML.
+			Xamarin.Forms.Internals.NameScope xamNameScope = new Xamarin.Forms.Internals.NameScope();
+			Xamarin.Forms.Internals.NameScope.SetNameScope(this, xamNameScope);
+			((Xamarin.Forms.Internals.INameScope)xamNameScope).RegisterName("xxamSystemFormOverlayStackLayout", xxamSystemFormOverlayStackLayout);
+			((Xamarin.Forms.Internals.INameScope)xamNameScope).RegisterName("xxamOverlayTitleLabel", xxamOverlayTitleLabel);
+			((Xamarin.Forms.Internals.INameScope)xamNameScope).RegisterName("xxamOverlayCloseImageButton", xxamOverlayCloseImageButton);
+
 			Content = xxamWrapperSystemFormAbsoluteLayout;
 		}
 	}
