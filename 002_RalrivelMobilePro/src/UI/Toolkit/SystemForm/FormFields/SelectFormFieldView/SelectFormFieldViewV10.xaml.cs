@@ -12,6 +12,7 @@ using Rg.Plugins.Popup.Extensions;
 
 namespace Ralrivel.MobilePro.UI.Toolkit.SystemForm.FormFields.SelectFormFieldView
 {
+    [Xamarin.Forms.Xaml.XamlCompilation(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
     public partial class SelectFormFieldViewV10 : FormFieldView.FormFieldViewV10
     {
         Dictionary<string, string> mdictSelectListValues;
