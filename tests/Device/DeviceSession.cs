@@ -67,6 +67,22 @@ namespace Ralrivel.MobilePro.Tests.Device
             return Device.ShowScreen();
         }
 
+        /// <summary>Signs in if needed, then goes back to the main menu's first level with no popup or dialog open; returns that screen.</summary>
+        public string Home()
+        {
+            SignIn();
+            string strScreen = Device.ShowScreen();
+            for (int i = 0; i < 10 && (!strScreen.Contains("page: MenuPageV10") || strScreen.Contains("--- popups ---") || StandInDevice.OpenDialogs.Count > 0); i++)
+            {
+                strScreen = strScreen.Contains("xxamErrorOKButton") ? Do("tap xxamErrorOKButton") : Do("back");
+            }
+            if (strScreen.Contains("Label Main \"Home\" (tappable)") && strScreen.Contains("xxamMenuBreadCrumbStackLayout") && !strScreen.Contains("Label xxamMenuEntryItemLabel \"Appointments\""))
+            {
+                strScreen = Do("tap Home");
+            }
+            return strScreen;
+        }
+
         /// <summary>Carries out one device command (tap, type, back, answer, an input ...) and returns the screen after it.</summary>
         public string Do(string pstrCommand) => Device.Execute(pstrCommand);
 
