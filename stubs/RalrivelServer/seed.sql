@@ -88,6 +88,7 @@ INSERT INTO MobileDBSchema (Name, Application, Entity, DependencyOrder, SQLTable
  ('Address', 'RalrivelApp', 'Address', 20, 'Address', 'ID', 'INT', 'RalrivelMobileProReadRalrivelApp-Address-InExport', '', '', 1, 0, '', '', '', ''),
  ('NotificationRecipient', 'RalrivelApp', 'Notification Recipient', 20, 'NotificationRecipient', 'ID', 'INT', 'RalrivelMobileProReadRalrivelApp-NotificationRecipient-InExport', '', '', 1, 0, '', '', '', ''),
  ('ShiftHours', 'RalrivelApp', 'Shift Hours', 20, 'ShiftHours', 'ID', 'INT', 'RalrivelMobileProReadRalrivelApp-ShiftHours-InExport', '', '', 1, 0, '', '', '', ''),
+ ('CompanyEquipment', 'RalrivelApp', 'Customer Equipment', 20, 'CompanyEquipment', 'LineID', 'NVARCHAR', 'RalrivelMobileProReadRalrivelApp-CompanyEquipment-InExport', '', '', 0, 0, '', '', '', ''),
  ('UserProfile', 'RalrivelSys', 'User Profile', 20, 'UserProfile', 'UserID', 'NVARCHAR', 'RalrivelMobileProReadRalrivelSys-UserProfile-InExport', 'RalrivelMobileProUpdateRalrivelSys-UserProfile-InImport', '', 0, 1, '', '', '', ''),
  ('Incident', 'RalrivelApp', 'Incident', 21, 'Incident', 'ID', 'INT', 'RalrivelMobileProReadRalrivelApp-Incident-InExport', 'RalrivelMobileProUpdateRalrivelApp-Incident-InImport', 'RalrivelMobileProReadRalrivelApp-IncidentHistory-InExport',
   0, 1, '6c1d8a20-0000-4000-8000-000000000002', 'SELECT COUNT(*) FROM Incident WHERE MOBILEPROISHISTORY = 0', 'SELECT IncidentNumber FROM Incident WHERE ID = @ID', ''),
@@ -284,6 +285,11 @@ INSERT INTO Address (ID, FullAddress, CompanyName, Latitude, Longitude) VALUES
  (1, '12 Harbour Road, Portside', 'Portside Marina', 51.5072, -0.1276),
  (2, '480 Mill Lane, Eastfield', 'Eastfield Dairy', 51.5155, -0.0922);
 
+-- The app's history sync reads the customers' equipment (by LineID) beside the incidents' addresses.
+CREATE TABLE CompanyEquipment (LineID NVARCHAR PRIMARY KEY, AddressID INT REFERENCES Address (ID), Description NVARCHAR NOT NULL DEFAULT '', SerialNumber NVARCHAR NOT NULL DEFAULT '',
+    MobileProRecordIsDeleted INT NOT NULL DEFAULT 0, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
+INSERT INTO CompanyEquipment (LineID, AddressID, Description, SerialNumber) VALUES ('EQ-1-1', 1, 'Bilge pump', 'BP-4471'), ('EQ-2-1', 2, 'Milk chiller', 'MC-2093');
+
 CREATE TABLE NotificationRecipient (ID INT PRIMARY KEY, UserName NVARCHAR NOT NULL DEFAULT '', UserEmail NVARCHAR NOT NULL DEFAULT '',
     MobileProRecordIsDeleted INT NOT NULL DEFAULT 0, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
 INSERT INTO NotificationRecipient (ID, UserName, UserEmail) VALUES (1, 'Service Desk', 'servicedesk@ralrivel.example'), (2, 'Portside Marina office', 'office@portside.example');
@@ -296,7 +302,7 @@ CREATE TABLE UserProfile (UserID NVARCHAR PRIMARY KEY, UserName NVARCHAR NOT NUL
     FPMobileGPSTrackingStatus NVARCHAR NOT NULL DEFAULT '', ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
 INSERT INTO UserProfile (UserID, UserName, EmployeeCode, UserEmail) VALUES ('tech', 'Terry Tech', 'EMP001', 'terry.tech@ralrivel.example');
 
-CREATE TABLE Incident (ID INT PRIMARY KEY, IncidentNumber NVARCHAR NOT NULL DEFAULT '', AddressID INT REFERENCES Address (ID), CompanyName NVARCHAR NOT NULL DEFAULT '',
+CREATE TABLE Incident (ID INT PRIMARY KEY, IncidentNumber NVARCHAR NOT NULL DEFAULT '', AddressID INT REFERENCES Address (ID), EquipmentLineID NVARCHAR NOT NULL DEFAULT '', CompanyName NVARCHAR NOT NULL DEFAULT '',
     FullAddress NVARCHAR NOT NULL DEFAULT '', Latitude DECIMAL, Longitude DECIMAL, EmployeeCode NVARCHAR NOT NULL DEFAULT '', Status NVARCHAR NOT NULL DEFAULT 'Open',
     StatusInfo NVARCHAR NOT NULL DEFAULT '', CreateDate DATETIME NOT NULL DEFAULT (strftime('%Y-%m-%dT%H:%M:%f', 'now')), MobileProRecordIsDeleted INT NOT NULL DEFAULT 0,
     ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
