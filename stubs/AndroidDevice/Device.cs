@@ -154,7 +154,7 @@ namespace AndroidDevice
         /// <summary>The item on the screen named NAME (x:Name) or showing TEXT: open popups first, top one first, then the page.</summary>
         ScreenItem Find(Screen pscrScreen, string pstrNameOrText, Func<ScreenItem, bool> pfncAlso = null)
         {
-            var lstItems = Enumerable.Reverse(pscrScreen.PopupItems).Concat(pscrScreen.PageItems).Where(i => !(i.Target is Page)).ToList();
+            var lstItems = Enumerable.Reverse(pscrScreen.PopupItems).Concat(pscrScreen.PageItems).Where(i => !(i.Target is Page) || i.Target is FlyoutPage).ToList();
             return lstItems.FirstOrDefault(i => string.Equals(i.Name, pstrNameOrText, StringComparison.OrdinalIgnoreCase))
                 ?? lstItems.FirstOrDefault(i => string.Equals(i.Text, pstrNameOrText, StringComparison.OrdinalIgnoreCase))
                 ?? (pfncAlso == null ? null : lstItems.FirstOrDefault(pfncAlso));
@@ -195,6 +195,7 @@ namespace AndroidDevice
                 case Switch swt: swt.IsToggled = !swt.IsToggled; return null;
                 case CheckBox chk: chk.IsChecked = !chk.IsChecked; return null;
                 case ToolbarItem tbi: ((IMenuItemController)tbi).Activate(); return null;
+                case FlyoutPage xamFlyoutPage: xamFlyoutPage.IsPresented = true; return null;
                 case Picker pck: OpenPicker(pck); return null;
                 case Entry _:
                 case Editor _:

@@ -47,14 +47,22 @@ namespace AndroidDevice
             {
                 var lstNav = pxamShownPage.Navigation?.NavigationStack?.Where(p => p != null).Select(p => p.GetType().Name).ToList();
                 var lstModal = app?.MainPage?.Navigation.ModalStack.Select(p => p.GetType().Name).ToList();
-                scr.mstrHeader = "page: " + pxamShownPage.GetType().Name + (string.IsNullOrEmpty(pxamShownPage.Title) ? "" : " \"" + pxamShownPage.Title + "\"")
+                var lstChain = new List<Page>();
+                for (Page xamPage = app?.MainPage?.Navigation.ModalStack.LastOrDefault() ?? app?.MainPage; xamPage != null && xamPage != pxamShownPage; xamPage = InnerPage(xamPage)) lstChain.Add(xamPage);
+                scr.mstrHeader = "page: " + string.Concat(lstChain.Select(p => p.GetType().Name + " > ")) + pxamShownPage.GetType().Name + (string.IsNullOrEmpty(pxamShownPage.Title) ? "" : " \"" + pxamShownPage.Title + "\"")
                     + (lstNav != null && lstNav.Count > 1 ? "   navigation: " + string.Join(" > ", lstNav) : "")
                     + (lstModal != null && lstModal.Count > 0 ? "   modal: " + string.Join(" > ", lstModal) : "");
                 scr.Walk(pxamShownPage, 0, scr.PageItems);
+                // the drawer button of a flyout page whose flyout is closed
+                foreach (var xamFlyoutPage in lstChain.OfType<FlyoutPage>().Where(f => !f.IsPresented && f.Flyout != null))
+                    scr.PageItems.Insert(1, new ScreenItem { Target = xamFlyoutPage, Kind = "FlyoutButton", Name = "flyout", Text = xamFlyoutPage.Flyout.Title, Depth = 1 });
             }
             foreach (var xamPopup in OpenPopups()) scr.Walk(xamPopup, 0, scr.PopupItems);
             return scr;
         }
+
+        static Page InnerPage(Page pxamPage) =>
+            pxamPage is IPageContainer<Page> xamContainer ? xamContainer.CurrentPage : pxamPage is FlyoutPage xamFlyoutPage ? (xamFlyoutPage.IsPresented ? xamFlyoutPage.Flyout : xamFlyoutPage.Detail) : null;
 
         /// <summary>The popups open on the device, bottom first (the Rg.Plugins.Popup stand-in's PopupNavigation stack).</summary>
         public static IList<Page> OpenPopups()
