@@ -52,14 +52,14 @@ namespace Android.App
 
         /// <summary>Starts the activity that handles INTENT and hands its result to OnActivityResult on the UI thread.
         /// The device's camera and file picker answer with the file the person gives the device (a "file" input;
-        /// several paths separated by ';' when the intent allows multiple).</summary>
+        /// several paths separated by '|' when the intent allows multiple).</summary>
         public void StartActivityForResult(Intent pandIntent, int pintRequestCode)
         {
             string strPrompt = pandIntent.Action == Android.Provider.MediaStore.ActionImageCapture ? "take a picture" : "pick " + (pandIntent.Type ?? "a file");
             StandInDevice.RequestInput("file", strPrompt).ContinueWith(t => StandInDevice.BeginInvokeOnUIThread(() =>
             {
                 if (t.Result == null) { OnActivityResult(pintRequestCode, Result.Canceled, null); return; }
-                var lstPaths = t.Result.Split(';').Select(p => p.Trim()).Where(p => p.Length > 0).ToList();
+                var lstPaths = t.Result.Split('|').Select(p => p.Trim()).Where(p => p.Length > 0).ToList();
                 if (!pandIntent.GetBooleanExtra(Intent.ExtraAllowMultiple, false)) lstPaths = lstPaths.Take(1).ToList();
                 var lstUris = lstPaths.Select(strPath =>
                 {

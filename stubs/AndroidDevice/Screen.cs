@@ -49,7 +49,8 @@ namespace AndroidDevice
                 var lstModal = app?.MainPage?.Navigation.ModalStack.Select(p => p.GetType().Name).ToList();
                 var lstChain = new List<Page>();
                 for (Page xamPage = app?.MainPage?.Navigation.ModalStack.LastOrDefault() ?? app?.MainPage; xamPage != null && xamPage != pxamShownPage; xamPage = InnerPage(xamPage)) lstChain.Add(xamPage);
-                scr.mstrHeader = "page: " + string.Concat(lstChain.Select(p => p.GetType().Name + " > ")) + pxamShownPage.GetType().Name + (string.IsNullOrEmpty(pxamShownPage.Title) ? "" : " \"" + pxamShownPage.Title + "\"")
+                scr.mstrHeader = "page: " + pxamShownPage.GetType().Name + (string.IsNullOrEmpty(pxamShownPage.Title) ? "" : " \"" + pxamShownPage.Title + "\"")
+                    + (lstChain.Count > 0 ? "   in: " + string.Join(" > ", lstChain.Select(p => p.GetType().Name)) : "")
                     + (lstNav != null && lstNav.Count > 1 ? "   navigation: " + string.Join(" > ", lstNav) : "")
                     + (lstModal != null && lstModal.Count > 0 ? "   modal: " + string.Join(" > ", lstModal) : "");
                 scr.Walk(pxamShownPage, 0, scr.PageItems);
