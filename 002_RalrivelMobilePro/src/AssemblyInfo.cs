@@ -17,3 +17,6 @@ using System.Runtime.CompilerServices;
 // and "{Major}.{Minor}.{Build}.*" will update just the revision.
 
 [assembly: AssemblyVersion("1.0.0.0")]
+
+// The tests drive the sync manager and services, which are internal.
+[assembly: InternalsVisibleTo("Ralrivel.MobilePro.Tests")]

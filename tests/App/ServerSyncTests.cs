@@ -1,0 +1,131 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Ralrivel.MobilePro.Core;
+using Ralrivel.MobilePro.Core.ServerSyncManager;
+using Ralrivel.MobilePro.Data;
+using Ralrivel.MobilePro.Data.Application.MProApplicationSetting;
+using Ralrivel.MobilePro.Data.MobileProSqliteConnection;
+using Ralrivel.MobilePro.Data.System.MProUserProfile;
+using Ralrivel.MobilePro.Dependencies;
+using Ralrivel.MobilePro.Droid.Dependencies;
+using Ralrivel.MobilePro.Services.TransactionalTablesSVC;
+using RalrivelServer;
+using Xamarin.Forms;
+using Xunit;
+
+namespace Ralrivel.MobilePro.Tests.App
+{
+    /// <summary>
+    /// Runs alone: the app, Xamarin.Forms and the device's storage folders are process-wide.
+    /// </summary>
+    [CollectionDefinition(nameof(ServerSyncTests), DisableParallelization = true)]
+    public class ServerSyncTestsCollection
+    {
+    }
+
+    /// <summary>
+    /// A first sign-in's syncs against the server stand-in, each into a new SQLite database in a
+    /// temporary device folder: the app as Android starts it (Forms.Init, the 003 services), on
+    /// the loading page the first sync shows.
+    /// </summary>
+    [Collection(nameof(ServerSyncTests))]
+    public class ServerSyncTests : IDisposable
+    {
+        private readonly RalrivelServerHost mfptServer;
+        private readonly MobileProApp mfptMobileProApp;
+
+        public ServerSyncTests()
+        {
+            var tcpFreePort = new TcpListener(IPAddress.Loopback, 0);
+            tcpFreePort.Start();
+            int intPort = ((IPEndPoint)tcpFreePort.LocalEndpoint).Port;
+            tcpFreePort.Stop();
+            mfptServer = new RalrivelServerHost(intPort, Path.Combine(AppContext.BaseDirectory, "seed.sql"));
+            mfptServer.Start();
+
+            string strDeviceFolder = Path.Combine(Path.GetTempPath(), "sync-test-" + Guid.NewGuid().ToString("N"));
+            AndroidDevice.Device.UseStorage(strDeviceFolder);
+            Directory.CreateDirectory(Path.Combine(strDeviceFolder, ".local", "share"));
+
+            Forms.Init(new Android.App.Activity(), null);
+            DependencyService.Register<IUtilities, AndroidUtilities>();
+            DependencyService.Register<IFileHelper, Droid.Core.FileHelper>();
+            DependencyService.Register<IAppVersionProvider, AppVersionProvider>();
+            DependencyService.Register<ILocalNotificationManager, LocalNotificationManager>();
+
+            mfptMobileProApp = new MobileProApp();
+            mfptMobileProApp.MainPage = new UI.Pages.LoadingPage();
+            // The tests stop at the data: loading the main page and scheduling the next sync are
+            // the app's part.
+            MessagingCenter.Unsubscribe<object>(mfptMobileProApp, "SERVERSYNCMANAGER_MESSAGE__SYNCSTATUS_LOADMOBILEAPPLICATIONVERSIONEDMAINPAGE");
+
+            // What the login page leaves for a new client profile.
+            mfptMobileProApp.RalrivelMobileProSqliteDBFileNameAndPath = Path.Combine(strDeviceFolder, "RalrivelMobilePro.db3");
+            mfptMobileProApp.msqlRalrivelServerConfigModel = new RalrivelServerConfigModel { RalrivelWebServerURL = mfptServer.ServerURL, IsActiveConfiguration = true };
+            mfptMobileProApp.msqlMProUserProfileModelV10 = new MProUserProfileModelV10 { mstrUserID = "tech", Password = "tech123" };
+        }
+
+        public void Dispose()
+        {
+            mfptServer.Dispose();
+        }
+
+        private void SignInAndSyncSchemaSettingsAndMetadata()
+        {
+            RalrivelServerAuthenticateUserResultV10 fptLoginResult = ServerSyncManagerV10.ValidateMobileProVersionAndLoginToServer(mfptServer.ServerURL, "tech", "tech123", false);
+            MobileProVersionFactory.CreateVersionedObject<ServerSyncManagerV10>(fptLoginResult.menmRalrivelServerMobileProVersion)
+                .PerformServerSchemaAppSettingsAndMetaDataSync(fptLoginResult, CancellationToken.None);
+        }
+
+        private List<long> ReadIDs(string pstrSQL)
+        {
+            var lstIDs = new List<long>();
+            using (MobileProSqliteConnectionV10 sqlConnection = mfptMobileProApp.OpenSqliteConnection())
+            using (var sqlReader = sqlConnection.ExecuteDataReader(pstrSQL))
+            {
+                while (sqlReader.Read())
+                {
+                    lstIDs.Add(sqlReader.GetInt64(0));
+                }
+            }
+            return lstIDs;
+        }
+
+        [Fact]
+        public void FirstSignInBuildsTheServersTablesWithSettingsAndMetadata()
+        {
+            SignInAndSyncSchemaSettingsAndMetadata();
+
+            Assert.Equal(MobileProVersion.TWENTYFIVE, mfptMobileProApp.msqlRalrivelServerConfigModel.ActiveMobileProVersion);
+            Assert.Equal("EMP001", mfptMobileProApp.msqlMProUserProfileModelV10.mstrEmployeeCode);
+            using (MobileProSqliteConnectionV10 sqlConnection = mfptMobileProApp.OpenSqliteConnection())
+            {
+                Assert.Equal(1, sqlConnection.ExecuteScalar<long>("SELECT COUNT(*) FROM sqlite_master WHERE type = 'table' AND name = 'Incident'"));
+                Assert.True(sqlConnection.ExecuteScalar<long>("SELECT COUNT(*) FROM Form") > 0);
+                Assert.True(new MProApplicationSettingStoreV10().ApplicationSettingExists(sqlConnection, "MobilePro.HistoryRecordCount"));
+            }
+            Assert.Empty(ReadIDs("SELECT ID FROM Incident"));
+        }
+
+        [Fact]
+        public void TransactionalDownloadStoresTheEmployeesRecords()
+        {
+            SignInAndSyncSchemaSettingsAndMetadata();
+
+            TransactionalTablesSVCV10 fptTransactionalTablesSVC = MobileProVersionFactory.CreateVersionedObject<TransactionalTablesSVCV10>();
+            using (MobileProSqliteConnectionV10 sqlConnection = mfptMobileProApp.OpenSqliteConnection())
+            {
+                fptTransactionalTablesSVC.InitializeParentTransactionalTablesList(sqlConnection);
+            }
+            fptTransactionalTablesSVC.SyncAllTransactionalDataFromServer(CancellationToken.None);
+
+            // EMP001's incidents; 902 is another employee's.
+            Assert.Equal(new long[] { 901, 1001, 1002 }, ReadIDs("SELECT ID FROM Incident ORDER BY ID"));
+            Assert.Empty(ReadIDs("SELECT ID FROM Incident WHERE MOBILEPROISPENDINGSYNC <> 0"));
+        }
+    }
+}
