@@ -4,14 +4,18 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using Ralrivel.DataTransferService;
 using Ralrivel.MobilePro.Core;
 using Ralrivel.MobilePro.Core.ServerSyncManager;
 using Ralrivel.MobilePro.Data;
 using Ralrivel.MobilePro.Data.Application.MProApplicationSetting;
+using Ralrivel.MobilePro.Data.DynamicTable;
 using Ralrivel.MobilePro.Data.MobileProSqliteConnection;
+using Ralrivel.MobilePro.Data.MobileProSqliteTransaction;
 using Ralrivel.MobilePro.Data.System.MProUserProfile;
 using Ralrivel.MobilePro.Dependencies;
 using Ralrivel.MobilePro.Droid.Dependencies;
+using Ralrivel.MobilePro.Services.AttachmentSVC;
 using Ralrivel.MobilePro.Services.TransactionalTablesSVC;
 using RalrivelServer;
 using Xamarin.Forms;
@@ -63,8 +67,9 @@ namespace Ralrivel.MobilePro.Tests.App
             // the app's part.
             MessagingCenter.Unsubscribe<object>(mfptMobileProApp, "SERVERSYNCMANAGER_MESSAGE__SYNCSTATUS_LOADMOBILEAPPLICATIONVERSIONEDMAINPAGE");
 
-            // What the login page leaves for a new client profile.
-            mfptMobileProApp.RalrivelMobileProSqliteDBFileNameAndPath = Path.Combine(strDeviceFolder, "RalrivelMobilePro.db3");
+            // What signing in leaves for a new client profile.
+            mfptMobileProApp.mstrActiveClientProfileName = mfptMobileProApp.mfptClientProfileHelperAPI.CreateNewClientProfileFolderStructure();
+            mfptMobileProApp.RalrivelMobileProSqliteDBFileNameAndPath = Path.Combine(mfptMobileProApp.mfptClientProfileHelperAPI.GetDatabaseFolderPath(), "RalrivelMobilePro.db3");
             mfptMobileProApp.msqlRalrivelServerConfigModel = new RalrivelServerConfigModel { RalrivelWebServerURL = mfptServer.ServerURL, IsActiveConfiguration = true };
             mfptMobileProApp.msqlMProUserProfileModelV10 = new MProUserProfileModelV10 { mstrUserID = "tech", Password = "tech123" };
         }
@@ -111,21 +116,85 @@ namespace Ralrivel.MobilePro.Tests.App
             Assert.Empty(ReadIDs("SELECT ID FROM Incident"));
         }
 
-        [Fact]
-        public void TransactionalDownloadStoresTheEmployeesRecords()
+        private void DownloadTransactionalData()
         {
-            SignInAndSyncSchemaSettingsAndMetadata();
-
             TransactionalTablesSVCV10 fptTransactionalTablesSVC = MobileProVersionFactory.CreateVersionedObject<TransactionalTablesSVCV10>();
             using (MobileProSqliteConnectionV10 sqlConnection = mfptMobileProApp.OpenSqliteConnection())
             {
                 fptTransactionalTablesSVC.InitializeParentTransactionalTablesList(sqlConnection);
             }
             fptTransactionalTablesSVC.SyncAllTransactionalDataFromServer(CancellationToken.None);
+        }
+
+        [Fact]
+        public void TransactionalDownloadStoresTheEmployeesRecords()
+        {
+            SignInAndSyncSchemaSettingsAndMetadata();
+            DownloadTransactionalData();
 
             // EMP001's incidents; 902 is another employee's.
             Assert.Equal(new long[] { 901, 1001, 1002 }, ReadIDs("SELECT ID FROM Incident ORDER BY ID"));
             Assert.Empty(ReadIDs("SELECT ID FROM Incident WHERE MOBILEPROISPENDINGSYNC <> 0"));
+        }
+
+        [Fact]
+        public void AttachmentSyncSavesTheServersDocumentAndMarksItDownloaded()
+        {
+            SignInAndSyncSchemaSettingsAndMetadata();
+            DownloadTransactionalData();
+
+            new AttachmentSVCV10().SyncAllAttachmentDataFromServer(CancellationToken.None);
+
+            string strFilePath;
+            using (MobileProSqliteConnectionV10 sqlConnection = mfptMobileProApp.OpenSqliteConnection())
+            {
+                Assert.Equal(1, sqlConnection.ExecuteScalar<long>("SELECT MobileProIsDownloaded FROM Attachment WHERE DocumentIndex = 5001"));
+                strFilePath = mfptMobileProApp.mfptClientProfileHelperAPI.GetAttachmentAbsoluteFilePath(
+                    sqlConnection.ExecuteScalar<string>("SELECT MobileProFilePath FROM Attachment WHERE DocumentIndex = 5001"));
+            }
+            Assert.Equal(mfptServer.ReadDocument("5001", mfptMobileProApp.msqlMProUserProfileModelV10.mstrSessionInfoToken, false), File.ReadAllBytes(strFilePath));
+        }
+
+        [Fact]
+        public void SavedChangeIsUploadedToTheServerAndLeavesTheQueue()
+        {
+            SignInAndSyncSchemaSettingsAndMetadata();
+            DownloadTransactionalData();
+
+            // A form's save: the record changes locally and its upload is queued.
+            DynamicTableStoreV10 sqlDynamicTableStore = MobileProVersionFactory.CreateVersionedObject<DynamicTableStoreV10>();
+            DynamicTableRecordV10 dicIncident;
+            using (MobileProSqliteConnectionV10 sqlConnection = mfptMobileProApp.OpenSqliteConnection())
+            {
+                dicIncident = sqlDynamicTableStore.Fetch(sqlConnection, "Incident", 1001);
+            }
+            dicIncident["StatusInfo"].ValueString = "Isolator replaced";
+            MobileProSqliteTransactionV10 sqlTransaction = mfptMobileProApp.BeginSqliteTransaction();
+            sqlDynamicTableStore.InsertUpdateDelete(sqlTransaction, "Incident", dicIncident);
+            sqlTransaction.CommitSqliteTransaction();
+            MobileProSqliteTransactionV10.RollbackAndDisposeTransaction(sqlTransaction);
+
+            MobileProVersionFactory.CreateVersionedObject<TransactionalTablesSVCV10>().SyncAllTransactionalDataToServer(CancellationToken.None);
+
+            using (MobileProSqliteConnectionV10 sqlConnection = mfptMobileProApp.OpenSqliteConnection())
+            {
+                Assert.Equal(0, sqlConnection.ExecuteScalar<long>("SELECT COUNT(*) FROM UploadSyncQueue"));
+                Assert.Equal(0, sqlConnection.ExecuteScalar<long>("SELECT MOBILEPROISPENDINGSYNC FROM Incident WHERE ID = 1001"));
+            }
+            FENREBEXCoreXmlDocument xmlRequest = new FENREBEXCoreXmlDocument(TransferDirection.OUTBOUND);
+            FENREBEXRecordXmlNode xmlRecord = xmlRequest.AppendRecordXmlNode();
+            xmlRecord.SetValue("SQLTableName", "Incident");
+            xmlRecord.SetValue("EmployeeCode", "EMP001");
+            FENREBEXCoreXmlDocument xmlServerIncidents = mfptServer.ExecuteFENREBEXTransfer("RalrivelMobileProReadRalrivelApp-Incident-InExport", "tech", PublicDES3Crypto.EncryptString("tech123"), xmlRequest);
+            string strServerStatusInfo = null;
+            for (int intRecord = 0; intRecord < xmlServerIncidents.RecordXmlNodeCount(); intRecord++)
+            {
+                if (xmlServerIncidents.GetRecordXmlNode(intRecord).GetValue("ID") == "1001")
+                {
+                    strServerStatusInfo = xmlServerIncidents.GetRecordXmlNode(intRecord).GetValue("StatusInfo");
+                }
+            }
+            Assert.Equal("Isolator replaced", strServerStatusInfo);
         }
     }
 }
