@@ -1,6 +1,6 @@
 // Stand-in for the Android device: it starts the app's launcher activity (OnCreate, OnStart, OnResume), owns
 // the UI thread, and turns the person's commands (tap, type, back, show, wait, answer) and device inputs
-// (file, scan, location, push, permission, calendar) into what Android would do, then shows the screen.
+// (file, scan, location, push, permission, network, orientation, calendar ...) into what Android would do, then shows the screen.
 using System;
 using System.Globalization;
 using System.IO;
@@ -30,8 +30,9 @@ namespace AndroidDevice
             Directory.CreateDirectory(pstrFolder);
             StandInDevice.DataDirectory = pstrFolder;
             Environment.SetEnvironmentVariable("HOME", pstrFolder);
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(pstrFolder, ".local", "share"));
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(pstrFolder, ".config"));
+            // the app's files folder (LocalApplicationData) exists from installation on, as on Android
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateDirectory(Path.Combine(pstrFolder, ".local", "share")).FullName);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(pstrFolder, ".config")).FullName);
             Environment.SetEnvironmentVariable("TMPDIR", Path.Combine(pstrFolder, "cache"));
             Directory.CreateDirectory(Path.Combine(pstrFolder, "cache"));
             Android.Content.DeviceContentStore.StorageFolder = Path.Combine(pstrFolder, "media");
@@ -51,7 +52,9 @@ namespace AndroidDevice
             mthdUI.Crashed += ex => StandInDevice.Show("crash", ex.GetType().Name + ": " + ex.Message + Environment.NewLine + ex.StackTrace);
             mthdUI.AfterWork = () =>
             {
+                Page xamShownBefore = Activity?.ShownPage;
                 Activity?.UpdateShownPage();
+                if (Activity?.ShownPage != xamShownBefore) Focus(null);
                 foreach (var xamPopup in Screen.OpenPopups()) xamPopup.IsPlatformEnabled = true;
             };
             mthdUI.Run(() =>
@@ -94,6 +97,10 @@ namespace AndroidDevice
                 case "location":
                 case "push":
                 case "permission":
+                case "push-opened":
+                case "network":
+                case "energysaver":
+                case "orientation":
                     StandInDevice.SendInput(arrParts[0].ToLowerInvariant(), strArg);
                     break;
                 case "calendar":
@@ -105,7 +112,7 @@ namespace AndroidDevice
                     });
                     break;
                 default:
-                    return "unknown command; commands: tap NAME|TEXT, type NAME TEXT, back, show, wait SECONDS, answer TEXT, file PATH, scan TEXT, location LAT,LON, push TEXT, permission granted|denied, calendar NAME" + Environment.NewLine;
+                    return "unknown command; commands: tap NAME|TEXT, type NAME TEXT, back, show, wait SECONDS, answer TEXT, file PATH, scan TEXT, location LAT,LON, push TEXT, push-opened TEXT, permission granted|denied, network WiFi|Cellular|..., energysaver on|off, orientation Portrait|Landscape, calendar NAME" + Environment.NewLine;
             }
             return (strMessage == null ? "" : strMessage + Environment.NewLine) + ShowScreen();
         }
