@@ -62,7 +62,7 @@ namespace Ralrivel.MobilePro.Tests.App
             DependencyService.Register<ILocalNotificationManager, LocalNotificationManager>();
 
             mfptMobileProApp = new MobileProApp();
-            mfptMobileProApp.MainPage = new UI.Pages.LoadingPage();
+            mfptMobileProApp.MainPage = new MobilePro.UI.Pages.LoadingPage();
             // The tests stop at the data: loading the main page and scheduling the next sync are
             // the app's part.
             MessagingCenter.Unsubscribe<object>(mfptMobileProApp, "SERVERSYNCMANAGER_MESSAGE__SYNCSTATUS_LOADMOBILEAPPLICATIONVERSIONEDMAINPAGE");
