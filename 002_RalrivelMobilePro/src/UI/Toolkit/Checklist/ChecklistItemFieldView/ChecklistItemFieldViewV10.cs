@@ -543,6 +543,12 @@ namespace Ralrivel.MobilePro.UI.Toolkit.Checklist.ChecklistItemFieldView
                     }
                 }
                 SetBinding(IsSelectedProperty, new Binding(nameof(IsSelected), BindingMode.OneWay, source: xamChecklistItemFieldViewV10));
+
+                // What is read from the shared record is shown again, now that the record is there.
+                foreach (string strPropertyName in new[] { nameof(TaskDescription), nameof(CategoryCode), nameof(HasCategoryCode), nameof(IsRequired), nameof(IsDeliverable), nameof(IsRejected), nameof(HasHelpContent), nameof(CompactViewRadioGroupFlexDirection), nameof(CompactViewRadioGroupWrap) })
+                {
+                    OnPropertyChanged(strPropertyName);
+                }
             }
         }
 
