@@ -133,6 +133,15 @@ namespace AndroidDevice
                 StandInDevice.CloseDialog(dlg);
                 return null;
             }
+            // an open navigation drawer takes the back key when no popup is over it (DrawerLayout closes its drawers)
+            bool blnDrawerClosed = mthdUI.Run(() =>
+            {
+                if (Screen.OpenPopups().Count > 0 || !(Activity?.FormsApplication?.MainPage is FlyoutPage xamFlyoutPage) || !xamFlyoutPage.IsPresented
+                    || xamFlyoutPage.FlyoutLayoutBehavior == FlyoutLayoutBehavior.Split) return false;
+                xamFlyoutPage.IsPresented = false;
+                return true;
+            });
+            if (blnDrawerClosed) return null;
             // Android's back key goes to the popup plugin first (Rg.Plugins.Popup's Popup.SendBackPressed), which hands it on to the activity when no popup is shown.
             var mthSendBackPressed = Type.GetType("Rg.Plugins.Popup.Popup, Rg.Plugins.Popup")?.GetMethod("SendBackPressed");
             mthdUI.Run(() =>
@@ -223,6 +232,9 @@ namespace AndroidDevice
                     return null;
                 }
             }
+            // a view inside a list row with no tap of its own: the row takes the tap
+            for (var xamElement = (pitmItem.Target as Element)?.Parent; xamElement != null; xamElement = xamElement.Parent)
+                if (xamElement is Cell cellOfView && cellOfView.Parent is ListView) return TapItem(new ScreenItem { Target = cellOfView, ItemOf = pitmItem.ItemOf });
             if (pitmItem.ItemOf != null)
             {
                 for (var xamElement = pitmItem.Target as Element; xamElement != null; xamElement = xamElement.Parent)

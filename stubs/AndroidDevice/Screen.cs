@@ -54,6 +54,14 @@ namespace AndroidDevice
                     + (lstNav != null && lstNav.Count > 1 ? "   navigation: " + string.Join(" > ", lstNav) : "")
                     + (lstModal != null && lstModal.Count > 0 ? "   modal: " + string.Join(" > ", lstModal) : "");
                 scr.Walk(pxamShownPage, 0, scr.PageItems);
+                // the action bar's title view: NavigationPage.TitleView of the navigation page's current page
+                if (lstChain.OfType<NavigationPage>().LastOrDefault()?.CurrentPage is Page xamTitledPage && NavigationPage.GetHasNavigationBar(xamTitledPage)
+                    && NavigationPage.GetTitleView(xamTitledPage) is View xamTitleView)
+                {
+                    var lstTitleItems = new List<ScreenItem>();
+                    scr.Walk(xamTitleView, 1, lstTitleItems);
+                    scr.PageItems.InsertRange(Math.Min(1, scr.PageItems.Count), lstTitleItems);
+                }
                 // the drawer button of a flyout page whose flyout is closed
                 foreach (var xamFlyoutPage in lstChain.OfType<FlyoutPage>().Where(f => !f.IsPresented && f.Flyout != null))
                     scr.PageItems.Insert(1, new ScreenItem { Target = xamFlyoutPage, Kind = "FlyoutButton", Name = "flyout", Text = xamFlyoutPage.Flyout.Title, Depth = 1 });

@@ -181,7 +181,8 @@ INSERT INTO FormField (ID, FormName, TabName, FieldName, ControlType, TabOrder, 
  ('0f0d0000-0000-4000-8000-000000000014', 'MPRO_INCIDENT', 'General', 'Status', 'Select', 4, 4, 'Status', 'String', 1, 0, 0, 'Open,In Progress,Closed', '0f0c0000-0000-4000-8000-000000000002', 4, '0f0b0000-0000-4000-8000-000000000002'),
  ('0f0d0000-0000-4000-8000-000000000021', 'MPRO_INCIDENTTASK', 'General', 'Description', 'Text', 1, 1, 'Task', 'String', 1, 0, 0, '', '0f0c0000-0000-4000-8000-000000000003', 1, '0f0b0000-0000-4000-8000-000000000003'),
  ('0f0d0000-0000-4000-8000-000000000022', 'MPRO_INCIDENTTASK', 'General', 'Status', 'Select', 2, 2, 'Status', 'String', 1, 0, 0, 'Open,Completed', '0f0c0000-0000-4000-8000-000000000003', 2, '0f0b0000-0000-4000-8000-000000000003'),
- ('0f0d0000-0000-4000-8000-000000000023', 'MPRO_INCIDENTTASK', 'General', 'btn_checklist', 'Button', 3, 3, 'Checklist', 'String', 0, 0, 0, '', '0f0c0000-0000-4000-8000-000000000003', 3, '0f0b0000-0000-4000-8000-000000000003');
+ ('0f0d0000-0000-4000-8000-000000000023', 'MPRO_INCIDENTTASK', 'General', 'btn_checklist', 'Button', 3, 3, 'Checklist', 'String', 0, 0, 0, '', '0f0c0000-0000-4000-8000-000000000003', 3, '0f0b0000-0000-4000-8000-000000000003'),
+ ('0f0d0000-0000-4000-8000-000000000024', 'MPRO_INCIDENTTASK', 'General', 'EmployeeCode', 'Text', 4, 4, 'Technician', 'String', 1, 1, 0, '', '0f0c0000-0000-4000-8000-000000000003', 4, '0f0b0000-0000-4000-8000-000000000003');
 UPDATE FormField SET BindingType = 'Unbound', OnClick = 'LoadPage(Type:CHECKLIST,Document:MPRO_CHECKLIST,ID:[ID],TITLE:[Description])' WHERE FieldName = 'btn_checklist';
 
 CREATE TABLE TableDef (TableName NVARCHAR NOT NULL, ID UNIQUEIDENTIFIER PRIMARY KEY, IDField NVARCHAR NOT NULL DEFAULT 'ID', Title NVARCHAR NOT NULL, BaseTable NVARCHAR NOT NULL,
@@ -315,6 +316,8 @@ INSERT INTO Incident (ID, IncidentNumber, AddressID, CompanyName, FullAddress, L
 CREATE TABLE IncidentTask (ID INT PRIMARY KEY, IncidentID INT REFERENCES Incident (ID), Description NVARCHAR NOT NULL DEFAULT '', Status NVARCHAR NOT NULL DEFAULT 'Open',
     EmployeeCode NVARCHAR NOT NULL DEFAULT '', ChecklistVersionDate DATETIME, MobileProRecordIsDeleted INT NOT NULL DEFAULT 0, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
 INSERT INTO IncidentTask (ID, IncidentID, Description, EmployeeCode, ChecklistVersionDate) VALUES (2001, 1001, 'Annual pump inspection', 'EMP001', '2026-11-30T09:05:00.000');
+-- Not yet given a technician by the office: the server refuses a change to it ('Technician' is required).
+INSERT INTO IncidentTask (ID, IncidentID, Description, EmployeeCode) VALUES (2002, 1002, 'Compressor replacement', '');
 
 CREATE TABLE ChecklistPage (ID NVARCHAR PRIMARY KEY, IncidentTaskID INT REFERENCES IncidentTask (ID), PageNumber INT NOT NULL DEFAULT 1, Name NVARCHAR NOT NULL DEFAULT '',
     CreateDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000', MobileProRecordIsDeleted INT NOT NULL DEFAULT 0, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
