@@ -79,11 +79,14 @@ namespace Ralrivel.MobilePro.Tests.App
             mfptServer.Dispose();
         }
 
-        private void SignInAndSyncSchemaSettingsAndMetadata()
+        /// <returns>the sign-in's status, which sends a new profile to this sync</returns>
+        private RALRIVELSERVERUSERAUTHENTICATIONSTATUS SignInAndSyncSchemaSettingsAndMetadata()
         {
             RalrivelServerAuthenticateUserResultV10 fptLoginResult = ServerSyncManagerV10.ValidateMobileProVersionAndLoginToServer(mfptServer.ServerURL, "tech", "tech123", false);
+            RALRIVELSERVERUSERAUTHENTICATIONSTATUS enmLoginStatus = fptLoginResult.LoginStatus;
             MobileProVersionFactory.CreateVersionedObject<ServerSyncManagerV10>(fptLoginResult.menmRalrivelServerMobileProVersion)
                 .PerformServerSchemaAppSettingsAndMetaDataSync(fptLoginResult, CancellationToken.None);
+            return enmLoginStatus;
         }
 
         private List<long> ReadIDs(string pstrSQL)
@@ -103,7 +106,7 @@ namespace Ralrivel.MobilePro.Tests.App
         [Fact]
         public void FirstSignInBuildsTheServersTablesWithSettingsAndMetadata()
         {
-            SignInAndSyncSchemaSettingsAndMetadata();
+            Assert.Equal(RALRIVELSERVERUSERAUTHENTICATIONSTATUS.USERNOTIFIEDMOBILEUPDATEREQUIRED, SignInAndSyncSchemaSettingsAndMetadata());
 
             Assert.Equal(MobileProVersion.TWENTYFIVE, mfptMobileProApp.msqlRalrivelServerConfigModel.ActiveMobileProVersion);
             Assert.Equal("EMP001", mfptMobileProApp.msqlMProUserProfileModelV10.mstrEmployeeCode);
@@ -114,6 +117,15 @@ namespace Ralrivel.MobilePro.Tests.App
                 Assert.True(new MProApplicationSettingStoreV10().ApplicationSettingExists(sqlConnection, "MobilePro.HistoryRecordCount"));
             }
             Assert.Empty(ReadIDs("SELECT ID FROM Incident"));
+        }
+
+        [Fact]
+        public void WrongPasswordFailsTheSignIn()
+        {
+            RalrivelServerAuthenticateUserResultV10 fptLoginResult = ServerSyncManagerV10.ValidateMobileProVersionAndLoginToServer(mfptServer.ServerURL, "tech", "wrong", false);
+
+            Assert.Equal(RALRIVELSERVERUSERAUTHENTICATIONSTATUS.USERAUTHENTICATEDFAILED, fptLoginResult.LoginStatus);
+            Assert.Equal("Incorrect username or password", fptLoginResult.LoginStatusMessage());
         }
 
         private void DownloadTransactionalData()

@@ -91,7 +91,7 @@ namespace Ralrivel.MobilePro.Core
 
 
         /// <summary>
-        /// Order of checks is the priority: credentials, then no connection (version UNDEFINED),
+        /// Order of checks is the priority: credentials, then no connection (version UNINITIALIZED),
         /// then app too old, reset, lockout, downgrade, and finally pending updates. The update
         /// check reads the response node unguarded, so reaching it with a null node throws.
         /// </summary>

@@ -29,7 +29,7 @@ namespace Ralrivel.MobilePro.Core.ServerSyncManager
                 MobileProVersion menmMobileProVersion = fptGetMobileProVersionNumberSVC.GetMobileProVersionNumber(pstrRalrivelServerURL,
                         pstrUserID, DataTransferService.PublicDES3Crypto.EncryptString(pstrUserPassword),
                         out strServerMessage, pblnBackgroundServerSync, 15000);
-                // An UNDEFINED reply from the server is treated as version TEN, the lowest
+                // An UNINITIALIZED reply from the server is treated as version TEN, the lowest
                 // versioned object this class builds, so the factory below always gets a concrete
                 // version.
                 if (menmMobileProVersion == MobileProVersion.UNINITIALIZED)
