@@ -16,6 +16,7 @@ using Ralrivel.MobilePro.Data.System.MProUserProfile;
 using Ralrivel.MobilePro.Dependencies;
 using Ralrivel.MobilePro.Droid.Dependencies;
 using Ralrivel.MobilePro.Services.AttachmentSVC;
+using Ralrivel.MobilePro.Services.LookupTablesSVC;
 using Ralrivel.MobilePro.Services.TransactionalTablesSVC;
 using RalrivelServer;
 using Xamarin.Forms;
@@ -147,6 +148,16 @@ namespace Ralrivel.MobilePro.Tests.App
             // EMP001's incidents; 902 is another employee's.
             Assert.Equal(new long[] { 901, 1001, 1002 }, ReadIDs("SELECT ID FROM Incident ORDER BY ID"));
             Assert.Empty(ReadIDs("SELECT ID FROM Incident WHERE MOBILEPROISPENDINGSYNC <> 0"));
+        }
+
+        [Fact]
+        public void LookupSyncStoresTheServersLookupRows()
+        {
+            SignInAndSyncSchemaSettingsAndMetadata();
+
+            MobileProVersionFactory.CreateVersionedObject<LookupTablesSVCSVCV10>().SyncAllLookupDataFromServer(CancellationToken.None);
+
+            Assert.Equal(new long[] { 1, 2 }, ReadIDs("SELECT ID FROM Address ORDER BY ID"));
         }
 
         [Fact]
