@@ -42,6 +42,9 @@ namespace Ralrivel.MobilePro.Tests.App
     {
         private readonly RalrivelServerHost mfptServer;
         private readonly MobileProApp mfptMobileProApp;
+        // Taken once: a device's storage moves the temporary folder into itself.
+        private static readonly string cstrTemporaryFolder = Path.GetTempPath();
+        private readonly string mstrDeviceFolder = Path.Combine(cstrTemporaryFolder, "sync-test-" + Guid.NewGuid().ToString("N"));
 
         public ServerSyncTests()
         {
@@ -52,9 +55,8 @@ namespace Ralrivel.MobilePro.Tests.App
             mfptServer = new RalrivelServerHost(intPort, Path.Combine(AppContext.BaseDirectory, "seed.sql"));
             mfptServer.Start();
 
-            string strDeviceFolder = Path.Combine(Path.GetTempPath(), "sync-test-" + Guid.NewGuid().ToString("N"));
-            AndroidDevice.Device.UseStorage(strDeviceFolder);
-            Directory.CreateDirectory(Path.Combine(strDeviceFolder, ".local", "share"));
+            AndroidDevice.Device.UseStorage(mstrDeviceFolder);
+            Directory.CreateDirectory(Path.Combine(mstrDeviceFolder, ".local", "share"));
 
             Forms.Init(new Android.App.Activity(), null);
             DependencyService.Register<IUtilities, AndroidUtilities>();
@@ -78,6 +80,8 @@ namespace Ralrivel.MobilePro.Tests.App
         public void Dispose()
         {
             mfptServer.Dispose();
+            MobileProSqliteConnectionV10.ClearAllPools();
+            Directory.Delete(mstrDeviceFolder, true);
         }
 
         /// <returns>the sign-in's status, which sends a new profile to this sync</returns>
