@@ -140,7 +140,17 @@ namespace RalrivelServer
                     break;
                 }
 
-                ThreadPool.QueueUserWorkItem(_ => HandleRequest(httpHttpListenerContext));
+                ThreadPool.QueueUserWorkItem(_ =>
+                {
+                    try
+                    {
+                        HandleRequest(httpHttpListenerContext);
+                    }
+                    catch (Exception)
+                    {
+                        // The server was stopped while it answered: the caller gets no reply.
+                    }
+                });
             }
         }
 
