@@ -13,6 +13,13 @@ namespace Ralrivel.MobilePro.Tests.App
     /// <summary>
     /// FPDSTWS.ExecuteFENREBEXTransfer against a small HTTP listener on 127.0.0.1.
     /// </summary>
+    [CollectionDefinition(nameof(FPDSTWSTests), DisableParallelization = true)]
+    public class FPDSTWSTestsCollection
+    {
+    }
+
+    // Runs alone: its timeout test needs a machine that is not busy with other tests.
+    [Collection(nameof(FPDSTWSTests))]
     public class FPDSTWSTests
     {
         private static int FreePort()

@@ -56,6 +56,8 @@ namespace Ralrivel.MobilePro.Tests.Server
             Assert.Equal("Success", xmlCreated.GetValue("Status"));
             Assert.True(xmlCreated.GetValueInteger("ID") > 3004);
             Assert.Equal(7, xmlCreated.GetValueInteger("FENREBEXMobileProServerSequenceNumber"));
+            // the edit must come at a later modify date (milliseconds) than the new record
+            System.Threading.Thread.Sleep(20);
 
             Assert.Equal("Success", Transfer(cstrAppointmentImport, Request(("ID", "3002"), ("Subject", "Chiller repair, second compressor"))).GetRecordXmlNode(0).GetValue("Status"));
             FENREBEXCoreXmlDocument xmlAppointments = ExportAppointments();
