@@ -194,6 +194,8 @@ namespace AndroidDevice
                 case ImageButton ibt: ibt.SendClicked(); return null;
                 case Switch swt: swt.IsToggled = !swt.IsToggled; return null;
                 case CheckBox chk: chk.IsChecked = !chk.IsChecked; return null;
+                case Xamarin.Forms.Maps.Pin pin: pin.SendMarkerClick(); return null;
+                case Xamarin.Forms.Maps.Map map: map.SendMapClicked(map.VisibleRegion.Center); return null;
                 case ToolbarItem tbi: ((IMenuItemController)tbi).Activate(); return null;
                 case Picker pck: OpenPicker(pck); return null;
                 case Entry _:

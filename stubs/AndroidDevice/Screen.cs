@@ -51,6 +51,13 @@ namespace AndroidDevice
                     + (lstNav != null && lstNav.Count > 1 ? "   navigation: " + string.Join(" > ", lstNav) : "")
                     + (lstModal != null && lstModal.Count > 0 ? "   modal: " + string.Join(" > ", lstModal) : "");
                 scr.Walk(pxamShownPage, 0, scr.PageItems);
+                // the toolbar also holds the items of the pages around the shown one (a tabbed page's items beside its current tab's)
+                for (var xamOuter = pxamShownPage.Parent as Page; xamOuter != null; xamOuter = xamOuter.Parent as Page)
+                {
+                    scr.NameFields(xamOuter);
+                    foreach (var tbi in xamOuter.ToolbarItems)
+                        scr.PageItems.Add(new ScreenItem { Target = tbi, Kind = "ToolbarItem", Name = scr.mdicFieldNames.TryGetValue(tbi, out var strName) ? strName : tbi.StyleId, Text = tbi.Text ?? (tbi.IconImageSource as FileImageSource)?.File, Depth = 1 });
+                }
             }
             foreach (var xamPopup in OpenPopups()) scr.Walk(xamPopup, 0, scr.PopupItems);
             return scr;
@@ -114,6 +121,10 @@ namespace AndroidDevice
                         Walk(ItemView(iv, objItem), pintDepth + 1, plstItems);
                         foreach (var item in plstItems.Skip(intStart)) item.ItemOf = item.ItemOf ?? objItem;
                     }
+                    return;
+                case Xamarin.Forms.Maps.Map map:
+                    // the markers the map draws, one per pin
+                    foreach (var pin in map.Pins.ToList()) Walk(pin, pintDepth + 1, plstItems);
                     return;
                 case TableView tv:
                     foreach (var section in tv.Root)
@@ -196,6 +207,8 @@ namespace AndroidDevice
                 case TextCell tc: item.Text = tc.Text + (string.IsNullOrEmpty(tc.Detail) ? "" : " / " + tc.Detail); break;
                 case SwitchCell sc: item.Text = sc.Text; lstState.Add(sc.On ? "on" : "off"); break;
                 case EntryCell ec: item.Text = ec.Label + ": " + ec.Text; break;
+                case Xamarin.Forms.Maps.Pin pin: item.Text = pin.Label + (string.IsNullOrEmpty(pin.Address) ? "" : " / " + pin.Address); lstState.Add("marker"); break;
+                case Xamarin.Forms.Maps.Map map: lstState.Add("centre " + map.VisibleRegion.Center.Latitude.ToString("0.####", System.Globalization.CultureInfo.InvariantCulture) + "," + map.VisibleRegion.Center.Longitude.ToString("0.####", System.Globalization.CultureInfo.InvariantCulture)); break;
             }
             if (pxamElement is VisualElement ve)
             {

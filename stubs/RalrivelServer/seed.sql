@@ -182,6 +182,13 @@ INSERT INTO FormField (ID, FormName, TabName, FieldName, ControlType, TabOrder, 
  ('0f0d0000-0000-4000-8000-000000000022', 'MPRO_INCIDENTTASK', 'General', 'Status', 'Select', 2, 2, 'Status', 'String', 1, 0, 0, 'Open,Completed', '0f0c0000-0000-4000-8000-000000000003', 2, '0f0b0000-0000-4000-8000-000000000003'),
  ('0f0d0000-0000-4000-8000-000000000023', 'MPRO_INCIDENTTASK', 'General', 'btn_checklist', 'Button', 3, 3, 'Checklist', 'String', 0, 0, 0, '', '0f0c0000-0000-4000-8000-000000000003', 3, '0f0b0000-0000-4000-8000-000000000003');
 UPDATE FormField SET BindingType = 'Unbound', OnClick = 'LoadPage(Type:CHECKLIST,Document:MPRO_CHECKLIST,ID:[ID],TITLE:[Description])' WHERE FieldName = 'btn_checklist';
+-- Buttons that hand the incident's contact and address to the phone's apps, and its charge to the PaySimple app.
+INSERT INTO FormField (ID, FormName, TabName, FieldName, ControlType, TabOrder, Row, Label, DataType, Required, ReadOnlyModify, Hidden, SelectList, RelativeFormSectionID, RelativeRow, RelativeFormTabID, BindingType, OnClick) VALUES
+ ('0f0d0000-0000-4000-8000-000000000015', 'MPRO_INCIDENT', 'General', 'btn_call', 'Button', 5, 5, 'Call', 'String', 0, 0, 0, '', '0f0c0000-0000-4000-8000-000000000002', 5, '0f0b0000-0000-4000-8000-000000000002', 'Unbound', 'LoadPage(Type:EXTERNALAPP,URL:Target=Phone|PhoneNumber=[ContactPhone])'),
+ ('0f0d0000-0000-4000-8000-000000000016', 'MPRO_INCIDENT', 'General', 'btn_sms', 'Button', 6, 6, 'Text', 'String', 0, 0, 0, '', '0f0c0000-0000-4000-8000-000000000002', 6, '0f0b0000-0000-4000-8000-000000000002', 'Unbound', 'LoadPage(Type:EXTERNALAPP,URL:Target=SMS|PhoneNumber=[ContactPhone]|Message=Your technician is on the way)'),
+ ('0f0d0000-0000-4000-8000-000000000017', 'MPRO_INCIDENT', 'General', 'btn_email', 'Button', 7, 7, 'Email', 'String', 0, 0, 0, '', '0f0c0000-0000-4000-8000-000000000002', 7, '0f0b0000-0000-4000-8000-000000000002', 'Unbound', 'LoadPage(Type:EXTERNALAPP,URL:Target=Email|Addresses=[ContactEmail]|Subject=Incident [IncidentNumber])'),
+ ('0f0d0000-0000-4000-8000-000000000018', 'MPRO_INCIDENT', 'General', 'btn_directions', 'Button', 8, 8, 'Directions', 'String', 0, 0, 0, '', '0f0c0000-0000-4000-8000-000000000002', 8, '0f0b0000-0000-4000-8000-000000000002', 'Unbound', 'LoadPage(Type:EXTERNALAPP,URL:Target=Map|NavigationMode=Driving|Location=[FullAddress])'),
+ ('0f0d0000-0000-4000-8000-000000000019', 'MPRO_INCIDENT', 'General', 'btn_payment', 'Button', 9, 9, 'Take Payment', 'String', 0, 0, 0, '', '0f0c0000-0000-4000-8000-000000000002', 9, '0f0b0000-0000-4000-8000-000000000002', 'Unbound', 'LoadPage(Type:EXTERNALAPP,URL:Target=PaySimple|ID=[ID]|Amount=120.00|Description=Incident [IncidentNumber])');
 
 CREATE TABLE TableDef (TableName NVARCHAR NOT NULL, ID UNIQUEIDENTIFIER PRIMARY KEY, IDField NVARCHAR NOT NULL DEFAULT 'ID', Title NVARCHAR NOT NULL, BaseTable NVARCHAR NOT NULL,
     UpdateTable NVARCHAR NOT NULL, DefaultSortField NVARCHAR NOT NULL DEFAULT '', DefaultSortOrder NVARCHAR NOT NULL DEFAULT 'ASC', Rows INT NOT NULL DEFAULT 25, Align NVARCHAR NOT NULL DEFAULT 'Left',
@@ -305,6 +312,16 @@ INSERT INTO Incident (ID, IncidentNumber, AddressID, CompanyName, FullAddress, L
  (1002, 'INC-1002', 2, 'Eastfield Dairy', '480 Mill Lane, Eastfield', 51.5155, -0.0922, 'EMP001', 'In Progress', '2026-12-01T10:30:00.000'),
  (901, 'INC-0901', 1, 'Portside Marina', '12 Harbour Road, Portside', 51.5072, -0.1276, 'EMP001', 'Closed', '2026-06-02T08:00:00.000'),
  (902, 'INC-0902', 2, 'Eastfield Dairy', '480 Mill Lane, Eastfield', 51.5155, -0.0922, 'EMP002', 'Closed', '2026-07-15T13:00:00.000');
+-- The app reads an incident's number as a whole number, and places it on the map by its customer, request date and assignee.
+ALTER TABLE Incident ADD COLUMN CustomerName NVARCHAR NOT NULL DEFAULT '';
+ALTER TABLE Incident ADD COLUMN RequestDateTime DATETIME;
+ALTER TABLE Incident ADD COLUMN AssignedTo NVARCHAR NOT NULL DEFAULT '';
+UPDATE Incident SET IncidentNumber = CAST(ID AS TEXT), CustomerName = CompanyName, RequestDateTime = CreateDate, AssignedTo = EmployeeCode;
+-- The site contact, called, texted and e-mailed from the incident.
+ALTER TABLE Incident ADD COLUMN ContactPhone NVARCHAR NOT NULL DEFAULT '';
+ALTER TABLE Incident ADD COLUMN ContactEmail NVARCHAR NOT NULL DEFAULT '';
+UPDATE Incident SET ContactPhone = '+44 20 7946 0101', ContactEmail = 'office@portside.example' WHERE AddressID = 1;
+UPDATE Incident SET ContactPhone = '+44 20 7946 0202', ContactEmail = 'dairy@eastfield.example' WHERE AddressID = 2;
 
 CREATE TABLE IncidentTask (ID INT PRIMARY KEY, IncidentID INT REFERENCES Incident (ID), Description NVARCHAR NOT NULL DEFAULT '', Status NVARCHAR NOT NULL DEFAULT 'Open',
     EmployeeCode NVARCHAR NOT NULL DEFAULT '', ChecklistVersionDate DATETIME, MobileProRecordIsDeleted INT NOT NULL DEFAULT 0, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
@@ -338,6 +355,9 @@ INSERT INTO Timesheetdetail (ID, IncidentID, EmployeeCode, Subject, StartDateTim
  (3002, 1002, 'EMP001', 'Chiller repair at Eastfield Dairy', strftime('%Y-%m-%dT13:00:00.000', 'now'), strftime('%Y-%m-%dT15:30:00.000', 'now'), '480 Mill Lane, Eastfield', 51.5155, -0.0922),
  (3003, 1002, 'EMP001', 'Chiller follow-up at Eastfield Dairy', strftime('%Y-%m-%dT10:00:00.000', 'now', '+1 day'), strftime('%Y-%m-%dT11:00:00.000', 'now', '+1 day'), '480 Mill Lane, Eastfield', 51.5155, -0.0922),
  (3004, NULL, 'EMP002', 'Depot stock count', strftime('%Y-%m-%dT08:00:00.000', 'now'), strftime('%Y-%m-%dT09:00:00.000', 'now'), 'Depot', NULL, NULL);
+-- The map labels an appointment with its company.
+ALTER TABLE Timesheetdetail ADD COLUMN CompanyName NVARCHAR;
+UPDATE Timesheetdetail SET CompanyName = (SELECT CompanyName FROM Incident WHERE Incident.ID = Timesheetdetail.IncidentID);
 
 CREATE TABLE Attachment (DocumentIndex INT PRIMARY KEY, LinkType NVARCHAR NOT NULL DEFAULT '', LinkValue NVARCHAR NOT NULL DEFAULT '', DocumentName NVARCHAR NOT NULL DEFAULT '',
     DocumentType NVARCHAR NOT NULL DEFAULT '', Description NVARCHAR NOT NULL DEFAULT '', KBAccess NVARCHAR NOT NULL DEFAULT 'Internal', DocumentTable NVARCHAR NOT NULL DEFAULT '',

@@ -112,10 +112,10 @@ namespace Ralrivel.MobilePro.Tests.Server
         public void InitialIncidentHistoryAnswersTheClosedIncidentsAtTheAddressesSent()
         {
             FENREBEXCoreXmlDocument xmlHistory = Transfer("RalrivelMobileProReadRalrivelApp-InitialIncidentHistory-InExport",
-                Request(("AddressIDList", "2"), ("LineIDList", ""), ("IncidentNumberList", "INC-1001"), ("LastExportedCreateDate", cstrMinimumDate),
+                Request(("AddressIDList", "2"), ("LineIDList", ""), ("IncidentNumberList", "1001"), ("LastExportedCreateDate", cstrMinimumDate),
                     ("LastExportedPrimaryKey", "0"), ("HistoryRecordCount", "5"), ("SQLTableName", "Incident")));
 
-            Assert.Equal(new[] { "INC-0902" }, Values(xmlHistory, "IncidentNumber"));
+            Assert.Equal(new[] { "902" }, Values(xmlHistory, "IncidentNumber"));
             Assert.Equal("902", xmlHistory.GetRecordXmlNode(0).GetValue("MobileProRecordID"));
         }
 

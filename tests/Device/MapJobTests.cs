@@ -1,0 +1,61 @@
+using DeviceHub;
+using Xunit;
+
+namespace Ralrivel.MobilePro.Tests.Device
+{
+    /// <summary>
+    /// The jobs around the map and the device: today's work on the map, external actions, GPS tracking,
+    /// the device calendar, and records opened from a push notification or a link.
+    /// </summary>
+    [Collection("Device")]
+    public class MapJobTests
+    {
+        private readonly DeviceSession mfptSession;
+
+        public MapJobTests(DeviceSession pfptSession) => mfptSession = pfptSession;
+
+        /// <summary>
+        /// Home, once the popups a fresh device shows over the menu are closed top first, as a person
+        /// closes them: the GPS disclosure (shown 5 seconds after the menu first loads) and error dialogs.
+        /// </summary>
+        private string Home()
+        {
+            mfptSession.SignIn();
+            string strScreen = mfptSession.Do("show");
+            for (int i = 0; i < 5 && strScreen.Contains("--- popups ---"); i++)
+            {
+                int intTop = strScreen.LastIndexOf("\nGPSTrackingDisclosurePageV10\n") > strScreen.LastIndexOf("\nErrorPageV10\n") ? 1 : 0;
+                if (intTop == 1) strScreen = mfptSession.Do("tap OK");
+                else if (strScreen.Contains("\nErrorPageV10\n")) strScreen = mfptSession.Do("tap xxamErrorOKButton");
+                else break;
+            }
+            return mfptSession.Home();
+        }
+
+        [Fact]
+        public void MapShowsTodaysAppointmentsFiltersToWorkOrdersAndHandsOffToTheMapsApp()
+        {
+            Home();
+            mfptSession.Do("tap mxamCustomMapV10");
+            string strScreen = mfptSession.WaitFor("page: MapPageV10");
+            strScreen = mfptSession.WaitFor("of 2\"");
+
+            Assert.Contains("CustomMapPinV10 \"Portside Marina / 12 Harbour Road, Portside\" (marker)", strScreen);
+            Assert.Contains("CustomMapPinV10 \"Eastfield Dairy / 480 Mill Lane, Eastfield\" (marker)", strScreen);
+
+            strScreen = mfptSession.Do("tap outline_directions_white_48pt.png");
+            Assert.Contains("[uri] geo:0,0?q=12%20harbour%20road%2C%20portside", strScreen);
+
+            mfptSession.Do("tap mxamMapPageToolbarItem");
+            mfptSession.Do("tap xxamRecordTypePicker");
+            mfptSession.Do("tap Work Orders Only");
+            mfptSession.Do("tap xxamFilterPopupApplyButton");
+            strScreen = mfptSession.WaitFor("\"1001 - Portside Marina / 12 Harbour Road, Portside\" (marker)");
+
+            Assert.Contains("\"1002 - Eastfield Dairy / 480 Mill Lane, Eastfield\" (marker)", strScreen);
+            Assert.DoesNotContain("\"Portside Marina / 12 Harbour Road, Portside\" (marker)", strScreen);
+            Assert.Contains("W/O", strScreen);
+            Assert.Contains("page: MenuPageV10", Home());
+        }
+    }
+}
