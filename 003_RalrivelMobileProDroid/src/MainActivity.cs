@@ -16,7 +16,8 @@ namespace Ralrivel.MobilePro.Droid
     /// The activity Android starts when the app is opened: it sets up Xamarin.Forms, registers the
     /// Android implementations of the app's platform services and loads MobileProApp.
     /// </summary>
-    [Activity(Label = "MobilePro", MainLauncher = true)]
+    [Activity(Label = "MobilePro", MainLauncher = true, LaunchMode = LaunchMode.SingleTask)]
+    [IntentFilter(new[] { Intent.ActionView }, Categories = new[] { Intent.CategoryDefault, Intent.CategoryBrowsable }, DataScheme = "fpmobilepro")]
     public class MainActivity : FormsAppCompatActivity
     {
         /// <summary>
@@ -42,6 +43,20 @@ namespace Ralrivel.MobilePro.Droid
             DependencyService.Register<IGeolocationBackgroundService, GeolocationBackgroundService>();
 
             LoadApplication(new MobileProApp());
+        }
+
+        /// <summary>
+        /// A fpmobilepro:// link opened while the app runs (a calendar event's link, the PaySimple
+        /// app's reply) goes to the app, which opens what it names.
+        /// </summary>
+        protected override void OnNewIntent(Intent intent)
+        {
+            base.OnNewIntent(intent);
+
+            if (intent?.Data != null)
+            {
+                MessagingCenter.Send<object, string>(this, MOBILEPROAPP_MESSAGE.MOBILEPROAPP_MESSAGE__CUSTOMURLINVOKED, intent.DataString);
+            }
         }
 
         protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)

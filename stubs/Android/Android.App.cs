@@ -15,6 +15,20 @@ namespace Android.App
     {
         public string Label { get; set; }
         public bool MainLauncher { get; set; }
+        public LaunchMode LaunchMode { get; set; }
+    }
+
+    /// <summary>How a running activity is started again: SingleTask = the running one gets the new intent (OnNewIntent).</summary>
+    public enum LaunchMode { Multiple = 0, SingleTop = 1, SingleTask = 2, SingleInstance = 3 }
+
+    /// <summary>The intents an activity answers: actions, categories and the scheme of the links that open it.</summary>
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public sealed class IntentFilterAttribute : Attribute
+    {
+        public IntentFilterAttribute(string[] actions) { Actions = actions; }
+        public string[] Actions { get; }
+        public string[] Categories { get; set; }
+        public string DataScheme { get; set; }
     }
 
     public enum Result { Canceled = 0, Ok = -1 }
@@ -50,6 +64,9 @@ namespace Android.App
 
         protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
 
+        /// <summary>An intent for the running activity (a link it answers, opened while it runs).</summary>
+        protected virtual void OnNewIntent(Intent intent) { }
+
         /// <summary>Starts the activity that handles INTENT and hands its result to OnActivityResult on the UI thread.
         /// The device's camera and file picker answer with the file the person gives the device (a "file" input;
         /// several paths separated by '|' when the intent allows multiple).</summary>
@@ -84,6 +101,7 @@ namespace Android.App
         public void PerformPause() => OnPause();
         public void PerformStop() => OnStop();
         public void PerformDestroy() => OnDestroy();
+        public void PerformNewIntent(Intent pandIntent) => OnNewIntent(pandIntent);
     }
 
     /// <summary>A dialog: a title, a list of items and buttons; the person's choice runs the matching handler.</summary>

@@ -124,15 +124,20 @@ namespace Android.Content
     {
         public const string ActionGetContent = "android.intent.action.GET_CONTENT";
         public const string ExtraAllowMultiple = "android.intent.extra.ALLOW_MULTIPLE";
+        public const string ActionView = "android.intent.action.VIEW";
+        public const string CategoryDefault = "android.intent.category.DEFAULT";
+        public const string CategoryBrowsable = "android.intent.category.BROWSABLE";
 
         readonly Dictionary<string, object> mdicExtras = new Dictionary<string, object>();
 
         public Intent() { }
         public Intent(string pstrAction) { Action = pstrAction; }
+        public Intent(string pstrAction, Android.Net.Uri pandData) { Action = pstrAction; Data = pandData; }
 
         public string Action { get; set; }
         public string Type { get; private set; }
         public Android.Net.Uri Data { get; set; }
+        public string DataString => Data?.ToString();
         public ClipData ClipData { get; set; }
 
         public Intent SetType(string pstrType) { Type = pstrType; return this; }

@@ -103,6 +103,7 @@ namespace AndroidDevice
                 case "orientation":
                     StandInDevice.SendInput(arrParts[0].ToLowerInvariant(), strArg);
                     break;
+                case "link": strMessage = OpenLink(strArg); break;
                 case "calendar":
                     Android.Content.DeviceContentStore.Add(Android.Provider.CalendarContract.Calendars.ContentUri.ToString(), new System.Collections.Generic.Dictionary<string, object>
                     {
@@ -112,9 +113,20 @@ namespace AndroidDevice
                     });
                     break;
                 default:
-                    return "unknown command; commands: tap NAME|TEXT, type NAME TEXT, back, show, wait SECONDS, answer TEXT, file PATH, scan TEXT, location LAT,LON, push TEXT, push-opened TEXT, permission granted|denied, network WiFi|Cellular|..., energysaver on|off, orientation Portrait|Landscape, calendar NAME" + Environment.NewLine;
+                    return "unknown command; commands: tap NAME|TEXT, type NAME TEXT, back, show, wait SECONDS, answer TEXT, file PATH, scan TEXT, location LAT,LON, push TEXT, push-opened TEXT, permission granted|denied, link URL, network WiFi|Cellular|..., energysaver on|off, orientation Portrait|Landscape, calendar NAME" + Environment.NewLine;
             }
             return (strMessage == null ? "" : strMessage + Environment.NewLine) + ShowScreen();
+        }
+
+        /// <summary>The person opens a link (in a browser, a calendar event, another app): Android hands it to the app's
+        /// activity whose intent filter takes its scheme, the running one (OnNewIntent); else no app opens it.</summary>
+        string OpenLink(string pstrUri)
+        {
+            string strScheme = pstrUri.Split(':')[0];
+            if (!mandActivity.GetType().GetCustomAttributes<IntentFilterAttribute>().Any(f => string.Equals(f.DataScheme, strScheme, StringComparison.OrdinalIgnoreCase)))
+                return "no app opens " + pstrUri;
+            mthdUI.Run(() => mandActivity.PerformNewIntent(new Android.Content.Intent(Android.Content.Intent.ActionView, Android.Net.Uri.Parse(pstrUri))));
+            return null;
         }
 
         string Answer(string pstrAnswer)

@@ -57,5 +57,38 @@ namespace Ralrivel.MobilePro.Tests.Device
             Assert.Contains("W/O", strScreen);
             Assert.Contains("page: MenuPageV10", Home());
         }
+
+        [Fact]
+        public void IncidentButtonsCallTextEmailAndRouteButPaymentFindsNoPaySimpleApp()
+        {
+            Home();
+            mfptSession.Do("tap Incidents");
+            mfptSession.WaitFor("\"1001\"");
+            mfptSession.Do("tap 1001");
+            mfptSession.WaitFor("page: SystemFormPage \"Incident - 1001\"");
+
+            Assert.Contains("[uri] tel:+44 20 7946 0101", mfptSession.Do("tap Call"));
+            Assert.Contains("[sms] To: +44 20 7946 0101", mfptSession.Do("tap Text"));
+            Assert.Contains("[email] To: office@portside.example\nSubject: Incident 1001", mfptSession.Do("tap Email"));
+            Assert.Contains("[uri] https://www.google.com/maps/dir/?api=1&destination=12%20harbour%20road", mfptSession.Do("tap Directions"));
+
+            string strScreen = mfptSession.Do("tap Take Payment");
+            Assert.DoesNotContain("paysimple-v1://", strScreen);
+            mfptSession.WaitFor("Unable to Open PaySimple AppConnect to complete payment.");
+            Assert.Contains("page: MenuPageV10", Home());
+        }
+
+        [Fact]
+        public void PushNotificationAndAppointmentLinkOpenTheirRecords()
+        {
+            Home();
+            mfptSession.Do("link fpmobilepro://loadappointment/3002");
+            mfptSession.WaitFor("page: SystemFormPage \"Appointment - Chiller repair at Eastfield Dairy\"");
+            Home();
+
+            mfptSession.Do("push-opened {\"push_notification_type\":\"wf_escalation\",\"base_table\":\"Incident\",\"primary_key_value\":\"1002\",\"title\":\"Escalated\",\"body\":\"Incident 1002 escalated\"}");
+            mfptSession.WaitFor("page: SystemFormPage \"Incident - 1002\"");
+            Assert.Contains("page: MenuPageV10", Home());
+        }
     }
 }

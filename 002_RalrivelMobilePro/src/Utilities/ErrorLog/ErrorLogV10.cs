@@ -617,7 +617,10 @@ namespace Ralrivel.MobilePro.Utilities.ErrorLog
         {
             // Frames from this class, the dialogue helpers, async plumbing and any assembly other
             // than Ralrivel.MobilePro.dll are excluded, so the first valid frame is the application
-            // code that asked for the log or dialogue.
+            // code that asked for the log or dialogue. A frame of a method made at run time (no
+            // declaring type) is no user code either.
+            if (psysStackFrame.GetMethod()?.DeclaringType == null)
+                return false;
             string lstrStackMethodClass = psysStackFrame.GetMethod().DeclaringType.FullName;
             string lstrStackMethodName = psysStackFrame.GetMethod().Name;
             string lstrStackMethodModule = psysStackFrame.GetMethod().Module.Name;
