@@ -32,6 +32,8 @@ namespace AndroidDevice
             Environment.SetEnvironmentVariable("HOME", pstrFolder);
             // the app's files folder (LocalApplicationData) exists from installation on, as on Android
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateDirectory(Path.Combine(pstrFolder, ".local", "share")).FullName);
+            // Personal (MyDocuments) is that same files folder on Android
+            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Path.Combine(pstrFolder, ".local", "share"));
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(pstrFolder, ".config")).FullName);
             Environment.SetEnvironmentVariable("TMPDIR", Path.Combine(pstrFolder, "cache"));
             Directory.CreateDirectory(Path.Combine(pstrFolder, "cache"));
@@ -151,10 +153,14 @@ namespace AndroidDevice
             return "the app was closed";
         }
 
-        /// <summary>The item on the screen named NAME (x:Name) or showing TEXT: open popups first, top one first, then the page.</summary>
+        /// <summary>The item on the screen named NAME (x:Name) or showing TEXT: open popups first, top one first, then the page; NAME#N is the Nth such item on the page.</summary>
         ScreenItem Find(Screen pscrScreen, string pstrNameOrText, Func<ScreenItem, bool> pfncAlso = null)
         {
             var lstItems = Enumerable.Reverse(pscrScreen.PopupItems).Concat(pscrScreen.PageItems).Where(i => !(i.Target is Page) || i.Target is FlyoutPage).ToList();
+            var mtcNumbered = System.Text.RegularExpressions.Regex.Match(pstrNameOrText, @"^(.+)#(\d+)$");
+            if (mtcNumbered.Success)
+                return lstItems.Where(i => string.Equals(i.Name, mtcNumbered.Groups[1].Value, StringComparison.OrdinalIgnoreCase) || string.Equals(i.Text, mtcNumbered.Groups[1].Value, StringComparison.OrdinalIgnoreCase))
+                    .ElementAtOrDefault(int.Parse(mtcNumbered.Groups[2].Value) - 1);
             return lstItems.FirstOrDefault(i => string.Equals(i.Name, pstrNameOrText, StringComparison.OrdinalIgnoreCase))
                 ?? lstItems.FirstOrDefault(i => string.Equals(i.Text, pstrNameOrText, StringComparison.OrdinalIgnoreCase))
                 ?? (pfncAlso == null ? null : lstItems.FirstOrDefault(pfncAlso));
@@ -222,6 +228,8 @@ namespace AndroidDevice
                     foreach (var tgr in vw.GestureRecognizers.OfType<TapGestureRecognizer>().ToList()) tgr.SendTapped(vw);
                     return null;
                 }
+                // a tap inside a list row that no view in it takes is a tap on the row
+                if (xamElement is Cell xamCell) return TapItem(new ScreenItem { Target = xamCell });
             }
             if (pitmItem.ItemOf != null)
             {

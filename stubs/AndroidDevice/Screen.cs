@@ -57,9 +57,25 @@ namespace AndroidDevice
                 // the drawer button of a flyout page whose flyout is closed
                 foreach (var xamFlyoutPage in lstChain.OfType<FlyoutPage>().Where(f => !f.IsPresented && f.Flyout != null))
                     scr.PageItems.Insert(1, new ScreenItem { Target = xamFlyoutPage, Kind = "FlyoutButton", Name = "flyout", Text = xamFlyoutPage.Flyout.Title, Depth = 1 });
+                // the rest of the action bar: a navigation page's title view and the toolbar items of the pages that hold the shown one
+                scr.PageItems.InsertRange(1, scr.ActionBar(lstChain));
             }
             foreach (var xamPopup in OpenPopups()) scr.Walk(xamPopup, 0, scr.PopupItems);
             return scr;
+        }
+
+        List<ScreenItem> ActionBar(List<Page> plstChain)
+        {
+            var lstItems = new List<ScreenItem>();
+            foreach (var xamPage in plstChain)
+            {
+                NameFields(xamPage);
+                if (xamPage is NavigationPage xamNavigation && NavigationPage.GetTitleView(xamNavigation.CurrentPage) is View xamTitleView)
+                    Walk(xamTitleView, 1, lstItems);
+                foreach (var tbi in xamPage.ToolbarItems)
+                    lstItems.Add(new ScreenItem { Target = tbi, Kind = "ToolbarItem", Name = !string.IsNullOrEmpty(tbi.StyleId) ? tbi.StyleId : mdicFieldNames.TryGetValue(tbi, out var strName) ? strName : null, Text = tbi.Text ?? (tbi.IconImageSource as FileImageSource)?.File, Depth = 1 });
+            }
+            return lstItems;
         }
 
         static Page InnerPage(Page pxamPage) =>

@@ -149,7 +149,9 @@ namespace RalrivelServer
                 }
                 bool blnParentListSent = lstListConditions.Count > 0;
 
-                if (blnParentListSent == false && pfptSchemaTable.mdicColumnTypes.ContainsKey("EmployeeCode") && pfptRequestRecord.GetValue("EmployeeCode", string.Empty).Length > 0)
+                // Projects and their tasks: every one at the project sync level "All Projects", else the employee's.
+                if (blnParentListSent == false && pfptSchemaTable.mdicColumnTypes.ContainsKey("EmployeeCode") && pfptRequestRecord.GetValue("EmployeeCode", string.Empty).Length > 0
+                    && pfptRequestRecord.GetValue("ProjectSyncLevel", string.Empty) != "All Projects")
                 {
                     lstConditions.Add("EmployeeCode = @EmployeeCode");
                     lstValues.Add(pfptRequestRecord.GetValue("EmployeeCode"));

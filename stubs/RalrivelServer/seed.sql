@@ -12,6 +12,7 @@ CREATE TABLE RalrivelUser (
     WipeMobileDataOnNextLogin INT NOT NULL DEFAULT 0, LockOutUser INT NOT NULL DEFAULT 0, EmployeeCode NVARCHAR NOT NULL);
 INSERT INTO RalrivelUser (UserID, Password, EmployeeCode) VALUES ('tech', 'tech123', 'EMP001');
 INSERT INTO RalrivelUser (UserID, Password, EmployeeCode, LockOutUser) VALUES ('locked', 'locked123', 'EMP002', 1);
+INSERT INTO RalrivelUser (UserID, Password, EmployeeCode) VALUES ('tech2', 'tech2123', 'EMP003');
 
 CREATE TABLE UserSession (SessionInfoToken NVARCHAR PRIMARY KEY, UserID NVARCHAR NOT NULL, CreateDate DATETIME NOT NULL);
 CREATE TABLE UserProfileMobileDevice (ID INTEGER PRIMARY KEY AUTOINCREMENT, UserID NVARCHAR NOT NULL, AppInstallDate NVARCHAR NOT NULL,
@@ -49,7 +50,7 @@ INSERT INTO MobileProApplicationSetting (SettingKey, Value, DataType, SelectList
  ('MobilePro.SupportEmailAddress', 'support@ralrivel.example', 'String', '', 1, 24, NULL, 'Support e-mail'),
  ('MobilePro.MobileDBZipPassword', 'RalrivelSupport', 'String', '', 1, 25, NULL, 'Database export password'),
  ('MobilePro.MinAppVersion', '', 'String', '', 1, 26, NULL, 'Minimum app version'),
- ('MobilePro.MinAppVersionDeadline', '', 'Date', '', 1, 27, NULL, 'Minimum app version deadline'),
+ ('MobilePro.MinAppVersionDeadline', '2027-12-31', 'Date', '', 1, 27, NULL, 'Minimum app version deadline'),
  ('MobilePro.TermsAndConditions', '', 'Text', '', 1, 28,
   'Ralrivel MobilePro terms and conditions. By tapping Agree you accept that the records you enter on this device are sent to your company''s Ralrivel server, and that the app may record your location while GPS tracking is on during your shift.',
   'Terms and Conditions');
@@ -295,6 +296,7 @@ INSERT INTO ShiftHours (ID, EmployeeCode, WeekDay) VALUES (1, 'EMP001', 'Monday'
 CREATE TABLE UserProfile (UserID NVARCHAR PRIMARY KEY, UserName NVARCHAR NOT NULL DEFAULT '', EmployeeCode NVARCHAR NOT NULL DEFAULT '', UserEmail NVARCHAR NOT NULL DEFAULT '',
     FPMobileGPSTrackingStatus NVARCHAR NOT NULL DEFAULT '', ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
 INSERT INTO UserProfile (UserID, UserName, EmployeeCode, UserEmail) VALUES ('tech', 'Terry Tech', 'EMP001', 'terry.tech@ralrivel.example');
+INSERT INTO UserProfile (UserID, UserName, EmployeeCode, UserEmail) VALUES ('tech2', 'Toni Tech', 'EMP003', 'toni.tech@ralrivel.example');
 
 CREATE TABLE Incident (ID INT PRIMARY KEY, IncidentNumber NVARCHAR NOT NULL DEFAULT '', AddressID INT REFERENCES Address (ID), CompanyName NVARCHAR NOT NULL DEFAULT '',
     FullAddress NVARCHAR NOT NULL DEFAULT '', Latitude DECIMAL, Longitude DECIMAL, EmployeeCode NVARCHAR NOT NULL DEFAULT '', Status NVARCHAR NOT NULL DEFAULT 'Open',
@@ -350,6 +352,17 @@ INSERT INTO AttachmentDocument (DocumentIndex, Content) VALUES (5001, CAST('Pump
 CREATE TABLE MobileGPSActivity (record INT PRIMARY KEY, ActivityDate DATETIME, EmployeeCode NVARCHAR NOT NULL DEFAULT '', UserID NVARCHAR NOT NULL DEFAULT '',
     DeviceID NVARCHAR NOT NULL DEFAULT '', ActivityType NVARCHAR NOT NULL DEFAULT '', Latitude DECIMAL, Longitude DECIMAL, Accuracy DECIMAL, Speed DECIMAL, Altitude DECIMAL,
     BatteryLevel NVARCHAR NOT NULL DEFAULT '', BatteryIsCharging INT NOT NULL DEFAULT 0, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
+
+-- Projects and their tasks, pulled by the app's project sync level (My Projects: the employee's; All Projects: every one).
+INSERT INTO MobileDBSchema (Name, Application, Entity, DependencyOrder, SQLTableName, IDFieldName, IDFieldDataType, ExportFENREBEXTransferName, RecordDescriptionTextSqlStatement) VALUES
+ ('Project', 'RalrivelApp', 'Project', 28, 'Project', 'ID', 'INT', 'RalrivelMobileProReadRalrivelApp-Project-InExport', 'SELECT Description FROM Project WHERE ID = @ID'),
+ ('ProjectTask', 'RalrivelApp', 'Project Task', 29, 'ProjectTask', 'ID', 'INT', 'RalrivelMobileProReadRalrivelApp-ProjectTask-InExport', 'SELECT Description FROM ProjectTask WHERE ID = @ID');
+CREATE TABLE Project (ID INT PRIMARY KEY, ProjectNumber NVARCHAR NOT NULL DEFAULT '', Description NVARCHAR NOT NULL DEFAULT '', EmployeeCode NVARCHAR NOT NULL DEFAULT '',
+    MobileProRecordIsDeleted INT NOT NULL DEFAULT 0, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
+INSERT INTO Project (ID, ProjectNumber, Description, EmployeeCode) VALUES (7001, 'PRJ-7001', 'Marina pump house refit', 'EMP001'), (7002, 'PRJ-7002', 'Eastfield boiler replacement', 'EMP003');
+CREATE TABLE ProjectTask (ID INT PRIMARY KEY, ProjectID INT NOT NULL, Description NVARCHAR NOT NULL DEFAULT '', EmployeeCode NVARCHAR NOT NULL DEFAULT '',
+    MobileProRecordIsDeleted INT NOT NULL DEFAULT 0, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
+INSERT INTO ProjectTask (ID, ProjectID, Description, EmployeeCode) VALUES (7101, 7001, 'Strip out old pump', 'EMP001'), (7102, 7002, 'Commission new boiler', 'EMP003');
 
 -- A live table, read page by page from the server (TableDef.TransferName) and kept on no device.
 CREATE TABLE PartsCatalog (ID INT PRIMARY KEY, BCItemNumber NVARCHAR NOT NULL, Description NVARCHAR NOT NULL, UnitPrice DECIMAL NOT NULL, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
