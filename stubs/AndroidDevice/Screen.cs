@@ -65,16 +65,23 @@ namespace AndroidDevice
                 // the drawer button of a flyout page whose flyout is closed
                 foreach (var xamFlyoutPage in lstChain.OfType<FlyoutPage>().Where(f => !f.IsPresented && f.Flyout != null))
                     scr.PageItems.Insert(1, new ScreenItem { Target = xamFlyoutPage, Kind = "FlyoutButton", Name = "flyout", Text = xamFlyoutPage.Flyout.Title, Depth = 1 });
-                // the toolbar also holds the items of the pages around the shown one (a tabbed page's items beside its current tab's)
-                foreach (var xamOuter in lstChain)
-                {
-                    scr.NameFields(xamOuter);
-                    foreach (var tbi in xamOuter.ToolbarItems)
-                        scr.PageItems.Add(new ScreenItem { Target = tbi, Kind = "ToolbarItem", Name = scr.mdicFieldNames.TryGetValue(tbi, out var strName) ? strName : tbi.StyleId, Text = tbi.Text ?? (tbi.IconImageSource as FileImageSource)?.File, Depth = 1 });
-                }
+                // the rest of the action bar: the toolbar items of the pages that hold the shown one
+                scr.PageItems.InsertRange(1, scr.ActionBar(lstChain));
             }
             foreach (var xamPopup in OpenPopups()) scr.Walk(xamPopup, 0, scr.PopupItems);
             return scr;
+        }
+
+        List<ScreenItem> ActionBar(List<Page> plstChain)
+        {
+            var lstItems = new List<ScreenItem>();
+            foreach (var xamPage in plstChain)
+            {
+                NameFields(xamPage);
+                foreach (var tbi in xamPage.ToolbarItems)
+                    lstItems.Add(new ScreenItem { Target = tbi, Kind = "ToolbarItem", Name = !string.IsNullOrEmpty(tbi.StyleId) ? tbi.StyleId : mdicFieldNames.TryGetValue(tbi, out var strName) ? strName : null, Text = tbi.Text ?? (tbi.IconImageSource as FileImageSource)?.File, Depth = 1 });
+            }
+            return lstItems;
         }
 
         static Page InnerPage(Page pxamPage) =>
