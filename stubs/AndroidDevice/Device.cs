@@ -32,6 +32,8 @@ namespace AndroidDevice
             Environment.SetEnvironmentVariable("HOME", pstrFolder);
             // the app's files folder (LocalApplicationData) exists from installation on, as on Android
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateDirectory(Path.Combine(pstrFolder, ".local", "share")).FullName);
+            // Personal (MyDocuments) is that same files folder on Android
+            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Path.Combine(pstrFolder, ".local", "share"));
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(pstrFolder, ".config")).FullName);
             Environment.SetEnvironmentVariable("TMPDIR", Path.Combine(pstrFolder, "cache"));
             Directory.CreateDirectory(Path.Combine(pstrFolder, "cache"));
@@ -103,6 +105,7 @@ namespace AndroidDevice
                 case "orientation":
                     StandInDevice.SendInput(arrParts[0].ToLowerInvariant(), strArg);
                     break;
+                case "link": strMessage = OpenLink(strArg); break;
                 case "calendar":
                     Android.Content.DeviceContentStore.Add(Android.Provider.CalendarContract.Calendars.ContentUri.ToString(), new System.Collections.Generic.Dictionary<string, object>
                     {
@@ -112,9 +115,20 @@ namespace AndroidDevice
                     });
                     break;
                 default:
-                    return "unknown command; commands: tap NAME|TEXT, type NAME TEXT, back, show, wait SECONDS, answer TEXT, file PATH, scan TEXT, location LAT,LON, push TEXT, push-opened TEXT, permission granted|denied, network WiFi|Cellular|..., energysaver on|off, orientation Portrait|Landscape, calendar NAME" + Environment.NewLine;
+                    return "unknown command; commands: tap NAME|TEXT, type NAME TEXT, back, show, wait SECONDS, answer TEXT, file PATH, scan TEXT, location LAT,LON, push TEXT, push-opened TEXT, permission granted|denied, link URL, network WiFi|Cellular|..., energysaver on|off, orientation Portrait|Landscape, calendar NAME" + Environment.NewLine;
             }
             return (strMessage == null ? "" : strMessage + Environment.NewLine) + ShowScreen();
+        }
+
+        /// <summary>The person opens a link (in a browser, a calendar event, another app): Android hands it to the app's
+        /// activity whose intent filter takes its scheme, the running one (OnNewIntent); else no app opens it.</summary>
+        string OpenLink(string pstrUri)
+        {
+            string strScheme = pstrUri.Split(':')[0];
+            if (!mandActivity.GetType().GetCustomAttributes<IntentFilterAttribute>().Any(f => string.Equals(f.DataScheme, strScheme, StringComparison.OrdinalIgnoreCase)))
+                return "no app opens " + pstrUri;
+            mthdUI.Run(() => mandActivity.PerformNewIntent(new Android.Content.Intent(Android.Content.Intent.ActionView, Android.Net.Uri.Parse(pstrUri))));
+            return null;
         }
 
         string Answer(string pstrAnswer)
@@ -160,10 +174,14 @@ namespace AndroidDevice
             return "the app was closed";
         }
 
-        /// <summary>The item on the screen named NAME (x:Name) or showing TEXT: open popups first, top one first, then the page.</summary>
+        /// <summary>The item on the screen named NAME (x:Name) or showing TEXT: open popups first, top one first, then the page; NAME#N is the Nth such item on the page.</summary>
         ScreenItem Find(Screen pscrScreen, string pstrNameOrText, Func<ScreenItem, bool> pfncAlso = null)
         {
             var lstItems = Enumerable.Reverse(pscrScreen.PopupItems).Concat(pscrScreen.PageItems).Where(i => !(i.Target is Page) || i.Target is FlyoutPage).ToList();
+            var mtcNumbered = System.Text.RegularExpressions.Regex.Match(pstrNameOrText, @"^(.+)#(\d+)$");
+            if (mtcNumbered.Success)
+                return lstItems.Where(i => string.Equals(i.Name, mtcNumbered.Groups[1].Value, StringComparison.OrdinalIgnoreCase) || string.Equals(i.Text, mtcNumbered.Groups[1].Value, StringComparison.OrdinalIgnoreCase))
+                    .ElementAtOrDefault(int.Parse(mtcNumbered.Groups[2].Value) - 1);
             return lstItems.FirstOrDefault(i => string.Equals(i.Name, pstrNameOrText, StringComparison.OrdinalIgnoreCase))
                 ?? lstItems.FirstOrDefault(i => string.Equals(i.Text, pstrNameOrText, StringComparison.OrdinalIgnoreCase))
                 ?? (pfncAlso == null ? null : lstItems.FirstOrDefault(pfncAlso));
@@ -203,6 +221,8 @@ namespace AndroidDevice
                 case ImageButton ibt: ibt.SendClicked(); return null;
                 case Switch swt: swt.IsToggled = !swt.IsToggled; return null;
                 case CheckBox chk: chk.IsChecked = !chk.IsChecked; return null;
+                case Xamarin.Forms.Maps.Pin pin: pin.SendMarkerClick(); return null;
+                case Xamarin.Forms.Maps.Map map: map.SendMapClicked(map.VisibleRegion.Center); return null;
                 case ToolbarItem tbi: ((IMenuItemController)tbi).Activate(); return null;
                 case FlyoutPage xamFlyoutPage: xamFlyoutPage.IsPresented = true; return null;
                 case Picker pck: OpenPicker(pck); return null;
@@ -231,6 +251,8 @@ namespace AndroidDevice
                     foreach (var tgr in vw.GestureRecognizers.OfType<TapGestureRecognizer>().ToList()) tgr.SendTapped(vw);
                     return null;
                 }
+                // a tap inside a list row that no view in it takes is a tap on the row
+                if (xamElement is Cell xamCell) return TapItem(new ScreenItem { Target = xamCell });
             }
             // a view inside a list row with no tap of its own: the row takes the tap
             for (var xamElement = (pitmItem.Target as Element)?.Parent; xamElement != null; xamElement = xamElement.Parent)
