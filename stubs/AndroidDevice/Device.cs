@@ -254,9 +254,6 @@ namespace AndroidDevice
                 // a tap inside a list row that no view in it takes is a tap on the row
                 if (xamElement is Cell xamCell) return TapItem(new ScreenItem { Target = xamCell });
             }
-            // a view inside a list row with no tap of its own: the row takes the tap
-            for (var xamElement = (pitmItem.Target as Element)?.Parent; xamElement != null; xamElement = xamElement.Parent)
-                if (xamElement is Cell cellOfView && cellOfView.Parent is ListView) return TapItem(new ScreenItem { Target = cellOfView, ItemOf = pitmItem.ItemOf });
             if (pitmItem.ItemOf != null)
             {
                 for (var xamElement = pitmItem.Target as Element; xamElement != null; xamElement = xamElement.Parent)
