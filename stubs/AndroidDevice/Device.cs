@@ -174,6 +174,12 @@ namespace AndroidDevice
             return mthdUI.Run(() =>
             {
                 var item = Find(Screen.Read(Activity?.ShownPage), pstrTarget);
+                if (item == null && string.Equals(pstrTarget, "background", StringComparison.OrdinalIgnoreCase) && Screen.OpenPopups().Count == 0 && Screen.OpenAttachedPopups().Count > 0)
+                {
+                    // a tap outside the popup attached to a view (Telerik's RadPopup closes unless modal)
+                    Screen.OpenAttachedPopups().Last().GetType().GetMethod("SendOutsideTapped").Invoke(null, null);
+                    return null;
+                }
                 if (item == null && string.Equals(pstrTarget, "background", StringComparison.OrdinalIgnoreCase) && Screen.OpenPopups().Count > 0)
                 {
                     // a tap on the dimmed background around the top popup (Rg.Plugins.Popup's Popup.SendBackgroundClicked)

@@ -53,8 +53,18 @@ namespace AndroidDevice
                 scr.Walk(pxamShownPage, 0, scr.PageItems);
             }
             foreach (var xamPopup in OpenPopups()) scr.Walk(xamPopup, 0, scr.PopupItems);
+            foreach (var xamPopup in OpenAttachedPopups())
+            {
+                scr.PopupItems.Add(scr.Describe(xamPopup, 0));
+                if (xamPopup.GetType().GetProperty("Content")?.GetValue(xamPopup) is View xamContent) scr.Walk(xamContent, 1, scr.PopupItems);
+            }
             return scr;
         }
+
+        /// <summary>The popups attached to views and open over them, first opened first (the Telerik RadPopup stand-in's OpenPopups).</summary>
+        public static IList<Element> OpenAttachedPopups() =>
+            (Type.GetType("Telerik.XamarinForms.Primitives.RadPopup, Telerik.XamarinForms.Primitives")?.GetProperty("OpenPopups", BindingFlags.Public | BindingFlags.Static)?.GetValue(null) as IEnumerable)?.OfType<Element>().ToList()
+            ?? new List<Element>();
 
         /// <summary>The popups open on the device, bottom first (the Rg.Plugins.Popup stand-in's PopupNavigation stack).</summary>
         public static IList<Page> OpenPopups()

@@ -201,7 +201,7 @@ INSERT INTO TableDef (TableName, ID, Title, BaseTable, UpdateTable, DefaultSortF
  ('MPRO_NOTIFICATIONRECIPIENT', '0f0e0000-0000-4000-8000-000000000004', 'Notification Recipients', 'NotificationRecipient', 'NotificationRecipient', 'UserName', '', 'UserName', NULL, NULL, 'Notification Recipient'),
  ('MPRO_PARTSCATALOG', '0f0e0000-0000-4000-8000-000000000005', 'Parts Catalog', 'PartsCatalog', 'PartsCatalog', 'Description', '', 'Description', NULL, NULL, 'Parts Catalog');
 UPDATE TableDef SET CodeBehindAssembly = 'Ralrivel.MobilePro.UI.SystemTables.NotificationRecipientsTable.NotificationRecipientsTableV18', AllowAdd = 0 WHERE TableName = 'MPRO_NOTIFICATIONRECIPIENT';
-UPDATE TableDef SET TransferName = 'RalrivelMobileProReadRalrivelApp-PartsCatalog-LiveExport', AllowAdd = 0, AllowModify = 0 WHERE TableName = 'MPRO_PARTSCATALOG';
+UPDATE TableDef SET TransferName = 'RalrivelMobileProReadRalrivelApp-PartsCatalog-LiveExport', AllowAdd = 0, AllowModify = 0, Rows = 2 WHERE TableName = 'MPRO_PARTSCATALOG';
 
 CREATE TABLE TableField (ID UNIQUEIDENTIFIER PRIMARY KEY, TableName NVARCHAR NOT NULL, FieldName NVARCHAR NOT NULL, ColumnHeading NVARCHAR NOT NULL, Col INT NOT NULL, Width INT NOT NULL DEFAULT 150,
     ControlType NVARCHAR NOT NULL DEFAULT 'Text', BindingType NVARCHAR NOT NULL DEFAULT 'Data', DataType NVARCHAR NOT NULL DEFAULT 'String', Alignment NVARCHAR NOT NULL DEFAULT 'Left', DetailForm NVARCHAR,
@@ -227,6 +227,8 @@ INSERT INTO TableField (ID, TableName, FieldName, ColumnHeading, Col, DataType, 
  ('0f0f0000-0000-4000-8000-000000000041', 'MPRO_PARTSCATALOG', 'BCItemNumber', 'Item', 1, 'String', NULL, ''),
  ('0f0f0000-0000-4000-8000-000000000042', 'MPRO_PARTSCATALOG', 'Description', 'Description', 2, 'String', NULL, ''),
  ('0f0f0000-0000-4000-8000-000000000043', 'MPRO_PARTSCATALOG', 'UnitPrice', 'Price', 3, 'Money', NULL, '');
+UPDATE TableField SET ControlType = 'DateTime' WHERE DataType = 'DateTime';
+UPDATE TableField SET ControlType = 'Barcode' WHERE TableName = 'MPRO_PARTSCATALOG' AND FieldName = 'BCItemNumber';
 
 CREATE TABLE Tab (ID UNIQUEIDENTIFIER PRIMARY KEY, ObjectName NVARCHAR NOT NULL, TabName NVARCHAR NOT NULL, Query NVARCHAR NOT NULL, ApplySessionFilter INT NOT NULL DEFAULT 0,
     DisplayLabel NVARCHAR NOT NULL, CreateDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000', ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000', Hidden INT NOT NULL DEFAULT 0,

@@ -1,6 +1,7 @@
 // Stand-in for Xamarin.Forms.Platform.Android's FormsAppCompatActivity: LoadApplication, the application's
 // lifecycle (start, sleep, resume) from the activity's, the back key, and the page it shows: the page on top of
-// the application's modal stack or main page, told when it appears and disappears.
+// the application's modal stack or main page, told when it appears and disappears; a scroll view on its pages
+// scrolls when asked and says it is done, as the scroll view renderer does.
 using System.Collections.Generic;
 using System.Linq;
 using Android.OS;
@@ -25,7 +26,24 @@ namespace Xamarin.Forms.Platform.Android
             FormsApplication = pxamApplication;
             Application.SetCurrentApplication(pxamApplication);
             pxamApplication.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(Application.MainPage)) UpdateShownPage(); };
+            pxamApplication.DescendantAdded += (s, e) =>
+            {
+                if (!(e.Element is ScrollView xamScrollView)) return;
+                xamScrollView.ScrollToRequested -= OnScrollToRequested;
+                xamScrollView.ScrollToRequested += OnScrollToRequested;
+            };
             UpdateShownPage();
+        }
+
+        /// <summary>Scrolls to the place asked for (a point, or an element at the start, centre or end of the view) and ends the ScrollToAsync that asked.</summary>
+        static void OnScrollToRequested(object psysSender, ScrollToRequestedEventArgs pxamArgs)
+        {
+            IScrollViewController xamController = (ScrollView)psysSender;
+            Point xamPoint = pxamArgs.Mode == ScrollToMode.Element
+                ? xamController.GetScrollPositionForElement((VisualElement)pxamArgs.Element, pxamArgs.Position)
+                : new Point(pxamArgs.ScrollX, pxamArgs.ScrollY);
+            xamController.SetScrolledPosition(xamPoint.X, xamPoint.Y);
+            xamController.SendScrollFinished();
         }
 
         protected override void OnCreate(Bundle savedInstanceState) => SetState(LifecycleState.OnCreate);
