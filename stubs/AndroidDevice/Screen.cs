@@ -47,10 +47,26 @@ namespace AndroidDevice
             {
                 var lstNav = pxamShownPage.Navigation?.NavigationStack?.Where(p => p != null).Select(p => p.GetType().Name).ToList();
                 var lstModal = app?.MainPage?.Navigation.ModalStack.Select(p => p.GetType().Name).ToList();
+                var lstChain = new List<Page>();
+                for (Page xamPage = app?.MainPage?.Navigation.ModalStack.LastOrDefault() ?? app?.MainPage; xamPage != null && xamPage != pxamShownPage; xamPage = InnerPage(xamPage)) lstChain.Add(xamPage);
                 scr.mstrHeader = "page: " + pxamShownPage.GetType().Name + (string.IsNullOrEmpty(pxamShownPage.Title) ? "" : " \"" + pxamShownPage.Title + "\"")
+                    + (lstChain.Count > 0 ? "   in: " + string.Join(" > ", lstChain.Select(p => p.GetType().Name)) : "")
                     + (lstNav != null && lstNav.Count > 1 ? "   navigation: " + string.Join(" > ", lstNav) : "")
                     + (lstModal != null && lstModal.Count > 0 ? "   modal: " + string.Join(" > ", lstModal) : "");
                 scr.Walk(pxamShownPage, 0, scr.PageItems);
+                // the action bar's title view: NavigationPage.TitleView of the navigation page's current page
+                if (lstChain.OfType<NavigationPage>().LastOrDefault()?.CurrentPage is Page xamTitledPage && NavigationPage.GetHasNavigationBar(xamTitledPage)
+                    && NavigationPage.GetTitleView(xamTitledPage) is View xamTitleView)
+                {
+                    var lstTitleItems = new List<ScreenItem>();
+                    scr.Walk(xamTitleView, 1, lstTitleItems);
+                    scr.PageItems.InsertRange(Math.Min(1, scr.PageItems.Count), lstTitleItems);
+                }
+                // the drawer button of a flyout page whose flyout is closed
+                foreach (var xamFlyoutPage in lstChain.OfType<FlyoutPage>().Where(f => !f.IsPresented && f.Flyout != null))
+                    scr.PageItems.Insert(1, new ScreenItem { Target = xamFlyoutPage, Kind = "FlyoutButton", Name = "flyout", Text = xamFlyoutPage.Flyout.Title, Depth = 1 });
+                // the rest of the action bar: the toolbar items of the pages that hold the shown one
+                scr.PageItems.InsertRange(1, scr.ActionBar(lstChain));
             }
             foreach (var xamPopup in OpenPopups()) scr.Walk(xamPopup, 0, scr.PopupItems);
             foreach (var xamPopup in OpenAttachedPopups())
@@ -65,6 +81,21 @@ namespace AndroidDevice
         public static IList<Element> OpenAttachedPopups() =>
             (Type.GetType("Telerik.XamarinForms.Primitives.RadPopup, Telerik.XamarinForms.Primitives")?.GetProperty("OpenPopups", BindingFlags.Public | BindingFlags.Static)?.GetValue(null) as IEnumerable)?.OfType<Element>().ToList()
             ?? new List<Element>();
+
+        List<ScreenItem> ActionBar(List<Page> plstChain)
+        {
+            var lstItems = new List<ScreenItem>();
+            foreach (var xamPage in plstChain)
+            {
+                NameFields(xamPage);
+                foreach (var tbi in xamPage.ToolbarItems)
+                    lstItems.Add(new ScreenItem { Target = tbi, Kind = "ToolbarItem", Name = !string.IsNullOrEmpty(tbi.StyleId) ? tbi.StyleId : mdicFieldNames.TryGetValue(tbi, out var strName) ? strName : null, Text = tbi.Text ?? (tbi.IconImageSource as FileImageSource)?.File, Depth = 1 });
+            }
+            return lstItems;
+        }
+
+        static Page InnerPage(Page pxamPage) =>
+            pxamPage is IPageContainer<Page> xamContainer ? xamContainer.CurrentPage : pxamPage is FlyoutPage xamFlyoutPage ? (xamFlyoutPage.IsPresented ? xamFlyoutPage.Flyout : xamFlyoutPage.Detail) : null;
 
         /// <summary>The popups open on the device, bottom first (the Rg.Plugins.Popup stand-in's PopupNavigation stack).</summary>
         public static IList<Page> OpenPopups()
@@ -124,6 +155,10 @@ namespace AndroidDevice
                         Walk(ItemView(iv, objItem), pintDepth + 1, plstItems);
                         foreach (var item in plstItems.Skip(intStart)) item.ItemOf = item.ItemOf ?? objItem;
                     }
+                    return;
+                case Xamarin.Forms.Maps.Map map:
+                    // the markers the map draws, one per pin
+                    foreach (var pin in map.Pins.ToList()) Walk(pin, pintDepth + 1, plstItems);
                     return;
                 case TableView tv:
                     foreach (var section in tv.Root)
@@ -206,6 +241,8 @@ namespace AndroidDevice
                 case TextCell tc: item.Text = tc.Text + (string.IsNullOrEmpty(tc.Detail) ? "" : " / " + tc.Detail); break;
                 case SwitchCell sc: item.Text = sc.Text; lstState.Add(sc.On ? "on" : "off"); break;
                 case EntryCell ec: item.Text = ec.Label + ": " + ec.Text; break;
+                case Xamarin.Forms.Maps.Pin pin: item.Text = pin.Label + (string.IsNullOrEmpty(pin.Address) ? "" : " / " + pin.Address); lstState.Add("marker"); break;
+                case Xamarin.Forms.Maps.Map map: lstState.Add("centre " + map.VisibleRegion.Center.Latitude.ToString("0.####", System.Globalization.CultureInfo.InvariantCulture) + "," + map.VisibleRegion.Center.Longitude.ToString("0.####", System.Globalization.CultureInfo.InvariantCulture)); break;
             }
             if (pxamElement is VisualElement ve)
             {

@@ -56,6 +56,8 @@ namespace Ralrivel.MobilePro.Tests.Server
             Assert.Equal("Success", xmlCreated.GetValue("Status"));
             Assert.True(xmlCreated.GetValueInteger("ID") > 3004);
             Assert.Equal(7, xmlCreated.GetValueInteger("FENREBEXMobileProServerSequenceNumber"));
+            // the edit must come at a later modify date (milliseconds) than the new record
+            System.Threading.Thread.Sleep(20);
 
             Assert.Equal("Success", Transfer(cstrAppointmentImport, Request(("ID", "3002"), ("Subject", "Chiller repair, second compressor"))).GetRecordXmlNode(0).GetValue("Status"));
             FENREBEXCoreXmlDocument xmlAppointments = ExportAppointments();
@@ -112,10 +114,10 @@ namespace Ralrivel.MobilePro.Tests.Server
         public void InitialIncidentHistoryAnswersTheClosedIncidentsAtTheAddressesSent()
         {
             FENREBEXCoreXmlDocument xmlHistory = Transfer("RalrivelMobileProReadRalrivelApp-InitialIncidentHistory-InExport",
-                Request(("AddressIDList", "2"), ("LineIDList", ""), ("IncidentNumberList", "INC-1001"), ("LastExportedCreateDate", cstrMinimumDate),
+                Request(("AddressIDList", "2"), ("LineIDList", ""), ("IncidentNumberList", "1001"), ("LastExportedCreateDate", cstrMinimumDate),
                     ("LastExportedPrimaryKey", "0"), ("HistoryRecordCount", "5"), ("SQLTableName", "Incident")));
 
-            Assert.Equal(new[] { "INC-0902" }, Values(xmlHistory, "IncidentNumber"));
+            Assert.Equal(new[] { "902" }, Values(xmlHistory, "IncidentNumber"));
             Assert.Equal("902", xmlHistory.GetRecordXmlNode(0).GetValue("MobileProRecordID"));
         }
 
