@@ -6,6 +6,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Android.App;
 using DeviceHub;
@@ -85,6 +86,7 @@ namespace AndroidDevice
             {
                 case "tap": strMessage = Tap(strArg); break;
                 case "type": strMessage = TypeText(strArg); break;
+                case "draw": strMessage = Draw(strArg); break;
                 case "back":
                     strMessage = Back();
                     if (mandActivity.IsFinishing) return strMessage + Environment.NewLine;
@@ -112,7 +114,7 @@ namespace AndroidDevice
                     });
                     break;
                 default:
-                    return "unknown command; commands: tap NAME|TEXT, type NAME TEXT, back, show, wait SECONDS, answer TEXT, file PATH, scan TEXT, location LAT,LON, push TEXT, push-opened TEXT, permission granted|denied, network WiFi|Cellular|..., energysaver on|off, orientation Portrait|Landscape, calendar NAME" + Environment.NewLine;
+                    return "unknown command; commands: tap NAME|TEXT, type NAME TEXT, draw NAME X,Y X,Y...[;X,Y...], back, show, wait SECONDS, answer TEXT, file PATH, scan TEXT, location LAT,LON, push TEXT, push-opened TEXT, permission granted|denied, network WiFi|Cellular|..., energysaver on|off, orientation Portrait|Landscape, calendar NAME" + Environment.NewLine;
             }
             return (strMessage == null ? "" : strMessage + Environment.NewLine) + ShowScreen();
         }
@@ -151,10 +153,14 @@ namespace AndroidDevice
             return "the app was closed";
         }
 
-        /// <summary>The item on the screen named NAME (x:Name) or showing TEXT: open popups first, top one first, then the page.</summary>
+        /// <summary>The item on the screen named NAME (x:Name) or showing TEXT: open popups first, top one first, then the page.
+        /// KIND#N is the N-th view of that kind in the same order, for a view with neither name nor text (an empty Entry).</summary>
         ScreenItem Find(Screen pscrScreen, string pstrNameOrText, Func<ScreenItem, bool> pfncAlso = null)
         {
             var lstItems = Enumerable.Reverse(pscrScreen.PopupItems).Concat(pscrScreen.PageItems).Where(i => !(i.Target is Page) || i.Target is FlyoutPage).ToList();
+            var mtcKindNumber = Regex.Match(pstrNameOrText, @"^(\w+)#(\d+)$");
+            if (mtcKindNumber.Success)
+                return lstItems.Where(i => i.Kind == mtcKindNumber.Groups[1].Value).ElementAtOrDefault(int.Parse(mtcKindNumber.Groups[2].Value) - 1);
             return lstItems.FirstOrDefault(i => string.Equals(i.Name, pstrNameOrText, StringComparison.OrdinalIgnoreCase))
                 ?? lstItems.FirstOrDefault(i => string.Equals(i.Text, pstrNameOrText, StringComparison.OrdinalIgnoreCase))
                 ?? (pfncAlso == null ? null : lstItems.FirstOrDefault(pfncAlso));
@@ -262,6 +268,27 @@ namespace AndroidDevice
             if (mxamFocused != null) ((IElementController)mxamFocused).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
             mxamFocused = pxamElement;
             if (pxamElement != null) ((IElementController)pxamElement).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
+        }
+
+        /// <summary>A finger drawing on a pad (a view that keeps Strokes, as a signature pad): each stroke is its points "X,Y X,Y ...",
+        /// strokes are separated by ';' and are added to what is drawn already.</summary>
+        string Draw(string pstrArgs)
+        {
+            var arrArgs = pstrArgs.Split(new[] { ' ' }, 2);
+            mthdUI.WaitIdle();
+            return mthdUI.Run(() =>
+            {
+                var item = Find(Screen.Read(Activity?.ShownPage), arrArgs[0]);
+                var prpStrokes = item?.Target.GetType().GetProperty("Strokes");
+                if (prpStrokes == null) return "nothing on the screen named \"" + arrArgs[0] + "\" takes strokes";
+                if (item.Target is VisualElement ve && !ve.IsEnabled) return item.Kind + " is disabled";
+                var arrStrokes = (arrArgs.Length > 1 ? arrArgs[1] : "").Split(';')
+                    .Select(s => s.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split(','))
+                        .Select(a => new Point(double.Parse(a[0], CultureInfo.InvariantCulture), double.Parse(a[1], CultureInfo.InvariantCulture))).ToArray())
+                    .Where(a => a.Length > 0);
+                prpStrokes.SetValue(item.Target, ((System.Collections.Generic.IEnumerable<System.Collections.Generic.IEnumerable<Point>>)prpStrokes.GetValue(item.Target)).Concat(arrStrokes).ToArray());
+                return null;
+            });
         }
 
         string TypeText(string pstrArgs)

@@ -307,8 +307,9 @@ INSERT INTO Incident (ID, IncidentNumber, AddressID, CompanyName, FullAddress, L
  (902, 'INC-0902', 2, 'Eastfield Dairy', '480 Mill Lane, Eastfield', 51.5155, -0.0922, 'EMP002', 'Closed', '2026-07-15T13:00:00.000');
 
 CREATE TABLE IncidentTask (ID INT PRIMARY KEY, IncidentID INT REFERENCES Incident (ID), Description NVARCHAR NOT NULL DEFAULT '', Status NVARCHAR NOT NULL DEFAULT 'Open',
-    EmployeeCode NVARCHAR NOT NULL DEFAULT '', ChecklistVersionDate DATETIME, MobileProRecordIsDeleted INT NOT NULL DEFAULT 0, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
-INSERT INTO IncidentTask (ID, IncidentID, Description, EmployeeCode, ChecklistVersionDate) VALUES (2001, 1001, 'Annual pump inspection', 'EMP001', '2026-11-30T09:05:00.000');
+    EmployeeCode NVARCHAR NOT NULL DEFAULT '', ChecklistVersionDate DATETIME, MobileProRecordIsDeleted INT NOT NULL DEFAULT 0, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000',
+    IncidentNumber INT NOT NULL DEFAULT 0, TaskNumber INT NOT NULL DEFAULT 1, ChecklistTemplate NVARCHAR NOT NULL DEFAULT '');
+INSERT INTO IncidentTask (ID, IncidentID, Description, EmployeeCode, ChecklistVersionDate, IncidentNumber, TaskNumber, ChecklistTemplate) VALUES (2001, 1001, 'Annual pump inspection', 'EMP001', '2026-11-30T09:05:00.000', 1001, 1, 'Pump inspection');
 
 CREATE TABLE ChecklistPage (ID NVARCHAR PRIMARY KEY, IncidentTaskID INT REFERENCES IncidentTask (ID), PageNumber INT NOT NULL DEFAULT 1, Name NVARCHAR NOT NULL DEFAULT '',
     CreateDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000', MobileProRecordIsDeleted INT NOT NULL DEFAULT 0, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
@@ -321,13 +322,21 @@ CREATE TABLE ChecklistItem (ID NVARCHAR PRIMARY KEY, IncidentTaskID INT REFERENC
     IsCustomerRequired BIT NOT NULL DEFAULT 0, ChecklistTemplateItemRecord INT NOT NULL DEFAULT 0, Value NVARCHAR NOT NULL DEFAULT '', DocumentIndex INT NOT NULL DEFAULT 0,
     IsCompleted BIT NOT NULL DEFAULT 0, Status NVARCHAR NOT NULL DEFAULT 'Open', IsReceived BIT NOT NULL DEFAULT 0, CreateDate DATETIME NOT NULL DEFAULT '2026-11-30T09:05:00.000',
     ModifiedByUser NVARCHAR NOT NULL DEFAULT '', IsRejected BIT NOT NULL DEFAULT 0, PerformSync BIT NOT NULL DEFAULT 0, CopiedFromChecklistItemID NVARCHAR NOT NULL DEFAULT '',
-    HelpDocumentIndex INT NOT NULL DEFAULT 0, HelpText NVARCHAR NOT NULL DEFAULT '', SortSequence INT NOT NULL DEFAULT 1, SmartAnswerTemplate NVARCHAR NOT NULL DEFAULT '',
+    HelpDocumentIndex INT NOT NULL DEFAULT 0, HelpText NVARCHAR NOT NULL DEFAULT '', SortSequence NVARCHAR NOT NULL DEFAULT '', SmartAnswerTemplate INT NOT NULL DEFAULT 0,
     MobileProRecordIsDeleted INT NOT NULL DEFAULT 0, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
 INSERT INTO ChecklistItem (ID, IncidentTaskID, ChecklistPageID, StepNumber, SortSequence, TaskDescription, AnswerFormat, AllowedValues, HelpText, IsRequired, IsRepeatable, RepeatLabel) VALUES
- ('CI-2001-1', 2001, 'CP-2001-1', 1, 1, 'Pump isolated and locked out?', 'Radio', 'Yes,No', 'Lock the isolator and keep the key.', 1, 0, ''),
- ('CI-2001-2', 2001, 'CP-2001-1', 2, 2, 'Site notes', 'Notes', '', '', 0, 0, ''),
- ('CI-2001-3', 2001, 'CP-2001-2', 1, 1, 'Discharge pressure (bar)', 'Number', '', 'Read the gauge at full flow.', 1, 1, 'Add another reading'),
- ('CI-2001-4', 2001, 'CP-2001-2', 2, 2, 'Customer signature', 'Signature', '', '', 1, 0, '');
+ ('CI-2001-1', 2001, 'CP-2001-1', 1, 'T001-P001-001', 'Pump isolated and locked out?', 'Radio', 'Yes;No', 'Lock the isolator and keep the key.', 1, 0, ''),
+ ('CI-2001-2', 2001, 'CP-2001-1', 2, 'T001-P001-002', 'Site notes', 'Notes', '', '', 0, 0, ''),
+ ('CI-2001-5', 2001, 'CP-2001-1', 3, 'T001-P001-003', 'Isolator tag number', 'Text', '', '', 0, 0, ''),
+ ('CI-2001-6', 2001, 'CP-2001-1', 4, 'T001-P001-004', 'Pump condition', 'SelectList', 'Good;Worn;Replace', '', 1, 0, ''),
+ ('CI-2001-7', 2001, 'CP-2001-1', 5, 'T001-P001-005', 'Last service date', 'Date', '', '', 0, 0, ''),
+ ('CI-2001-8', 2001, 'CP-2001-1', 6, 'T001-P001-006', 'Inspection started', 'DateTime', '', '', 0, 0, ''),
+ ('CI-2001-9', 2001, 'CP-2001-1', 7, 'T001-P001-007', 'Site contact phone', 'Phone', '', '', 0, 0, ''),
+ ('CI-2001-10', 2001, 'CP-2001-1', 8, 'T001-P001-008', 'Pump serial number', 'Barcode', '', '', 0, 0, ''),
+ ('CI-2001-11', 2001, 'CP-2001-1', 9, 'T001-P001-009', 'Photos and documents', 'Label', '', '', 0, 0, ''),
+ ('CI-2001-12', 2001, 'CP-2001-1', 10, 'T001-P001-010', 'Photo of the pump plate', 'Attachment', '', '', 0, 0, ''),
+ ('CI-2001-3', 2001, 'CP-2001-2', 1, 'T001-P002-001', 'Discharge pressure (bar)', 'Number', '', 'Read the gauge at full flow.', 1, 1, 'Add another reading'),
+ ('CI-2001-4', 2001, 'CP-2001-2', 2, 'T001-P002-002', 'Customer signature', 'Signature', '', '', 1, 0, '');
 
 CREATE TABLE Timesheetdetail (ID INT PRIMARY KEY, IncidentID INT REFERENCES Incident (ID), EmployeeCode NVARCHAR NOT NULL DEFAULT '', Subject NVARCHAR NOT NULL DEFAULT '',
     StartDateTime DATETIME, EndDateTime DATETIME, FullAddress NVARCHAR NOT NULL DEFAULT '', Latitude DECIMAL, Longitude DECIMAL,
@@ -340,12 +349,17 @@ INSERT INTO Timesheetdetail (ID, IncidentID, EmployeeCode, Subject, StartDateTim
  (3004, NULL, 'EMP002', 'Depot stock count', strftime('%Y-%m-%dT08:00:00.000', 'now'), strftime('%Y-%m-%dT09:00:00.000', 'now'), 'Depot', NULL, NULL);
 
 CREATE TABLE Attachment (DocumentIndex INT PRIMARY KEY, LinkType NVARCHAR NOT NULL DEFAULT '', LinkValue NVARCHAR NOT NULL DEFAULT '', DocumentName NVARCHAR NOT NULL DEFAULT '',
-    DocumentType NVARCHAR NOT NULL DEFAULT '', Description NVARCHAR NOT NULL DEFAULT '', KBAccess NVARCHAR NOT NULL DEFAULT 'Internal', DocumentTable NVARCHAR NOT NULL DEFAULT '',
+    DocumentType NVARCHAR NOT NULL DEFAULT '', Description NVARCHAR NOT NULL DEFAULT '', KBGroup NVARCHAR NOT NULL DEFAULT 'Internal', DocumentTable NVARCHAR NOT NULL DEFAULT '',
     DocumentKey NVARCHAR NOT NULL DEFAULT '', Document TEXT NOT NULL DEFAULT '', Thumbnail TEXT NOT NULL DEFAULT '', MobileProFilePath NVARCHAR NOT NULL DEFAULT '', MobileProIsDownloaded INT NOT NULL DEFAULT 0,
     MobileProRecordIsDeleted INT NOT NULL DEFAULT 0, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
 INSERT INTO Attachment (DocumentIndex, LinkType, LinkValue, DocumentName, DocumentType, Description) VALUES
  (5001, 'Incident', '1001', 'pump-room-notes.txt', 'text/plain', 'Pump room access notes');
 INSERT INTO AttachmentDocument (DocumentIndex, Content) VALUES (5001, CAST('Pump room: key at the marina office. Isolator on the north wall.' AS BLOB));
+-- The help document of a checklist item (ChecklistItem.HelpDocumentIndex).
+INSERT INTO Attachment (DocumentIndex, LinkType, LinkValue, DocumentName, DocumentType, Description) VALUES
+ (5004, 'ChecklistItem', 'CI-2001-3', 'gauge-reading-guide.txt', 'text/plain', 'How to read the discharge gauge');
+INSERT INTO AttachmentDocument (DocumentIndex, Content) VALUES (5004, CAST('Open the discharge valve fully, wait 30 seconds, read the outer bar scale.' AS BLOB));
+UPDATE ChecklistItem SET HelpDocumentIndex = 5004 WHERE ID = 'CI-2001-3';
 
 CREATE TABLE MobileGPSActivity (record INT PRIMARY KEY, ActivityDate DATETIME, EmployeeCode NVARCHAR NOT NULL DEFAULT '', UserID NVARCHAR NOT NULL DEFAULT '',
     DeviceID NVARCHAR NOT NULL DEFAULT '', ActivityType NVARCHAR NOT NULL DEFAULT '', Latitude DECIMAL, Longitude DECIMAL, Accuracy DECIMAL, Speed DECIMAL, Altitude DECIMAL,
@@ -364,6 +378,8 @@ INSERT INTO MobileDBSchemaColumn
 SELECT s.Name, c.name, upper(c.type), c.pk > 0, coalesce(f."to", ''), coalesce(f."table", ''), c.cid
 FROM MobileDBSchema s JOIN pragma_table_info(s.SQLTableName) c LEFT JOIN pragma_foreign_key_list(s.SQLTableName) f ON f."from" = c.name
 WHERE NOT (s.Entity IN ('Form', 'Table') AND c.name = 'DependentEntities') AND c.name <> 'MobileProRecordIsDeleted';
+-- A checklist item's document is an Attachment (0 when it has none, so no enforced foreign key).
+UPDATE MobileDBSchemaColumn SET ReferencedColumn = 'DocumentIndex', ReferencedTable = 'Attachment' WHERE MobileDBSchemaName = 'ChecklistItem' AND ColumnName = 'DocumentIndex';
 
 CREATE TABLE MobileDBSchemaColumnFKReference (ID UNIQUEIDENTIFIER PRIMARY KEY, TableName NVARCHAR NOT NULL, ColumnName NVARCHAR NOT NULL, ReferencedTableName NVARCHAR NOT NULL,
     ReferencedColumnName NVARCHAR NOT NULL, CreateDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000', ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
