@@ -98,6 +98,7 @@ namespace AndroidDevice
                 case "push":
                 case "permission":
                 case "push-opened":
+                case "settings":
                 case "network":
                 case "energysaver":
                 case "orientation":
@@ -113,7 +114,7 @@ namespace AndroidDevice
                     });
                     break;
                 default:
-                    return "unknown command; commands: tap NAME|TEXT, type NAME TEXT, back, show, wait SECONDS, answer TEXT, file PATH, scan TEXT, location LAT,LON, push TEXT, push-opened TEXT, permission granted|denied, link URL, network WiFi|Cellular|..., energysaver on|off, orientation Portrait|Landscape, calendar NAME" + Environment.NewLine;
+                    return "unknown command; commands: tap NAME|TEXT, type NAME TEXT, back, show, wait SECONDS, answer TEXT, file PATH, scan TEXT, location LAT,LON, push TEXT, push-opened TEXT, permission granted|denied, settings PERMISSION granted|denied, link URL, network WiFi|Cellular|..., energysaver on|off, orientation Portrait|Landscape, calendar NAME" + Environment.NewLine;
             }
             return (strMessage == null ? "" : strMessage + Environment.NewLine) + ShowScreen();
         }
@@ -236,6 +237,8 @@ namespace AndroidDevice
                     foreach (var tgr in vw.GestureRecognizers.OfType<TapGestureRecognizer>().ToList()) tgr.SendTapped(vw);
                     return null;
                 }
+                // a tap inside a list row is a tap on the row
+                if (xamElement is Cell xamCell && xamCell.Parent is ListView) return TapItem(new ScreenItem { Target = xamCell });
             }
             if (pitmItem.ItemOf != null)
             {

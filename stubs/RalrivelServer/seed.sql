@@ -298,6 +298,9 @@ INSERT INTO NotificationRecipient (ID, UserName, UserEmail) VALUES (1, 'Service 
 CREATE TABLE ShiftHours (ID INT PRIMARY KEY, EmployeeCode NVARCHAR NOT NULL DEFAULT '', WeekDay NVARCHAR NOT NULL DEFAULT '', StartTimeOfDay INT NOT NULL DEFAULT 480,
     EndTimeOfDay INT NOT NULL DEFAULT 1020, MobileProRecordIsDeleted INT NOT NULL DEFAULT 0, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
 INSERT INTO ShiftHours (ID, EmployeeCode, WeekDay) VALUES (1, 'EMP001', 'Monday'), (2, 'EMP001', 'Tuesday'), (3, 'EMP001', 'Wednesday'), (4, 'EMP001', 'Thursday'), (5, 'EMP001', 'Friday');
+-- The technician is on call round the clock, every day, so tracking runs whenever the device is used.
+INSERT INTO ShiftHours (ID, EmployeeCode, WeekDay) VALUES (6, 'EMP001', 'Saturday'), (7, 'EMP001', 'Sunday');
+UPDATE ShiftHours SET StartTimeOfDay = 0, EndTimeOfDay = 1440 WHERE EmployeeCode = 'EMP001';
 
 CREATE TABLE UserProfile (UserID NVARCHAR PRIMARY KEY, UserName NVARCHAR NOT NULL DEFAULT '', EmployeeCode NVARCHAR NOT NULL DEFAULT '', UserEmail NVARCHAR NOT NULL DEFAULT '',
     FPMobileGPSTrackingStatus NVARCHAR NOT NULL DEFAULT '', ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');

@@ -10,6 +10,18 @@ namespace Xamarin.Essentials
     {
         static readonly KeptValues mkvlAnswers = new KeptValues("xamarin.essentials.permissions");
 
+        static Permissions()
+        {
+            // The person changes a grant in the device's settings app: a "settings" input "PERMISSION granted|denied".
+            StandInDevice.RegisterEventKind("settings");
+            StandInDevice.InputSent += (pstrKind, pstrValue) =>
+            {
+                string[] larrParts = (pstrValue ?? "").Trim().Split(' ');
+                if (string.Equals(pstrKind, "settings", StringComparison.OrdinalIgnoreCase) && larrParts.Length == 2 && Enum.TryParse(larrParts[1], true, out PermissionStatus lenmStatus))
+                    mkvlAnswers.Set(larrParts[0], lenmStatus.ToString());
+            };
+        }
+
         public static Task<PermissionStatus> CheckStatusAsync<TPermission>() where TPermission : BasePermission, new()
             => new TPermission().CheckStatusAsync();
 

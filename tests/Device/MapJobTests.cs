@@ -1,4 +1,8 @@
-using DeviceHub;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using Ralrivel.DataTransferService;
+using Ralrivel.MobilePro.Utilities;
 using Xunit;
 
 namespace Ralrivel.MobilePro.Tests.Device
@@ -88,6 +92,47 @@ namespace Ralrivel.MobilePro.Tests.Device
 
             mfptSession.Do("push-opened {\"push_notification_type\":\"wf_escalation\",\"base_table\":\"Incident\",\"primary_key_value\":\"1002\",\"title\":\"Escalated\",\"body\":\"Incident 1002 escalated\"}");
             mfptSession.WaitFor("page: SystemFormPage \"Incident - 1002\"");
+            Assert.Contains("page: MenuPageV10", Home());
+        }
+
+        [Fact]
+        public void GPSTrackingSwitchedOnUploadsTheDevicesLocationsToTheServer()
+        {
+            Home();
+            // what the disclosure asks for: location allowed all the time, in the device's settings
+            mfptSession.Do("settings LocationAlways granted");
+            mfptSession.Do("tap flyout");
+            mfptSession.Do("tap GPS Tracking");
+            mfptSession.WaitFor("page: GPSTrackingPageV15");
+            mfptSession.Do("tap xxamGPSTrackingSettingSwitch");
+            mfptSession.WaitFor("\"GPS Tracking Active.\"");
+
+            mfptSession.Do("location 51.5072,-0.1276,5");
+            mfptSession.Do("location 51.5155,-0.0922,5");
+            mfptSession.Do("tap flyout");
+            mfptSession.Do("tap Sync Now");
+
+            string[] arrLatitudes = new string[0];
+            for (Stopwatch sysStopwatch = Stopwatch.StartNew(); !arrLatitudes.Contains("51.5155") && sysStopwatch.Elapsed.TotalSeconds < 30; Thread.Sleep(250))
+            {
+                var xmlRequest = new FENREBEXCoreXmlDocument(TransferDirection.OUTBOUND);
+                FENREBEXRecordXmlNode xmlRecord = xmlRequest.AppendRecordXmlNode();
+                xmlRecord.SetValue("LastExportedModifyDate", "1900-01-01T00:00:00.000");
+                xmlRecord.SetValue("LastExportedPrimaryKey", "");
+                xmlRecord.SetValue("EmployeeCode", "EMP001");
+                FENREBEXCoreXmlDocument xmlActivities = mfptSession.Server.ExecuteFENREBEXTransfer("RalrivelMobileProReadRalrivelApp-MobileGPSActivity-InExport",
+                    DeviceSession.cstrUserID, PublicDES3Crypto.EncryptString(DeviceSession.cstrPassword), xmlRequest);
+                arrLatitudes = Enumerable.Range(0, xmlActivities.RecordXmlNodeCount()).Select(i => xmlActivities.GetRecordXmlNode(i).GetValue("Latitude")).ToArray();
+            }
+            Assert.Contains("51.5072", arrLatitudes);
+            Assert.Contains("51.5155", arrLatitudes);
+
+            Home();
+            mfptSession.Do("tap flyout");
+            mfptSession.Do("tap GPS Tracking");
+            mfptSession.WaitFor("page: GPSTrackingPageV15");
+            mfptSession.Do("tap xxamGPSTrackingSettingSwitch");
+            mfptSession.WaitFor("\"GPS Tracking Inactive.\"");
             Assert.Contains("page: MenuPageV10", Home());
         }
     }
