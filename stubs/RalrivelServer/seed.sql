@@ -12,6 +12,7 @@ CREATE TABLE RalrivelUser (
     WipeMobileDataOnNextLogin INT NOT NULL DEFAULT 0, LockOutUser INT NOT NULL DEFAULT 0, EmployeeCode NVARCHAR NOT NULL);
 INSERT INTO RalrivelUser (UserID, Password, EmployeeCode) VALUES ('tech', 'tech123', 'EMP001');
 INSERT INTO RalrivelUser (UserID, Password, EmployeeCode, LockOutUser) VALUES ('locked', 'locked123', 'EMP002', 1);
+INSERT INTO RalrivelUser (UserID, Password, EmployeeCode) VALUES ('tech2', 'tech2123', 'EMP003');
 
 CREATE TABLE UserSession (SessionInfoToken NVARCHAR PRIMARY KEY, UserID NVARCHAR NOT NULL, CreateDate DATETIME NOT NULL);
 CREATE TABLE UserProfileMobileDevice (ID INTEGER PRIMARY KEY AUTOINCREMENT, UserID NVARCHAR NOT NULL, AppInstallDate NVARCHAR NOT NULL,
@@ -49,7 +50,7 @@ INSERT INTO MobileProApplicationSetting (SettingKey, Value, DataType, SelectList
  ('MobilePro.SupportEmailAddress', 'support@ralrivel.example', 'String', '', 1, 24, NULL, 'Support e-mail'),
  ('MobilePro.MobileDBZipPassword', 'RalrivelSupport', 'String', '', 1, 25, NULL, 'Database export password'),
  ('MobilePro.MinAppVersion', '', 'String', '', 1, 26, NULL, 'Minimum app version'),
- ('MobilePro.MinAppVersionDeadline', '', 'Date', '', 1, 27, NULL, 'Minimum app version deadline'),
+ ('MobilePro.MinAppVersionDeadline', '2027-12-31', 'Date', '', 1, 27, NULL, 'Minimum app version deadline'),
  ('MobilePro.TermsAndConditions', '', 'Text', '', 1, 28,
   'Ralrivel MobilePro terms and conditions. By tapping Agree you accept that the records you enter on this device are sent to your company''s Ralrivel server, and that the app may record your location while GPS tracking is on during your shift.',
   'Terms and Conditions');
@@ -88,6 +89,7 @@ INSERT INTO MobileDBSchema (Name, Application, Entity, DependencyOrder, SQLTable
  ('Address', 'RalrivelApp', 'Address', 20, 'Address', 'ID', 'INT', 'RalrivelMobileProReadRalrivelApp-Address-InExport', '', '', 1, 0, '', '', '', ''),
  ('NotificationRecipient', 'RalrivelApp', 'Notification Recipient', 20, 'NotificationRecipient', 'ID', 'INT', 'RalrivelMobileProReadRalrivelApp-NotificationRecipient-InExport', '', '', 1, 0, '', '', '', ''),
  ('ShiftHours', 'RalrivelApp', 'Shift Hours', 20, 'ShiftHours', 'ID', 'INT', 'RalrivelMobileProReadRalrivelApp-ShiftHours-InExport', '', '', 1, 0, '', '', '', ''),
+ ('CompanyEquipment', 'RalrivelApp', 'Customer Equipment', 20, 'CompanyEquipment', 'LineID', 'NVARCHAR', 'RalrivelMobileProReadRalrivelApp-CompanyEquipment-InExport', '', '', 0, 0, '', '', '', ''),
  ('UserProfile', 'RalrivelSys', 'User Profile', 20, 'UserProfile', 'UserID', 'NVARCHAR', 'RalrivelMobileProReadRalrivelSys-UserProfile-InExport', 'RalrivelMobileProUpdateRalrivelSys-UserProfile-InImport', '', 0, 1, '', '', '', ''),
  ('Incident', 'RalrivelApp', 'Incident', 21, 'Incident', 'ID', 'INT', 'RalrivelMobileProReadRalrivelApp-Incident-InExport', 'RalrivelMobileProUpdateRalrivelApp-Incident-InImport', 'RalrivelMobileProReadRalrivelApp-IncidentHistory-InExport',
   0, 1, '6c1d8a20-0000-4000-8000-000000000002', 'SELECT COUNT(*) FROM Incident WHERE MOBILEPROISHISTORY = 0', 'SELECT IncidentNumber FROM Incident WHERE ID = @ID', ''),
@@ -180,7 +182,8 @@ INSERT INTO FormField (ID, FormName, TabName, FieldName, ControlType, TabOrder, 
  ('0f0d0000-0000-4000-8000-000000000014', 'MPRO_INCIDENT', 'General', 'Status', 'Select', 4, 4, 'Status', 'String', 1, 0, 0, 'Open,In Progress,Closed', '0f0c0000-0000-4000-8000-000000000002', 4, '0f0b0000-0000-4000-8000-000000000002'),
  ('0f0d0000-0000-4000-8000-000000000021', 'MPRO_INCIDENTTASK', 'General', 'Description', 'Text', 1, 1, 'Task', 'String', 1, 0, 0, '', '0f0c0000-0000-4000-8000-000000000003', 1, '0f0b0000-0000-4000-8000-000000000003'),
  ('0f0d0000-0000-4000-8000-000000000022', 'MPRO_INCIDENTTASK', 'General', 'Status', 'Select', 2, 2, 'Status', 'String', 1, 0, 0, 'Open,Completed', '0f0c0000-0000-4000-8000-000000000003', 2, '0f0b0000-0000-4000-8000-000000000003'),
- ('0f0d0000-0000-4000-8000-000000000023', 'MPRO_INCIDENTTASK', 'General', 'btn_checklist', 'Button', 3, 3, 'Checklist', 'String', 0, 0, 0, '', '0f0c0000-0000-4000-8000-000000000003', 3, '0f0b0000-0000-4000-8000-000000000003');
+ ('0f0d0000-0000-4000-8000-000000000023', 'MPRO_INCIDENTTASK', 'General', 'btn_checklist', 'Button', 3, 3, 'Checklist', 'String', 0, 0, 0, '', '0f0c0000-0000-4000-8000-000000000003', 3, '0f0b0000-0000-4000-8000-000000000003'),
+ ('0f0d0000-0000-4000-8000-000000000024', 'MPRO_INCIDENTTASK', 'General', 'EmployeeCode', 'Text', 4, 4, 'Technician', 'String', 1, 1, 0, '', '0f0c0000-0000-4000-8000-000000000003', 4, '0f0b0000-0000-4000-8000-000000000003');
 UPDATE FormField SET BindingType = 'Unbound', OnClick = 'LoadPage(Type:CHECKLIST,Document:MPRO_CHECKLIST,ID:[ID],TITLE:[Description])' WHERE FieldName = 'btn_checklist';
 -- Buttons that hand the incident's contact and address to the phone's apps, and its charge to the PaySimple app.
 INSERT INTO FormField (ID, FormName, TabName, FieldName, ControlType, TabOrder, Row, Label, DataType, Required, ReadOnlyModify, Hidden, SelectList, RelativeFormSectionID, RelativeRow, RelativeFormTabID, BindingType, OnClick) VALUES
@@ -291,6 +294,11 @@ INSERT INTO Address (ID, FullAddress, CompanyName, Latitude, Longitude) VALUES
  (1, '12 Harbour Road, Portside', 'Portside Marina', 51.5072, -0.1276),
  (2, '480 Mill Lane, Eastfield', 'Eastfield Dairy', 51.5155, -0.0922);
 
+-- The app's history sync reads the customers' equipment (by LineID) beside the incidents' addresses.
+CREATE TABLE CompanyEquipment (LineID NVARCHAR PRIMARY KEY, AddressID INT REFERENCES Address (ID), Description NVARCHAR NOT NULL DEFAULT '', SerialNumber NVARCHAR NOT NULL DEFAULT '',
+    MobileProRecordIsDeleted INT NOT NULL DEFAULT 0, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
+INSERT INTO CompanyEquipment (LineID, AddressID, Description, SerialNumber) VALUES ('EQ-1-1', 1, 'Bilge pump', 'BP-4471'), ('EQ-2-1', 2, 'Milk chiller', 'MC-2093');
+
 CREATE TABLE NotificationRecipient (ID INT PRIMARY KEY, UserName NVARCHAR NOT NULL DEFAULT '', UserEmail NVARCHAR NOT NULL DEFAULT '',
     MobileProRecordIsDeleted INT NOT NULL DEFAULT 0, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
 INSERT INTO NotificationRecipient (ID, UserName, UserEmail) VALUES (1, 'Service Desk', 'servicedesk@ralrivel.example'), (2, 'Portside Marina office', 'office@portside.example');
@@ -305,8 +313,9 @@ UPDATE ShiftHours SET StartTimeOfDay = 0, EndTimeOfDay = 1440 WHERE EmployeeCode
 CREATE TABLE UserProfile (UserID NVARCHAR PRIMARY KEY, UserName NVARCHAR NOT NULL DEFAULT '', EmployeeCode NVARCHAR NOT NULL DEFAULT '', UserEmail NVARCHAR NOT NULL DEFAULT '',
     FPMobileGPSTrackingStatus NVARCHAR NOT NULL DEFAULT '', ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
 INSERT INTO UserProfile (UserID, UserName, EmployeeCode, UserEmail) VALUES ('tech', 'Terry Tech', 'EMP001', 'terry.tech@ralrivel.example');
+INSERT INTO UserProfile (UserID, UserName, EmployeeCode, UserEmail) VALUES ('tech2', 'Toni Tech', 'EMP003', 'toni.tech@ralrivel.example');
 
-CREATE TABLE Incident (ID INT PRIMARY KEY, IncidentNumber NVARCHAR NOT NULL DEFAULT '', AddressID INT REFERENCES Address (ID), CompanyName NVARCHAR NOT NULL DEFAULT '',
+CREATE TABLE Incident (ID INT PRIMARY KEY, IncidentNumber NVARCHAR NOT NULL DEFAULT '', AddressID INT REFERENCES Address (ID), EquipmentLineID NVARCHAR NOT NULL DEFAULT '', CompanyName NVARCHAR NOT NULL DEFAULT '',
     FullAddress NVARCHAR NOT NULL DEFAULT '', Latitude DECIMAL, Longitude DECIMAL, EmployeeCode NVARCHAR NOT NULL DEFAULT '', Status NVARCHAR NOT NULL DEFAULT 'Open',
     StatusInfo NVARCHAR NOT NULL DEFAULT '', CreateDate DATETIME NOT NULL DEFAULT (strftime('%Y-%m-%dT%H:%M:%f', 'now')), MobileProRecordIsDeleted INT NOT NULL DEFAULT 0,
     ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
@@ -329,6 +338,8 @@ UPDATE Incident SET ContactPhone = '+44 20 7946 0202', ContactEmail = 'dairy@eas
 CREATE TABLE IncidentTask (ID INT PRIMARY KEY, IncidentID INT REFERENCES Incident (ID), Description NVARCHAR NOT NULL DEFAULT '', Status NVARCHAR NOT NULL DEFAULT 'Open',
     EmployeeCode NVARCHAR NOT NULL DEFAULT '', ChecklistVersionDate DATETIME, MobileProRecordIsDeleted INT NOT NULL DEFAULT 0, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
 INSERT INTO IncidentTask (ID, IncidentID, Description, EmployeeCode, ChecklistVersionDate) VALUES (2001, 1001, 'Annual pump inspection', 'EMP001', '2026-11-30T09:05:00.000');
+-- Not yet given a technician by the office: the server refuses a change to it ('Technician' is required).
+INSERT INTO IncidentTask (ID, IncidentID, Description, EmployeeCode) VALUES (2002, 1002, 'Compressor replacement', '');
 
 CREATE TABLE ChecklistPage (ID NVARCHAR PRIMARY KEY, IncidentTaskID INT REFERENCES IncidentTask (ID), PageNumber INT NOT NULL DEFAULT 1, Name NVARCHAR NOT NULL DEFAULT '',
     CreateDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000', MobileProRecordIsDeleted INT NOT NULL DEFAULT 0, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
@@ -373,6 +384,17 @@ INSERT INTO AttachmentDocument (DocumentIndex, Content) VALUES (5001, CAST('Pump
 CREATE TABLE MobileGPSActivity (record INT PRIMARY KEY, ActivityDate DATETIME, EmployeeCode NVARCHAR NOT NULL DEFAULT '', UserID NVARCHAR NOT NULL DEFAULT '',
     DeviceID NVARCHAR NOT NULL DEFAULT '', ActivityType NVARCHAR NOT NULL DEFAULT '', Latitude DECIMAL, Longitude DECIMAL, Accuracy DECIMAL, Speed DECIMAL, Altitude DECIMAL,
     BatteryLevel NVARCHAR NOT NULL DEFAULT '', BatteryIsCharging INT NOT NULL DEFAULT 0, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
+
+-- Projects and their tasks, pulled by the app's project sync level (My Projects: the employee's; All Projects: every one).
+INSERT INTO MobileDBSchema (Name, Application, Entity, DependencyOrder, SQLTableName, IDFieldName, IDFieldDataType, ExportFENREBEXTransferName, RecordDescriptionTextSqlStatement) VALUES
+ ('Project', 'RalrivelApp', 'Project', 28, 'Project', 'ID', 'INT', 'RalrivelMobileProReadRalrivelApp-Project-InExport', 'SELECT Description FROM Project WHERE ID = @ID'),
+ ('ProjectTask', 'RalrivelApp', 'Project Task', 29, 'ProjectTask', 'ID', 'INT', 'RalrivelMobileProReadRalrivelApp-ProjectTask-InExport', 'SELECT Description FROM ProjectTask WHERE ID = @ID');
+CREATE TABLE Project (ID INT PRIMARY KEY, ProjectNumber NVARCHAR NOT NULL DEFAULT '', Description NVARCHAR NOT NULL DEFAULT '', EmployeeCode NVARCHAR NOT NULL DEFAULT '',
+    MobileProRecordIsDeleted INT NOT NULL DEFAULT 0, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
+INSERT INTO Project (ID, ProjectNumber, Description, EmployeeCode) VALUES (7001, 'PRJ-7001', 'Marina pump house refit', 'EMP001'), (7002, 'PRJ-7002', 'Eastfield boiler replacement', 'EMP003');
+CREATE TABLE ProjectTask (ID INT PRIMARY KEY, ProjectID INT NOT NULL, Description NVARCHAR NOT NULL DEFAULT '', EmployeeCode NVARCHAR NOT NULL DEFAULT '',
+    MobileProRecordIsDeleted INT NOT NULL DEFAULT 0, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
+INSERT INTO ProjectTask (ID, ProjectID, Description, EmployeeCode) VALUES (7101, 7001, 'Strip out old pump', 'EMP001'), (7102, 7002, 'Commission new boiler', 'EMP003');
 
 -- A live table, read page by page from the server (TableDef.TransferName) and kept on no device.
 CREATE TABLE PartsCatalog (ID INT PRIMARY KEY, BCItemNumber NVARCHAR NOT NULL, Description NVARCHAR NOT NULL, UnitPrice DECIMAL NOT NULL, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
