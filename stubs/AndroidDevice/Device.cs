@@ -102,6 +102,7 @@ namespace AndroidDevice
                 case "push":
                 case "permission":
                 case "push-opened":
+                case "settings":
                 case "network":
                 case "energysaver":
                 case "orientation":
@@ -117,7 +118,7 @@ namespace AndroidDevice
                     });
                     break;
                 default:
-                    return "unknown command; commands: tap NAME|TEXT, type NAME TEXT, draw NAME X,Y X,Y...[;X,Y...], back, show, wait SECONDS, answer TEXT, file PATH, scan TEXT, location LAT,LON, push TEXT, push-opened TEXT, permission granted|denied, link URL, network WiFi|Cellular|..., energysaver on|off, orientation Portrait|Landscape, calendar NAME" + Environment.NewLine;
+                    return "unknown command; commands: tap NAME|TEXT, type NAME TEXT, draw NAME X,Y X,Y...[;X,Y...], back, show, wait SECONDS, answer TEXT, file PATH, scan TEXT, location LAT,LON, push TEXT, push-opened TEXT, permission granted|denied, settings PERMISSION granted|denied, link URL, network WiFi|Cellular|..., energysaver on|off, orientation Portrait|Landscape, calendar NAME" + Environment.NewLine;
             }
             return (strMessage == null ? "" : strMessage + Environment.NewLine) + ShowScreen();
         }
