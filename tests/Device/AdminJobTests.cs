@@ -1,0 +1,149 @@
+using System.IO;
+using System.Text.RegularExpressions;
+using DeviceHub;
+using Xunit;
+
+namespace Ralrivel.MobilePro.Tests.Device
+{
+    /// <summary>
+    /// The jobs reached from the side menu that look after the app itself: the audit log, client
+    /// profiles, app settings, recently opened pages and the information pages.
+    /// </summary>
+    [Collection("Device")]
+    public class AdminJobTests
+    {
+        private readonly DeviceSession mfptSession;
+
+        public AdminJobTests(DeviceSession pfptSession) => mfptSession = pfptSession;
+
+        /// <summary>Opens the side menu from the main menu and taps one of its entries.</summary>
+        private string OpenSideMenuEntry(string pstrEntry)
+        {
+            mfptSession.Home();
+            mfptSession.Do("tap flyout");
+            return mfptSession.Do("tap " + pstrEntry);
+        }
+
+        /// <summary>
+        /// A main page newly loaded shows the location disclosure popup a few seconds later, until it
+        /// is acknowledged once; it is acknowledged here so it does not cover what follows.
+        /// </summary>
+        private void AcknowledgeLocationDisclosure()
+        {
+            for (int i = 0; i < 40 && !mfptSession.Device.ShowScreen().Contains("GPSTrackingDisclosurePageV10"); i++)
+            {
+                System.Threading.Thread.Sleep(250);
+            }
+            if (mfptSession.Device.ShowScreen().Contains("GPSTrackingDisclosurePageV10"))
+            {
+                mfptSession.Do("tap OK");
+            }
+        }
+
+        [Fact]
+        public void AuditLogSharesAPasswordZippedDatabaseAndClearsTheLogs()
+        {
+            OpenSideMenuEntry("Audit Log");
+            mfptSession.WaitFor("page: AuditLogPageV23");
+
+            mfptSession.Do("tap xxamErrorLogContextMenuImageButton");
+            mfptSession.Do("answer Share Database");
+            mfptSession.Do("type dialog secret1");
+            string strScreen = mfptSession.Do("answer OK");
+
+            Match mtcShared = Regex.Match(strScreen, @"\[share\] Mobile Pro Database: (\S+_DB\.zip\.txt)");
+            Assert.True(mtcShared.Success, strScreen);
+            Assert.True(File.Exists(mtcShared.Groups[1].Value));
+
+            mfptSession.Do("tap xxamErrorLogContextMenuImageButton");
+            mfptSession.Do("answer Clear Logs");
+            mfptSession.WaitFor("Label xxamTotalRowsLabel \"Total 0 rows\"");
+            mfptSession.Do("back");
+        }
+
+        [Fact]
+        public void AProfileIsAddedSwitchedFromAndDeleted()
+        {
+            OpenSideMenuEntry("My Profile");
+            mfptSession.WaitFor("page: MyProfilePageV10");
+            mfptSession.Do("tap xxamAddProfileImageButton");
+            StandInDevice.SendInput("permission", "granted");
+            mfptSession.WaitFor("page: LoginPage");
+            mfptSession.Do("type xxamRalrivelServerURLEntry " + mfptSession.Server.ServerURL);
+            mfptSession.Do("type xxamUserIDEntry tech2");
+            mfptSession.Do("type xxamUserPasswordEntry tech2123");
+            mfptSession.Do("tap xxamLoginButton");
+            mfptSession.WaitFor("xxamAgreeButton");
+            mfptSession.Do("tap xxamAgreeButton");
+            mfptSession.WaitFor("page: MenuPageV10", 90);
+            AcknowledgeLocationDisclosure();
+
+            string strScreen = OpenSideMenuEntry("My Profile");
+            Assert.Contains("xxamClientProfileUserIDLabel \"tech2\"", strScreen);
+
+            // the first profile is the seed user's: tapping it makes it the active one again
+            mfptSession.Do("tap " + DeviceSession.cstrUserID);
+            mfptSession.WaitFor("page: MenuPageV10", 60);
+            strScreen = OpenSideMenuEntry("My Profile");
+            Assert.True(strScreen.IndexOf("xxamSelectedProfileImage") < strScreen.IndexOf("\"tech2\""), strScreen);
+
+            mfptSession.Do("tap xxamDeleteProfileImageButton#2");
+            mfptSession.WaitFor("Delete client profile including all local data.");
+            mfptSession.Do("tap xxamErrorOKButton");
+            Assert.DoesNotContain("\"tech2\"", mfptSession.WaitFor("page: MyProfilePageV10"));
+            mfptSession.Do("back");
+        }
+
+        [Fact]
+        public void AChangedSettingIsSavedAfterItsWarning()
+        {
+            OpenSideMenuEntry("Settings");
+            mfptSession.WaitFor("page: ApplicationSettingsPageV10");
+            mfptSession.Do("type xxamAppSettingPicker Verbose");
+            string strScreen = mfptSession.Do("tap xxamSettingsCloseButton");
+            Assert.Contains("Verbose error logging should only be used while troubleshooting", strScreen);
+            mfptSession.Do("answer Continue");
+
+            OpenSideMenuEntry("Settings");
+            Assert.Contains("Picker xxamAppSettingPicker \"Verbose\"", mfptSession.WaitFor("page: ApplicationSettingsPageV10"));
+            mfptSession.Do("type xxamAppSettingPicker Info");
+            mfptSession.Do("tap xxamSettingsCloseButton");
+            mfptSession.WaitFor("page: MenuPageV10");
+        }
+
+        [Fact]
+        public void ARecentlyOpenedTableIsOpenedAgainFromTheActivityList()
+        {
+            mfptSession.Home();
+            mfptSession.Do("tap Appointments");
+            mfptSession.WaitFor("page: SystemTablePageV10 \"Appointments\"");
+            mfptSession.Do("tap xxamMenuPageTitleBarFrame");
+            mfptSession.Do("tap xxamActivityPageTitleBarFrame");
+
+            string strScreen = mfptSession.WaitFor("page: NavHistoryPageV10");
+            Assert.Contains("Label xxamHistoryItemTitleLabel \"Appointments\"", strScreen);
+            mfptSession.Do("tap xxamHistoryItemTitleLabel");
+            mfptSession.WaitFor("page: SystemTablePageV10 \"Appointments\"");
+
+            // the cached pages list, behind a double tap on the version in the side menu
+            mfptSession.Do("tap flyout");
+            strScreen = mfptSession.Do("tap xxamMenuRalrivelMobileProVersionInfoLabel");
+            Assert.Contains("Label xxamDocumentName \"TABLE_MPRO_APPOINTMENTS\"", strScreen);
+            mfptSession.Do("back");
+        }
+
+        [Fact]
+        public void AboutTermsAndPrivacyShowTheirInformation()
+        {
+            string strScreen = OpenSideMenuEntry("About");
+            Assert.Contains("Label xxamCompatVersionLabel \"Compatibility v25\"", strScreen);
+            Assert.Contains("[uri] tel:555-010-0100", mfptSession.Do("tap 555-010-0100"));
+            Assert.Contains("[email] To: sales@mobile-vendor.example", mfptSession.Do("tap sales@mobile-vendor.example"));
+
+            strScreen = OpenSideMenuEntry("Terms and Conditions");
+            Assert.Contains("Label xxamTnCLabel \"Ralrivel MobilePro terms and conditions.", strScreen);
+
+            Assert.Contains("[uri] https://vendor.example/privacy-policy", OpenSideMenuEntry("Privacy Policy"));
+        }
+    }
+}
