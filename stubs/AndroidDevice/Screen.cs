@@ -54,10 +54,18 @@ namespace AndroidDevice
                     + (lstNav != null && lstNav.Count > 1 ? "   navigation: " + string.Join(" > ", lstNav) : "")
                     + (lstModal != null && lstModal.Count > 0 ? "   modal: " + string.Join(" > ", lstModal) : "");
                 scr.Walk(pxamShownPage, 0, scr.PageItems);
+                // the action bar's title view: NavigationPage.TitleView of the navigation page's current page
+                if (lstChain.OfType<NavigationPage>().LastOrDefault()?.CurrentPage is Page xamTitledPage && NavigationPage.GetHasNavigationBar(xamTitledPage)
+                    && NavigationPage.GetTitleView(xamTitledPage) is View xamTitleView)
+                {
+                    var lstTitleItems = new List<ScreenItem>();
+                    scr.Walk(xamTitleView, 1, lstTitleItems);
+                    scr.PageItems.InsertRange(Math.Min(1, scr.PageItems.Count), lstTitleItems);
+                }
                 // the drawer button of a flyout page whose flyout is closed
                 foreach (var xamFlyoutPage in lstChain.OfType<FlyoutPage>().Where(f => !f.IsPresented && f.Flyout != null))
                     scr.PageItems.Insert(1, new ScreenItem { Target = xamFlyoutPage, Kind = "FlyoutButton", Name = "flyout", Text = xamFlyoutPage.Flyout.Title, Depth = 1 });
-                // the rest of the action bar: a navigation page's title view and the toolbar items of the pages that hold the shown one
+                // the rest of the action bar: the toolbar items of the pages that hold the shown one
                 scr.PageItems.InsertRange(1, scr.ActionBar(lstChain));
             }
             foreach (var xamPopup in OpenPopups()) scr.Walk(xamPopup, 0, scr.PopupItems);
@@ -70,8 +78,6 @@ namespace AndroidDevice
             foreach (var xamPage in plstChain)
             {
                 NameFields(xamPage);
-                if (xamPage is NavigationPage xamNavigation && NavigationPage.GetTitleView(xamNavigation.CurrentPage) is View xamTitleView)
-                    Walk(xamTitleView, 1, lstItems);
                 foreach (var tbi in xamPage.ToolbarItems)
                     lstItems.Add(new ScreenItem { Target = tbi, Kind = "ToolbarItem", Name = !string.IsNullOrEmpty(tbi.StyleId) ? tbi.StyleId : mdicFieldNames.TryGetValue(tbi, out var strName) ? strName : null, Text = tbi.Text ?? (tbi.IconImageSource as FileImageSource)?.File, Depth = 1 });
             }
@@ -139,6 +145,10 @@ namespace AndroidDevice
                         Walk(ItemView(iv, objItem), pintDepth + 1, plstItems);
                         foreach (var item in plstItems.Skip(intStart)) item.ItemOf = item.ItemOf ?? objItem;
                     }
+                    return;
+                case Xamarin.Forms.Maps.Map map:
+                    // the markers the map draws, one per pin
+                    foreach (var pin in map.Pins.ToList()) Walk(pin, pintDepth + 1, plstItems);
                     return;
                 case TableView tv:
                     foreach (var section in tv.Root)
@@ -221,6 +231,8 @@ namespace AndroidDevice
                 case TextCell tc: item.Text = tc.Text + (string.IsNullOrEmpty(tc.Detail) ? "" : " / " + tc.Detail); break;
                 case SwitchCell sc: item.Text = sc.Text; lstState.Add(sc.On ? "on" : "off"); break;
                 case EntryCell ec: item.Text = ec.Label + ": " + ec.Text; break;
+                case Xamarin.Forms.Maps.Pin pin: item.Text = pin.Label + (string.IsNullOrEmpty(pin.Address) ? "" : " / " + pin.Address); lstState.Add("marker"); break;
+                case Xamarin.Forms.Maps.Map map: lstState.Add("centre " + map.VisibleRegion.Center.Latitude.ToString("0.####", System.Globalization.CultureInfo.InvariantCulture) + "," + map.VisibleRegion.Center.Longitude.ToString("0.####", System.Globalization.CultureInfo.InvariantCulture)); break;
             }
             if (pxamElement is VisualElement ve)
             {

@@ -16,6 +16,7 @@ using Ralrivel.MobilePro.Data.System.MProUserProfile;
 using Ralrivel.MobilePro.Dependencies;
 using Ralrivel.MobilePro.Droid.Dependencies;
 using Ralrivel.MobilePro.Services.AttachmentSVC;
+using Ralrivel.MobilePro.Services.LookupTablesSVC;
 using Ralrivel.MobilePro.Services.TransactionalTablesSVC;
 using RalrivelServer;
 using Xamarin.Forms;
@@ -41,6 +42,9 @@ namespace Ralrivel.MobilePro.Tests.App
     {
         private readonly RalrivelServerHost mfptServer;
         private readonly MobileProApp mfptMobileProApp;
+        // Taken once: a device's storage moves the temporary folder into itself.
+        private static readonly string cstrTemporaryFolder = Path.GetTempPath();
+        private readonly string mstrDeviceFolder = Path.Combine(cstrTemporaryFolder, "sync-test-" + Guid.NewGuid().ToString("N"));
 
         public ServerSyncTests()
         {
@@ -51,9 +55,8 @@ namespace Ralrivel.MobilePro.Tests.App
             mfptServer = new RalrivelServerHost(intPort, Path.Combine(AppContext.BaseDirectory, "seed.sql"));
             mfptServer.Start();
 
-            string strDeviceFolder = Path.Combine(Path.GetTempPath(), "sync-test-" + Guid.NewGuid().ToString("N"));
-            AndroidDevice.Device.UseStorage(strDeviceFolder);
-            Directory.CreateDirectory(Path.Combine(strDeviceFolder, ".local", "share"));
+            AndroidDevice.Device.UseStorage(mstrDeviceFolder);
+            Directory.CreateDirectory(Path.Combine(mstrDeviceFolder, ".local", "share"));
 
             Forms.Init(new Android.App.Activity(), null);
             DependencyService.Register<IUtilities, AndroidUtilities>();
@@ -77,13 +80,18 @@ namespace Ralrivel.MobilePro.Tests.App
         public void Dispose()
         {
             mfptServer.Dispose();
+            MobileProSqliteConnectionV10.ClearAllPools();
+            Directory.Delete(mstrDeviceFolder, true);
         }
 
-        private void SignInAndSyncSchemaSettingsAndMetadata()
+        /// <returns>the sign-in's status, which sends a new profile to this sync</returns>
+        private RALRIVELSERVERUSERAUTHENTICATIONSTATUS SignInAndSyncSchemaSettingsAndMetadata()
         {
             RalrivelServerAuthenticateUserResultV10 fptLoginResult = ServerSyncManagerV10.ValidateMobileProVersionAndLoginToServer(mfptServer.ServerURL, "tech", "tech123", false);
+            RALRIVELSERVERUSERAUTHENTICATIONSTATUS enmLoginStatus = fptLoginResult.LoginStatus;
             MobileProVersionFactory.CreateVersionedObject<ServerSyncManagerV10>(fptLoginResult.menmRalrivelServerMobileProVersion)
                 .PerformServerSchemaAppSettingsAndMetaDataSync(fptLoginResult, CancellationToken.None);
+            return enmLoginStatus;
         }
 
         private List<long> ReadIDs(string pstrSQL)
@@ -103,7 +111,7 @@ namespace Ralrivel.MobilePro.Tests.App
         [Fact]
         public void FirstSignInBuildsTheServersTablesWithSettingsAndMetadata()
         {
-            SignInAndSyncSchemaSettingsAndMetadata();
+            Assert.Equal(RALRIVELSERVERUSERAUTHENTICATIONSTATUS.USERNOTIFIEDMOBILEUPDATEREQUIRED, SignInAndSyncSchemaSettingsAndMetadata());
 
             Assert.Equal(MobileProVersion.TWENTYFIVE, mfptMobileProApp.msqlRalrivelServerConfigModel.ActiveMobileProVersion);
             Assert.Equal("EMP001", mfptMobileProApp.msqlMProUserProfileModelV10.mstrEmployeeCode);
@@ -114,6 +122,15 @@ namespace Ralrivel.MobilePro.Tests.App
                 Assert.True(new MProApplicationSettingStoreV10().ApplicationSettingExists(sqlConnection, "MobilePro.HistoryRecordCount"));
             }
             Assert.Empty(ReadIDs("SELECT ID FROM Incident"));
+        }
+
+        [Fact]
+        public void WrongPasswordFailsTheSignIn()
+        {
+            RalrivelServerAuthenticateUserResultV10 fptLoginResult = ServerSyncManagerV10.ValidateMobileProVersionAndLoginToServer(mfptServer.ServerURL, "tech", "wrong", false);
+
+            Assert.Equal(RALRIVELSERVERUSERAUTHENTICATIONSTATUS.USERAUTHENTICATEDFAILED, fptLoginResult.LoginStatus);
+            Assert.Equal("Incorrect username or password", fptLoginResult.LoginStatusMessage());
         }
 
         private void DownloadTransactionalData()
@@ -135,6 +152,16 @@ namespace Ralrivel.MobilePro.Tests.App
             // EMP001's incidents; 902 is another employee's.
             Assert.Equal(new long[] { 901, 1001, 1002 }, ReadIDs("SELECT ID FROM Incident ORDER BY ID"));
             Assert.Empty(ReadIDs("SELECT ID FROM Incident WHERE MOBILEPROISPENDINGSYNC <> 0"));
+        }
+
+        [Fact]
+        public void LookupSyncStoresTheServersLookupRows()
+        {
+            SignInAndSyncSchemaSettingsAndMetadata();
+
+            MobileProVersionFactory.CreateVersionedObject<LookupTablesSVCSVCV10>().SyncAllLookupDataFromServer(CancellationToken.None);
+
+            Assert.Equal(new long[] { 1, 2 }, ReadIDs("SELECT ID FROM Address ORDER BY ID"));
         }
 
         [Fact]
