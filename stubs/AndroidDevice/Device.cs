@@ -251,8 +251,6 @@ namespace AndroidDevice
                     foreach (var tgr in vw.GestureRecognizers.OfType<TapGestureRecognizer>().ToList()) tgr.SendTapped(vw);
                     return null;
                 }
-                // a tap inside a list row that no view in it takes is a tap on the row
-                if (xamElement is Cell xamCell) return TapItem(new ScreenItem { Target = xamCell });
             }
             // a view inside a list row with no tap of its own: the row takes the tap
             for (var xamElement = (pitmItem.Target as Element)?.Parent; xamElement != null; xamElement = xamElement.Parent)
