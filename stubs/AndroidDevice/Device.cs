@@ -261,8 +261,6 @@ namespace AndroidDevice
                     foreach (var tgr in vw.GestureRecognizers.OfType<TapGestureRecognizer>().ToList()) tgr.SendTapped(vw);
                     return null;
                 }
-                // a tap inside a list row that no view in it takes is a tap on the row
-                if (xamElement is Cell xamCell) return TapItem(new ScreenItem { Target = xamCell });
             }
             if (pitmItem.ItemOf != null)
             {
