@@ -1,6 +1,7 @@
 using System.IO;
 using System.Text.RegularExpressions;
 using DeviceHub;
+using Ralrivel.DataTransferService;
 using Xunit;
 
 namespace Ralrivel.MobilePro.Tests.Device
@@ -58,6 +59,54 @@ namespace Ralrivel.MobilePro.Tests.Device
             mfptSession.Do("tap xxamErrorLogContextMenuImageButton");
             mfptSession.Do("answer Clear Logs");
             mfptSession.WaitFor("Label xxamTotalRowsLabel \"Total 0 rows\"");
+            mfptSession.Do("back");
+        }
+
+        /// <summary>Changes a record on the server the way another user of it would: one record through the table's import transfer.</summary>
+        private FENREBEXRecordXmlNode ImportOnTheServer(string pstrTransferName, params (string Name, string Value)[] parrFields)
+        {
+            var xmlRequest = new FENREBEXCoreXmlDocument(TransferDirection.OUTBOUND);
+            FENREBEXRecordXmlNode xmlRecord = xmlRequest.AppendRecordXmlNode();
+            foreach (var (strName, strValue) in parrFields)
+            {
+                xmlRecord.SetValue(strName, strValue);
+            }
+            return mfptSession.Server.ExecuteFENREBEXTransfer(pstrTransferName, DeviceSession.cstrUserID, PublicDES3Crypto.EncryptString(DeviceSession.cstrPassword), xmlRequest).GetRecordXmlNode(0);
+        }
+
+        /// <summary>Syncs now (again while a sync already running swallows the request) until the main menu matches the pattern: its record counts follow each sync.</summary>
+        private void SyncUntilMenuMatches(string pstrPattern)
+        {
+            string strScreen = "";
+            for (int intRound = 0; intRound < 6 && !Regex.IsMatch(strScreen, pstrPattern); intRound++)
+            {
+                OpenSideMenuEntry("Sync Now");
+                for (int i = 0; i < 30 && !Regex.IsMatch(strScreen = mfptSession.Home(), pstrPattern); i++)
+                {
+                    System.Threading.Thread.Sleep(500);
+                }
+            }
+            Assert.Matches(pstrPattern, strScreen);
+        }
+
+        [Fact]
+        public void ARecordDeletedOnTheServerIsListedUnderDeletedRecords()
+        {
+            const string cstrIncidentImport = "RalrivelMobileProUpdateRalrivelApp-Incident-InImport";
+            string strID = ImportOnTheServer(cstrIncidentImport, ("ID", "-1"), ("IncidentNumber", "9901"), ("CompanyName", "Portside Marina"), ("EmployeeCode", "EMP001"),
+                ("FENREBEXCreateRecord", "true")).GetValue("ID");
+            string strIncidentsCount = "Label xxamMenuEntryItemLabel \"Incidents\"\\s+\\S+ xxamMenuEntryItemRecordsCountFrame\\s+Label xxamMenuEntryItemRecordsCountLabel \"{0}\"";
+            int intIncidents = int.Parse(Regex.Match(mfptSession.Home(), string.Format(strIncidentsCount, "(\\d+)")).Groups[1].Value);
+            SyncUntilMenuMatches(string.Format(strIncidentsCount, intIncidents + 1));
+
+            ImportOnTheServer(cstrIncidentImport, ("ID", strID), ("FENREBEXDeleteRecord", "True"));
+            SyncUntilMenuMatches(string.Format(strIncidentsCount, intIncidents));
+
+            OpenSideMenuEntry("Audit Log");
+            mfptSession.WaitFor("page: AuditLogPageV23");
+            mfptSession.Do("tap xxamErrorSeverityPicker");
+            mfptSession.Do("answer Deleted Records (Blue)");
+            mfptSession.WaitFor("xxamExpanderViewTitleLabel \"Incident " + strID + "\"");
             mfptSession.Do("back");
         }
 
