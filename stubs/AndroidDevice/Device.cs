@@ -261,6 +261,8 @@ namespace AndroidDevice
                     foreach (var tgr in vw.GestureRecognizers.OfType<TapGestureRecognizer>().ToList()) tgr.SendTapped(vw);
                     return null;
                 }
+                // a view in a list row passes the tap to the row
+                if (xamElement is Cell && xamElement != pitmItem.Target) return TapItem(new ScreenItem { Target = xamElement, Kind = xamElement.GetType().Name });
             }
             if (pitmItem.ItemOf != null)
             {
