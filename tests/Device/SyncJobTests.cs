@@ -1,9 +1,12 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Threading;
 using DeviceHub;
 using Ralrivel.DataTransferService;
+using Ralrivel.MobilePro.Data.MobileProSqliteConnection;
 using Xunit;
 
 namespace Ralrivel.MobilePro.Tests.Device
@@ -87,6 +90,29 @@ namespace Ralrivel.MobilePro.Tests.Device
             ServerTransfer(cstrAppointmentExport, Request(("LastExportedModifyDate", "1900-01-01T00:00:00.000"), ("LastExportedPrimaryKey", "0"), ("PrimaryKeys", pstrID)))
                 .GetRecordXmlNode(0).GetValue("Subject");
 
+        /// <summary>The ID the server gave the appointment with the subject, or null.</summary>
+        private string ServerAppointmentID(string pstrSubject)
+        {
+            FENREBEXCoreXmlDocument xmlAppointments = ServerTransfer(cstrAppointmentExport, Request(("LastExportedModifyDate", "1900-01-01T00:00:00.000"), ("LastExportedPrimaryKey", "0")));
+            for (int intRecord = 0; intRecord < xmlAppointments.RecordXmlNodeCount(); intRecord++)
+            {
+                if (xmlAppointments.GetRecordXmlNode(intRecord).GetValue("Subject") == pstrSubject)
+                {
+                    return xmlAppointments.GetRecordXmlNode(intRecord).GetValue("ID");
+                }
+            }
+            return null;
+        }
+
+        /// <summary>The appointments with the subject in the device's database.</summary>
+        private static long DeviceAppointmentCount(string pstrSubject)
+        {
+            using (MobileProSqliteConnectionV10 sqlConnection = MobileProApp.Instance.OpenSqliteConnection())
+            {
+                return sqlConnection.ExecuteScalar<long>("SELECT COUNT(*) FROM Timesheetdetail WHERE Subject = @Subject", pstrSubject);
+            }
+        }
+
         /// <summary>Waits until the server's database holds the subject (the device syncs on its own after a save).</summary>
         private void WaitForServerSubject(string pstrID, string pstrSubject)
         {
@@ -148,7 +174,8 @@ namespace Ralrivel.MobilePro.Tests.Device
             Thread.Sleep(1000);
             strMenu = mfptSession.Do("show");
             Assert.DoesNotContain("ErrorPageV10", strMenu);
-            Assert.Contains("Label xxamMenuEntryItemRecordsCountLabel \"3\"", strMenu);
+            // the menu counts the three appointments the first sync brought
+            Assert.Matches("\"Appointments\"\\s+CustomFrameV10 xxamMenuEntryItemRecordsCountFrame\\s+Label xxamMenuEntryItemRecordsCountLabel \"3\"", strMenu);
 
             Home();
             mfptSession.Do("tap Appointments");
@@ -197,6 +224,59 @@ namespace Ralrivel.MobilePro.Tests.Device
                 EditTextFieldAndSave(cstrDeviceSubject, cstrFollowUpSubject);
                 WaitForServerSubject("3003", cstrFollowUpSubject);
                 Home();
+            }
+        }
+
+        [Fact]
+        public void NewRecordSavedOnTheDeviceGetsItsServerID()
+        {
+            const string cstrNewSubject = "Valve check at Portside Marina";
+            string strDay = DateTime.Today.AddDays(2).ToString("d", CultureInfo.CurrentCulture);
+            Home();
+            mfptSession.Do("tap Appointments");
+            mfptSession.Do("tap ic_add_48pt.png");
+            string strForm = mfptSession.WaitFor("Label xxamFieldLabel \"End *\"");
+            string strToday = Regex.Match(strForm, "CustomNullableDatePickerV10 xxamCustomNullableDatePickerV10 \"([^\"]*)\"").Groups[1].Value;
+            string strServerID = null;
+            try
+            {
+                mfptSession.Do("tap xxamFormFieldValueLabel");
+                mfptSession.WaitFor("xxamNotesExpandedViewEditor");
+                mfptSession.Do("type xxamNotesExpandedViewEditor " + cstrNewSubject);
+                mfptSession.Do("tap xxamNotesExpandedViewOKButton");
+                // the start's pickers come first; then the end's, found by what they show
+                mfptSession.Do("type xxamCustomNullableTimePickerV10 10:00");
+                mfptSession.Do("type xxamCustomNullableDatePickerV10 " + strDay);
+                mfptSession.Do("type 00:00 11:00");
+                mfptSession.Do("type " + strToday + " " + strDay);
+                mfptSession.Do("tap xxamFloatingSaveButton");
+
+                Stopwatch sysStopwatch = Stopwatch.StartNew();
+                while ((strServerID = ServerAppointmentID(cstrNewSubject)) == null && sysStopwatch.Elapsed < TimeSpan.FromSeconds(30))
+                {
+                    Thread.Sleep(250);
+                }
+                Assert.True(int.Parse(strServerID) > 3004);
+                using (MobileProSqliteConnectionV10 sqlConnection = MobileProApp.Instance.OpenSqliteConnection())
+                {
+                    Assert.Equal(int.Parse(strServerID), sqlConnection.ExecuteScalar<long>("SELECT ID FROM Timesheetdetail WHERE Subject = @Subject", cstrNewSubject));
+                }
+            }
+            finally
+            {
+                if (strServerID != null)
+                {
+                    // the office gives it to the technician and deletes it, so the device's next sync takes it away
+                    ServerTransfer(cstrAppointmentImport, Request(("ID", strServerID), ("EmployeeCode", "EMP001")));
+                    ServerTransfer(cstrAppointmentImport, Request(("ID", strServerID), ("FENREBEXDeleteRecord", "true")));
+                }
+                Home();
+                SyncNow();
+                Home();
+                for (Stopwatch sysStopwatch = Stopwatch.StartNew(); DeviceAppointmentCount(cstrNewSubject) > 0 && sysStopwatch.Elapsed < TimeSpan.FromSeconds(30);)
+                {
+                    Thread.Sleep(250);
+                }
             }
         }
 
