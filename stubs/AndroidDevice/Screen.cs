@@ -69,8 +69,18 @@ namespace AndroidDevice
                 scr.PageItems.InsertRange(1, scr.ActionBar(lstChain));
             }
             foreach (var xamPopup in OpenPopups()) scr.Walk(xamPopup, 0, scr.PopupItems);
+            foreach (var xamPopup in OpenAttachedPopups())
+            {
+                scr.PopupItems.Add(scr.Describe(xamPopup, 0));
+                if (xamPopup.GetType().GetProperty("Content")?.GetValue(xamPopup) is View xamContent) scr.Walk(xamContent, 1, scr.PopupItems);
+            }
             return scr;
         }
+
+        /// <summary>The popups attached to views and open over them, first opened first (the Telerik RadPopup stand-in's OpenPopups).</summary>
+        public static IList<Element> OpenAttachedPopups() =>
+            (Type.GetType("Telerik.XamarinForms.Primitives.RadPopup, Telerik.XamarinForms.Primitives")?.GetProperty("OpenPopups", BindingFlags.Public | BindingFlags.Static)?.GetValue(null) as IEnumerable)?.OfType<Element>().ToList()
+            ?? new List<Element>();
 
         List<ScreenItem> ActionBar(List<Page> plstChain)
         {

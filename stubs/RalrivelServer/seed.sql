@@ -211,7 +211,7 @@ INSERT INTO TableDef (TableName, ID, Title, BaseTable, UpdateTable, DefaultSortF
  ('MPRO_NOTIFICATIONRECIPIENT', '0f0e0000-0000-4000-8000-000000000004', 'Notification Recipients', 'NotificationRecipient', 'NotificationRecipient', 'UserName', '', 'UserName', NULL, NULL, 'Notification Recipient'),
  ('MPRO_PARTSCATALOG', '0f0e0000-0000-4000-8000-000000000005', 'Parts Catalog', 'PartsCatalog', 'PartsCatalog', 'Description', '', 'Description', NULL, NULL, 'Parts Catalog');
 UPDATE TableDef SET CodeBehindAssembly = 'Ralrivel.MobilePro.UI.SystemTables.NotificationRecipientsTable.NotificationRecipientsTableV18', AllowAdd = 0 WHERE TableName = 'MPRO_NOTIFICATIONRECIPIENT';
-UPDATE TableDef SET TransferName = 'RalrivelMobileProReadRalrivelApp-PartsCatalog-LiveExport', AllowAdd = 0, AllowModify = 0 WHERE TableName = 'MPRO_PARTSCATALOG';
+UPDATE TableDef SET TransferName = 'RalrivelMobileProReadRalrivelApp-PartsCatalog-LiveExport', AllowAdd = 0, AllowModify = 0, Rows = 2 WHERE TableName = 'MPRO_PARTSCATALOG';
 
 CREATE TABLE TableField (ID UNIQUEIDENTIFIER PRIMARY KEY, TableName NVARCHAR NOT NULL, FieldName NVARCHAR NOT NULL, ColumnHeading NVARCHAR NOT NULL, Col INT NOT NULL, Width INT NOT NULL DEFAULT 150,
     ControlType NVARCHAR NOT NULL DEFAULT 'Text', BindingType NVARCHAR NOT NULL DEFAULT 'Data', DataType NVARCHAR NOT NULL DEFAULT 'String', Alignment NVARCHAR NOT NULL DEFAULT 'Left', DetailForm NVARCHAR,
@@ -237,6 +237,8 @@ INSERT INTO TableField (ID, TableName, FieldName, ColumnHeading, Col, DataType, 
  ('0f0f0000-0000-4000-8000-000000000041', 'MPRO_PARTSCATALOG', 'BCItemNumber', 'Item', 1, 'String', NULL, ''),
  ('0f0f0000-0000-4000-8000-000000000042', 'MPRO_PARTSCATALOG', 'Description', 'Description', 2, 'String', NULL, ''),
  ('0f0f0000-0000-4000-8000-000000000043', 'MPRO_PARTSCATALOG', 'UnitPrice', 'Price', 3, 'Money', NULL, '');
+UPDATE TableField SET ControlType = 'DateTime' WHERE DataType = 'DateTime';
+UPDATE TableField SET ControlType = 'Barcode' WHERE TableName = 'MPRO_PARTSCATALOG' AND FieldName = 'BCItemNumber';
 
 CREATE TABLE Tab (ID UNIQUEIDENTIFIER PRIMARY KEY, ObjectName NVARCHAR NOT NULL, TabName NVARCHAR NOT NULL, Query NVARCHAR NOT NULL, ApplySessionFilter INT NOT NULL DEFAULT 0,
     DisplayLabel NVARCHAR NOT NULL, CreateDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000', ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000', Hidden INT NOT NULL DEFAULT 0,
@@ -306,6 +308,9 @@ INSERT INTO NotificationRecipient (ID, UserName, UserEmail) VALUES (1, 'Service 
 CREATE TABLE ShiftHours (ID INT PRIMARY KEY, EmployeeCode NVARCHAR NOT NULL DEFAULT '', WeekDay NVARCHAR NOT NULL DEFAULT '', StartTimeOfDay INT NOT NULL DEFAULT 480,
     EndTimeOfDay INT NOT NULL DEFAULT 1020, MobileProRecordIsDeleted INT NOT NULL DEFAULT 0, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
 INSERT INTO ShiftHours (ID, EmployeeCode, WeekDay) VALUES (1, 'EMP001', 'Monday'), (2, 'EMP001', 'Tuesday'), (3, 'EMP001', 'Wednesday'), (4, 'EMP001', 'Thursday'), (5, 'EMP001', 'Friday');
+-- The technician is on call round the clock, every day, so tracking runs whenever the device is used.
+INSERT INTO ShiftHours (ID, EmployeeCode, WeekDay) VALUES (6, 'EMP001', 'Saturday'), (7, 'EMP001', 'Sunday');
+UPDATE ShiftHours SET StartTimeOfDay = 0, EndTimeOfDay = 1440 WHERE EmployeeCode = 'EMP001';
 
 CREATE TABLE UserProfile (UserID NVARCHAR PRIMARY KEY, UserName NVARCHAR NOT NULL DEFAULT '', EmployeeCode NVARCHAR NOT NULL DEFAULT '', UserEmail NVARCHAR NOT NULL DEFAULT '',
     FPMobileGPSTrackingStatus NVARCHAR NOT NULL DEFAULT '', ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
@@ -333,10 +338,11 @@ UPDATE Incident SET ContactPhone = '+44 20 7946 0101', ContactEmail = 'office@po
 UPDATE Incident SET ContactPhone = '+44 20 7946 0202', ContactEmail = 'dairy@eastfield.example' WHERE AddressID = 2;
 
 CREATE TABLE IncidentTask (ID INT PRIMARY KEY, IncidentID INT REFERENCES Incident (ID), Description NVARCHAR NOT NULL DEFAULT '', Status NVARCHAR NOT NULL DEFAULT 'Open',
-    EmployeeCode NVARCHAR NOT NULL DEFAULT '', ChecklistVersionDate DATETIME, MobileProRecordIsDeleted INT NOT NULL DEFAULT 0, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
-INSERT INTO IncidentTask (ID, IncidentID, Description, EmployeeCode, ChecklistVersionDate) VALUES (2001, 1001, 'Annual pump inspection', 'EMP001', '2026-11-30T09:05:00.000');
+    EmployeeCode NVARCHAR NOT NULL DEFAULT '', ChecklistVersionDate DATETIME, MobileProRecordIsDeleted INT NOT NULL DEFAULT 0, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000',
+    IncidentNumber INT NOT NULL DEFAULT 0, TaskNumber INT NOT NULL DEFAULT 1, ChecklistTemplate NVARCHAR NOT NULL DEFAULT '');
+INSERT INTO IncidentTask (ID, IncidentID, Description, EmployeeCode, ChecklistVersionDate, IncidentNumber, TaskNumber, ChecklistTemplate) VALUES (2001, 1001, 'Annual pump inspection', 'EMP001', '2026-11-30T09:05:00.000', 1001, 1, 'Pump inspection');
 -- Not yet given a technician by the office: the server refuses a change to it ('Technician' is required).
-INSERT INTO IncidentTask (ID, IncidentID, Description, EmployeeCode) VALUES (2002, 1002, 'Compressor replacement', '');
+INSERT INTO IncidentTask (ID, IncidentID, Description, EmployeeCode, IncidentNumber, TaskNumber) VALUES (2002, 1002, 'Compressor replacement', '', 1002, 1);
 
 CREATE TABLE ChecklistPage (ID NVARCHAR PRIMARY KEY, IncidentTaskID INT REFERENCES IncidentTask (ID), PageNumber INT NOT NULL DEFAULT 1, Name NVARCHAR NOT NULL DEFAULT '',
     CreateDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000', MobileProRecordIsDeleted INT NOT NULL DEFAULT 0, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
@@ -349,13 +355,21 @@ CREATE TABLE ChecklistItem (ID NVARCHAR PRIMARY KEY, IncidentTaskID INT REFERENC
     IsCustomerRequired BIT NOT NULL DEFAULT 0, ChecklistTemplateItemRecord INT NOT NULL DEFAULT 0, Value NVARCHAR NOT NULL DEFAULT '', DocumentIndex INT NOT NULL DEFAULT 0,
     IsCompleted BIT NOT NULL DEFAULT 0, Status NVARCHAR NOT NULL DEFAULT 'Open', IsReceived BIT NOT NULL DEFAULT 0, CreateDate DATETIME NOT NULL DEFAULT '2026-11-30T09:05:00.000',
     ModifiedByUser NVARCHAR NOT NULL DEFAULT '', IsRejected BIT NOT NULL DEFAULT 0, PerformSync BIT NOT NULL DEFAULT 0, CopiedFromChecklistItemID NVARCHAR NOT NULL DEFAULT '',
-    HelpDocumentIndex INT NOT NULL DEFAULT 0, HelpText NVARCHAR NOT NULL DEFAULT '', SortSequence INT NOT NULL DEFAULT 1, SmartAnswerTemplate NVARCHAR NOT NULL DEFAULT '',
+    HelpDocumentIndex INT NOT NULL DEFAULT 0, HelpText NVARCHAR NOT NULL DEFAULT '', SortSequence NVARCHAR NOT NULL DEFAULT '', SmartAnswerTemplate INT NOT NULL DEFAULT 0,
     MobileProRecordIsDeleted INT NOT NULL DEFAULT 0, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
 INSERT INTO ChecklistItem (ID, IncidentTaskID, ChecklistPageID, StepNumber, SortSequence, TaskDescription, AnswerFormat, AllowedValues, HelpText, IsRequired, IsRepeatable, RepeatLabel) VALUES
- ('CI-2001-1', 2001, 'CP-2001-1', 1, 1, 'Pump isolated and locked out?', 'Radio', 'Yes,No', 'Lock the isolator and keep the key.', 1, 0, ''),
- ('CI-2001-2', 2001, 'CP-2001-1', 2, 2, 'Site notes', 'Notes', '', '', 0, 0, ''),
- ('CI-2001-3', 2001, 'CP-2001-2', 1, 1, 'Discharge pressure (bar)', 'Number', '', 'Read the gauge at full flow.', 1, 1, 'Add another reading'),
- ('CI-2001-4', 2001, 'CP-2001-2', 2, 2, 'Customer signature', 'Signature', '', '', 1, 0, '');
+ ('CI-2001-1', 2001, 'CP-2001-1', 1, 'T001-P001-001', 'Pump isolated and locked out?', 'Radio', 'Yes;No', 'Lock the isolator and keep the key.', 1, 0, ''),
+ ('CI-2001-2', 2001, 'CP-2001-1', 2, 'T001-P001-002', 'Site notes', 'Notes', '', '', 0, 0, ''),
+ ('CI-2001-5', 2001, 'CP-2001-1', 3, 'T001-P001-003', 'Isolator tag number', 'Text', '', '', 0, 0, ''),
+ ('CI-2001-6', 2001, 'CP-2001-1', 4, 'T001-P001-004', 'Pump condition', 'SelectList', 'Good;Worn;Replace', '', 1, 0, ''),
+ ('CI-2001-7', 2001, 'CP-2001-1', 5, 'T001-P001-005', 'Last service date', 'Date', '', '', 0, 0, ''),
+ ('CI-2001-8', 2001, 'CP-2001-1', 6, 'T001-P001-006', 'Inspection started', 'DateTime', '', '', 0, 0, ''),
+ ('CI-2001-9', 2001, 'CP-2001-1', 7, 'T001-P001-007', 'Site contact phone', 'Phone', '', '', 0, 0, ''),
+ ('CI-2001-10', 2001, 'CP-2001-1', 8, 'T001-P001-008', 'Pump serial number', 'Barcode', '', '', 0, 0, ''),
+ ('CI-2001-11', 2001, 'CP-2001-1', 9, 'T001-P001-009', 'Photos and documents', 'Label', '', '', 0, 0, ''),
+ ('CI-2001-12', 2001, 'CP-2001-1', 10, 'T001-P001-010', 'Photo of the pump plate', 'Attachment', '', '', 0, 0, ''),
+ ('CI-2001-3', 2001, 'CP-2001-2', 1, 'T001-P002-001', 'Discharge pressure (bar)', 'Number', '', 'Read the gauge at full flow.', 1, 1, 'Add another reading'),
+ ('CI-2001-4', 2001, 'CP-2001-2', 2, 'T001-P002-002', 'Customer signature', 'Signature', '', '', 1, 0, '');
 
 CREATE TABLE Timesheetdetail (ID INT PRIMARY KEY, IncidentID INT REFERENCES Incident (ID), EmployeeCode NVARCHAR NOT NULL DEFAULT '', Subject NVARCHAR NOT NULL DEFAULT '',
     StartDateTime DATETIME, EndDateTime DATETIME, FullAddress NVARCHAR NOT NULL DEFAULT '', Latitude DECIMAL, Longitude DECIMAL,
@@ -371,12 +385,17 @@ ALTER TABLE Timesheetdetail ADD COLUMN CompanyName NVARCHAR;
 UPDATE Timesheetdetail SET CompanyName = (SELECT CompanyName FROM Incident WHERE Incident.ID = Timesheetdetail.IncidentID);
 
 CREATE TABLE Attachment (DocumentIndex INT PRIMARY KEY, LinkType NVARCHAR NOT NULL DEFAULT '', LinkValue NVARCHAR NOT NULL DEFAULT '', DocumentName NVARCHAR NOT NULL DEFAULT '',
-    DocumentType NVARCHAR NOT NULL DEFAULT '', Description NVARCHAR NOT NULL DEFAULT '', KBAccess NVARCHAR NOT NULL DEFAULT 'Internal', DocumentTable NVARCHAR NOT NULL DEFAULT '',
+    DocumentType NVARCHAR NOT NULL DEFAULT '', Description NVARCHAR NOT NULL DEFAULT '', KBGroup NVARCHAR NOT NULL DEFAULT 'Internal', DocumentTable NVARCHAR NOT NULL DEFAULT '',
     DocumentKey NVARCHAR NOT NULL DEFAULT '', Document TEXT NOT NULL DEFAULT '', Thumbnail TEXT NOT NULL DEFAULT '', MobileProFilePath NVARCHAR NOT NULL DEFAULT '', MobileProIsDownloaded INT NOT NULL DEFAULT 0,
     MobileProRecordIsDeleted INT NOT NULL DEFAULT 0, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
 INSERT INTO Attachment (DocumentIndex, LinkType, LinkValue, DocumentName, DocumentType, Description) VALUES
  (5001, 'Incident', '1001', 'pump-room-notes.txt', 'text/plain', 'Pump room access notes');
 INSERT INTO AttachmentDocument (DocumentIndex, Content) VALUES (5001, CAST('Pump room: key at the marina office. Isolator on the north wall.' AS BLOB));
+-- The help document of a checklist item (ChecklistItem.HelpDocumentIndex).
+INSERT INTO Attachment (DocumentIndex, LinkType, LinkValue, DocumentName, DocumentType, Description) VALUES
+ (5004, 'ChecklistItem', 'CI-2001-3', 'gauge-reading-guide.txt', 'text/plain', 'How to read the discharge gauge');
+INSERT INTO AttachmentDocument (DocumentIndex, Content) VALUES (5004, CAST('Open the discharge valve fully, wait 30 seconds, read the outer bar scale.' AS BLOB));
+UPDATE ChecklistItem SET HelpDocumentIndex = 5004 WHERE ID = 'CI-2001-3';
 
 CREATE TABLE MobileGPSActivity (record INT PRIMARY KEY, ActivityDate DATETIME, EmployeeCode NVARCHAR NOT NULL DEFAULT '', UserID NVARCHAR NOT NULL DEFAULT '',
     DeviceID NVARCHAR NOT NULL DEFAULT '', ActivityType NVARCHAR NOT NULL DEFAULT '', Latitude DECIMAL, Longitude DECIMAL, Accuracy DECIMAL, Speed DECIMAL, Altitude DECIMAL,
@@ -406,6 +425,8 @@ INSERT INTO MobileDBSchemaColumn
 SELECT s.Name, c.name, upper(c.type), c.pk > 0, coalesce(f."to", ''), coalesce(f."table", ''), c.cid
 FROM MobileDBSchema s JOIN pragma_table_info(s.SQLTableName) c LEFT JOIN pragma_foreign_key_list(s.SQLTableName) f ON f."from" = c.name
 WHERE NOT (s.Entity IN ('Form', 'Table') AND c.name = 'DependentEntities') AND c.name <> 'MobileProRecordIsDeleted';
+-- A checklist item's document is an Attachment (0 when it has none, so no enforced foreign key).
+UPDATE MobileDBSchemaColumn SET ReferencedColumn = 'DocumentIndex', ReferencedTable = 'Attachment' WHERE MobileDBSchemaName = 'ChecklistItem' AND ColumnName = 'DocumentIndex';
 
 CREATE TABLE MobileDBSchemaColumnFKReference (ID UNIQUEIDENTIFIER PRIMARY KEY, TableName NVARCHAR NOT NULL, ColumnName NVARCHAR NOT NULL, ReferencedTableName NVARCHAR NOT NULL,
     ReferencedColumnName NVARCHAR NOT NULL, CreateDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000', ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
