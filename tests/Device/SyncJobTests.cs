@@ -305,6 +305,10 @@ namespace Ralrivel.MobilePro.Tests.Device
             mfptSession.WaitFor("Cancel upload and revert local changes?");
             mfptSession.Do("tap xxamErrorOKButton");
             mfptSession.WaitFor("Label xxamTotalRowsLabel \"Total 0 rows\"");
+            using (MobileProSqliteConnectionV10 sqlConnection = MobileProApp.Instance.OpenSqliteConnection())
+            {
+                Assert.Equal("Compressor replacement", sqlConnection.ExecuteScalar<string>("SELECT Description FROM IncidentTask WHERE ID = 2002"));
+            }
             Home();
         }
 
