@@ -188,6 +188,8 @@ namespace Ralrivel.MobilePro.Tests.Device
             Assert.Contains("Label xxamCompatVersionLabel \"Compatibility v25\"", strScreen);
             Assert.Contains("[uri] tel:555-010-0100", mfptSession.Do("tap 555-010-0100"));
             Assert.Contains("[email] To: sales@mobile-vendor.example", mfptSession.Do("tap sales@mobile-vendor.example"));
+            Assert.Contains("Label xxamReleaseNotesContent \"Ralrivel MobilePro release 1.23.0", mfptSession.Do("tap xxamReleaseNotesImageButton"));
+            mfptSession.Do("tap xxamReleaseNotesImageButton");
 
             strScreen = OpenSideMenuEntry("Terms and Conditions");
             Assert.Contains("Label xxamTnCLabel \"Ralrivel MobilePro terms and conditions.", strScreen);
