@@ -1,0 +1,189 @@
+using System;
+using System.Diagnostics;
+using System.Threading;
+using DeviceHub;
+using Ralrivel.DataTransferService;
+using Xunit;
+
+namespace Ralrivel.MobilePro.Tests.Device
+{
+    /// <summary>
+    /// The jobs around business records: the server-defined menu, finding records in lists (offline and
+    /// online), editing a record through its form, and moving it through its workflow.
+    /// </summary>
+    [Collection("Device")]
+    public class RecordJobTests
+    {
+        private readonly DeviceSession mfptSession;
+
+        public RecordJobTests(DeviceSession pfptSession) => mfptSession = pfptSession;
+
+        /// <summary>Home, once the popups a fresh device shows over the menu (the GPS disclosure, error dialogs) are closed top first.</summary>
+        private string Home()
+        {
+            mfptSession.SignIn();
+            string strScreen = mfptSession.Do("show");
+            for (int i = 0; i < 5 && strScreen.Contains("--- popups ---"); i++)
+            {
+                if (strScreen.LastIndexOf("\nGPSTrackingDisclosurePageV10\n") > strScreen.LastIndexOf("\nErrorPageV10\n")) strScreen = mfptSession.Do("tap OK");
+                else if (strScreen.Contains("\nErrorPageV10\n")) strScreen = mfptSession.Do("tap xxamErrorOKButton");
+                else break;
+            }
+            return mfptSession.Home();
+        }
+
+        /// <summary>A field of the Timesheetdetail record whose key field holds the key value, as the server holds it, once it equals the expected value or the time is up.</summary>
+        private string ServerAppointmentValue(string pstrKeyField, string pstrKeyValue, string pstrFieldName, string pstrExpected)
+        {
+            string strValue = null;
+            Stopwatch sysStopwatch = Stopwatch.StartNew();
+            do
+            {
+                FENREBEXCoreXmlDocument xmlRequest = new FENREBEXCoreXmlDocument(TransferDirection.OUTBOUND);
+                xmlRequest.AppendRecordXmlNode().SetValue("SQLTableName", "Timesheetdetail");
+                FENREBEXCoreXmlDocument xmlResponse = mfptSession.Server.ExecuteFENREBEXTransfer("RalrivelMobileProReadRalrivelApp-Timesheetdetail-InExport", DeviceSession.cstrUserID, PublicDES3Crypto.EncryptString(DeviceSession.cstrPassword), xmlRequest);
+                for (int intRecord = 0; intRecord < xmlResponse.RecordXmlNodeCount(); intRecord++)
+                {
+                    if (xmlResponse.GetRecordXmlNode(intRecord).GetValue(pstrKeyField) == pstrKeyValue) strValue = xmlResponse.GetRecordXmlNode(intRecord).GetValue(pstrFieldName);
+                }
+                if (strValue != pstrExpected) Thread.Sleep(250);
+            }
+            while (strValue != pstrExpected && sysStopwatch.Elapsed < TimeSpan.FromSeconds(30));
+            return strValue;
+        }
+
+        [Fact]
+        public void MenuShowsGroupsCountsSubmenusAndTodaysAppointmentsOnTheMiniMap()
+        {
+            string strScreen = Home();
+
+            Assert.Contains("Label xxamMenuEntryItemLabel \"Appointments\"", strScreen);
+            Assert.Contains("Label xxamMenuEntryItemRecordsCountLabel", strScreen);
+            Assert.Contains("CustomMapPinV10 \"Portside Marina / 12 Harbour Road, Portside\" (marker)", strScreen);
+            Assert.DoesNotContain("Label xxamMenuEntryItemLabel \"Parts Catalog\"", strScreen);
+
+            strScreen = mfptSession.Do("tap Field Service");
+            Assert.Contains("Label FieldService \"Field Service\" (tappable)", strScreen);
+            Assert.Contains("Label xxamMenuEntryItemLabel \"Parts Catalog\"", strScreen);
+            Assert.DoesNotContain("Label xxamMenuEntryItemLabel \"Appointments\"", strScreen);
+
+            Assert.Contains("Label xxamMenuEntryItemLabel \"Appointments\"", mfptSession.Do("tap Home"));
+        }
+
+        [Fact]
+        public void AppointmentsListIsSearchedSortedAndNarrowedByItsTab()
+        {
+            Home();
+            mfptSession.Do("tap Appointments");
+            mfptSession.WaitFor("page: SystemTablePageV10 \"Appointments\"");
+            mfptSession.WaitFor("\"Pump inspection at Portside Marina\"");
+
+            mfptSession.Do("type xxamTableSearchEntry Chiller");
+            mfptSession.Do("tap xxamTableSearchButton");
+            string strScreen = mfptSession.WaitFor("Total 2 rows");
+            Assert.DoesNotContain("\"Pump inspection at Portside Marina\"", strScreen);
+
+            mfptSession.Do("tap xxamTableSortByColumnButton");
+            Assert.Contains("RadPopup trkFieldListPopup", mfptSession.Do("show"));
+            strScreen = mfptSession.Do("tap Subject");
+            Assert.True(strScreen.IndexOf("\"Chiller follow-up at Eastfield Dairy\"") < strScreen.IndexOf("\"Chiller repair at Eastfield Dairy\""), strScreen);
+
+            mfptSession.Do("tap xxamTableSearchClearButton");
+            mfptSession.Do("tap xxamTableTabPicker");
+            mfptSession.Do("answer Today");
+            strScreen = mfptSession.WaitFor("Picker xxamTableTabPicker \"Today\"");
+            strScreen = mfptSession.WaitFor("\"Pump inspection at Portside Marina\"");
+            Assert.DoesNotContain("\"Chiller follow-up at Eastfield Dairy\"", strScreen);
+            Assert.Contains("xxamDateTimeTableFieldValueLabel \"" + DateTime.Today.ToString("MM/dd/yyyy"), strScreen);
+
+            Assert.Contains("page: MenuPageV10", Home());
+        }
+
+        [Fact]
+        public void OnlinePartsCatalogPagesOnTheServerAndFindsAScannedBarcode()
+        {
+            Home();
+            mfptSession.Do("tap Field Service");
+            mfptSession.Do("tap Parts Catalog");
+            string strScreen = mfptSession.WaitFor("Page 1 of 2");
+            Assert.Contains("\"Centrifugal pump 1.5 kW\"", strScreen);
+            Assert.DoesNotContain("\"Mechanical seal kit\"", strScreen);
+
+            mfptSession.Do("tap xxamNextPageButton");
+            mfptSession.WaitFor("\"Mechanical seal kit\"");
+
+            StandInDevice.SendInput("scan", "FILTER-20");
+            strScreen = mfptSession.Do("tap xxamTableSearchBarcodeButton");
+            // The camera is allowed when the app asks; an older request (location) may be answered first.
+            for (int i = 0; i < 4 && !mfptSession.Do("wait 1").Contains("Entry xxamTableSearchEntry \"FILTER-20\""); i++)
+            {
+                mfptSession.Do("permission granted");
+            }
+            strScreen = mfptSession.WaitFor("Total 1 rows");
+            Assert.Contains("\"Inlet filter 20 micron\"", strScreen);
+
+            Assert.Contains("page: MenuPageV10", Home());
+        }
+
+        [Fact]
+        public void AppointmentEditedInItsFormIsSavedAndUploadedToTheServer()
+        {
+            Home();
+            mfptSession.Do("tap Appointments");
+            mfptSession.WaitFor("\"Chiller follow-up at Eastfield Dairy\"");
+            mfptSession.Do("tap Chiller follow-up at Eastfield Dairy");
+            mfptSession.WaitFor("page: SystemFormPage \"Appointment - Chiller follow-up at Eastfield Dairy\"");
+
+            mfptSession.Do("tap 480 Mill Lane, Eastfield");
+            mfptSession.Do("type xxamNotesExpandedViewEditor Gate B, 480 Mill Lane, Eastfield");
+            mfptSession.Do("tap xxamNotesExpandedViewOKButton");
+            mfptSession.Do("tap xxamFloatingSaveButton");
+            mfptSession.WaitFor("Label xxamFormFieldValueLabel \"Gate B, 480 Mill Lane, Eastfield\"");
+
+            Assert.Equal("Gate B, 480 Mill Lane, Eastfield", ServerAppointmentValue("ID", "3003", "FullAddress", "Gate B, 480 Mill Lane, Eastfield"));
+            Assert.Contains("page: MenuPageV10", Home());
+        }
+
+        [Fact]
+        public void NewAppointmentAddedFromTheListIsUploadedToTheServer()
+        {
+            Home();
+            mfptSession.Do("tap Appointments");
+            mfptSession.WaitFor("page: SystemTablePageV10 \"Appointments\"");
+            mfptSession.Do("tap ic_add_48pt.png");
+            mfptSession.WaitFor("page: SystemFormPage \"New - Appointment\"");
+
+            mfptSession.Do("tap xxamFormFieldValueLabel");
+            mfptSession.Do("type xxamNotesExpandedViewEditor Filter swap at the depot");
+            mfptSession.Do("tap xxamNotesExpandedViewOKButton");
+            mfptSession.Do("type xxamCustomNullableDatePickerV10 12/16/2026");
+            mfptSession.Do("type xxamCustomNullableTimePickerV10 10:00");
+            mfptSession.Do("type xxamCustomNullableDatePickerV10#2 12/16/2026");
+            mfptSession.Do("type xxamCustomNullableTimePickerV10#2 11:30");
+            mfptSession.Do("tap xxamFloatingSaveButton");
+            mfptSession.WaitFor("page: SystemFormPage \"Appointment - Filter swap at the depot\"");
+
+            Assert.Equal("Filter swap at the depot", ServerAppointmentValue("Subject", "Filter swap at the depot", "Subject", "Filter swap at the depot"));
+            Assert.Contains("page: MenuPageV10", Home());
+        }
+
+        [Fact]
+        public void CompleteWorkflowButtonMovesTheAppointmentToCompletedOnTheServer()
+        {
+            Home();
+            mfptSession.Do("tap Appointments");
+            mfptSession.WaitFor("\"Chiller follow-up at Eastfield Dairy\"");
+            mfptSession.Do("tap Chiller follow-up at Eastfield Dairy");
+            mfptSession.WaitFor("Label xxamWorkflowActionButtonLabel \"Complete\"");
+
+            mfptSession.Do("tap Complete");
+            mfptSession.WaitFor("Confirm Complete");
+            mfptSession.Do("tap xxamErrorOKButton");
+            string strScreen = mfptSession.WaitFor("Label xxamFormFieldValueLabel \"Completed\"");
+            Assert.DoesNotContain("Label xxamWorkflowActionButtonLabel \"Complete\"", strScreen);
+
+            Assert.Equal("Completed", ServerAppointmentValue("ID", "3003", "Status", "Completed"));
+            Assert.Contains("page: MenuPageV10", Home());
+        }
+    }
+}
