@@ -184,6 +184,7 @@ INSERT INTO FormField (ID, FormName, TabName, FieldName, ControlType, TabOrder, 
  ('0f0d0000-0000-4000-8000-000000000022', 'MPRO_INCIDENTTASK', 'General', 'Status', 'Select', 2, 2, 'Status', 'String', 1, 0, 0, 'Open,Completed', '0f0c0000-0000-4000-8000-000000000003', 2, '0f0b0000-0000-4000-8000-000000000003'),
  ('0f0d0000-0000-4000-8000-000000000023', 'MPRO_INCIDENTTASK', 'General', 'btn_checklist', 'Button', 3, 3, 'Checklist', 'String', 0, 0, 0, '', '0f0c0000-0000-4000-8000-000000000003', 3, '0f0b0000-0000-4000-8000-000000000003'),
  ('0f0d0000-0000-4000-8000-000000000024', 'MPRO_INCIDENTTASK', 'General', 'EmployeeCode', 'Text', 4, 4, 'Technician', 'String', 1, 1, 0, '', '0f0c0000-0000-4000-8000-000000000003', 4, '0f0b0000-0000-4000-8000-000000000003');
+UPDATE Form SET AllowDelete = 1 WHERE FormName = 'MPRO_APPOINTMENT';
 UPDATE FormField SET BindingType = 'Unbound', OnClick = 'LoadPage(Type:CHECKLIST,Document:MPRO_CHECKLIST,ID:[ID],TITLE:[Description])' WHERE FieldName = 'btn_checklist';
 -- Buttons that hand the incident's contact and address to the phone's apps, and its charge to the PaySimple app.
 INSERT INTO FormField (ID, FormName, TabName, FieldName, ControlType, TabOrder, Row, Label, DataType, Required, ReadOnlyModify, Hidden, SelectList, RelativeFormSectionID, RelativeRow, RelativeFormTabID, BindingType, OnClick) VALUES
@@ -192,6 +193,12 @@ INSERT INTO FormField (ID, FormName, TabName, FieldName, ControlType, TabOrder, 
  ('0f0d0000-0000-4000-8000-000000000017', 'MPRO_INCIDENT', 'General', 'btn_email', 'Button', 7, 7, 'Email', 'String', 0, 0, 0, '', '0f0c0000-0000-4000-8000-000000000002', 7, '0f0b0000-0000-4000-8000-000000000002', 'Unbound', 'LoadPage(Type:EXTERNALAPP,URL:Target=Email|Addresses=[ContactEmail]|Subject=Incident [IncidentNumber])'),
  ('0f0d0000-0000-4000-8000-000000000018', 'MPRO_INCIDENT', 'General', 'btn_directions', 'Button', 8, 8, 'Directions', 'String', 0, 0, 0, '', '0f0c0000-0000-4000-8000-000000000002', 8, '0f0b0000-0000-4000-8000-000000000002', 'Unbound', 'LoadPage(Type:EXTERNALAPP,URL:Target=Map|NavigationMode=Driving|Location=[FullAddress])'),
  ('0f0d0000-0000-4000-8000-000000000019', 'MPRO_INCIDENT', 'General', 'btn_payment', 'Button', 9, 9, 'Take Payment', 'String', 0, 0, 0, '', '0f0c0000-0000-4000-8000-000000000002', 9, '0f0b0000-0000-4000-8000-000000000002', 'Unbound', 'LoadPage(Type:EXTERNALAPP,URL:Target=PaySimple|ID=[ID]|Amount=120.00|Description=Incident [IncidentNumber])');
+-- The customer's other work orders, pulled from the server on demand (history table in the incident form, linked by its address).
+INSERT INTO FormField (ID, FormName, TabName, FieldName, ControlType, TabOrder, Row, Label, DataType, Required, ReadOnlyModify, Hidden, SelectList, RelativeFormSectionID, RelativeRow, RelativeFormTabID) VALUES
+ ('0f0d0000-0000-4000-8000-0000000000a1', 'MPRO_INCIDENT', 'General', 'AddressID', 'Text', 10, 10, 'Address ID', 'String', 0, 1, 1, '', '0f0c0000-0000-4000-8000-000000000002', 10, '0f0b0000-0000-4000-8000-000000000002'),
+ ('0f0d0000-0000-4000-8000-0000000000a2', 'MPRO_INCIDENT', 'General', 'EquipmentLineID', 'Text', 11, 11, 'Equipment', 'String', 0, 1, 1, '', '0f0c0000-0000-4000-8000-000000000002', 11, '0f0b0000-0000-4000-8000-000000000002'),
+ ('0f0d0000-0000-4000-8000-0000000000a3', 'MPRO_INCIDENT', 'General', 'IncidentHistory', 'Table', 12, 12, 'Work order history', 'String', 0, 0, 0, '', '0f0c0000-0000-4000-8000-000000000002', 12, '0f0b0000-0000-4000-8000-000000000002');
+UPDATE FormField SET BindingType = 'Unbound', LookUpTable = 'MPRO_INCIDENTHISTORY', LookUpLinkField = 'AddressID' WHERE FieldName = 'IncidentHistory';
 
 CREATE TABLE TableDef (TableName NVARCHAR NOT NULL, ID UNIQUEIDENTIFIER PRIMARY KEY, IDField NVARCHAR NOT NULL DEFAULT 'ID', Title NVARCHAR NOT NULL, BaseTable NVARCHAR NOT NULL,
     UpdateTable NVARCHAR NOT NULL, DefaultSortField NVARCHAR NOT NULL DEFAULT '', DefaultSortOrder NVARCHAR NOT NULL DEFAULT 'ASC', Rows INT NOT NULL DEFAULT 25, Align NVARCHAR NOT NULL DEFAULT 'Left',
@@ -211,6 +218,8 @@ INSERT INTO TableDef (TableName, ID, Title, BaseTable, UpdateTable, DefaultSortF
  ('MPRO_NOTIFICATIONRECIPIENT', '0f0e0000-0000-4000-8000-000000000004', 'Notification Recipients', 'NotificationRecipient', 'NotificationRecipient', 'UserName', '', 'UserName', NULL, NULL, 'Notification Recipient'),
  ('MPRO_PARTSCATALOG', '0f0e0000-0000-4000-8000-000000000005', 'Parts Catalog', 'PartsCatalog', 'PartsCatalog', 'Description', '', 'Description', NULL, NULL, 'Parts Catalog');
 UPDATE TableDef SET CodeBehindAssembly = 'Ralrivel.MobilePro.UI.SystemTables.NotificationRecipientsTable.NotificationRecipientsTableV18', AllowAdd = 0 WHERE TableName = 'MPRO_NOTIFICATIONRECIPIENT';
+INSERT INTO TableDef (TableName, ID, Title, BaseTable, UpdateTable, DefaultSortField, DefaultSortOrder, LinkField, LabelField, CodeBehindAssembly, AllowAdd, Entity) VALUES
+ ('MPRO_INCIDENTHISTORY', '0f0e0000-0000-4000-8000-0000000000a1', 'Work Order History', 'Incident', 'Incident', 'IncidentNumber', 'DESC', 'AddressID', 'IncidentNumber', 'Ralrivel.MobilePro.UI.SystemTables.IncidentHistoryTable.IncidentHistoryTableViewV15', 0, 'Incident');
 UPDATE TableDef SET TransferName = 'RalrivelMobileProReadRalrivelApp-PartsCatalog-LiveExport', AllowAdd = 0, AllowModify = 0, Rows = 2 WHERE TableName = 'MPRO_PARTSCATALOG';
 
 CREATE TABLE TableField (ID UNIQUEIDENTIFIER PRIMARY KEY, TableName NVARCHAR NOT NULL, FieldName NVARCHAR NOT NULL, ColumnHeading NVARCHAR NOT NULL, Col INT NOT NULL, Width INT NOT NULL DEFAULT 150,
@@ -224,6 +233,8 @@ CREATE TABLE TableField (ID UNIQUEIDENTIFIER PRIMARY KEY, TableName NVARCHAR NOT
     IsCore INT NOT NULL DEFAULT 1, IsActive INT NOT NULL DEFAULT 1, IsCustomized INT NOT NULL DEFAULT 0, LabelIcon NVARCHAR NOT NULL DEFAULT '', SecurityAllowRead INT NOT NULL DEFAULT 1,
     SecurityAllowModify INT NOT NULL DEFAULT 1, SecurityUserGroup NVARCHAR NOT NULL DEFAULT '');
 INSERT INTO TableField (ID, TableName, FieldName, ColumnHeading, Col, DataType, DetailForm, LinkField) VALUES
+ ('0f0f0000-0000-4000-8000-0000000000a1', 'MPRO_INCIDENTHISTORY', 'IncidentNumber', 'Work order', 1, 'String', NULL, ''),
+ ('0f0f0000-0000-4000-8000-0000000000a2', 'MPRO_INCIDENTHISTORY', 'Status', 'Status', 2, 'String', NULL, ''),
  ('0f0f0000-0000-4000-8000-000000000001', 'MPRO_APPOINTMENTS', 'Subject', 'Subject', 1, 'String', 'MPRO_APPOINTMENT', 'ID'),
  ('0f0f0000-0000-4000-8000-000000000002', 'MPRO_APPOINTMENTS', 'StartDateTime', 'Start', 2, 'DateTime', NULL, ''),
  ('0f0f0000-0000-4000-8000-000000000003', 'MPRO_APPOINTMENTS', 'Status', 'Status', 3, 'String', NULL, ''),
@@ -314,7 +325,7 @@ CREATE TABLE UserProfile (UserID NVARCHAR PRIMARY KEY, UserName NVARCHAR NOT NUL
 INSERT INTO UserProfile (UserID, UserName, EmployeeCode, UserEmail) VALUES ('tech', 'Terry Tech', 'EMP001', 'terry.tech@ralrivel.example');
 INSERT INTO UserProfile (UserID, UserName, EmployeeCode, UserEmail) VALUES ('tech2', 'Toni Tech', 'EMP003', 'toni.tech@ralrivel.example');
 
-CREATE TABLE Incident (ID INT PRIMARY KEY, IncidentNumber NVARCHAR NOT NULL DEFAULT '', AddressID INT REFERENCES Address (ID), EquipmentLineID NVARCHAR NOT NULL DEFAULT '', CompanyName NVARCHAR NOT NULL DEFAULT '',
+CREATE TABLE Incident (ID INT PRIMARY KEY, IncidentNumber NVARCHAR NOT NULL DEFAULT '', AddressID NVARCHAR REFERENCES Address (ID), EquipmentLineID NVARCHAR NOT NULL DEFAULT '', CompanyName NVARCHAR NOT NULL DEFAULT '',
     FullAddress NVARCHAR NOT NULL DEFAULT '', Latitude DECIMAL, Longitude DECIMAL, EmployeeCode NVARCHAR NOT NULL DEFAULT '', Status NVARCHAR NOT NULL DEFAULT 'Open',
     StatusInfo NVARCHAR NOT NULL DEFAULT '', CreateDate DATETIME NOT NULL DEFAULT (strftime('%Y-%m-%dT%H:%M:%f', 'now')), MobileProRecordIsDeleted INT NOT NULL DEFAULT 0,
     ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');

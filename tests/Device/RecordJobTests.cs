@@ -145,7 +145,7 @@ namespace Ralrivel.MobilePro.Tests.Device
         }
 
         [Fact]
-        public void NewAppointmentAddedFromTheListIsUploadedToTheServer()
+        public void NewAppointmentAddedFromTheListReachesTheServerAndLeavesItWhenDeleted()
         {
             Home();
             mfptSession.Do("tap Appointments");
@@ -164,6 +164,28 @@ namespace Ralrivel.MobilePro.Tests.Device
             mfptSession.WaitFor("page: SystemFormPage \"Appointment - Filter swap at the depot\"");
 
             Assert.Equal("Filter swap at the depot", ServerAppointmentValue("Subject", "Filter swap at the depot", "Subject", "Filter swap at the depot"));
+
+            mfptSession.Do("tap mxamEllipsesToolbarItem");
+            mfptSession.Do("answer Delete Appointment");
+            mfptSession.WaitFor("Are you sure you want to delete this record?");
+            mfptSession.Do("tap xxamErrorOKButton");
+            mfptSession.WaitFor("page: SystemTablePageV10 \"Appointments\"");
+
+            Assert.Null(ServerAppointmentValue("Subject", "Filter swap at the depot", "Subject", null));
+            Assert.Contains("page: MenuPageV10", Home());
+        }
+
+        [Fact]
+        public void IncidentFormListsTheCustomersEarlierWorkOrdersPulledFromTheServer()
+        {
+            Home();
+            mfptSession.Do("tap Incidents");
+            mfptSession.WaitFor("\"1002\"");
+            mfptSession.Do("tap 1002");
+            mfptSession.WaitFor("page: SystemFormPage \"Incident - 1002\"");
+
+            string strScreen = mfptSession.WaitFor("Label xxamFieldTableFieldViewValueLabel \"902\"");
+            Assert.DoesNotContain("Label xxamFieldTableFieldViewValueLabel \"901\"", strScreen);
             Assert.Contains("page: MenuPageV10", Home());
         }
 
