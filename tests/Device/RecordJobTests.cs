@@ -96,6 +96,12 @@ namespace Ralrivel.MobilePro.Tests.Device
             Assert.DoesNotContain("\"Chiller follow-up at Eastfield Dairy\"", strScreen);
             Assert.Contains("xxamDateTimeTableFieldValueLabel \"" + DateTime.Today.ToString("MM/dd/yyyy"), strScreen);
 
+            // The list keeps its tab and order when opened again: back to all appointments by start.
+            mfptSession.Do("tap xxamTableTabPicker");
+            mfptSession.Do("answer All");
+            mfptSession.Do("tap xxamTableSortByColumnButton");
+            mfptSession.Do("tap Start");
+            mfptSession.WaitFor("\"Chiller follow-up at Eastfield Dairy\"");
             Assert.Contains("page: MenuPageV10", Home());
         }
 
