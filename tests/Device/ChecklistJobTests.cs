@@ -44,10 +44,20 @@ namespace Ralrivel.MobilePro.Tests.Device
             return pfncCheck();
         }
 
+        /// <summary>Home, after the location disclosure that the app shows a few seconds after the menu is acknowledged.</summary>
+        private string GoHome()
+        {
+            for (int i = 0; i < 3 && mfptSession.Device.ShowScreen().Contains("GPSTrackingDisclosurePageV10"); i++)
+            {
+                mfptSession.Do("tap OK");
+            }
+            return mfptSession.Home();
+        }
+
         [Fact]
         public void InspectionChecklistIsAnsweredSignedSavedAndUploaded()
         {
-            mfptSession.Home();
+            GoHome();
             mfptSession.Do("tap Field Service");
             mfptSession.Do("tap Incident Tasks");
             mfptSession.WaitFor("\"Annual pump inspection\"");
@@ -86,8 +96,9 @@ namespace Ralrivel.MobilePro.Tests.Device
                     && fptSignature.GetValueInteger("DocumentIndex") > 0;
             }), "the answers, the repeated reading and the signature did not reach the server");
 
-            mfptSession.Do("back");
-            mfptSession.Home();
+            // The sync that the save started ends before the person goes back to the menu.
+            ServerHolds(() => !MobileProApp.Instance.ServerSyncThreadInProgress);
+            GoHome();
         }
     }
 }
