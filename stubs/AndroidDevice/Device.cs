@@ -33,6 +33,8 @@ namespace AndroidDevice
             Environment.SetEnvironmentVariable("HOME", pstrFolder);
             // the app's files folder (LocalApplicationData) exists from installation on, as on Android
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateDirectory(Path.Combine(pstrFolder, ".local", "share")).FullName);
+            // Personal (MyDocuments) is that same files folder on Android
+            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Path.Combine(pstrFolder, ".local", "share"));
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(pstrFolder, ".config")).FullName);
             Environment.SetEnvironmentVariable("TMPDIR", Path.Combine(pstrFolder, "cache"));
             Directory.CreateDirectory(Path.Combine(pstrFolder, "cache"));
@@ -100,11 +102,13 @@ namespace AndroidDevice
                 case "push":
                 case "permission":
                 case "push-opened":
+                case "settings":
                 case "network":
                 case "energysaver":
                 case "orientation":
                     StandInDevice.SendInput(arrParts[0].ToLowerInvariant(), strArg);
                     break;
+                case "link": strMessage = OpenLink(strArg); break;
                 case "calendar":
                     Android.Content.DeviceContentStore.Add(Android.Provider.CalendarContract.Calendars.ContentUri.ToString(), new System.Collections.Generic.Dictionary<string, object>
                     {
@@ -114,9 +118,20 @@ namespace AndroidDevice
                     });
                     break;
                 default:
-                    return "unknown command; commands: tap NAME|TEXT, type NAME TEXT, draw NAME X,Y X,Y...[;X,Y...], back, show, wait SECONDS, answer TEXT, file PATH, scan TEXT, location LAT,LON, push TEXT, push-opened TEXT, permission granted|denied, network WiFi|Cellular|..., energysaver on|off, orientation Portrait|Landscape, calendar NAME" + Environment.NewLine;
+                    return "unknown command; commands: tap NAME|TEXT, type NAME TEXT, draw NAME X,Y X,Y...[;X,Y...], back, show, wait SECONDS, answer TEXT, file PATH, scan TEXT, location LAT,LON, push TEXT, push-opened TEXT, permission granted|denied, settings PERMISSION granted|denied, link URL, network WiFi|Cellular|..., energysaver on|off, orientation Portrait|Landscape, calendar NAME" + Environment.NewLine;
             }
             return (strMessage == null ? "" : strMessage + Environment.NewLine) + ShowScreen();
+        }
+
+        /// <summary>The person opens a link (in a browser, a calendar event, another app): Android hands it to the app's
+        /// activity whose intent filter takes its scheme, the running one (OnNewIntent); else no app opens it.</summary>
+        string OpenLink(string pstrUri)
+        {
+            string strScheme = pstrUri.Split(':')[0];
+            if (!mandActivity.GetType().GetCustomAttributes<IntentFilterAttribute>().Any(f => string.Equals(f.DataScheme, strScheme, StringComparison.OrdinalIgnoreCase)))
+                return "no app opens " + pstrUri;
+            mthdUI.Run(() => mandActivity.PerformNewIntent(new Android.Content.Intent(Android.Content.Intent.ActionView, Android.Net.Uri.Parse(pstrUri))));
+            return null;
         }
 
         string Answer(string pstrAnswer)
@@ -135,6 +150,15 @@ namespace AndroidDevice
                 StandInDevice.CloseDialog(dlg);
                 return null;
             }
+            // an open navigation drawer takes the back key when no popup is over it (DrawerLayout closes its drawers)
+            bool blnDrawerClosed = mthdUI.Run(() =>
+            {
+                if (Screen.OpenPopups().Count > 0 || !(Activity?.FormsApplication?.MainPage is FlyoutPage xamFlyoutPage) || !xamFlyoutPage.IsPresented
+                    || xamFlyoutPage.FlyoutLayoutBehavior == FlyoutLayoutBehavior.Split) return false;
+                xamFlyoutPage.IsPresented = false;
+                return true;
+            });
+            if (blnDrawerClosed) return null;
             // Android's back key goes to the popup plugin first (Rg.Plugins.Popup's Popup.SendBackPressed), which hands it on to the activity when no popup is shown.
             var mthSendBackPressed = Type.GetType("Rg.Plugins.Popup.Popup, Rg.Plugins.Popup")?.GetMethod("SendBackPressed");
             mthdUI.Run(() =>
@@ -153,14 +177,15 @@ namespace AndroidDevice
             return "the app was closed";
         }
 
-        /// <summary>The item on the screen named NAME (x:Name) or showing TEXT: open popups first, top one first, then the page.
-        /// KIND#N is the N-th view of that kind in the same order, for a view with neither name nor text (an empty Entry).</summary>
+        /// <summary>The item on the screen named NAME (x:Name) or showing TEXT: open popups first, top one first, then the page;
+        /// NAME#N is the Nth such item, and KIND#N the N-th view of that kind, for a view with neither name nor text (an empty Entry).</summary>
         ScreenItem Find(Screen pscrScreen, string pstrNameOrText, Func<ScreenItem, bool> pfncAlso = null)
         {
             var lstItems = Enumerable.Reverse(pscrScreen.PopupItems).Concat(pscrScreen.PageItems).Where(i => !(i.Target is Page) || i.Target is FlyoutPage).ToList();
-            var mtcKindNumber = Regex.Match(pstrNameOrText, @"^(\w+)#(\d+)$");
-            if (mtcKindNumber.Success)
-                return lstItems.Where(i => i.Kind == mtcKindNumber.Groups[1].Value).ElementAtOrDefault(int.Parse(mtcKindNumber.Groups[2].Value) - 1);
+            var mtcNumbered = Regex.Match(pstrNameOrText, @"^(.+)#(\d+)$");
+            if (mtcNumbered.Success)
+                return lstItems.Where(i => string.Equals(i.Name, mtcNumbered.Groups[1].Value, StringComparison.OrdinalIgnoreCase) || string.Equals(i.Text, mtcNumbered.Groups[1].Value, StringComparison.OrdinalIgnoreCase)
+                    || i.Kind == mtcNumbered.Groups[1].Value).ElementAtOrDefault(int.Parse(mtcNumbered.Groups[2].Value) - 1);
             return lstItems.FirstOrDefault(i => string.Equals(i.Name, pstrNameOrText, StringComparison.OrdinalIgnoreCase))
                 ?? lstItems.FirstOrDefault(i => string.Equals(i.Text, pstrNameOrText, StringComparison.OrdinalIgnoreCase))
                 ?? (pfncAlso == null ? null : lstItems.FirstOrDefault(pfncAlso));
@@ -180,6 +205,12 @@ namespace AndroidDevice
             return mthdUI.Run(() =>
             {
                 var item = Find(Screen.Read(Activity?.ShownPage), pstrTarget);
+                if (item == null && string.Equals(pstrTarget, "background", StringComparison.OrdinalIgnoreCase) && Screen.OpenPopups().Count == 0 && Screen.OpenAttachedPopups().Count > 0)
+                {
+                    // a tap outside the popup attached to a view (Telerik's RadPopup closes unless modal)
+                    Screen.OpenAttachedPopups().Last().GetType().GetMethod("SendOutsideTapped").Invoke(null, null);
+                    return null;
+                }
                 if (item == null && string.Equals(pstrTarget, "background", StringComparison.OrdinalIgnoreCase) && Screen.OpenPopups().Count > 0)
                 {
                     // a tap on the dimmed background around the top popup (Rg.Plugins.Popup's Popup.SendBackgroundClicked)
@@ -200,6 +231,8 @@ namespace AndroidDevice
                 case ImageButton ibt: ibt.SendClicked(); return null;
                 case Switch swt: swt.IsToggled = !swt.IsToggled; return null;
                 case CheckBox chk: chk.IsChecked = !chk.IsChecked; return null;
+                case Xamarin.Forms.Maps.Pin pin: pin.SendMarkerClick(); return null;
+                case Xamarin.Forms.Maps.Map map: map.SendMapClicked(map.VisibleRegion.Center); return null;
                 case ToolbarItem tbi: ((IMenuItemController)tbi).Activate(); return null;
                 case FlyoutPage xamFlyoutPage: xamFlyoutPage.IsPresented = true; return null;
                 case Picker pck: OpenPicker(pck); return null;

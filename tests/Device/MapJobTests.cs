@@ -1,0 +1,139 @@
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using Ralrivel.DataTransferService;
+using Ralrivel.MobilePro.Utilities;
+using Xunit;
+
+namespace Ralrivel.MobilePro.Tests.Device
+{
+    /// <summary>
+    /// The jobs around the map and the device: today's work on the map, external actions, GPS tracking,
+    /// the device calendar, and records opened from a push notification or a link.
+    /// </summary>
+    [Collection("Device")]
+    public class MapJobTests
+    {
+        private readonly DeviceSession mfptSession;
+
+        public MapJobTests(DeviceSession pfptSession) => mfptSession = pfptSession;
+
+        /// <summary>
+        /// Home, once the popups a fresh device shows over the menu are closed top first, as a person
+        /// closes them: the GPS disclosure (shown 5 seconds after the menu first loads) and error dialogs.
+        /// </summary>
+        private string Home()
+        {
+            mfptSession.SignIn();
+            string strScreen = mfptSession.Do("show");
+            for (int i = 0; i < 5 && strScreen.Contains("--- popups ---"); i++)
+            {
+                int intTop = strScreen.LastIndexOf("\nGPSTrackingDisclosurePageV10\n") > strScreen.LastIndexOf("\nErrorPageV10\n") ? 1 : 0;
+                if (intTop == 1) strScreen = mfptSession.Do("tap OK");
+                else if (strScreen.Contains("\nErrorPageV10\n")) strScreen = mfptSession.Do("tap xxamErrorOKButton");
+                else break;
+            }
+            return mfptSession.Home();
+        }
+
+        [Fact]
+        public void MapShowsTodaysAppointmentsFiltersToWorkOrdersAndHandsOffToTheMapsApp()
+        {
+            Home();
+            mfptSession.Do("tap mxamCustomMapV10");
+            string strScreen = mfptSession.WaitFor("page: MapPageV10");
+            strScreen = mfptSession.WaitFor("of 2\"");
+
+            Assert.Contains("CustomMapPinV10 \"Portside Marina / 12 Harbour Road, Portside\" (marker)", strScreen);
+            Assert.Contains("CustomMapPinV10 \"Eastfield Dairy / 480 Mill Lane, Eastfield\" (marker)", strScreen);
+
+            strScreen = mfptSession.Do("tap outline_directions_white_48pt.png");
+            Assert.Contains("[uri] geo:0,0?q=12%20harbour%20road%2C%20portside", strScreen);
+
+            mfptSession.Do("tap mxamMapPageToolbarItem");
+            mfptSession.Do("tap xxamRecordTypePicker");
+            mfptSession.Do("tap Work Orders Only");
+            mfptSession.Do("tap xxamFilterPopupApplyButton");
+            strScreen = mfptSession.WaitFor("\"1001 - Portside Marina / 12 Harbour Road, Portside\" (marker)");
+
+            Assert.Contains("\"1002 - Eastfield Dairy / 480 Mill Lane, Eastfield\" (marker)", strScreen);
+            Assert.DoesNotContain("\"Portside Marina / 12 Harbour Road, Portside\" (marker)", strScreen);
+            Assert.Contains("W/O", strScreen);
+            Assert.Contains("page: MenuPageV10", Home());
+        }
+
+        [Fact]
+        public void IncidentButtonsCallTextEmailAndRouteButPaymentFindsNoPaySimpleApp()
+        {
+            Home();
+            mfptSession.Do("tap Incidents");
+            mfptSession.WaitFor("\"1001\"");
+            mfptSession.Do("tap 1001");
+            mfptSession.WaitFor("page: SystemFormPage \"Incident - 1001\"");
+
+            Assert.Contains("[uri] tel:+44 20 7946 0101", mfptSession.Do("tap Call"));
+            Assert.Contains("[sms] To: +44 20 7946 0101", mfptSession.Do("tap Text"));
+            Assert.Contains("[email] To: office@portside.example\nSubject: Incident 1001", mfptSession.Do("tap Email"));
+            Assert.Contains("[uri] https://www.google.com/maps/dir/?api=1&destination=12%20harbour%20road", mfptSession.Do("tap Directions"));
+
+            string strScreen = mfptSession.Do("tap Take Payment");
+            Assert.DoesNotContain("paysimple-v1://", strScreen);
+            mfptSession.WaitFor("Unable to Open PaySimple AppConnect to complete payment.");
+            Assert.Contains("page: MenuPageV10", Home());
+        }
+
+        [Fact]
+        public void PushNotificationAndAppointmentLinkOpenTheirRecords()
+        {
+            Home();
+            mfptSession.Do("link fpmobilepro://loadappointment/3002");
+            mfptSession.WaitFor("page: SystemFormPage \"Appointment - Chiller repair at Eastfield Dairy\"");
+            Home();
+
+            mfptSession.Do("push-opened {\"push_notification_type\":\"wf_escalation\",\"base_table\":\"Incident\",\"primary_key_value\":\"1002\",\"title\":\"Escalated\",\"body\":\"Incident 1002 escalated\"}");
+            mfptSession.WaitFor("page: SystemFormPage \"Incident - 1002\"");
+            Assert.Contains("page: MenuPageV10", Home());
+        }
+
+        [Fact]
+        public void GPSTrackingSwitchedOnUploadsTheDevicesLocationsToTheServer()
+        {
+            Home();
+            // what the disclosure asks for: location allowed all the time, in the device's settings
+            mfptSession.Do("settings LocationAlways granted");
+            mfptSession.Do("tap flyout");
+            mfptSession.Do("tap GPS Tracking");
+            mfptSession.WaitFor("page: GPSTrackingPageV15");
+            mfptSession.Do("tap xxamGPSTrackingSettingSwitch");
+            mfptSession.WaitFor("\"GPS Tracking Active.\"");
+
+            mfptSession.Do("location 51.5072,-0.1276,5");
+            mfptSession.Do("location 51.5155,-0.0922,5");
+            mfptSession.Do("tap flyout");
+            mfptSession.Do("tap Sync Now");
+
+            string[] arrLatitudes = new string[0];
+            for (Stopwatch sysStopwatch = Stopwatch.StartNew(); !arrLatitudes.Contains("51.5155") && sysStopwatch.Elapsed.TotalSeconds < 30; Thread.Sleep(250))
+            {
+                var xmlRequest = new FENREBEXCoreXmlDocument(TransferDirection.OUTBOUND);
+                FENREBEXRecordXmlNode xmlRecord = xmlRequest.AppendRecordXmlNode();
+                xmlRecord.SetValue("LastExportedModifyDate", "1900-01-01T00:00:00.000");
+                xmlRecord.SetValue("LastExportedPrimaryKey", "");
+                xmlRecord.SetValue("EmployeeCode", "EMP001");
+                FENREBEXCoreXmlDocument xmlActivities = mfptSession.Server.ExecuteFENREBEXTransfer("RalrivelMobileProReadRalrivelApp-MobileGPSActivity-InExport",
+                    DeviceSession.cstrUserID, PublicDES3Crypto.EncryptString(DeviceSession.cstrPassword), xmlRequest);
+                arrLatitudes = Enumerable.Range(0, xmlActivities.RecordXmlNodeCount()).Select(i => xmlActivities.GetRecordXmlNode(i).GetValue("Latitude")).ToArray();
+            }
+            Assert.Contains("51.5072", arrLatitudes);
+            Assert.Contains("51.5155", arrLatitudes);
+
+            Home();
+            mfptSession.Do("tap flyout");
+            mfptSession.Do("tap GPS Tracking");
+            mfptSession.WaitFor("page: GPSTrackingPageV15");
+            mfptSession.Do("tap xxamGPSTrackingSettingSwitch");
+            mfptSession.WaitFor("\"GPS Tracking Inactive.\"");
+            Assert.Contains("page: MenuPageV10", Home());
+        }
+    }
+}
