@@ -134,11 +134,12 @@ namespace AndroidDevice
             return null;
         }
 
+        /// <summary>Answers the open dialog with the button showing that text (its spaces are not seen on the screen).</summary>
         string Answer(string pstrAnswer)
         {
             var dlg = StandInDevice.OpenDialogs.LastOrDefault();
             if (dlg == null) return "no dialog is open";
-            StandInDevice.AnswerDialog(dlg.Buttons.FirstOrDefault(b => string.Equals(b, pstrAnswer, StringComparison.OrdinalIgnoreCase)) ?? pstrAnswer, dlg);
+            StandInDevice.AnswerDialog(dlg.Buttons.FirstOrDefault(b => string.Equals(b?.Trim(), pstrAnswer, StringComparison.OrdinalIgnoreCase)) ?? pstrAnswer, dlg);
             return null;
         }
 
@@ -196,7 +197,7 @@ namespace AndroidDevice
             var dlg = StandInDevice.OpenDialogs.LastOrDefault();
             if (dlg != null)
             {
-                string strButton = dlg.Buttons.FirstOrDefault(b => string.Equals(b, pstrTarget, StringComparison.OrdinalIgnoreCase));
+                string strButton = dlg.Buttons.FirstOrDefault(b => string.Equals(b?.Trim(), pstrTarget, StringComparison.OrdinalIgnoreCase));
                 if (strButton == null) return "a dialog is open: tap one of its buttons (" + string.Join(" | ", dlg.Buttons) + ") or go back";
                 StandInDevice.AnswerDialog(strButton, dlg);
                 return null;

@@ -240,6 +240,38 @@ INSERT INTO TableField (ID, TableName, FieldName, ColumnHeading, Col, DataType, 
 UPDATE TableField SET ControlType = 'DateTime' WHERE DataType = 'DateTime';
 UPDATE TableField SET ControlType = 'Barcode' WHERE TableName = 'MPRO_PARTSCATALOG' AND FieldName = 'BCItemNumber';
 
+-- Documents: an incident's attachments in a table on its form, each opened in the attachment form (view, download, share,
+-- e-mail to notification recipients); the recipients are picked from the distinct-recipients table.
+INSERT INTO Form (ID, FormName, Title, BaseTable, UpdateTable, IDField, TitleField, WorkFlowProcessCode, WorkFlowStatusField, Entity, CodeBehindAssembly) VALUES
+ ('0f0a0000-0000-4000-8000-000000000701', 'MPRO_ATTACHMENT', 'Document', 'Attachment', 'Attachment', 'DocumentIndex', 'DocumentName', NULL, '', 'Attachment', 'Ralrivel.MobilePro.UI.SystemPages.AttachmentPage.AttachmentPageV10');
+INSERT INTO FormTab (ID, FormName, TabName, DisplayLabel) VALUES ('0f0b0000-0000-4000-8000-000000000701', 'MPRO_ATTACHMENT', 'General', 'General');
+INSERT INTO FormSection (ID, FormName, FormTabID, Title) VALUES ('0f0c0000-0000-4000-8000-000000000701', 'MPRO_ATTACHMENT', '0f0b0000-0000-4000-8000-000000000701', 'Document');
+INSERT INTO FormField (ID, FormName, TabName, FieldName, ControlType, TabOrder, Row, Label, DataType, Required, ReadOnlyModify, Hidden, SelectList, RelativeFormSectionID, RelativeRow, RelativeFormTabID) VALUES
+ ('0f0d0000-0000-4000-8000-000000000701', 'MPRO_ATTACHMENT', 'General', 'DocumentIndex', 'Text', 1, 1, 'Document #', 'Integer', 0, 1, 1, '', '0f0c0000-0000-4000-8000-000000000701', 1, '0f0b0000-0000-4000-8000-000000000701'),
+ ('0f0d0000-0000-4000-8000-000000000702', 'MPRO_ATTACHMENT', 'General', 'Thumbnail', 'FileUpload', 2, 2, 'Document', 'String', 0, 0, 0, '', '0f0c0000-0000-4000-8000-000000000701', 2, '0f0b0000-0000-4000-8000-000000000701'),
+ ('0f0d0000-0000-4000-8000-000000000703', 'MPRO_ATTACHMENT', 'General', 'DocumentName', 'Field', 3, 3, 'File name', 'String', 1, 0, 0, '', '0f0c0000-0000-4000-8000-000000000701', 3, '0f0b0000-0000-4000-8000-000000000701'),
+ ('0f0d0000-0000-4000-8000-000000000704', 'MPRO_ATTACHMENT', 'General', 'Description', 'Text', 4, 4, 'Description', 'String', 0, 0, 0, '', '0f0c0000-0000-4000-8000-000000000701', 4, '0f0b0000-0000-4000-8000-000000000701'),
+ ('0f0d0000-0000-4000-8000-000000000705', 'MPRO_ATTACHMENT', 'General', 'KBGroup', 'Field', 5, 5, 'Access', 'String', 0, 1, 0, '', '0f0c0000-0000-4000-8000-000000000701', 5, '0f0b0000-0000-4000-8000-000000000701'),
+ ('0f0d0000-0000-4000-8000-000000000706', 'MPRO_ATTACHMENT', 'General', 'LinkType', 'Field', 6, 6, 'Link type', 'String', 0, 1, 1, '', '0f0c0000-0000-4000-8000-000000000701', 6, '0f0b0000-0000-4000-8000-000000000701'),
+ ('0f0d0000-0000-4000-8000-000000000707', 'MPRO_ATTACHMENT', 'General', 'LinkValue', 'Field', 7, 7, 'Link value', 'String', 0, 1, 1, '', '0f0c0000-0000-4000-8000-000000000701', 7, '0f0b0000-0000-4000-8000-000000000701'),
+ ('0f0d0000-0000-4000-8000-000000000708', 'MPRO_ATTACHMENT', 'General', 'Document', 'Field', 8, 8, 'Content', 'String', 0, 0, 1, '', '0f0c0000-0000-4000-8000-000000000701', 8, '0f0b0000-0000-4000-8000-000000000701'),
+ ('0f0d0000-0000-4000-8000-000000000709', 'MPRO_ATTACHMENT', 'General', 'MobileProFilePath', 'Field', 9, 9, 'Local file', 'String', 0, 0, 1, '', '0f0c0000-0000-4000-8000-000000000701', 9, '0f0b0000-0000-4000-8000-000000000701'),
+ ('0f0d0000-0000-4000-8000-000000000710', 'MPRO_INCIDENT', 'General', 'Attachments', 'Table', 20, 20, 'Documents', 'String', 0, 0, 0, '', '0f0c0000-0000-4000-8000-000000000002', 20, '0f0b0000-0000-4000-8000-000000000002'),
+ ('0f0d0000-0000-4000-8000-000000000711', 'MPRO_INCIDENT', 'General', 'ID', 'Text', 19, 19, 'ID', 'Integer', 0, 1, 1, '', '0f0c0000-0000-4000-8000-000000000002', 19, '0f0b0000-0000-4000-8000-000000000002');
+UPDATE FormField SET BindingType = 'Unbound', LookUpTable = 'MPRO_ATTACHMENTS', LookUpLinkField = 'ID' WHERE ID = '0f0d0000-0000-4000-8000-000000000710';
+INSERT INTO TableDef (TableName, ID, IDField, Title, BaseTable, UpdateTable, DefaultSortField, NewRecordForm, LabelField, WorkFlowProcessCode, WorkFlowStatusField, Entity, CodeBehindAssembly) VALUES
+ ('MPRO_ATTACHMENTS', '0f0e0000-0000-4000-8000-000000000701', 'DocumentIndex', 'Documents', 'Attachment', 'Attachment', 'DocumentName', 'MPRO_ATTACHMENT', 'DocumentName', NULL, NULL, 'Attachment',
+  'Ralrivel.MobilePro.UI.SystemTables.AttachmentTable.AttachmentTableViewV10'),
+ ('MPRO_DISTINCTNOTIFICATIONRECIPIENTS', '0f0e0000-0000-4000-8000-000000000702', 'ID', 'Notification Recipients', 'NotificationRecipient', 'NotificationRecipient', 'UserName', '', 'UserName', NULL, NULL,
+  'Notification Recipient', 'Ralrivel.MobilePro.UI.SystemTables.NotificationRecipientsTable.NotificationRecipientsTableV18');
+UPDATE TableDef SET LinkField = 'LinkValue' WHERE TableName = 'MPRO_ATTACHMENTS';
+UPDATE TableDef SET AllowAdd = 0 WHERE TableName = 'MPRO_DISTINCTNOTIFICATIONRECIPIENTS';
+INSERT INTO TableField (ID, TableName, FieldName, ColumnHeading, Col, DataType, DetailForm, LinkField) VALUES
+ ('0f0f0000-0000-4000-8000-000000000701', 'MPRO_ATTACHMENTS', 'DocumentName', 'File', 1, 'String', 'MPRO_ATTACHMENT', 'DocumentIndex'),
+ ('0f0f0000-0000-4000-8000-000000000702', 'MPRO_ATTACHMENTS', 'Description', 'Description', 2, 'String', NULL, ''),
+ ('0f0f0000-0000-4000-8000-000000000703', 'MPRO_DISTINCTNOTIFICATIONRECIPIENTS', 'UserName', 'Name', 1, 'String', NULL, ''),
+ ('0f0f0000-0000-4000-8000-000000000704', 'MPRO_DISTINCTNOTIFICATIONRECIPIENTS', 'UserEmail', 'E-mail', 2, 'String', NULL, '');
+
 CREATE TABLE Tab (ID UNIQUEIDENTIFIER PRIMARY KEY, ObjectName NVARCHAR NOT NULL, TabName NVARCHAR NOT NULL, Query NVARCHAR NOT NULL, ApplySessionFilter INT NOT NULL DEFAULT 0,
     DisplayLabel NVARCHAR NOT NULL, CreateDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000', ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000', Hidden INT NOT NULL DEFAULT 0,
     TabOrder INT NOT NULL, CodeBehindAssembly NVARCHAR NOT NULL DEFAULT '', IsActive INT NOT NULL DEFAULT 1, IsCore INT NOT NULL DEFAULT 1, IsCustomized INT NOT NULL DEFAULT 0);
