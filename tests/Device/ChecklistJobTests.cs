@@ -54,6 +54,19 @@ namespace Ralrivel.MobilePro.Tests.Device
             return mfptSession.Home();
         }
 
+        /// <summary>Carries out the command and looks at the screen until the device has shown the text; all that was seen.</summary>
+        private string DoUntilShown(string pstrCommand, string pstrShown, int pintSeconds = 15)
+        {
+            string strSeen = mfptSession.Do(pstrCommand);
+            Stopwatch sysStopwatch = Stopwatch.StartNew();
+            while (!strSeen.Contains(pstrShown) && sysStopwatch.Elapsed < TimeSpan.FromSeconds(pintSeconds))
+            {
+                Thread.Sleep(250);
+                strSeen += mfptSession.Device.ShowScreen();
+            }
+            return strSeen;
+        }
+
         [Fact]
         public void InspectionChecklistIsAnsweredSignedSavedAndUploaded()
         {
@@ -98,6 +111,40 @@ namespace Ralrivel.MobilePro.Tests.Device
 
             // The sync that the save started ends before the person goes back to the menu.
             ServerHolds(() => !MobileProApp.Instance.ServerSyncThreadInProgress);
+            GoHome();
+        }
+
+        [Fact]
+        public void IncidentDocumentIsOpenedSharedAndEmailedToANotificationRecipient()
+        {
+            GoHome();
+            mfptSession.Do("tap Incidents");
+            mfptSession.WaitFor("\"1001\"");
+            mfptSession.Do("tap 1001");
+            mfptSession.WaitFor("\"pump-room-notes.txt\"");
+            mfptSession.Do("tap pump-room-notes.txt");
+            mfptSession.WaitFor("xxamThumbnailDocumentButton \"Open Document\"");
+
+            // Not on the device yet, the first tap downloads the document from the server; then it opens.
+            string strSeen = DoUntilShown("tap Open Document", "[open] pump-room-notes.txt", 5);
+            if (!strSeen.Contains("[open] pump-room-notes.txt"))
+            {
+                strSeen = DoUntilShown("tap Open Document", "[open] pump-room-notes.txt");
+            }
+            string strOpenedFile = strSeen.Substring(strSeen.IndexOf("[open] pump-room-notes.txt: ") + "[open] pump-room-notes.txt: ".Length).Split('\n')[0].Trim();
+            Assert.Equal("Pump room: key at the marina office. Isolator on the north wall.", System.IO.File.ReadAllText(strOpenedFile));
+
+            mfptSession.Do("tap mxamEllipsesToolbarItem");
+            Assert.Contains("[share] pump-room-notes.txt: " + strOpenedFile, DoUntilShown("answer Share", "[share]"));
+
+            mfptSession.Do("tap mxamEllipsesToolbarItem");
+            mfptSession.Do("answer Email Document");
+            mfptSession.WaitFor("\"Service Desk\"");
+            mfptSession.Do("tap Service Desk");
+            strSeen = DoUntilShown("tap xxamMultiSelectOKButton", "Attachments: ");
+            Assert.Contains("[email] To: servicedesk@ralrivel.example", strSeen);
+            Assert.Contains("Attachments: " + strOpenedFile, strSeen);
+
             GoHome();
         }
     }
