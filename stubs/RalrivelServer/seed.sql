@@ -101,6 +101,10 @@ INSERT INTO MobileDBSchema (Name, Application, Entity, DependencyOrder, SQLTable
   0, 1, '6c1d8a20-0000-4000-8000-000000000001', 'SELECT COUNT(*) FROM Timesheetdetail WHERE MOBILEPROISHISTORY = 0', 'SELECT Subject FROM Timesheetdetail WHERE ID = @ID', 'StartDateTime'),
  ('Attachment', 'RalrivelApp', 'Attachment', 26, 'Attachment', 'DocumentIndex', 'INT', 'RalrivelMobileProReadRalrivelApp-Attachment-InExport', 'RalrivelMobileProUpdateRalrivelApp-Attachment-InImport', '', 0, 1, '', '', 'SELECT DocumentName FROM Attachment WHERE DocumentIndex = @ID', ''),
  ('MobileGPSActivity', 'RalrivelApp', 'Mobile GPS Activity', 27, 'MobileGPSActivity', 'record', 'INT', 'RalrivelMobileProReadRalrivelApp-MobileGPSActivity-InExport', 'RalrivelMobileProUpdateRalrivelApp-MobileGPSActivity-InImport', '', 0, 1, '', '', '', 'ActivityDate');
+-- Business Central stock: the stock locations and the parts each van holds, read by the app for the stock transfer form.
+INSERT INTO MobileDBSchema (Name, Application, Entity, DependencyOrder, SQLTableName, IDFieldName, IDFieldDataType, ExportFENREBEXTransferName, IsEditableTable) VALUES
+ ('StockLocation', 'RalrivelApp', 'Stock Location', 20, 'StockLocation', 'ID', 'NVARCHAR', 'RalrivelMobileProReadRalrivelApp-StockLocation-InExport', 1),
+ ('VanStock', 'RalrivelApp', 'Van Stock', 20, 'VanStock', 'ID', 'INT', 'RalrivelMobileProReadRalrivelApp-VanStock-InExport', 1);
 
 -- ---------------------------------------------------------------- metadata tables
 CREATE TABLE MenuEntry (ID UNIQUEIDENTIFIER PRIMARY KEY, RootMenuGroup NVARCHAR NOT NULL DEFAULT 'Main', MenuGroup NVARCHAR NOT NULL, Description NVARCHAR NOT NULL DEFAULT '',
@@ -271,6 +275,41 @@ INSERT INTO TableField (ID, TableName, FieldName, ColumnHeading, Col, DataType, 
  ('0f0f0000-0000-4000-8000-000000000702', 'MPRO_ATTACHMENTS', 'Description', 'Description', 2, 'String', NULL, ''),
  ('0f0f0000-0000-4000-8000-000000000703', 'MPRO_DISTINCTNOTIFICATIONRECIPIENTS', 'UserName', 'Name', 1, 'String', NULL, ''),
  ('0f0f0000-0000-4000-8000-000000000704', 'MPRO_DISTINCTNOTIFICATIONRECIPIENTS', 'UserEmail', 'E-mail', 2, 'String', NULL, '');
+
+-- Stock transfer: a van's part opens the Business Central transfer form (its code-behind calls the server online) for the van's location.
+INSERT INTO MenuEntry (ID, MenuGroup, Description, Type, Target, Image, DisplayName, DisplayOrder, Entity) VALUES
+ ('6c1d8a20-0000-4000-8000-000000000701', 'FieldService', 'Parts on the van, transfer stock', 'table', 'MPRO_VANSTOCK', 'menu_expenses.png', 'Van Stock', 9, 'Van Stock');
+INSERT INTO TableDef (TableName, ID, Title, BaseTable, UpdateTable, DefaultSortField, NewRecordForm, LabelField, WorkFlowProcessCode, WorkFlowStatusField, Entity) VALUES
+ ('MPRO_VANSTOCK', '0f0e0000-0000-4000-8000-000000000703', 'Van Stock', 'VanStock', 'VanStock', 'Description', '', 'Description', NULL, NULL, 'Van Stock');
+UPDATE TableDef SET AllowAdd = 0 WHERE TableName = 'MPRO_VANSTOCK';
+INSERT INTO TableField (ID, TableName, FieldName, ColumnHeading, Col, DataType, DetailForm, LinkField) VALUES
+ ('0f0f0000-0000-4000-8000-000000000705', 'MPRO_VANSTOCK', 'Description', 'Part', 1, 'String', 'MPRO_VANSTOCKITEM', 'ID'),
+ ('0f0f0000-0000-4000-8000-000000000706', 'MPRO_VANSTOCK', 'Quantity', 'On the van', 2, 'Integer', NULL, '');
+INSERT INTO Form (ID, FormName, Title, BaseTable, UpdateTable, IDField, TitleField, WorkFlowProcessCode, WorkFlowStatusField, Entity, CodeBehindAssembly) VALUES
+ ('0f0a0000-0000-4000-8000-000000000702', 'MPRO_VANSTOCKITEM', 'Van Part', 'VanStock', 'VanStock', 'ID', 'Description', NULL, '', 'Van Stock', ''),
+ ('0f0a0000-0000-4000-8000-000000000703', 'MPRO_BCSTOCKTRANSFER', 'Stock Transfer', 'StockLocation', 'StockLocation', 'ID', 'Name', NULL, '', 'Stock Location',
+  'Ralrivel.MobilePro.UI.SystemPages.BCStockLocationTransfer.BCStockLocationTransferPageV19');
+UPDATE Form SET AllowModify = 0 WHERE FormName = 'MPRO_VANSTOCKITEM';
+INSERT INTO FormTab (ID, FormName, TabName, DisplayLabel) VALUES
+ ('0f0b0000-0000-4000-8000-000000000702', 'MPRO_VANSTOCKITEM', 'General', 'General'),
+ ('0f0b0000-0000-4000-8000-000000000703', 'MPRO_BCSTOCKTRANSFER', 'General', 'General');
+INSERT INTO FormSection (ID, FormName, FormTabID, Title) VALUES
+ ('0f0c0000-0000-4000-8000-000000000702', 'MPRO_VANSTOCKITEM', '0f0b0000-0000-4000-8000-000000000702', 'Part'),
+ ('0f0c0000-0000-4000-8000-000000000703', 'MPRO_BCSTOCKTRANSFER', '0f0b0000-0000-4000-8000-000000000703', 'Transfer');
+INSERT INTO FormField (ID, FormName, TabName, FieldName, ControlType, TabOrder, Row, Label, DataType, Required, ReadOnlyModify, Hidden, SelectList, RelativeFormSectionID, RelativeRow, RelativeFormTabID, BindingType, OnClick) VALUES
+ ('0f0d0000-0000-4000-8000-000000000721', 'MPRO_VANSTOCKITEM', 'General', 'ItemERPRecordID', 'Field', 1, 1, 'Item', 'String', 0, 1, 0, '', '0f0c0000-0000-4000-8000-000000000702', 1, '0f0b0000-0000-4000-8000-000000000702', 'Data', ''),
+ ('0f0d0000-0000-4000-8000-000000000722', 'MPRO_VANSTOCKITEM', 'General', 'Description', 'Field', 2, 2, 'Part', 'String', 0, 1, 0, '', '0f0c0000-0000-4000-8000-000000000702', 2, '0f0b0000-0000-4000-8000-000000000702', 'Data', ''),
+ ('0f0d0000-0000-4000-8000-000000000723', 'MPRO_VANSTOCKITEM', 'General', 'StockLocation', 'Field', 3, 3, 'Location', 'String', 0, 1, 0, '', '0f0c0000-0000-4000-8000-000000000702', 3, '0f0b0000-0000-4000-8000-000000000702', 'Data', ''),
+ ('0f0d0000-0000-4000-8000-000000000724', 'MPRO_VANSTOCKITEM', 'General', 'Quantity', 'Field', 4, 4, 'On the van', 'Integer', 0, 1, 0, '', '0f0c0000-0000-4000-8000-000000000702', 4, '0f0b0000-0000-4000-8000-000000000702', 'Data', ''),
+ ('0f0d0000-0000-4000-8000-000000000725', 'MPRO_VANSTOCKITEM', 'General', 'btn_transfer', 'Button', 5, 5, 'Transfer Stock', 'String', 0, 0, 0, '', '0f0c0000-0000-4000-8000-000000000702', 5, '0f0b0000-0000-4000-8000-000000000702', 'Unbound',
+  'LoadPage(Type:FORM,Document:MPRO_BCSTOCKTRANSFER,ID:[StockLocation],LinkValue:[Quantity],TITLE:Stock Transfer)'),
+ ('0f0d0000-0000-4000-8000-000000000731', 'MPRO_BCSTOCKTRANSFER', 'General', 'ItemERPRecordID', 'Field', 1, 1, 'Item', 'String', 0, 1, 0, '', '0f0c0000-0000-4000-8000-000000000703', 1, '0f0b0000-0000-4000-8000-000000000703', 'Unbound', ''),
+ ('0f0d0000-0000-4000-8000-000000000732', 'MPRO_BCSTOCKTRANSFER', 'General', 'ItemDescription', 'Field', 2, 2, 'Part', 'String', 0, 1, 0, '', '0f0c0000-0000-4000-8000-000000000703', 2, '0f0b0000-0000-4000-8000-000000000703', 'Unbound', ''),
+ ('0f0d0000-0000-4000-8000-000000000733', 'MPRO_BCSTOCKTRANSFER', 'General', 'SourceStockLocation', 'Select', 3, 3, 'From location', 'String', 1, 0, 0, 'MAIN;VAN-01', '0f0c0000-0000-4000-8000-000000000703', 3, '0f0b0000-0000-4000-8000-000000000703', 'Unbound', ''),
+ ('0f0d0000-0000-4000-8000-000000000734', 'MPRO_BCSTOCKTRANSFER', 'General', 'TargetStockLocation', 'Field', 4, 4, 'To location', 'String', 0, 1, 0, '', '0f0c0000-0000-4000-8000-000000000703', 4, '0f0b0000-0000-4000-8000-000000000703', 'Unbound', ''),
+ ('0f0d0000-0000-4000-8000-000000000735', 'MPRO_BCSTOCKTRANSFER', 'General', 'TargetLocationQuantity', 'Field', 5, 5, 'At that location', 'Integer', 0, 1, 0, '', '0f0c0000-0000-4000-8000-000000000703', 5, '0f0b0000-0000-4000-8000-000000000703', 'Unbound', ''),
+ ('0f0d0000-0000-4000-8000-000000000736', 'MPRO_BCSTOCKTRANSFER', 'General', 'QuantityToTransfer', 'Field', 6, 6, 'Quantity to transfer', 'Integer', 1, 0, 0, '', '0f0c0000-0000-4000-8000-000000000703', 6, '0f0b0000-0000-4000-8000-000000000703', 'Unbound', ''),
+ ('0f0d0000-0000-4000-8000-000000000737', 'MPRO_BCSTOCKTRANSFER', 'General', 'btn_StockTransfer', 'Button', 7, 7, 'Transfer', 'String', 0, 0, 0, '', '0f0c0000-0000-4000-8000-000000000703', 7, '0f0b0000-0000-4000-8000-000000000703', 'Unbound', '');
 
 CREATE TABLE Tab (ID UNIQUEIDENTIFIER PRIMARY KEY, ObjectName NVARCHAR NOT NULL, TabName NVARCHAR NOT NULL, Query NVARCHAR NOT NULL, ApplySessionFilter INT NOT NULL DEFAULT 0,
     DisplayLabel NVARCHAR NOT NULL, CreateDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000', ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000', Hidden INT NOT NULL DEFAULT 0,
@@ -443,6 +482,12 @@ INSERT INTO Project (ID, ProjectNumber, Description, EmployeeCode) VALUES (7001,
 CREATE TABLE ProjectTask (ID INT PRIMARY KEY, ProjectID INT NOT NULL, Description NVARCHAR NOT NULL DEFAULT '', EmployeeCode NVARCHAR NOT NULL DEFAULT '',
     MobileProRecordIsDeleted INT NOT NULL DEFAULT 0, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
 INSERT INTO ProjectTask (ID, ProjectID, Description, EmployeeCode) VALUES (7101, 7001, 'Strip out old pump', 'EMP001'), (7102, 7002, 'Commission new boiler', 'EMP003');
+
+CREATE TABLE StockLocation (ID NVARCHAR PRIMARY KEY, Name NVARCHAR NOT NULL DEFAULT '', MobileProRecordIsDeleted INT NOT NULL DEFAULT 0, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
+INSERT INTO StockLocation (ID, Name) VALUES ('MAIN', 'Main warehouse'), ('VAN-01', 'Van 01');
+CREATE TABLE VanStock (ID INT PRIMARY KEY, ItemERPRecordID NVARCHAR NOT NULL DEFAULT '', Description NVARCHAR NOT NULL DEFAULT '', StockLocation NVARCHAR REFERENCES StockLocation (ID),
+    Quantity INT NOT NULL DEFAULT 0, EmployeeCode NVARCHAR NOT NULL DEFAULT '', MobileProRecordIsDeleted INT NOT NULL DEFAULT 0, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
+INSERT INTO VanStock (ID, ItemERPRecordID, Description, StockLocation, Quantity, EmployeeCode) VALUES (1, 'PUMP-100', 'Centrifugal pump 1.5 kW', 'VAN-01', 1, 'EMP001');
 
 -- A live table, read page by page from the server (TableDef.TransferName) and kept on no device.
 CREATE TABLE PartsCatalog (ID INT PRIMARY KEY, BCItemNumber NVARCHAR NOT NULL, Description NVARCHAR NOT NULL, UnitPrice DECIMAL NOT NULL, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');

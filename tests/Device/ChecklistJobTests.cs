@@ -147,5 +147,27 @@ namespace Ralrivel.MobilePro.Tests.Device
 
             GoHome();
         }
+
+        [Fact]
+        public void StockIsTransferredToTheVanOnlineThroughBusinessCentral()
+        {
+            GoHome();
+            mfptSession.Do("tap Field Service");
+            mfptSession.Do("tap Van Stock");
+            mfptSession.WaitFor("\"Centrifugal pump 1.5 kW\"");
+            mfptSession.Do("tap Centrifugal pump 1.5 kW");
+            mfptSession.WaitFor("\"Transfer Stock\"");
+            mfptSession.Do("tap Transfer Stock");
+            Assert.Contains("Entry xxamFieldValueEntry \"VAN-01\"", mfptSession.WaitFor("page: BCStockLocationTransferPageV19"));
+
+            // The quantity is typed first: choosing the source location then takes the focus from it.
+            mfptSession.Do("type Entry#5 3");
+            mfptSession.Do("tap xxamFieldValuePicker");
+            mfptSession.Do("answer MAIN");
+            Assert.Contains("[toast] Successfully transferred 3 items from MAIN to VAN-01.", DoUntilShown("tap xxamFormFieldButton", "[toast]"));
+            Assert.Contains("Entry xxamFieldValueEntry \"4\"", mfptSession.Device.ShowScreen());
+
+            GoHome();
+        }
     }
 }
