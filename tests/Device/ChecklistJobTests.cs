@@ -44,10 +44,33 @@ namespace Ralrivel.MobilePro.Tests.Device
             return pfncCheck();
         }
 
+        /// <summary>Home, after the location disclosure that the app shows a few seconds after the menu is acknowledged.</summary>
+        private string GoHome()
+        {
+            for (int i = 0; i < 3 && mfptSession.Device.ShowScreen().Contains("GPSTrackingDisclosurePageV10"); i++)
+            {
+                mfptSession.Do("tap OK");
+            }
+            return mfptSession.Home();
+        }
+
+        /// <summary>Carries out the command and looks at the screen until the device has shown the text; all that was seen.</summary>
+        private string DoUntilShown(string pstrCommand, string pstrShown, int pintSeconds = 15)
+        {
+            string strSeen = mfptSession.Do(pstrCommand);
+            Stopwatch sysStopwatch = Stopwatch.StartNew();
+            while (!strSeen.Contains(pstrShown) && sysStopwatch.Elapsed < TimeSpan.FromSeconds(pintSeconds))
+            {
+                Thread.Sleep(250);
+                strSeen += mfptSession.Device.ShowScreen();
+            }
+            return strSeen;
+        }
+
         [Fact]
         public void InspectionChecklistIsAnsweredSignedSavedAndUploaded()
         {
-            mfptSession.Home();
+            GoHome();
             mfptSession.Do("tap Field Service");
             mfptSession.Do("tap Incident Tasks");
             mfptSession.WaitFor("\"Annual pump inspection\"");
@@ -86,8 +109,65 @@ namespace Ralrivel.MobilePro.Tests.Device
                     && fptSignature.GetValueInteger("DocumentIndex") > 0;
             }), "the answers, the repeated reading and the signature did not reach the server");
 
-            mfptSession.Do("back");
-            mfptSession.Home();
+            // The sync that the save started ends before the person goes back to the menu.
+            ServerHolds(() => !MobileProApp.Instance.ServerSyncThreadInProgress);
+            GoHome();
+        }
+
+        [Fact]
+        public void IncidentDocumentIsOpenedSharedAndEmailedToANotificationRecipient()
+        {
+            GoHome();
+            mfptSession.Do("tap Incidents");
+            mfptSession.WaitFor("\"1001\"");
+            mfptSession.Do("tap 1001");
+            mfptSession.WaitFor("\"pump-room-notes.txt\"");
+            mfptSession.Do("tap pump-room-notes.txt");
+            mfptSession.WaitFor("xxamThumbnailDocumentButton \"Open Document\"");
+
+            // Not on the device yet, the first tap downloads the document from the server; then it opens.
+            string strSeen = DoUntilShown("tap Open Document", "[open] pump-room-notes.txt", 5);
+            if (!strSeen.Contains("[open] pump-room-notes.txt"))
+            {
+                strSeen = DoUntilShown("tap Open Document", "[open] pump-room-notes.txt");
+            }
+            string strOpenedFile = strSeen.Substring(strSeen.IndexOf("[open] pump-room-notes.txt: ") + "[open] pump-room-notes.txt: ".Length).Split('\n')[0].Trim();
+            Assert.Equal("Pump room: key at the marina office. Isolator on the north wall.", System.IO.File.ReadAllText(strOpenedFile));
+
+            mfptSession.Do("tap mxamEllipsesToolbarItem");
+            Assert.Contains("[share] pump-room-notes.txt: " + strOpenedFile, DoUntilShown("answer Share", "[share]"));
+
+            mfptSession.Do("tap mxamEllipsesToolbarItem");
+            mfptSession.Do("answer Email Document");
+            mfptSession.WaitFor("\"Service Desk\"");
+            mfptSession.Do("tap Service Desk");
+            strSeen = DoUntilShown("tap xxamMultiSelectOKButton", "Attachments: ");
+            Assert.Contains("[email] To: servicedesk@ralrivel.example", strSeen);
+            Assert.Contains("Attachments: " + strOpenedFile, strSeen);
+
+            GoHome();
+        }
+
+        [Fact]
+        public void StockIsTransferredToTheVanOnlineThroughBusinessCentral()
+        {
+            GoHome();
+            mfptSession.Do("tap Field Service");
+            mfptSession.Do("tap Van Stock");
+            mfptSession.WaitFor("\"Centrifugal pump 1.5 kW\"");
+            mfptSession.Do("tap Centrifugal pump 1.5 kW");
+            mfptSession.WaitFor("\"Transfer Stock\"");
+            mfptSession.Do("tap Transfer Stock");
+            Assert.Contains("Entry xxamFieldValueEntry \"VAN-01\"", mfptSession.WaitFor("page: BCStockLocationTransferPageV19"));
+
+            // The quantity is typed first: choosing the source location then takes the focus from it.
+            mfptSession.Do("type Entry#5 3");
+            mfptSession.Do("tap xxamFieldValuePicker");
+            mfptSession.Do("answer MAIN");
+            Assert.Contains("[toast] Successfully transferred 3 items from MAIN to VAN-01.", DoUntilShown("tap xxamFormFieldButton", "[toast]"));
+            Assert.Contains("Entry xxamFieldValueEntry \"4\"", mfptSession.Device.ShowScreen());
+
+            GoHome();
         }
     }
 }
