@@ -39,6 +39,7 @@ namespace Ralrivel.MobilePro.Tests.Device
             Stopwatch sysStopwatch = Stopwatch.StartNew();
             do
             {
+                strValue = null;
                 FENREBEXCoreXmlDocument xmlRequest = new FENREBEXCoreXmlDocument(TransferDirection.OUTBOUND);
                 xmlRequest.AppendRecordXmlNode().SetValue("SQLTableName", "Timesheetdetail");
                 FENREBEXCoreXmlDocument xmlResponse = mfptSession.Server.ExecuteFENREBEXTransfer("RalrivelMobileProReadRalrivelApp-Timesheetdetail-InExport", DeviceSession.cstrUserID, PublicDES3Crypto.EncryptString(DeviceSession.cstrPassword), xmlRequest);
