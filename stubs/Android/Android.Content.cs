@@ -296,6 +296,12 @@ namespace Android.Content
             return Path.Combine(StorageFolder, pandUri.ToString().Replace("content://", "").Replace('/', '_'));
         }
 
+        /// <summary>A copy of a table's rows, as the device's own apps read them (the calendar app's events).</summary>
+        public static List<Dictionary<string, object>> Rows(string pstrTableUri)
+        {
+            lock (mobjLock) return Table(pstrTableUri).Select(row => new Dictionary<string, object>(row)).ToList();
+        }
+
         /// <summary>Forgets every row (a new device).</summary>
         public static void Reset() { lock (mobjLock) mdicTables.Clear(); }
 

@@ -107,6 +107,7 @@ namespace AndroidDevice
                     StandInDevice.SendInput(arrParts[0].ToLowerInvariant(), strArg);
                     break;
                 case "link": strMessage = OpenLink(strArg); break;
+                case "events": ShowCalendarEvents(); break;
                 case "calendar":
                     Android.Content.DeviceContentStore.Add(Android.Provider.CalendarContract.Calendars.ContentUri.ToString(), new System.Collections.Generic.Dictionary<string, object>
                     {
@@ -116,9 +117,19 @@ namespace AndroidDevice
                     });
                     break;
                 default:
-                    return "unknown command; commands: tap NAME|TEXT, type NAME TEXT, back, show, wait SECONDS, answer TEXT, file PATH, scan TEXT, location LAT,LON, push TEXT, push-opened TEXT, permission granted|denied, settings PERMISSION granted|denied, link URL, network WiFi|Cellular|..., energysaver on|off, orientation Portrait|Landscape, calendar NAME" + Environment.NewLine;
+                    return "unknown command; commands: tap NAME|TEXT, type NAME TEXT, back, show, wait SECONDS, answer TEXT, file PATH, scan TEXT, location LAT,LON, push TEXT, push-opened TEXT, permission granted|denied, settings PERMISSION granted|denied, link URL, events, network WiFi|Cellular|..., energysaver on|off, orientation Portrait|Landscape, calendar NAME" + Environment.NewLine;
             }
             return (strMessage == null ? "" : strMessage + Environment.NewLine) + ShowScreen();
+        }
+
+        /// <summary>The device's calendar app: each event's start, title and the link that opens it in its app.</summary>
+        static void ShowCalendarEvents()
+        {
+            var lstEvents = Android.Content.DeviceContentStore.Rows(Android.Provider.CalendarContract.Events.ContentUri.ToString());
+            foreach (var row in lstEvents.OrderBy(r => Convert.ToInt64(r[Android.Provider.CalendarContract.EventsColumns.Dtstart])))
+                StandInDevice.Show("calendar", DateTimeOffset.FromUnixTimeMilliseconds(Convert.ToInt64(row[Android.Provider.CalendarContract.EventsColumns.Dtstart])).LocalDateTime.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture)
+                    + " " + row[Android.Provider.CalendarContract.EventsColumns.Title] + " " + row[Android.Provider.CalendarContract.EventsColumns.CustomAppUri]);
+            if (lstEvents.Count == 0) StandInDevice.Show("calendar", "no events");
         }
 
         /// <summary>The person opens a link (in a browser, a calendar event, another app): Android hands it to the app's

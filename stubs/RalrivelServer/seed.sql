@@ -372,6 +372,15 @@ INSERT INTO Timesheetdetail (ID, IncidentID, EmployeeCode, Subject, StartDateTim
 -- The map labels an appointment with its company.
 ALTER TABLE Timesheetdetail ADD COLUMN CompanyName NVARCHAR;
 UPDATE Timesheetdetail SET CompanyName = (SELECT CompanyName FROM Incident WHERE Incident.ID = Timesheetdetail.IncidentID);
+-- What the device calendar's events are made of: the work order and customer, the work and the place.
+ALTER TABLE Timesheetdetail ADD COLUMN IncidentNumber INT;
+ALTER TABLE Timesheetdetail ADD COLUMN CustomerName NVARCHAR NOT NULL DEFAULT '';
+ALTER TABLE Timesheetdetail ADD COLUMN ProjectNumber NVARCHAR NOT NULL DEFAULT '';
+ALTER TABLE Timesheetdetail ADD COLUMN Description NVARCHAR NOT NULL DEFAULT '';
+ALTER TABLE Timesheetdetail ADD COLUMN IncidentProblemNotes NVARCHAR NOT NULL DEFAULT '';
+ALTER TABLE Timesheetdetail ADD COLUMN Location NVARCHAR NOT NULL DEFAULT '';
+ALTER TABLE Timesheetdetail ADD COLUMN ScheduledDuration INT NOT NULL DEFAULT 60;
+UPDATE Timesheetdetail SET IncidentNumber = IncidentID, CustomerName = coalesce(CompanyName, ''), Description = Subject, Location = FullAddress;
 
 CREATE TABLE Attachment (DocumentIndex INT PRIMARY KEY, LinkType NVARCHAR NOT NULL DEFAULT '', LinkValue NVARCHAR NOT NULL DEFAULT '', DocumentName NVARCHAR NOT NULL DEFAULT '',
     DocumentType NVARCHAR NOT NULL DEFAULT '', Description NVARCHAR NOT NULL DEFAULT '', KBAccess NVARCHAR NOT NULL DEFAULT 'Internal', DocumentTable NVARCHAR NOT NULL DEFAULT '',

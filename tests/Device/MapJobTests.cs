@@ -135,5 +135,34 @@ namespace Ralrivel.MobilePro.Tests.Device
             mfptSession.WaitFor("\"GPS Tracking Inactive.\"");
             Assert.Contains("page: MenuPageV10", Home());
         }
+
+        [Fact]
+        public void CalendarIntegrationCopiesTheAppointmentsIntoTheDeviceCalendar()
+        {
+            Home();
+            // the calendar made on the device, and read access granted in its settings
+            mfptSession.Do("calendar Ralrivel MobilePro");
+            mfptSession.Do("settings CalendarWrite granted");
+            mfptSession.Do("settings CalendarRead granted");
+            mfptSession.Do("tap flyout");
+            mfptSession.Do("tap Settings");
+            mfptSession.WaitFor("\"Copy appointments to the calendar\"");
+            mfptSession.Do("tap xxamAppSettingPicker#4");
+            mfptSession.Do("tap Yes");
+            mfptSession.Do("tap xxamSettingsCloseButton");
+            Home();
+
+            mfptSession.Do("tap flyout");
+            mfptSession.Do("tap Calendar Integration");
+            mfptSession.WaitFor("\"Calendar Integration Active.\"");
+            mfptSession.Do("tap xxamManuallySyncCalendarButton");
+            mfptSession.WaitFor("Calendar Sync complete.");
+            mfptSession.Do("tap xxamErrorOKButton");
+
+            string strScreen = mfptSession.Do("events");
+            Assert.Contains("[calendar] " + System.DateTime.Today.ToString("yyyy-MM-dd") + " 09:00 [WO# 1001] Portside Marina #|#3001 fpmobilepro://loadappointment/3001", strScreen);
+            Assert.Contains("[WO# 1002] Eastfield Dairy #|#3003 fpmobilepro://loadappointment/3003", strScreen);
+            Assert.Contains("page: MenuPageV10", Home());
+        }
     }
 }
