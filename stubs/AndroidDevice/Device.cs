@@ -272,8 +272,8 @@ namespace AndroidDevice
                     foreach (var tgr in vw.GestureRecognizers.OfType<TapGestureRecognizer>().ToList()) tgr.SendTapped(vw);
                     return null;
                 }
-                // a tap inside a list row that no view in it takes is a tap on the row
-                if (xamElement is Cell xamCell) return TapItem(new ScreenItem { Target = xamCell });
+                // a view in a list row passes the tap to the row
+                if (xamElement is Cell && xamElement != pitmItem.Target) return TapItem(new ScreenItem { Target = xamElement, Kind = xamElement.GetType().Name });
             }
             if (pitmItem.ItemOf != null)
             {
