@@ -79,6 +79,10 @@ namespace Ralrivel.MobilePro.Tests.Device
             string strScreen = mfptSession.Do("tap Take Payment");
             Assert.DoesNotContain("paysimple-v1://", strScreen);
             mfptSession.WaitFor("Unable to Open PaySimple AppConnect to complete payment.");
+            mfptSession.Do("tap xxamErrorOKButton");
+            // PaySimple's reply comes back as a link; one that is not authorized records no payment
+            mfptSession.Do("link fpmobilepro://paymentcomplete?data=%7B%22Status%22%3A%22Cancelled%22%7D");
+            mfptSession.WaitFor("\"The Payment was cancelled.\"");
             Assert.Contains("page: MenuPageV10", Home());
         }
 
