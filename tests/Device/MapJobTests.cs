@@ -79,6 +79,10 @@ namespace Ralrivel.MobilePro.Tests.Device
             string strScreen = mfptSession.Do("tap Take Payment");
             Assert.DoesNotContain("paysimple-v1://", strScreen);
             mfptSession.WaitFor("Unable to Open PaySimple AppConnect to complete payment.");
+            mfptSession.Do("tap xxamErrorOKButton");
+            // PaySimple's reply comes back as a link; one that is not authorized records no payment
+            mfptSession.Do("link fpmobilepro://paymentcomplete?data=%7B%22Status%22%3A%22Cancelled%22%7D");
+            mfptSession.WaitFor("\"The Payment was cancelled.\"");
             Assert.Contains("page: MenuPageV10", Home());
         }
 
@@ -133,6 +137,35 @@ namespace Ralrivel.MobilePro.Tests.Device
             mfptSession.WaitFor("page: GPSTrackingPageV15");
             mfptSession.Do("tap xxamGPSTrackingSettingSwitch");
             mfptSession.WaitFor("\"GPS Tracking Inactive.\"");
+            Assert.Contains("page: MenuPageV10", Home());
+        }
+
+        [Fact]
+        public void CalendarIntegrationCopiesTheAppointmentsIntoTheDeviceCalendar()
+        {
+            Home();
+            // the calendar made on the device, and read access granted in its settings
+            mfptSession.Do("calendar Ralrivel MobilePro");
+            mfptSession.Do("settings CalendarWrite granted");
+            mfptSession.Do("settings CalendarRead granted");
+            mfptSession.Do("tap flyout");
+            mfptSession.Do("tap Settings");
+            mfptSession.WaitFor("\"Copy appointments to the calendar\"");
+            mfptSession.Do("tap xxamAppSettingPicker#4");
+            mfptSession.Do("tap Yes");
+            mfptSession.Do("tap xxamSettingsCloseButton");
+            Home();
+
+            mfptSession.Do("tap flyout");
+            mfptSession.Do("tap Calendar Integration");
+            mfptSession.WaitFor("\"Calendar Integration Active.\"");
+            mfptSession.Do("tap xxamManuallySyncCalendarButton");
+            mfptSession.WaitFor("Calendar Sync complete.");
+            mfptSession.Do("tap xxamErrorOKButton");
+
+            string strScreen = mfptSession.Do("events");
+            Assert.Contains("[calendar] " + System.DateTime.Today.ToString("yyyy-MM-dd") + " 09:00 [WO# 1001] Portside Marina #|#3001 fpmobilepro://loadappointment/3001", strScreen);
+            Assert.Contains("[WO# 1002] Eastfield Dairy #|#3003 fpmobilepro://loadappointment/3003", strScreen);
             Assert.Contains("page: MenuPageV10", Home());
         }
     }
