@@ -274,6 +274,11 @@ INSERT INTO FormField (ID, FormName, TabName, FieldName, ControlType, TabOrder, 
  ('0f0d0000-0000-4000-8000-000000000710', 'MPRO_INCIDENT', 'General', 'Attachments', 'Table', 20, 20, 'Documents', 'String', 0, 0, 0, '', '0f0c0000-0000-4000-8000-000000000002', 20, '0f0b0000-0000-4000-8000-000000000002'),
  ('0f0d0000-0000-4000-8000-000000000711', 'MPRO_INCIDENT', 'General', 'ID', 'Text', 19, 19, 'ID', 'Integer', 0, 1, 1, '', '0f0c0000-0000-4000-8000-000000000002', 19, '0f0b0000-0000-4000-8000-000000000002');
 UPDATE FormField SET BindingType = 'Unbound', LookUpTable = 'MPRO_ATTACHMENTS', LookUpLinkField = 'ID' WHERE ID = '0f0d0000-0000-4000-8000-000000000710';
+-- A form tab shows one table field (the work order history is on General), so the documents have their own tab.
+INSERT INTO FormTab (ID, FormName, TabName, TabOrder, DisplayLabel) VALUES ('0f0b0000-0000-4000-8000-000000000704', 'MPRO_INCIDENT', 'Documents', 2, 'Documents');
+INSERT INTO FormSection (ID, FormName, FormTabID, Title) VALUES ('0f0c0000-0000-4000-8000-000000000704', 'MPRO_INCIDENT', '0f0b0000-0000-4000-8000-000000000704', 'Documents');
+UPDATE FormField SET TabName = 'Documents', RelativeFormSectionID = '0f0c0000-0000-4000-8000-000000000704', RelativeFormTabID = '0f0b0000-0000-4000-8000-000000000704',
+    TabOrder = 1, Row = 1, RelativeRow = 1 WHERE ID = '0f0d0000-0000-4000-8000-000000000710';
 INSERT INTO TableDef (TableName, ID, IDField, Title, BaseTable, UpdateTable, DefaultSortField, NewRecordForm, LabelField, WorkFlowProcessCode, WorkFlowStatusField, Entity, CodeBehindAssembly) VALUES
  ('MPRO_ATTACHMENTS', '0f0e0000-0000-4000-8000-000000000701', 'DocumentIndex', 'Documents', 'Attachment', 'Attachment', 'DocumentName', 'MPRO_ATTACHMENT', 'DocumentName', NULL, NULL, 'Attachment',
   'Ralrivel.MobilePro.UI.SystemTables.AttachmentTable.AttachmentTableViewV10'),

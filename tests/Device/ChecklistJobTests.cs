@@ -114,13 +114,15 @@ namespace Ralrivel.MobilePro.Tests.Device
             GoHome();
         }
 
-        [Fact(Skip = "The incident form now holds two table fields (work order history, documents) and its second table stays empty: to be found in the form's table loading")]
+        [Fact]
         public void IncidentDocumentIsOpenedSharedAndEmailedToANotificationRecipient()
         {
             GoHome();
             mfptSession.Do("tap Incidents");
             mfptSession.WaitFor("\"1001\"");
             mfptSession.Do("tap 1001");
+            mfptSession.WaitFor("\"Documents\"");
+            mfptSession.Do("tap Documents");
             mfptSession.WaitFor("\"pump-room-notes.txt\"");
             mfptSession.Do("tap pump-room-notes.txt");
             mfptSession.WaitFor("xxamThumbnailDocumentButton \"Open Document\"");
