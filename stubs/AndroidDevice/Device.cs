@@ -106,6 +106,7 @@ namespace AndroidDevice
                 case "network":
                 case "energysaver":
                 case "orientation":
+                case "app":
                     StandInDevice.SendInput(arrParts[0].ToLowerInvariant(), strArg);
                     break;
                 case "link": strMessage = OpenLink(strArg); break;
@@ -119,7 +120,7 @@ namespace AndroidDevice
                     });
                     break;
                 default:
-                    return "unknown command; commands: tap NAME|TEXT, type NAME TEXT, draw NAME X,Y X,Y...[;X,Y...], back, show, wait SECONDS, answer TEXT, file PATH, scan TEXT, location LAT,LON, push TEXT, push-opened TEXT, permission granted|denied, settings PERMISSION granted|denied, link URL, events, network WiFi|Cellular|..., energysaver on|off, orientation Portrait|Landscape, calendar NAME" + Environment.NewLine;
+                    return "unknown command; commands: tap NAME|TEXT, type NAME TEXT, draw NAME X,Y X,Y...[;X,Y...], back, show, wait SECONDS, answer TEXT, file PATH, scan TEXT, location LAT,LON, push TEXT, push-opened TEXT, permission granted|denied, settings PERMISSION granted|denied, link URL, events, network WiFi|Cellular|..., energysaver on|off, orientation Portrait|Landscape, calendar NAME, app SCHEME" + Environment.NewLine;
             }
             return (strMessage == null ? "" : strMessage + Environment.NewLine) + ShowScreen();
         }

@@ -190,13 +190,12 @@ INSERT INTO FormField (ID, FormName, TabName, FieldName, ControlType, TabOrder, 
  ('0f0d0000-0000-4000-8000-000000000024', 'MPRO_INCIDENTTASK', 'General', 'EmployeeCode', 'Text', 4, 4, 'Technician', 'String', 1, 1, 0, '', '0f0c0000-0000-4000-8000-000000000003', 4, '0f0b0000-0000-4000-8000-000000000003');
 UPDATE Form SET AllowDelete = 1 WHERE FormName = 'MPRO_APPOINTMENT';
 UPDATE FormField SET BindingType = 'Unbound', OnClick = 'LoadPage(Type:CHECKLIST,Document:MPRO_CHECKLIST,ID:[ID],TITLE:[Description])' WHERE FieldName = 'btn_checklist';
--- Buttons that hand the incident's contact and address to the phone's apps, and its charge to the PaySimple app.
+-- Buttons that hand the incident's contact and address to the phone's apps.
 INSERT INTO FormField (ID, FormName, TabName, FieldName, ControlType, TabOrder, Row, Label, DataType, Required, ReadOnlyModify, Hidden, SelectList, RelativeFormSectionID, RelativeRow, RelativeFormTabID, BindingType, OnClick) VALUES
  ('0f0d0000-0000-4000-8000-000000000015', 'MPRO_INCIDENT', 'General', 'btn_call', 'Button', 5, 5, 'Call', 'String', 0, 0, 0, '', '0f0c0000-0000-4000-8000-000000000002', 5, '0f0b0000-0000-4000-8000-000000000002', 'Unbound', 'LoadPage(Type:EXTERNALAPP,URL:Target=Phone|PhoneNumber=[ContactPhone])'),
  ('0f0d0000-0000-4000-8000-000000000016', 'MPRO_INCIDENT', 'General', 'btn_sms', 'Button', 6, 6, 'Text', 'String', 0, 0, 0, '', '0f0c0000-0000-4000-8000-000000000002', 6, '0f0b0000-0000-4000-8000-000000000002', 'Unbound', 'LoadPage(Type:EXTERNALAPP,URL:Target=SMS|PhoneNumber=[ContactPhone]|Message=Your technician is on the way)'),
  ('0f0d0000-0000-4000-8000-000000000017', 'MPRO_INCIDENT', 'General', 'btn_email', 'Button', 7, 7, 'Email', 'String', 0, 0, 0, '', '0f0c0000-0000-4000-8000-000000000002', 7, '0f0b0000-0000-4000-8000-000000000002', 'Unbound', 'LoadPage(Type:EXTERNALAPP,URL:Target=Email|Addresses=[ContactEmail]|Subject=Incident [IncidentNumber])'),
- ('0f0d0000-0000-4000-8000-000000000018', 'MPRO_INCIDENT', 'General', 'btn_directions', 'Button', 8, 8, 'Directions', 'String', 0, 0, 0, '', '0f0c0000-0000-4000-8000-000000000002', 8, '0f0b0000-0000-4000-8000-000000000002', 'Unbound', 'LoadPage(Type:EXTERNALAPP,URL:Target=Map|NavigationMode=Driving|Location=[FullAddress])'),
- ('0f0d0000-0000-4000-8000-000000000019', 'MPRO_INCIDENT', 'General', 'btn_payment', 'Button', 9, 9, 'Take Payment', 'String', 0, 0, 0, '', '0f0c0000-0000-4000-8000-000000000002', 9, '0f0b0000-0000-4000-8000-000000000002', 'Unbound', 'LoadPage(Type:EXTERNALAPP,URL:Target=PaySimple|ID=[ID]|Amount=120.00|Description=Incident [IncidentNumber])');
+ ('0f0d0000-0000-4000-8000-000000000018', 'MPRO_INCIDENT', 'General', 'btn_directions', 'Button', 8, 8, 'Directions', 'String', 0, 0, 0, '', '0f0c0000-0000-4000-8000-000000000002', 8, '0f0b0000-0000-4000-8000-000000000002', 'Unbound', 'LoadPage(Type:EXTERNALAPP,URL:Target=Map|NavigationMode=Driving|Location=[FullAddress])');
 -- The customer's other work orders, pulled from the server on demand (history table in the incident form, linked by its address).
 INSERT INTO FormField (ID, FormName, TabName, FieldName, ControlType, TabOrder, Row, Label, DataType, Required, ReadOnlyModify, Hidden, SelectList, RelativeFormSectionID, RelativeRow, RelativeFormTabID) VALUES
  ('0f0d0000-0000-4000-8000-0000000000a1', 'MPRO_INCIDENT', 'General', 'AddressID', 'Text', 10, 10, 'Address ID', 'String', 0, 1, 1, '', '0f0c0000-0000-4000-8000-000000000002', 10, '0f0b0000-0000-4000-8000-000000000002'),
@@ -326,6 +325,30 @@ INSERT INTO FormField (ID, FormName, TabName, FieldName, ControlType, TabOrder, 
  ('0f0d0000-0000-4000-8000-000000000735', 'MPRO_BCSTOCKTRANSFER', 'General', 'TargetLocationQuantity', 'Field', 5, 5, 'At that location', 'Integer', 0, 1, 0, '', '0f0c0000-0000-4000-8000-000000000703', 5, '0f0b0000-0000-4000-8000-000000000703', 'Unbound', ''),
  ('0f0d0000-0000-4000-8000-000000000736', 'MPRO_BCSTOCKTRANSFER', 'General', 'QuantityToTransfer', 'Field', 6, 6, 'Quantity to transfer', 'Integer', 1, 0, 0, '', '0f0c0000-0000-4000-8000-000000000703', 6, '0f0b0000-0000-4000-8000-000000000703', 'Unbound', ''),
  ('0f0d0000-0000-4000-8000-000000000737', 'MPRO_BCSTOCKTRANSFER', 'General', 'btn_StockTransfer', 'Button', 7, 7, 'Transfer', 'String', 0, 0, 0, '', '0f0c0000-0000-4000-8000-000000000703', 7, '0f0b0000-0000-4000-8000-000000000703', 'Unbound', '');
+
+-- Invoices: an incident's invoices on their own form tab, each opened in the invoice form (code-behind InvoicePageV10):
+-- its balance, the amount to pay (the balance to begin with) and a card payment of that amount through the PaySimple app.
+INSERT INTO FormTab (ID, FormName, TabName, TabOrder, DisplayLabel) VALUES ('0f0b0000-0000-4000-8000-000000000801', 'MPRO_INCIDENT', 'Invoices', 3, 'Invoices');
+INSERT INTO FormSection (ID, FormName, FormTabID, Title) VALUES ('0f0c0000-0000-4000-8000-000000000801', 'MPRO_INCIDENT', '0f0b0000-0000-4000-8000-000000000801', 'Invoices');
+INSERT INTO TableDef (TableName, ID, Title, BaseTable, UpdateTable, DefaultSortField, DefaultSortOrder, LinkField, LabelField, CodeBehindAssembly, AllowAdd, Entity) VALUES
+ ('MPRO_INVOICES', '0f0e0000-0000-4000-8000-000000000801', 'Invoices', 'Invoice', 'Invoice', 'InvoiceNumber', 'ASC', 'IncidentNumber', 'InvoiceNumber', '', 0, 'Invoice');
+INSERT INTO TableField (ID, TableName, FieldName, ColumnHeading, Col, DataType, DetailForm, LinkField) VALUES
+ ('0f0f0000-0000-4000-8000-000000000801', 'MPRO_INVOICES', 'InvoiceNumber', 'Invoice', 1, 'String', 'MPRO_INVOICE', 'ID'),
+ ('0f0f0000-0000-4000-8000-000000000802', 'MPRO_INVOICES', 'RemainingBalanceReadOnly', 'Balance', 2, 'Money', NULL, '');
+INSERT INTO Form (ID, FormName, Title, BaseTable, UpdateTable, IDField, TitleField, WorkFlowProcessCode, WorkFlowStatusField, Entity, CodeBehindAssembly) VALUES
+ ('0f0a0000-0000-4000-8000-000000000801', 'MPRO_INVOICE', 'Invoice', 'Invoice', 'Invoice', 'ID', 'InvoiceNumber', NULL, '', 'Invoice', 'Ralrivel.MobilePro.UI.SystemPages.InvoicePage.InvoicePageV10');
+INSERT INTO FormTab (ID, FormName, TabName, DisplayLabel) VALUES ('0f0b0000-0000-4000-8000-000000000802', 'MPRO_INVOICE', 'General', 'General');
+INSERT INTO FormSection (ID, FormName, FormTabID, Title) VALUES ('0f0c0000-0000-4000-8000-000000000802', 'MPRO_INVOICE', '0f0b0000-0000-4000-8000-000000000802', 'Invoice');
+INSERT INTO FormField (ID, FormName, TabName, FieldName, ControlType, TabOrder, Row, Label, DataType, Required, ReadOnlyModify, Hidden, SelectList, RelativeFormSectionID, RelativeRow, RelativeFormTabID, BindingType, OnClick) VALUES
+ ('0f0d0000-0000-4000-8000-000000000801', 'MPRO_INCIDENT', 'Invoices', 'Invoices', 'Table', 1, 1, 'Invoices', 'String', 0, 0, 0, '', '0f0c0000-0000-4000-8000-000000000801', 1, '0f0b0000-0000-4000-8000-000000000801', 'Unbound', ''),
+ ('0f0d0000-0000-4000-8000-000000000811', 'MPRO_INVOICE', 'General', 'InvoiceNumber', 'Field', 1, 1, 'Invoice #', 'String', 0, 1, 0, '', '0f0c0000-0000-4000-8000-000000000802', 1, '0f0b0000-0000-4000-8000-000000000802', 'Data', ''),
+ ('0f0d0000-0000-4000-8000-000000000812', 'MPRO_INVOICE', 'General', 'InvoiceDescription', 'Field', 2, 2, 'Description', 'String', 0, 1, 0, '', '0f0c0000-0000-4000-8000-000000000802', 2, '0f0b0000-0000-4000-8000-000000000802', 'Data', ''),
+ ('0f0d0000-0000-4000-8000-000000000813', 'MPRO_INVOICE', 'General', 'BillToCompanyCode', 'Field', 3, 3, 'Customer', 'String', 0, 1, 0, '', '0f0c0000-0000-4000-8000-000000000802', 3, '0f0b0000-0000-4000-8000-000000000802', 'Data', ''),
+ ('0f0d0000-0000-4000-8000-000000000814', 'MPRO_INVOICE', 'General', 'RemainingBalanceReadOnly', 'Field', 4, 4, 'Balance', 'Money', 0, 1, 0, '', '0f0c0000-0000-4000-8000-000000000802', 4, '0f0b0000-0000-4000-8000-000000000802', 'Data', ''),
+ ('0f0d0000-0000-4000-8000-000000000815', 'MPRO_INVOICE', 'General', 'RemainingBalance', 'Field', 5, 5, 'Amount to pay', 'Money', 0, 0, 0, '', '0f0c0000-0000-4000-8000-000000000802', 5, '0f0b0000-0000-4000-8000-000000000802', 'Data', ''),
+ ('0f0d0000-0000-4000-8000-000000000816', 'MPRO_INVOICE', 'General', 'UnboundPayButton', 'Button', 6, 6, 'Take Payment', 'String', 0, 0, 0, '', '0f0c0000-0000-4000-8000-000000000802', 6, '0f0b0000-0000-4000-8000-000000000802', 'Unbound',
+  'LoadPage(Type:EXTERNALAPP,URL:Target=PaySimple|ID=[ID]|Amount=[RemainingBalance]|Description=[InvoiceDescription]|FirstName=[BillToFirstName]|LastName=[BillToLastName]|Email=[BillToEmail])');
+UPDATE FormField SET LookUpTable = 'MPRO_INVOICES', LookUpLinkField = 'IncidentNumber' WHERE ID = '0f0d0000-0000-4000-8000-000000000801';
 
 CREATE TABLE Tab (ID UNIQUEIDENTIFIER PRIMARY KEY, ObjectName NVARCHAR NOT NULL, TabName NVARCHAR NOT NULL, Query NVARCHAR NOT NULL, ApplySessionFilter INT NOT NULL DEFAULT 0,
     DisplayLabel NVARCHAR NOT NULL, CreateDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000', ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000', Hidden INT NOT NULL DEFAULT 0,
@@ -517,6 +540,23 @@ INSERT INTO VanStock (ID, ItemERPRecordID, Description, StockLocation, Quantity,
 -- A live table, read page by page from the server (TableDef.TransferName) and kept on no device.
 CREATE TABLE PartsCatalog (ID INT PRIMARY KEY, BCItemNumber NVARCHAR NOT NULL, Description NVARCHAR NOT NULL, UnitPrice DECIMAL NOT NULL, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
 INSERT INTO PartsCatalog (ID, BCItemNumber, Description, UnitPrice) VALUES (1, 'PUMP-100', 'Centrifugal pump 1.5 kW', 420.0), (2, 'FILTER-20', 'Inlet filter 20 micron', 18.5), (3, 'SEAL-7', 'Mechanical seal kit', 64.0);
+
+-- An invoice's balance as the server keeps it, and the amount the app offers to pay (the balance); payments taken in the app come back as PaymentTransaction rows.
+INSERT INTO MobileDBSchema (Name, Application, Entity, DependencyOrder, SQLTableName, IDFieldName, IDFieldDataType, ExportFENREBEXTransferName, ImportFENREBEXTransferName, IsEditableTable, RecordDescriptionTextSqlStatement) VALUES
+ ('Invoice', 'RalrivelApp', 'Invoice', 30, 'Invoice', 'ID', 'INT', 'RalrivelMobileProReadRalrivelApp-Invoice-InExport', 'RalrivelMobileProUpdateRalrivelApp-Invoice-InImport', 1, 'SELECT InvoiceNumber FROM Invoice WHERE ID = @ID'),
+ ('PaymentTransaction', 'RalrivelApp', 'Payment Transaction', 31, 'PaymentTransaction', 'record', 'INT', 'RalrivelMobileProReadRalrivelApp-PaymentTransaction-InExport', 'RalrivelMobileProUpdateRalrivelApp-PaymentTransaction-InImport', 1, '');
+CREATE TABLE Invoice (ID INT PRIMARY KEY, InvoiceNumber NVARCHAR NOT NULL DEFAULT '', InvoiceDescription NVARCHAR NOT NULL DEFAULT '', BillToCompanyCode NVARCHAR NOT NULL DEFAULT '',
+    BillToFirstName NVARCHAR NOT NULL DEFAULT '', BillToLastName NVARCHAR NOT NULL DEFAULT '', BillToEmail NVARCHAR NOT NULL DEFAULT '', IncidentNumber INT NOT NULL DEFAULT 0,
+    ProjectNumber NVARCHAR NOT NULL DEFAULT '', RemainingBalanceReadOnly DECIMAL NOT NULL DEFAULT 0, RemainingBalance DECIMAL NOT NULL DEFAULT 0,
+    MobileProRecordIsDeleted INT NOT NULL DEFAULT 0, ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
+INSERT INTO Invoice (ID, InvoiceNumber, InvoiceDescription, BillToCompanyCode, BillToFirstName, BillToLastName, BillToEmail, IncidentNumber, ProjectNumber, RemainingBalanceReadOnly, RemainingBalance) VALUES
+ (4001, 'INV-4001', 'Annual pump inspection', 'PORTSIDE', 'Pat', 'Quay', 'office@portside.example', 1001, 'PRJ-7001', 250.0, 250.0),
+ (4002, 'INV-4002', 'Compressor replacement deposit', 'EASTFIELD', 'Dana', 'Mills', 'dairy@eastfield.example', 1002, '', 480.0, 480.0);
+CREATE TABLE PaymentTransaction (record INT PRIMARY KEY, TransactionId NVARCHAR NOT NULL DEFAULT '', TransactionDate DATETIME, TransactionAmount DECIMAL NOT NULL DEFAULT 0,
+    TransactionType NVARCHAR NOT NULL DEFAULT '', TransactionSubType NVARCHAR NOT NULL DEFAULT '', TransactionCard NVARCHAR NOT NULL DEFAULT '', TransactionAccountId NVARCHAR NOT NULL DEFAULT '',
+    TransactionStatus NVARCHAR NOT NULL DEFAULT '', TransactionErrorMessage NVARCHAR NOT NULL DEFAULT '', CompanyCode NVARCHAR NOT NULL DEFAULT '', Notes NVARCHAR NOT NULL DEFAULT '',
+    InvoiceNumber NVARCHAR NOT NULL DEFAULT '', IncidentNumber INT NOT NULL DEFAULT 0, ProjectNumber NVARCHAR NOT NULL DEFAULT '', PaymentPlatform NVARCHAR NOT NULL DEFAULT '',
+    ModifyDate DATETIME NOT NULL DEFAULT '2026-01-01T00:00:00.000');
 
 -- ---------------------------------------------------------------- columns of every schema table, from the tables above
 CREATE TABLE MobileDBSchemaColumn (MobileDBSchemaName NVARCHAR NOT NULL, ColumnName NVARCHAR NOT NULL, DataType NVARCHAR NOT NULL, IsIDField INT NOT NULL,

@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Essentials (device side): what the app hands to other apps (a URI, a file to open or share,
-// an address for the maps app) is shown on the stand-in device's screen.
+// an address for the maps app) is shown on the stand-in device's screen; other apps are installed by the device input "app".
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -13,10 +13,27 @@ namespace Xamarin.Essentials
         static readonly HashSet<string> mhstHandledSchemes = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
             { "http", "https", "mailto", "tel", "sms", "smsto", "geo", "file", "content" };
 
+        static Launcher()
+        {
+            // The person installs another app (device input "app SCHEME", e.g. paysimple-v1): it opens links of its scheme.
+            StandInDevice.InputSent += (pstrKind, pstrValue) =>
+            {
+                if (string.Equals(pstrKind, "app", StringComparison.OrdinalIgnoreCase)) InstallApp(pstrValue);
+            };
+            StandInDevice.RegisterEventKind("app");
+            for (string lstrScheme; (lstrScheme = StandInDevice.TryTakeInput("app")) != null;) InstallApp(lstrScheme);
+        }
+
+        static void InstallApp(string pstrScheme)
+        {
+            lock (mhstHandledSchemes) mhstHandledSchemes.Add(pstrScheme.Trim());
+        }
+
         /// <summary>Whether an app on the device opens the URI (or local file path).</summary>
         public static Task<bool> CanOpenAsync(string pstrUri)
         {
-            return Task.FromResult(Uri.TryCreate(pstrUri, UriKind.Absolute, out Uri luriUri) && mhstHandledSchemes.Contains(luriUri.Scheme));
+            lock (mhstHandledSchemes)
+                return Task.FromResult(Uri.TryCreate(pstrUri, UriKind.Absolute, out Uri luriUri) && mhstHandledSchemes.Contains(luriUri.Scheme));
         }
 
         public static Task OpenAsync(string pstrUri)

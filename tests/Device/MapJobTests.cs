@@ -1,5 +1,7 @@
+using System;
 using System.Diagnostics;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Ralrivel.DataTransferService;
 using Ralrivel.MobilePro.Utilities;
@@ -63,7 +65,7 @@ namespace Ralrivel.MobilePro.Tests.Device
         }
 
         [Fact]
-        public void IncidentButtonsCallTextEmailAndRouteButPaymentFindsNoPaySimpleApp()
+        public void IncidentButtonsCallTextEmailAndRoute()
         {
             Home();
             mfptSession.Do("tap Incidents");
@@ -75,15 +77,70 @@ namespace Ralrivel.MobilePro.Tests.Device
             Assert.Contains("[sms] To: +44 20 7946 0101", mfptSession.Do("tap Text"));
             Assert.Contains("[email] To: office@portside.example\nSubject: Incident 1001", mfptSession.Do("tap Email"));
             Assert.Contains("[uri] https://www.google.com/maps/dir/?api=1&destination=12%20harbour%20road", mfptSession.Do("tap Directions"));
+            Assert.Contains("page: MenuPageV10", Home());
+        }
 
-            string strScreen = mfptSession.Do("tap Take Payment");
-            Assert.DoesNotContain("paysimple-v1://", strScreen);
+        [Fact]
+        public void InvoicePaymentTakenInThePaySimpleAppIsRecordedOnTheServer()
+        {
+            Home();
+            mfptSession.Do("tap Incidents");
+            mfptSession.WaitFor("\"1001\"");
+            mfptSession.Do("tap 1001");
+            mfptSession.WaitFor("\"Invoices\"");
+            mfptSession.Do("tap Invoices");
+            mfptSession.WaitFor("\"INV-4001\"");
+            mfptSession.Do("tap INV-4001");
+            mfptSession.WaitFor("Entry xxamFieldValueEntry \"250.00\"");
+
+            Assert.DoesNotContain("paysimple-v1://", mfptSession.Do("tap Take Payment"));
             mfptSession.WaitFor("Unable to Open PaySimple AppConnect to complete payment.");
             mfptSession.Do("tap xxamErrorOKButton");
-            // PaySimple's reply comes back as a link; one that is not authorized records no payment
-            mfptSession.Do("link fpmobilepro://paymentcomplete?data=%7B%22Status%22%3A%22Cancelled%22%7D");
-            mfptSession.WaitFor("\"The Payment was cancelled.\"");
+
+            // PaySimple installed on the device, the payment of the invoice's balance is handed to it
+            mfptSession.Do("app paysimple-v1");
+            string strPayment = Uri.UnescapeDataString(Regex.Match(mfptSession.Do("tap Take Payment"), @"\[uri\] paysimple-v1://make-payment/\?data=(\S+)").Groups[1].Value);
+            Assert.Contains("\"Total\":\"250\"", strPayment);
+            Assert.Contains("\"PurchaseOrderNumber\":\"4001\"", strPayment);
+
+            // PaySimple's replies come back as links; only an authorized one records the payment
+            PaySimpleReplies("{\"Status\":\"Failed\",\"PurchaseOrderNumber\":\"4001\"}", "The Payment failed to go through.");
+            PaySimpleReplies("{\"Status\":\"Cancelled\",\"PurchaseOrderNumber\":\"4001\"}", "The Payment was cancelled.");
+            string strScreen = PaySimpleReplies("{\"Status\":\"Authorized\",\"PurchaseOrderNumber\":\"4001\",\"AmountPaid\":250.0,\"PaymentId\":9001,\"AccountId\":77," +
+                "\"PaymentType\":\"CreditCard\",\"PaymentSubType\":\"Visa\",\"LastFour\":\"4242\"}", "The Payment went through successfully.");
+            Assert.Contains("CustomLabelV10 xxamFormFieldReadonlyValueLabel \"0\"", strScreen);
+
+            string[] arrPayments = ServerRowsUntil("RalrivelMobileProReadRalrivelApp-PaymentTransaction-InExport",
+                xmlPayment => xmlPayment.GetValue("InvoiceNumber") + " " + xmlPayment.GetValue("TransactionAmount") + " " + xmlPayment.GetValue("TransactionStatus"), arr => arr.Length > 0);
+            Assert.Equal(new[] { "INV-4001 250 Authorized" }, arrPayments);
             Assert.Contains("page: MenuPageV10", Home());
+        }
+
+        /// <summary>The server's rows of an export, as the technician's device asks for them, each made into text; read again until the check holds or 30 seconds pass.</summary>
+        private string[] ServerRowsUntil(string pstrExportTransferName, Func<FENREBEXRecordXmlNode, string> pfncRowText, Func<string[], bool> pfncDone)
+        {
+            string[] arrRows = new string[0];
+            for (Stopwatch sysStopwatch = Stopwatch.StartNew(); !pfncDone(arrRows) && sysStopwatch.Elapsed.TotalSeconds < 30; Thread.Sleep(250))
+            {
+                var xmlRequest = new FENREBEXCoreXmlDocument(TransferDirection.OUTBOUND);
+                FENREBEXRecordXmlNode xmlRecord = xmlRequest.AppendRecordXmlNode();
+                xmlRecord.SetValue("LastExportedModifyDate", "1900-01-01T00:00:00.000");
+                xmlRecord.SetValue("LastExportedPrimaryKey", "");
+                xmlRecord.SetValue("EmployeeCode", "EMP001");
+                FENREBEXCoreXmlDocument xmlRows = mfptSession.Server.ExecuteFENREBEXTransfer(pstrExportTransferName,
+                    DeviceSession.cstrUserID, PublicDES3Crypto.EncryptString(DeviceSession.cstrPassword), xmlRequest);
+                arrRows = Enumerable.Range(0, xmlRows.RecordXmlNodeCount()).Select(i => pfncRowText(xmlRows.GetRecordXmlNode(i))).ToArray();
+            }
+            return arrRows;
+        }
+
+        /// <summary>PaySimple hands its reply to the app as a link; returns the screen with the app's message, then closes it.</summary>
+        private string PaySimpleReplies(string pstrReply, string pstrMessage)
+        {
+            mfptSession.Do("link fpmobilepro://paymentcomplete?data=" + Uri.EscapeDataString(pstrReply));
+            string strScreen = mfptSession.WaitFor("\"" + pstrMessage + "\"");
+            mfptSession.Do("tap xxamErrorOKButton");
+            return strScreen;
         }
 
         [Fact]
@@ -116,18 +173,7 @@ namespace Ralrivel.MobilePro.Tests.Device
             mfptSession.Do("tap flyout");
             mfptSession.Do("tap Sync Now");
 
-            string[] arrLatitudes = new string[0];
-            for (Stopwatch sysStopwatch = Stopwatch.StartNew(); !arrLatitudes.Contains("51.5155") && sysStopwatch.Elapsed.TotalSeconds < 30; Thread.Sleep(250))
-            {
-                var xmlRequest = new FENREBEXCoreXmlDocument(TransferDirection.OUTBOUND);
-                FENREBEXRecordXmlNode xmlRecord = xmlRequest.AppendRecordXmlNode();
-                xmlRecord.SetValue("LastExportedModifyDate", "1900-01-01T00:00:00.000");
-                xmlRecord.SetValue("LastExportedPrimaryKey", "");
-                xmlRecord.SetValue("EmployeeCode", "EMP001");
-                FENREBEXCoreXmlDocument xmlActivities = mfptSession.Server.ExecuteFENREBEXTransfer("RalrivelMobileProReadRalrivelApp-MobileGPSActivity-InExport",
-                    DeviceSession.cstrUserID, PublicDES3Crypto.EncryptString(DeviceSession.cstrPassword), xmlRequest);
-                arrLatitudes = Enumerable.Range(0, xmlActivities.RecordXmlNodeCount()).Select(i => xmlActivities.GetRecordXmlNode(i).GetValue("Latitude")).ToArray();
-            }
+            string[] arrLatitudes = ServerRowsUntil("RalrivelMobileProReadRalrivelApp-MobileGPSActivity-InExport", xmlActivity => xmlActivity.GetValue("Latitude"), arr => arr.Contains("51.5155"));
             Assert.Contains("51.5072", arrLatitudes);
             Assert.Contains("51.5155", arrLatitudes);
 
