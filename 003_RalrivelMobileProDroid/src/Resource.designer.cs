@@ -9,6 +9,18 @@ namespace Ralrivel.MobilePro.Droid {
             }
         }
         
+        public class Drawable {
+            // aapt resource value: 0x7f020000
+            public const int ic_arrow_drop_right_48pt = 2130837504;
+            
+            static Drawable() {
+                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+            
+            private Drawable() {
+            }
+        }
+        
         public class Xml {
             // aapt resource value: 0x7f110000
             public const int chart_palettes_dark_selected = 2131820544;

@@ -50,6 +50,9 @@ namespace Android.Views
         public View GetChildAt(int pintIndex) => pintIndex >= 0 && pintIndex < mlstChildren.Count ? mlstChildren[pintIndex] : null;
         public void AddView(View pandChild) => mlstChildren.Add(pandChild);
 
+        /// <summary>Places the view at left, top, right, bottom and lays out its children (OnLayout).</summary>
+        public void Layout(int l, int t, int r, int b) => OnLayout(true, l, t, r, b);
+
         /// <summary>Places the children within left, top, right, bottom.</summary>
         protected virtual void OnLayout(bool pblnChanged, int l, int t, int r, int b)
         {

@@ -1,6 +1,8 @@
 // Stand-in for the AndroidX and Material libraries that 003 names: AndroidX.AppCompat.App.AppCompatActivity,
 // AndroidX.AppCompat.Resource, AndroidX.AppCompat.Widget.Toolbar, AndroidX.Core.Content.ContextCompat and
 // Google.Android.Material.Tabs.TabLayout.
+using System.IO;
+using System.Linq;
 using Android.Content;
 
 namespace AndroidX.AppCompat.App
@@ -32,9 +34,17 @@ namespace AndroidX.Core.Content
 {
     public static class ContextCompat
     {
-        /// <summary>The drawable resource of ID; the app's build holds no drawable resources, so every id is not found.</summary>
-        public static Android.Graphics.Drawables.Drawable GetDrawable(Context pandContext, int pintId) =>
-            throw new Android.Content.Res.Resources.NotFoundException("Resource ID #0x" + pintId.ToString("x"));
+        /// <summary>The drawable resource of ID: the image named as its id in the app's Resource.Drawable, in the
+        /// drawable folder of the app's resources, which lie beside the app.</summary>
+        public static Android.Graphics.Drawables.Drawable GetDrawable(Context pandContext, int pintId)
+        {
+            var fldId = Context.AppAssembly.GetTypes().Where(t => t.Name == "Drawable" && t.DeclaringType?.Name == "Resource").SelectMany(t => t.GetFields())
+                .FirstOrDefault(f => f.IsLiteral && (int)f.GetRawConstantValue() == pintId);
+            string strFile = fldId == null ? null : Directory.GetFiles(Path.Combine(Path.GetDirectoryName(Context.AppAssembly.Location), "Resources", "drawable"), fldId.Name + ".*").FirstOrDefault();
+            if (strFile == null) throw new Android.Content.Res.Resources.NotFoundException("Resource ID #0x" + pintId.ToString("x"));
+            byte[] arrData = File.ReadAllBytes(strFile);
+            return new Android.Graphics.Drawables.BitmapDrawable(pandContext.Resources, Android.Graphics.BitmapFactory.DecodeByteArray(arrData, 0, arrData.Length));
+        }
     }
 }
 

@@ -1,5 +1,5 @@
 // Stand-in for the Android device: it starts the app's launcher activity (OnCreate, OnStart, OnResume), owns
-// the UI thread, and turns the person's commands (tap, type, back, show, wait, answer) and device inputs
+// the UI thread, and turns the person's commands (tap, longpress, type, back, show, wait, answer) and device inputs
 // (file, scan, location, push, permission, network, orientation, calendar ...) into what Android would do, then shows the screen.
 using System;
 using System.Globalization;
@@ -87,6 +87,7 @@ namespace AndroidDevice
             switch (arrParts[0].ToLowerInvariant())
             {
                 case "tap": strMessage = Tap(strArg); break;
+                case "longpress": strMessage = LongPress(strArg); break;
                 case "type": strMessage = TypeText(strArg); break;
                 case "draw": strMessage = Draw(strArg); break;
                 case "back":
@@ -119,7 +120,7 @@ namespace AndroidDevice
                     });
                     break;
                 default:
-                    return "unknown command; commands: tap NAME|TEXT, type NAME TEXT, draw NAME X,Y X,Y...[;X,Y...], back, show, wait SECONDS, answer TEXT, file PATH, scan TEXT, location LAT,LON, push TEXT, push-opened TEXT, permission granted|denied, settings PERMISSION granted|denied, link URL, events, network WiFi|Cellular|..., energysaver on|off, orientation Portrait|Landscape, calendar NAME" + Environment.NewLine;
+                    return "unknown command; commands: tap NAME|TEXT, longpress NAME|TEXT, type NAME TEXT, draw NAME X,Y X,Y...[;X,Y...], back, show, wait SECONDS, answer TEXT, file PATH, scan TEXT, location LAT,LON, push TEXT, push-opened TEXT, permission granted|denied, settings PERMISSION granted|denied, link URL, events, network WiFi|Cellular|..., energysaver on|off, orientation Portrait|Landscape, calendar NAME" + Environment.NewLine;
             }
             return (strMessage == null ? "" : strMessage + Environment.NewLine) + ShowScreen();
         }
@@ -247,6 +248,11 @@ namespace AndroidDevice
                 case Xamarin.Forms.Maps.Map map: map.SendMapClicked(map.VisibleRegion.Center); return null;
                 case ToolbarItem tbi: ((IMenuItemController)tbi).Activate(); return null;
                 case FlyoutPage xamFlyoutPage: xamFlyoutPage.IsPresented = true; return null;
+                case Picker pck when Platform.GetRenderer(pck) is IPickerRenderer rndPicker:
+                    // the touch focuses the picker's field, then its click goes to the renderer
+                    Focus(pck);
+                    rndPicker.OnClick();
+                    return null;
                 case Picker pck: OpenPicker(pck); return null;
                 case Entry _:
                 case Editor _:
@@ -285,6 +291,21 @@ namespace AndroidDevice
                 if (colView != null) { Select(colView, pitmItem.ItemOf); return null; }
             }
             return "tapping " + pitmItem.Kind + " does nothing";
+        }
+
+        /// <summary>A finger held on the item: the innermost native view of its renderer that takes long clicks raises LongClick
+        /// (Android hands a touch to the deepest view first).</summary>
+        string LongPress(string pstrTarget)
+        {
+            mthdUI.WaitIdle();
+            return mthdUI.Run(() =>
+            {
+                var item = Find(Screen.Read(Activity?.ShownPage), pstrTarget);
+                if (item == null) return "nothing on the screen is named or shows \"" + pstrTarget + "\"";
+                var lstViews = new System.Collections.Generic.List<Android.Views.View>();
+                for (var andView = item.Target is VisualElement ve ? Platform.GetRenderer(ve)?.View : null; andView != null; andView = (andView as Android.Views.ViewGroup)?.GetChildAt(0)) lstViews.Insert(0, andView);
+                return lstViews.Any(v => v.PerformLongClick()) ? null : "long-pressing " + item.Kind + " does nothing";
+            });
         }
 
         static void Select(SelectableItemsView pxamView, object pobjItem)

@@ -1,5 +1,6 @@
-// Stand-in for what the Android device draws: the views of the page on top, the open popups, dialogs and
-// what the device shows beside them, as lines of text (each view's x:Name, kind, text and state).
+// Stand-in for what the Android device draws: the views of the page on top, the tab strip of a tabbed page while
+// its TabLayout is visible, the open popups, dialogs and what the device shows beside them, as lines of text
+// (each view's x:Name, kind, text and state).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -65,6 +66,9 @@ namespace AndroidDevice
                 // the drawer button of a flyout page whose flyout is closed
                 foreach (var xamFlyoutPage in lstChain.OfType<FlyoutPage>().Where(f => !f.IsPresented && f.Flyout != null))
                     scr.PageItems.Insert(1, new ScreenItem { Target = xamFlyoutPage, Kind = "FlyoutButton", Name = "flyout", Text = xamFlyoutPage.Flyout.Title, Depth = 1 });
+                // the tab strip of a tabbed page, while its renderer shows its TabLayout
+                foreach (var xamTabbedPage in lstChain.OfType<TabbedPage>().Where(TabStripShown))
+                    scr.PageItems.InsertRange(1, xamTabbedPage.Children.Select(p => new ScreenItem { Target = p, Kind = "Tab", Text = p.Title, State = p == xamTabbedPage.CurrentPage ? "selected" : null, Depth = 1 }));
                 // the rest of the action bar: the toolbar items of the pages that hold the shown one
                 scr.PageItems.InsertRange(1, scr.ActionBar(lstChain));
             }
@@ -93,6 +97,10 @@ namespace AndroidDevice
             }
             return lstItems;
         }
+
+        static bool TabStripShown(TabbedPage pxamTabbedPage) =>
+            Xamarin.Forms.Platform.Android.Platform.GetRenderer(pxamTabbedPage)?.View is Android.Views.ViewGroup andView
+            && Enumerable.Range(0, andView.ChildCount).Select(andView.GetChildAt).Any(v => v is Google.Android.Material.Tabs.TabLayout && v.Visibility == Android.Views.ViewStates.Visible);
 
         static Page InnerPage(Page pxamPage) =>
             pxamPage is IPageContainer<Page> xamContainer ? xamContainer.CurrentPage : pxamPage is FlyoutPage xamFlyoutPage ? (xamFlyoutPage.IsPresented ? xamFlyoutPage.Flyout : xamFlyoutPage.Detail) : null;

@@ -5,6 +5,7 @@ using Android.Content;
 using Android.Graphics;
 using Android.Graphics.Drawables;
 using AndroidX.Core.Content;
+using Ralrivel.MobilePro.Droid.CustomRenderers;
 using Ralrivel.MobilePro.Droid.Dependencies;
 using Ralrivel.MobilePro.UI.Toolkit.CustomSelectPicker;
 using Xamarin.Forms;
@@ -12,6 +13,7 @@ using Xamarin.Forms.Platform.Android;
 using Ralrivel.MobilePro.UI;
 using Ralrivel.MobilePro.UI.Toolkit;
 
+[assembly: ExportRenderer(typeof(CustomSelectPickerV10), typeof(CustomSelectPickerV10Renderer))]
 namespace Ralrivel.MobilePro.Droid.CustomRenderers
 {
     public class CustomSelectPickerV10Renderer : PickerRenderer, IPickerRenderer

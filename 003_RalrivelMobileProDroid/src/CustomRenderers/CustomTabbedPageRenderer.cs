@@ -6,7 +6,9 @@ using Google.Android.Material.Tabs;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms.Platform.Android.AppCompat;
+using Ralrivel.MobilePro.UI.Toolkit.CustomTabbedPage;
 
+[assembly: ExportRenderer(typeof(CustomTabbedPageV10), typeof(CustomTabbedPageRenderer))]
 namespace Ralrivel.MobilePro.Droid.CustomRenderers
 {
     using AndroidX.AppCompat.Widget;

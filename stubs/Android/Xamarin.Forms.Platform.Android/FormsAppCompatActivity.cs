@@ -1,7 +1,8 @@
 // Stand-in for Xamarin.Forms.Platform.Android's FormsAppCompatActivity: LoadApplication, the application's
 // lifecycle (start, sleep, resume) from the activity's, the back key, and the page it shows: the page on top of
-// the application's modal stack or main page, told when it appears and disappears; a scroll view on its pages
-// scrolls when asked and says it is done, as the scroll view renderer does.
+// the application's modal stack or main page, told when it appears and disappears, whose views get their
+// renderers (Platform) as they are shown and lose them as they leave; a scroll view on its pages scrolls when
+// asked and says it is done, as the scroll view renderer does.
 using System.Collections.Generic;
 using System.Linq;
 using Android.OS;
@@ -32,6 +33,7 @@ namespace Xamarin.Forms.Platform.Android
                 xamScrollView.ScrollToRequested -= OnScrollToRequested;
                 xamScrollView.ScrollToRequested += OnScrollToRequested;
             };
+            pxamApplication.DescendantRemoved += (s, e) => { if (e.Element is VisualElement xamElement) Platform.RemoveRenderer(xamElement); };
             UpdateShownPage();
         }
 
@@ -76,7 +78,7 @@ namespace Xamarin.Forms.Platform.Android
             base.OnBackPressed();
         }
 
-        /// <summary>Works out the page shown now and sends Disappearing to the pages no longer shown and Appearing to the new ones, which now have a renderer (IsPlatformEnabled), as the renderers do when a page is put on or taken off the screen.</summary>
+        /// <summary>Works out the page shown now, gives the shown pages and the views of the one on top their renderers, and sends Disappearing to the pages no longer shown and Appearing to the new ones, which now have a renderer (IsPlatformEnabled), as the renderers do when a page is put on or taken off the screen.</summary>
         public void UpdateShownPage()
         {
             var lstNow = new List<Page>();
@@ -89,6 +91,7 @@ namespace Xamarin.Forms.Platform.Android
             foreach (var xamGone in mlstShownPages.Except(lstNow).Reverse().ToList()) xamGone.SendDisappearing();
             var lstNew = lstNow.Except(mlstShownPages).ToList();
             mlstShownPages = lstNow;
+            foreach (var xamElement in lstNow.Concat(ShownPage?.Descendants() ?? Enumerable.Empty<Element>()).OfType<VisualElement>()) Platform.CreateRenderer(xamElement, this);
             foreach (var xamCome in lstNew)
             {
                 xamCome.IsPlatformEnabled = true;

@@ -1,14 +1,63 @@
 // Stand-in for the Xamarin.Forms.Platform.Android renderer and effect bases that 003 derives from
 // (VisualElementRenderer, ViewRenderer, PickerRenderer with IPickerRenderer, AppCompat.TabbedPageRenderer,
-// PlatformEffect), ElementChangedEventArgs and ColorExtensions.ToAndroid.
+// PlatformEffect), ExportRenderer, the Platform that makes an element's renderer when it is shown and
+// attaches its effects, ElementChangedEventArgs and ColorExtensions.ToAndroid.
 using System;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using Android.Content;
 using Android.Widget;
+using Xamarin.Forms.Internals;
 using AView = Android.Views.View;
+
+// a tabbed page has a tab strip on Android unless its own renderer hides it
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.TabbedPage), typeof(Xamarin.Forms.Platform.Android.AppCompat.TabbedPageRenderer))]
+namespace Xamarin.Forms
+{
+    /// <summary>Registers RENDERER for the elements of type TARGET; Forms.Init registers those of every assembly.</summary>
+    public sealed class ExportRendererAttribute : HandlerAttribute
+    {
+        public ExportRendererAttribute(Type psysHandler, Type psysTarget) : base(psysHandler, psysTarget) { }
+    }
+}
 
 namespace Xamarin.Forms.Platform.Android
 {
+    /// <summary>The renderer of an element: the native view that draws it.</summary>
+    public interface IVisualElementRenderer
+    {
+        AView View { get; }
+        void SetElement(VisualElement pxamElement);
+        void UpdateLayout();
+    }
+
+    /// <summary>Makes an element's renderer when it is shown and drops it when the element leaves the screen.</summary>
+    public static class Platform
+    {
+        static readonly ConditionalWeakTable<VisualElement, IVisualElementRenderer> mdicRenderers = new ConditionalWeakTable<VisualElement, IVisualElementRenderer>();
+
+        /// <summary>The renderer of ELEMENT; null while it has none.</summary>
+        public static IVisualElementRenderer GetRenderer(VisualElement pxamElement) => mdicRenderers.TryGetValue(pxamElement, out var rnd) ? rnd : null;
+
+        /// <summary>Gives ELEMENT, unless it has one, the renderer registered for its type (else a plain view group)
+        /// made with the activity's context, sets its element and lays it out.</summary>
+        internal static void CreateRenderer(VisualElement pxamElement, Context pandContext)
+        {
+            if (GetRenderer(pxamElement) != null) return;
+            var typRenderer = Registrar.Registered.GetHandlerTypeForObject(pxamElement);
+            var rnd = typRenderer == null ? new VisualElementRenderer<VisualElement>(pandContext) : (IVisualElementRenderer)Activator.CreateInstance(typRenderer, pandContext);
+            mdicRenderers.Add(pxamElement, rnd);
+            rnd.SetElement(pxamElement);
+            rnd.UpdateLayout();
+        }
+
+        /// <summary>ELEMENT left the screen: its effects detach and its renderer is dropped.</summary>
+        internal static void RemoveRenderer(VisualElement pxamElement)
+        {
+            if (mdicRenderers.Remove(pxamElement)) pxamElement.EffectControlProvider = null;
+        }
+    }
+
     public class ElementChangedEventArgs<TElement> : EventArgs where TElement : Element
     {
         public ElementChangedEventArgs(TElement pxamOldElement, TElement pxamNewElement) { OldElement = pxamOldElement; NewElement = pxamNewElement; }
@@ -22,21 +71,42 @@ namespace Xamarin.Forms.Platform.Android
             new global::Android.Graphics.Color((int)(pxamColor.R * 255), (int)(pxamColor.G * 255), (int)(pxamColor.B * 255), (int)(pxamColor.A * 255));
     }
 
-    /// <summary>The native view group that draws a Xamarin.Forms element.</summary>
-    public class VisualElementRenderer<TElement> : global::Android.Views.ViewGroup where TElement : VisualElement
+    /// <summary>The native view group that draws a Xamarin.Forms element; the effects of its element attach to it.</summary>
+    public class VisualElementRenderer<TElement> : global::Android.Views.ViewGroup, IVisualElementRenderer, IEffectControlProvider where TElement : VisualElement
     {
         public VisualElementRenderer(Context pandContext) : base(pandContext) { }
 
         public TElement Element { get; private set; }
 
+        AView IVisualElementRenderer.View => this;
+
+        /// <summary>Draws ELEMENT (OnElementChanged), then its effects attach to the native views.</summary>
         public void SetElement(TElement pxamElement)
         {
             var xamOld = Element;
             Element = pxamElement;
             OnElementChanged(new ElementChangedEventArgs<TElement>(xamOld, pxamElement));
+            pxamElement.EffectControlProvider = this;
+        }
+
+        void IVisualElementRenderer.SetElement(VisualElement pxamElement) => SetElement((TElement)pxamElement);
+
+        /// <summary>Lays the view out over its element's bounds, in pixels.</summary>
+        void IVisualElementRenderer.UpdateLayout()
+        {
+            double dblScale = Device.Info.ScalingFactor;
+            Layout((int)(Element.X * dblScale), (int)(Element.Y * dblScale), (int)((Element.X + Element.Width) * dblScale), (int)((Element.Y + Element.Height) * dblScale));
         }
 
         protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e) { }
+
+        void IEffectControlProvider.RegisterEffect(Effect pxamEffect)
+        {
+            if (pxamEffect is PlatformEffect pfePlatformEffect) OnRegisterEffect(pfePlatformEffect);
+        }
+
+        /// <summary>The effect's Container is this view.</summary>
+        protected virtual void OnRegisterEffect(PlatformEffect pfePlatformEffect) => pfePlatformEffect.SetContainer(this);
     }
 
     /// <summary>A renderer whose element is drawn by one native control.</summary>
@@ -50,6 +120,13 @@ namespace Xamarin.Forms.Platform.Android
         {
             Control = pandControl;
             AddView(pandControl);
+        }
+
+        /// <summary>The effect's Control is the native control.</summary>
+        protected override void OnRegisterEffect(PlatformEffect pfePlatformEffect)
+        {
+            base.OnRegisterEffect(pfePlatformEffect);
+            pfePlatformEffect.SetControl(Control);
         }
     }
 

@@ -11,7 +11,7 @@ namespace Ralrivel.MobilePro.Utilities.Effects
         /// The effect id passed to base must match the name the platform renderers register, or the
         /// effect will not attach.
         /// </summary>
-        public LongPressEffectV10() : base("MobilePro.LongPressEffect")
+        public LongPressEffectV10() : base("Ralrivel.LongPressEffect")
         {
         }
 
