@@ -59,16 +59,19 @@ namespace Android.Content.Res
         /// <summary>Android's own strings (android.R.string) that dialogs show.</summary>
         static readonly Dictionary<int, string> mdicSystemStrings = new Dictionary<int, string> { { Android.Resource.String.Cancel, "Cancel" }, { Android.Resource.String.Ok, "OK" } };
 
-        public int GetIdentifier(string pstrName, string pstrDefType, string pstrDefPackage)
+        public int GetIdentifier(string pstrName, string pstrDefType, string pstrDefPackage) =>
+            (int?)ResourceIds(pstrDefType).FirstOrDefault(f => f.Name == pstrName)?.GetValue(null) ?? 0;
+
+        /// <summary>The ids of a resource type (drawable: Resource.Drawable ...) in the Resource classes of the loaded assemblies.</summary>
+        internal static IEnumerable<System.Reflection.FieldInfo> ResourceIds(string pstrDefType)
         {
             foreach (var asm in AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic))
             {
                 Type typ;
-                try { typ = asm.GetTypes().FirstOrDefault(t => t.Name == "Resource" && t.DeclaringType == null && t.GetNestedType(Capitalized(pstrDefType)) != null && t.GetNestedType(Capitalized(pstrDefType)).GetField(pstrName) != null); }
+                try { typ = asm.GetTypes().FirstOrDefault(t => t.Name == "Resource" && t.DeclaringType == null && t.GetNestedType(Capitalized(pstrDefType)) != null); }
                 catch (System.Reflection.ReflectionTypeLoadException) { continue; }
-                if (typ != null) return (int)typ.GetNestedType(Capitalized(pstrDefType)).GetField(pstrName).GetValue(null);
+                if (typ != null) foreach (var fld in typ.GetNestedType(Capitalized(pstrDefType)).GetFields()) yield return fld;
             }
-            return 0;
         }
 
         public string GetString(int pintId) => mdicSystemStrings.TryGetValue(pintId, out var str) ? str : throw new NotFoundException("String resource ID #0x" + pintId.ToString("x"));

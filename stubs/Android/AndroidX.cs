@@ -34,13 +34,12 @@ namespace AndroidX.Core.Content
 {
     public static class ContextCompat
     {
-        /// <summary>The drawable resource of ID: the image named as its id in the app's Resource.Drawable, in the
-        /// drawable folder of the app's resources, which lie beside the app.</summary>
+        /// <summary>The drawable resource of ID: the image named as its id in a Resource.Drawable, in the drawable
+        /// folder of the resources that lie beside the assembly holding that id (the app's).</summary>
         public static Android.Graphics.Drawables.Drawable GetDrawable(Context pandContext, int pintId)
         {
-            var fldId = Context.AppAssembly.GetTypes().Where(t => t.Name == "Drawable" && t.DeclaringType?.Name == "Resource").SelectMany(t => t.GetFields())
-                .FirstOrDefault(f => f.IsLiteral && (int)f.GetRawConstantValue() == pintId);
-            string strFile = fldId == null ? null : Directory.GetFiles(Path.Combine(Path.GetDirectoryName(Context.AppAssembly.Location), "Resources", "drawable"), fldId.Name + ".*").FirstOrDefault();
+            var fldId = Android.Content.Res.Resources.ResourceIds("drawable").FirstOrDefault(f => (int)f.GetValue(null) == pintId);
+            string strFile = fldId == null ? null : Directory.GetFiles(Path.Combine(Path.GetDirectoryName(fldId.DeclaringType.Assembly.Location), "Resources", "drawable"), fldId.Name + ".*").FirstOrDefault();
             if (strFile == null) throw new Android.Content.Res.Resources.NotFoundException("Resource ID #0x" + pintId.ToString("x"));
             byte[] arrData = File.ReadAllBytes(strFile);
             return new Android.Graphics.Drawables.BitmapDrawable(pandContext.Resources, Android.Graphics.BitmapFactory.DecodeByteArray(arrData, 0, arrData.Length));

@@ -62,6 +62,8 @@ namespace Ralrivel.MobilePro.Tests.Device
             Assert.Contains("Label xxamMenuEntryItemRecordsCountLabel", strScreen);
             Assert.Contains("CustomMapPinV10 \"Portside Marina / 12 Harbour Road, Portside\" (marker)", strScreen);
             Assert.DoesNotContain("Label xxamMenuEntryItemLabel \"Parts Catalog\"", strScreen);
+            // the main tabbed page's renderer hides its tab strip
+            Assert.DoesNotContain("\n  Tab \"", strScreen);
 
             strScreen = mfptSession.Do("tap Field Service");
             Assert.Contains("Label FieldService \"Field Service\" (tappable)", strScreen);
@@ -138,7 +140,9 @@ namespace Ralrivel.MobilePro.Tests.Device
             Home();
             mfptSession.Do("tap Appointments");
             mfptSession.WaitFor("\"Chiller follow-up at Eastfield Dairy\"");
-            mfptSession.Do("tap Chiller follow-up at Eastfield Dairy");
+            // opening the form logs its screen view to analytics, which the device shows
+            const string cstrScreenViewLogged = "[log] analytics event screen_view {screen_name=System Form - Appointment}";
+            if (!mfptSession.Do("tap Chiller follow-up at Eastfield Dairy").Contains(cstrScreenViewLogged)) mfptSession.WaitFor(cstrScreenViewLogged);
             mfptSession.WaitFor("page: SystemFormPage \"Appointment - Chiller follow-up at Eastfield Dairy\"");
 
             mfptSession.Do("tap 480 Mill Lane, Eastfield");
@@ -179,6 +183,35 @@ namespace Ralrivel.MobilePro.Tests.Device
             mfptSession.WaitFor("page: SystemTablePageV10 \"Appointments\"");
 
             Assert.Null(ServerAppointmentValue("Subject", "Filter swap at the depot", "Subject", null));
+            Assert.Contains("page: MenuPageV10", Home());
+        }
+
+        [Fact]
+        public void SelectFieldIsChosenInItsDialogAndALongPressCopiesAReadOnlyValue()
+        {
+            Home();
+            mfptSession.Do("tap Incidents");
+            mfptSession.WaitFor("\"1002\"");
+            mfptSession.Do("tap 1002");
+            mfptSession.WaitFor("CustomSelectPickerV10 xxamFieldValuePicker \"In Progress\"");
+            mfptSession.Do("tap xxamFieldValuePicker");
+            mfptSession.WaitFor("[list]   buttons: Open | In Progress | Closed | Cancel");
+            mfptSession.Do("answer Open");
+            mfptSession.Do("tap xxamFloatingSaveButton");
+            mfptSession.Do("back");
+            mfptSession.WaitFor("page: SystemTablePageV10 \"Incidents\"");
+            mfptSession.Do("tap 1002");
+            mfptSession.WaitFor("CustomSelectPickerV10 xxamFieldValuePicker \"Open\"");
+
+            Home();
+            mfptSession.Do("tap Field Service");
+            mfptSession.Do("tap Van Stock");
+            mfptSession.WaitFor("\"Centrifugal pump 1.5 kW\"");
+            mfptSession.Do("tap Centrifugal pump 1.5 kW");
+            mfptSession.WaitFor("CustomLabelV10 xxamFormFieldReadonlyValueLabel \"PUMP-100\"");
+            string strScreen = mfptSession.Do("longpress PUMP-100");
+            Assert.Contains("[clipboard] PUMP-100", strScreen);
+            Assert.Contains("[toast] Text copied to clipboard.", strScreen);
             Assert.Contains("page: MenuPageV10", Home());
         }
 
