@@ -170,9 +170,9 @@ namespace Ralrivel.MobilePro.Tests.Device
             Assert.Contains("Entry xxamAppSettingEntry \"15\"", strTerms);
             mfptSession.Do("tap xxamAgreeButton");
 
-            string strMenu = mfptSession.WaitFor("page: MenuPageV10", 90);
-            Thread.Sleep(1000);
-            strMenu = mfptSession.Do("show");
+            mfptSession.WaitFor("page: MenuPageV10", 90);
+            // the menu's record counts come once the first sync has written the records
+            string strMenu = mfptSession.WaitFor("Label xxamMenuEntryItemRecordsCountLabel \"3\"");
             Assert.DoesNotContain("ErrorPageV10", strMenu);
             // the menu counts the three appointments the first sync brought
             Assert.Matches("\"Appointments\"\\s+CustomFrameV10 xxamMenuEntryItemRecordsCountFrame\\s+Label xxamMenuEntryItemRecordsCountLabel \"3\"", strMenu);
