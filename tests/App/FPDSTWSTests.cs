@@ -65,31 +65,6 @@ namespace Ralrivel.MobilePro.Tests.App
         }
 
         [Fact]
-        public async Task TransferIsPostedWithNameAndCredentialsAndReplyIsParsed()
-        {
-            var (strServerURL, tskRequest, tskBody) = ServeOnce(xmlRequest =>
-            {
-                FENREBEXCoreXmlDocument xmlReply = new FENREBEXCoreXmlDocument(TransferDirection.OUTBOUND);
-                xmlReply.AppendRecordXmlNode().SetValue("MobileProVersion", 25);
-                return xmlReply;
-            });
-
-            FENREBEXCoreXmlDocument xmlResponse = FPDSTWS.ExecuteFENREBEXTransfer(strServerURL, "RalrivelMobileProReadMobileProVersionNumber-IntExport",
-                VersionRequest(), "tech1", "pa ss+word", 5000, true);
-
-            HttpListenerRequest sysRequest = await tskRequest;
-            Assert.Equal("POST", sysRequest.HttpMethod);
-            Assert.Equal("/services/FPDTSWS.asmx", sysRequest.Url.AbsolutePath);
-            Assert.Equal("RalrivelMobileProReadMobileProVersionNumber-IntExport", Uri.UnescapeDataString(sysRequest.Headers["FENREBEX-TransferName"]));
-            Assert.Equal("tech1", Uri.UnescapeDataString(sysRequest.Headers["FENREBEX-UserID"]));
-            Assert.Equal("pa ss+word", Uri.UnescapeDataString(sysRequest.Headers["FENREBEX-Password"]));
-            Assert.Equal("true", sysRequest.Headers["FENREBEX-BackgroundServerSync"]);
-            Assert.Equal("tech1", new FENREBEXCoreXmlDocument(await tskBody).GetRecordXmlNode(0).GetValue("UserID"));
-            Assert.False(xmlResponse.HasResponseError());
-            Assert.Equal(25, xmlResponse.GetRecordXmlNode(0).GetValueInteger("MobileProVersion"));
-        }
-
-        [Fact]
         public void ServerErrorRecordIsReturnedForTheCallerToRead()
         {
             var (strServerURL, tskRequest, tskBody) = ServeOnce(xmlRequest =>

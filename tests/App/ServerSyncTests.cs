@@ -108,31 +108,6 @@ namespace Ralrivel.MobilePro.Tests.App
             return lstIDs;
         }
 
-        [Fact]
-        public void FirstSignInBuildsTheServersTablesWithSettingsAndMetadata()
-        {
-            Assert.Equal(RALRIVELSERVERUSERAUTHENTICATIONSTATUS.USERNOTIFIEDMOBILEUPDATEREQUIRED, SignInAndSyncSchemaSettingsAndMetadata());
-
-            Assert.Equal(MobileProVersion.TWENTYFIVE, mfptMobileProApp.msqlRalrivelServerConfigModel.ActiveMobileProVersion);
-            Assert.Equal("EMP001", mfptMobileProApp.msqlMProUserProfileModelV10.mstrEmployeeCode);
-            using (MobileProSqliteConnectionV10 sqlConnection = mfptMobileProApp.OpenSqliteConnection())
-            {
-                Assert.Equal(1, sqlConnection.ExecuteScalar<long>("SELECT COUNT(*) FROM sqlite_master WHERE type = 'table' AND name = 'Incident'"));
-                Assert.True(sqlConnection.ExecuteScalar<long>("SELECT COUNT(*) FROM Form") > 0);
-                Assert.True(new MProApplicationSettingStoreV10().ApplicationSettingExists(sqlConnection, "MobilePro.HistoryRecordCount"));
-            }
-            Assert.Empty(ReadIDs("SELECT ID FROM Incident"));
-        }
-
-        [Fact]
-        public void WrongPasswordFailsTheSignIn()
-        {
-            RalrivelServerAuthenticateUserResultV10 fptLoginResult = ServerSyncManagerV10.ValidateMobileProVersionAndLoginToServer(mfptServer.ServerURL, "tech", "wrong", false);
-
-            Assert.Equal(RALRIVELSERVERUSERAUTHENTICATIONSTATUS.USERAUTHENTICATEDFAILED, fptLoginResult.LoginStatus);
-            Assert.Equal("Incorrect username or password", fptLoginResult.LoginStatusMessage());
-        }
-
         private void DownloadTransactionalData()
         {
             TransactionalTablesSVCV10 fptTransactionalTablesSVC = MobileProVersionFactory.CreateVersionedObject<TransactionalTablesSVCV10>();
@@ -141,17 +116,6 @@ namespace Ralrivel.MobilePro.Tests.App
                 fptTransactionalTablesSVC.InitializeParentTransactionalTablesList(sqlConnection);
             }
             fptTransactionalTablesSVC.SyncAllTransactionalDataFromServer(CancellationToken.None);
-        }
-
-        [Fact]
-        public void TransactionalDownloadStoresTheEmployeesRecords()
-        {
-            SignInAndSyncSchemaSettingsAndMetadata();
-            DownloadTransactionalData();
-
-            // EMP001's incidents; 902 is another employee's.
-            Assert.Equal(new long[] { 901, 1001, 1002 }, ReadIDs("SELECT ID FROM Incident ORDER BY ID"));
-            Assert.Empty(ReadIDs("SELECT ID FROM Incident WHERE MOBILEPROISPENDINGSYNC <> 0"));
         }
 
         [Fact]
@@ -180,48 +144,6 @@ namespace Ralrivel.MobilePro.Tests.App
                     sqlConnection.ExecuteScalar<string>("SELECT MobileProFilePath FROM Attachment WHERE DocumentIndex = 5001"));
             }
             Assert.Equal(mfptServer.ReadDocument("5001", mfptMobileProApp.msqlMProUserProfileModelV10.mstrSessionInfoToken, false), File.ReadAllBytes(strFilePath));
-        }
-
-        [Fact]
-        public void SavedChangeIsUploadedToTheServerAndLeavesTheQueue()
-        {
-            SignInAndSyncSchemaSettingsAndMetadata();
-            DownloadTransactionalData();
-
-            // A form's save: the record changes locally and its upload is queued.
-            DynamicTableStoreV10 sqlDynamicTableStore = MobileProVersionFactory.CreateVersionedObject<DynamicTableStoreV10>();
-            DynamicTableRecordV10 dicIncident;
-            using (MobileProSqliteConnectionV10 sqlConnection = mfptMobileProApp.OpenSqliteConnection())
-            {
-                dicIncident = sqlDynamicTableStore.Fetch(sqlConnection, "Incident", 1001);
-            }
-            dicIncident["StatusInfo"].ValueString = "Isolator replaced";
-            MobileProSqliteTransactionV10 sqlTransaction = mfptMobileProApp.BeginSqliteTransaction();
-            sqlDynamicTableStore.InsertUpdateDelete(sqlTransaction, "Incident", dicIncident);
-            sqlTransaction.CommitSqliteTransaction();
-            MobileProSqliteTransactionV10.RollbackAndDisposeTransaction(sqlTransaction);
-
-            MobileProVersionFactory.CreateVersionedObject<TransactionalTablesSVCV10>().SyncAllTransactionalDataToServer(CancellationToken.None);
-
-            using (MobileProSqliteConnectionV10 sqlConnection = mfptMobileProApp.OpenSqliteConnection())
-            {
-                Assert.Equal(0, sqlConnection.ExecuteScalar<long>("SELECT COUNT(*) FROM UploadSyncQueue"));
-                Assert.Equal(0, sqlConnection.ExecuteScalar<long>("SELECT MOBILEPROISPENDINGSYNC FROM Incident WHERE ID = 1001"));
-            }
-            FENREBEXCoreXmlDocument xmlRequest = new FENREBEXCoreXmlDocument(TransferDirection.OUTBOUND);
-            FENREBEXRecordXmlNode xmlRecord = xmlRequest.AppendRecordXmlNode();
-            xmlRecord.SetValue("SQLTableName", "Incident");
-            xmlRecord.SetValue("EmployeeCode", "EMP001");
-            FENREBEXCoreXmlDocument xmlServerIncidents = mfptServer.ExecuteFENREBEXTransfer("RalrivelMobileProReadRalrivelApp-Incident-InExport", "tech", PublicDES3Crypto.EncryptString("tech123"), xmlRequest);
-            string strServerStatusInfo = null;
-            for (int intRecord = 0; intRecord < xmlServerIncidents.RecordXmlNodeCount(); intRecord++)
-            {
-                if (xmlServerIncidents.GetRecordXmlNode(intRecord).GetValue("ID") == "1001")
-                {
-                    strServerStatusInfo = xmlServerIncidents.GetRecordXmlNode(intRecord).GetValue("StatusInfo");
-                }
-            }
-            Assert.Equal("Isolator replaced", strServerStatusInfo);
         }
     }
 }

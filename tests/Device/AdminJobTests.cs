@@ -25,22 +25,6 @@ namespace Ralrivel.MobilePro.Tests.Device
             return mfptSession.Do("tap " + pstrEntry);
         }
 
-        /// <summary>
-        /// A main page newly loaded shows the location disclosure popup a few seconds later, until it
-        /// is acknowledged once; it is acknowledged here so it does not cover what follows.
-        /// </summary>
-        private void AcknowledgeLocationDisclosure()
-        {
-            for (int i = 0; i < 40 && !mfptSession.Device.ShowScreen().Contains("GPSTrackingDisclosurePageV10"); i++)
-            {
-                System.Threading.Thread.Sleep(250);
-            }
-            if (mfptSession.Device.ShowScreen().Contains("GPSTrackingDisclosurePageV10"))
-            {
-                mfptSession.Do("tap OK");
-            }
-        }
-
         [Fact]
         public void AuditLogSharesAPasswordZippedDatabaseAndClearsTheLogs()
         {
@@ -125,7 +109,6 @@ namespace Ralrivel.MobilePro.Tests.Device
             mfptSession.WaitFor("xxamAgreeButton");
             mfptSession.Do("tap xxamAgreeButton");
             mfptSession.WaitFor("page: MenuPageV10", 90);
-            AcknowledgeLocationDisclosure();
 
             string strScreen = OpenSideMenuEntry("My Profile");
             Assert.Contains("xxamClientProfileUserIDLabel \"tech2\"", strScreen);

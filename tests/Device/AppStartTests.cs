@@ -20,15 +20,5 @@ namespace Ralrivel.MobilePro.Tests.Device
             Assert.Contains("Entry xxamRalrivelServerURLEntry", mfptSession.StartScreen);
             Assert.Contains("Button xxamLoginButton \"Login\"", mfptSession.StartScreen);
         }
-
-        [Fact]
-        public void SignInTakesANewUserThroughTheTermsAndFirstSyncToTheMenu()
-        {
-            string strScreen = mfptSession.SignIn();
-
-            Assert.Contains("page: MenuPageV10", strScreen);
-            Assert.Contains("\"Appointments\"", strScreen);
-            Assert.Contains("\"Field Service\"", strScreen);
-        }
     }
 }

@@ -44,16 +44,6 @@ namespace Ralrivel.MobilePro.Tests.Device
             return pfncCheck();
         }
 
-        /// <summary>Home, after the location disclosure that the app shows a few seconds after the menu is acknowledged.</summary>
-        private string GoHome()
-        {
-            for (int i = 0; i < 3 && mfptSession.Device.ShowScreen().Contains("GPSTrackingDisclosurePageV10"); i++)
-            {
-                mfptSession.Do("tap OK");
-            }
-            return mfptSession.Home();
-        }
-
         /// <summary>Carries out the command and looks at the screen until the device has shown the text; all that was seen.</summary>
         private string DoUntilShown(string pstrCommand, string pstrShown, int pintSeconds = 15)
         {
@@ -70,7 +60,7 @@ namespace Ralrivel.MobilePro.Tests.Device
         [Fact]
         public void InspectionChecklistIsAnsweredSignedSavedAndUploaded()
         {
-            GoHome();
+            mfptSession.Home();
             mfptSession.Do("tap Field Service");
             mfptSession.Do("tap Incident Tasks");
             mfptSession.WaitFor("\"Annual pump inspection\"");
@@ -111,13 +101,13 @@ namespace Ralrivel.MobilePro.Tests.Device
 
             // The sync that the save started ends before the person goes back to the menu.
             ServerHolds(() => !MobileProApp.Instance.ServerSyncThreadInProgress);
-            GoHome();
+            mfptSession.Home();
         }
 
         [Fact]
         public void IncidentDocumentIsOpenedSharedAndEmailedToANotificationRecipient()
         {
-            GoHome();
+            mfptSession.Home();
             mfptSession.Do("tap Incidents");
             mfptSession.WaitFor("\"1001\"");
             mfptSession.Do("tap 1001");
@@ -147,13 +137,13 @@ namespace Ralrivel.MobilePro.Tests.Device
             Assert.Contains("[email] To: servicedesk@ralrivel.example", strSeen);
             Assert.Contains("Attachments: " + strOpenedFile, strSeen);
 
-            GoHome();
+            mfptSession.Home();
         }
 
         [Fact]
         public void StockIsTransferredToTheVanOnlineThroughBusinessCentral()
         {
-            GoHome();
+            mfptSession.Home();
             mfptSession.Do("tap Field Service");
             mfptSession.Do("tap Van Stock");
             mfptSession.WaitFor("\"Centrifugal pump 1.5 kW\"");
@@ -169,7 +159,7 @@ namespace Ralrivel.MobilePro.Tests.Device
             Assert.Contains("[toast] Successfully transferred 3 items from MAIN to VAN-01.", DoUntilShown("tap xxamFormFieldButton", "[toast]"));
             Assert.Contains("Entry xxamFieldValueEntry \"4\"", mfptSession.Device.ShowScreen());
 
-            GoHome();
+            mfptSession.Home();
         }
     }
 }

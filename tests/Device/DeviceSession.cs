@@ -33,6 +33,7 @@ namespace Ralrivel.MobilePro.Tests.Device
         public AndroidDevice.Device Device { get; } = new AndroidDevice.Device();
         public string StartScreen { get; }
         public bool SignedIn { get; private set; }
+        private bool mblnLocationDisclosureWaitedOut;
 
         public DeviceSession()
         {
@@ -67,14 +68,25 @@ namespace Ralrivel.MobilePro.Tests.Device
             return Device.ShowScreen();
         }
 
-        /// <summary>Signs in if needed, then goes back to the main menu's first level with no popup or dialog open; returns that screen.</summary>
+        /// <summary>
+        /// Signs in if needed, then goes back to the main menu's first level with no popup or dialog open, closed top
+        /// first as a person closes them: the location disclosure by its OK (back does not close it), error popups by
+        /// theirs; returns that screen. The disclosure comes about 5 s after the first main page loads, until it is
+        /// acknowledged once on the device, so the first Home waits it out.
+        /// </summary>
         public string Home()
         {
             SignIn();
+            for (Stopwatch sysStopwatch = Stopwatch.StartNew(); !mblnLocationDisclosureWaitedOut && !Device.ShowScreen().Contains("\nGPSTrackingDisclosurePageV10\n") && sysStopwatch.Elapsed < TimeSpan.FromSeconds(10);)
+            {
+                Thread.Sleep(250);
+            }
+            mblnLocationDisclosureWaitedOut = true;
             string strScreen = Device.ShowScreen();
             for (int i = 0; i < 10 && (!strScreen.Contains("page: MenuPageV10") || strScreen.Contains("--- popups ---") || StandInDevice.OpenDialogs.Count > 0); i++)
             {
-                strScreen = strScreen.Contains("xxamErrorOKButton") ? Do("tap xxamErrorOKButton") : Do("back");
+                strScreen = StandInDevice.OpenDialogs.Count == 0 && strScreen.LastIndexOf("\nGPSTrackingDisclosurePageV10\n") > strScreen.LastIndexOf("\nErrorPageV10\n") ? Do("tap OK")
+                    : strScreen.Contains("xxamErrorOKButton") ? Do("tap xxamErrorOKButton") : Do("back");
             }
             if (strScreen.Contains("Label Main \"Home\" (tappable)") && strScreen.Contains("xxamMenuBreadCrumbStackLayout") && !strScreen.Contains("Label xxamMenuEntryItemLabel \"Appointments\""))
             {

@@ -20,28 +20,10 @@ namespace Ralrivel.MobilePro.Tests.Device
 
         public MapJobTests(DeviceSession pfptSession) => mfptSession = pfptSession;
 
-        /// <summary>
-        /// Home, once the popups a fresh device shows over the menu are closed top first, as a person
-        /// closes them: the GPS disclosure (shown 5 seconds after the menu first loads) and error dialogs.
-        /// </summary>
-        private string Home()
-        {
-            mfptSession.SignIn();
-            string strScreen = mfptSession.Do("show");
-            for (int i = 0; i < 5 && strScreen.Contains("--- popups ---"); i++)
-            {
-                int intTop = strScreen.LastIndexOf("\nGPSTrackingDisclosurePageV10\n") > strScreen.LastIndexOf("\nErrorPageV10\n") ? 1 : 0;
-                if (intTop == 1) strScreen = mfptSession.Do("tap OK");
-                else if (strScreen.Contains("\nErrorPageV10\n")) strScreen = mfptSession.Do("tap xxamErrorOKButton");
-                else break;
-            }
-            return mfptSession.Home();
-        }
-
         [Fact]
         public void MapShowsTodaysAppointmentsFiltersToWorkOrdersAndHandsOffToTheMapsApp()
         {
-            Home();
+            mfptSession.Home();
             mfptSession.Do("tap mxamCustomMapV10");
             string strScreen = mfptSession.WaitFor("page: MapPageV10");
             strScreen = mfptSession.WaitFor("of 2\"");
@@ -61,13 +43,13 @@ namespace Ralrivel.MobilePro.Tests.Device
             Assert.Contains("\"1002 - Eastfield Dairy / 480 Mill Lane, Eastfield\" (marker)", strScreen);
             Assert.DoesNotContain("\"Portside Marina / 12 Harbour Road, Portside\" (marker)", strScreen);
             Assert.Contains("W/O", strScreen);
-            Assert.Contains("page: MenuPageV10", Home());
+            Assert.Contains("page: MenuPageV10", mfptSession.Home());
         }
 
         [Fact]
         public void IncidentButtonsCallTextEmailAndRoute()
         {
-            Home();
+            mfptSession.Home();
             mfptSession.Do("tap Incidents");
             mfptSession.WaitFor("\"1001\"");
             mfptSession.Do("tap 1001");
@@ -77,13 +59,13 @@ namespace Ralrivel.MobilePro.Tests.Device
             Assert.Contains("[sms] To: +44 20 7946 0101", mfptSession.Do("tap Text"));
             Assert.Contains("[email] To: office@portside.example\nSubject: Incident 1001", mfptSession.Do("tap Email"));
             Assert.Contains("[uri] https://www.google.com/maps/dir/?api=1&destination=12%20harbour%20road", mfptSession.Do("tap Directions"));
-            Assert.Contains("page: MenuPageV10", Home());
+            Assert.Contains("page: MenuPageV10", mfptSession.Home());
         }
 
         [Fact]
         public void InvoicePaymentTakenInThePaySimpleAppIsRecordedOnTheServer()
         {
-            Home();
+            mfptSession.Home();
             mfptSession.Do("tap Incidents");
             mfptSession.WaitFor("\"1001\"");
             mfptSession.Do("tap 1001");
@@ -113,7 +95,7 @@ namespace Ralrivel.MobilePro.Tests.Device
             string[] arrPayments = ServerRowsUntil("RalrivelMobileProReadRalrivelApp-PaymentTransaction-InExport",
                 xmlPayment => xmlPayment.GetValue("InvoiceNumber") + " " + xmlPayment.GetValue("TransactionAmount") + " " + xmlPayment.GetValue("TransactionStatus"), arr => arr.Length > 0);
             Assert.Equal(new[] { "INV-4001 250 Authorized" }, arrPayments);
-            Assert.Contains("page: MenuPageV10", Home());
+            Assert.Contains("page: MenuPageV10", mfptSession.Home());
         }
 
         /// <summary>The server's rows of an export, as the technician's device asks for them, each made into text; read again until the check holds or 30 seconds pass.</summary>
@@ -146,20 +128,20 @@ namespace Ralrivel.MobilePro.Tests.Device
         [Fact]
         public void PushNotificationAndAppointmentLinkOpenTheirRecords()
         {
-            Home();
+            mfptSession.Home();
             mfptSession.Do("link fpmobilepro://loadappointment/3002");
             mfptSession.WaitFor("page: SystemFormPage \"Appointment - Chiller repair at Eastfield Dairy\"");
-            Home();
+            mfptSession.Home();
 
             mfptSession.Do("push-opened {\"push_notification_type\":\"wf_escalation\",\"base_table\":\"Incident\",\"primary_key_value\":\"1002\",\"title\":\"Escalated\",\"body\":\"Incident 1002 escalated\"}");
             mfptSession.WaitFor("page: SystemFormPage \"Incident - 1002\"");
-            Assert.Contains("page: MenuPageV10", Home());
+            Assert.Contains("page: MenuPageV10", mfptSession.Home());
         }
 
         [Fact]
         public void GPSTrackingSwitchedOnUploadsTheDevicesLocationsToTheServer()
         {
-            Home();
+            mfptSession.Home();
             // what the disclosure asks for: location allowed all the time, in the device's settings
             mfptSession.Do("settings LocationAlways granted");
             mfptSession.Do("tap flyout");
@@ -177,19 +159,19 @@ namespace Ralrivel.MobilePro.Tests.Device
             Assert.Contains("51.5072", arrLatitudes);
             Assert.Contains("51.5155", arrLatitudes);
 
-            Home();
+            mfptSession.Home();
             mfptSession.Do("tap flyout");
             mfptSession.Do("tap GPS Tracking");
             mfptSession.WaitFor("page: GPSTrackingPageV15");
             mfptSession.Do("tap xxamGPSTrackingSettingSwitch");
             mfptSession.WaitFor("\"GPS Tracking Inactive.\"");
-            Assert.Contains("page: MenuPageV10", Home());
+            Assert.Contains("page: MenuPageV10", mfptSession.Home());
         }
 
         [Fact]
         public void CalendarIntegrationCopiesTheAppointmentsIntoTheDeviceCalendar()
         {
-            Home();
+            mfptSession.Home();
             // the calendar made on the device, and read access granted in its settings
             mfptSession.Do("calendar Ralrivel MobilePro");
             mfptSession.Do("settings CalendarWrite granted");
@@ -200,7 +182,7 @@ namespace Ralrivel.MobilePro.Tests.Device
             mfptSession.Do("tap xxamAppSettingPicker#4");
             mfptSession.Do("tap Yes");
             mfptSession.Do("tap xxamSettingsCloseButton");
-            Home();
+            mfptSession.Home();
 
             mfptSession.Do("tap flyout");
             mfptSession.Do("tap Calendar Integration");
@@ -212,7 +194,7 @@ namespace Ralrivel.MobilePro.Tests.Device
             string strScreen = mfptSession.Do("events");
             Assert.Contains("[calendar] " + System.DateTime.Today.ToString("yyyy-MM-dd") + " 09:00 [WO# 1001] Portside Marina #|#3001 fpmobilepro://loadappointment/3001", strScreen);
             Assert.Contains("[WO# 1002] Eastfield Dairy #|#3003 fpmobilepro://loadappointment/3003", strScreen);
-            Assert.Contains("page: MenuPageV10", Home());
+            Assert.Contains("page: MenuPageV10", mfptSession.Home());
         }
     }
 }

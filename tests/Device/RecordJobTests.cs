@@ -18,20 +18,6 @@ namespace Ralrivel.MobilePro.Tests.Device
 
         public RecordJobTests(DeviceSession pfptSession) => mfptSession = pfptSession;
 
-        /// <summary>Home, once the popups a fresh device shows over the menu (the GPS disclosure, error dialogs) are closed top first.</summary>
-        private string Home()
-        {
-            mfptSession.SignIn();
-            string strScreen = mfptSession.Do("show");
-            for (int i = 0; i < 5 && strScreen.Contains("--- popups ---"); i++)
-            {
-                if (strScreen.LastIndexOf("\nGPSTrackingDisclosurePageV10\n") > strScreen.LastIndexOf("\nErrorPageV10\n")) strScreen = mfptSession.Do("tap OK");
-                else if (strScreen.Contains("\nErrorPageV10\n")) strScreen = mfptSession.Do("tap xxamErrorOKButton");
-                else break;
-            }
-            return mfptSession.Home();
-        }
-
         /// <summary>A field of the Timesheetdetail record whose key field holds the key value, as the server holds it, once it equals the expected value or the time is up.</summary>
         private string ServerAppointmentValue(string pstrKeyField, string pstrKeyValue, string pstrFieldName, string pstrExpected)
         {
@@ -56,7 +42,7 @@ namespace Ralrivel.MobilePro.Tests.Device
         [Fact]
         public void MenuShowsGroupsCountsSubmenusAndTodaysAppointmentsOnTheMiniMap()
         {
-            string strScreen = Home();
+            string strScreen = mfptSession.Home();
 
             Assert.Contains("Label xxamMenuEntryItemLabel \"Appointments\"", strScreen);
             Assert.Contains("Label xxamMenuEntryItemRecordsCountLabel", strScreen);
@@ -76,7 +62,7 @@ namespace Ralrivel.MobilePro.Tests.Device
         [Fact]
         public void AppointmentsListIsSearchedSortedAndNarrowedByItsTab()
         {
-            Home();
+            mfptSession.Home();
             mfptSession.Do("tap Appointments");
             mfptSession.WaitFor("page: SystemTablePageV10 \"Appointments\"");
             mfptSession.WaitFor("\"Pump inspection at Portside Marina\"");
@@ -105,13 +91,13 @@ namespace Ralrivel.MobilePro.Tests.Device
             mfptSession.Do("tap xxamTableSortByColumnButton");
             mfptSession.Do("tap Start");
             mfptSession.WaitFor("\"Chiller follow-up at Eastfield Dairy\"");
-            Assert.Contains("page: MenuPageV10", Home());
+            Assert.Contains("page: MenuPageV10", mfptSession.Home());
         }
 
         [Fact]
         public void OnlinePartsCatalogPagesOnTheServerAndFindsAScannedBarcode()
         {
-            Home();
+            mfptSession.Home();
             mfptSession.Do("tap Field Service");
             mfptSession.Do("tap Parts Catalog");
             string strScreen = mfptSession.WaitFor("Page 1 of 2");
@@ -131,13 +117,13 @@ namespace Ralrivel.MobilePro.Tests.Device
             strScreen = mfptSession.WaitFor("Total 1 rows");
             Assert.Contains("\"Inlet filter 20 micron\"", strScreen);
 
-            Assert.Contains("page: MenuPageV10", Home());
+            Assert.Contains("page: MenuPageV10", mfptSession.Home());
         }
 
         [Fact]
         public void AppointmentEditedInItsFormIsSavedAndUploadedToTheServer()
         {
-            Home();
+            mfptSession.Home();
             mfptSession.Do("tap Appointments");
             mfptSession.WaitFor("\"Chiller follow-up at Eastfield Dairy\"");
             // opening the form logs its screen view to analytics, which the device shows
@@ -152,13 +138,13 @@ namespace Ralrivel.MobilePro.Tests.Device
             mfptSession.WaitFor("Label xxamFormFieldValueLabel \"Gate B, 480 Mill Lane, Eastfield\"");
 
             Assert.Equal("Gate B, 480 Mill Lane, Eastfield", ServerAppointmentValue("ID", "3003", "FullAddress", "Gate B, 480 Mill Lane, Eastfield"));
-            Assert.Contains("page: MenuPageV10", Home());
+            Assert.Contains("page: MenuPageV10", mfptSession.Home());
         }
 
         [Fact]
         public void NewAppointmentAddedFromTheListReachesTheServerAndLeavesItWhenDeleted()
         {
-            Home();
+            mfptSession.Home();
             mfptSession.Do("tap Appointments");
             mfptSession.WaitFor("page: SystemTablePageV10 \"Appointments\"");
             mfptSession.Do("tap ic_add_48pt.png");
@@ -183,13 +169,13 @@ namespace Ralrivel.MobilePro.Tests.Device
             mfptSession.WaitFor("page: SystemTablePageV10 \"Appointments\"");
 
             Assert.Null(ServerAppointmentValue("Subject", "Filter swap at the depot", "Subject", null));
-            Assert.Contains("page: MenuPageV10", Home());
+            Assert.Contains("page: MenuPageV10", mfptSession.Home());
         }
 
         [Fact]
         public void SelectFieldIsChosenInItsDialogAndALongPressCopiesAReadOnlyValue()
         {
-            Home();
+            mfptSession.Home();
             mfptSession.Do("tap Incidents");
             mfptSession.WaitFor("\"1002\"");
             mfptSession.Do("tap 1002");
@@ -203,7 +189,7 @@ namespace Ralrivel.MobilePro.Tests.Device
             mfptSession.Do("tap 1002");
             mfptSession.WaitFor("CustomSelectPickerV10 xxamFieldValuePicker \"Open\"");
 
-            Home();
+            mfptSession.Home();
             mfptSession.Do("tap Field Service");
             mfptSession.Do("tap Van Stock");
             mfptSession.WaitFor("\"Centrifugal pump 1.5 kW\"");
@@ -212,13 +198,13 @@ namespace Ralrivel.MobilePro.Tests.Device
             string strScreen = mfptSession.Do("longpress PUMP-100");
             Assert.Contains("[clipboard] PUMP-100", strScreen);
             Assert.Contains("[toast] Text copied to clipboard.", strScreen);
-            Assert.Contains("page: MenuPageV10", Home());
+            Assert.Contains("page: MenuPageV10", mfptSession.Home());
         }
 
         [Fact]
         public void IncidentFormListsTheCustomersEarlierWorkOrdersPulledFromTheServer()
         {
-            Home();
+            mfptSession.Home();
             mfptSession.Do("tap Incidents");
             mfptSession.WaitFor("\"1002\"");
             mfptSession.Do("tap 1002");
@@ -226,13 +212,13 @@ namespace Ralrivel.MobilePro.Tests.Device
 
             string strScreen = mfptSession.WaitFor("Label xxamFieldTableFieldViewValueLabel \"902\"");
             Assert.DoesNotContain("Label xxamFieldTableFieldViewValueLabel \"901\"", strScreen);
-            Assert.Contains("page: MenuPageV10", Home());
+            Assert.Contains("page: MenuPageV10", mfptSession.Home());
         }
 
         [Fact]
         public void CompleteWorkflowButtonMovesTheAppointmentToCompletedOnTheServer()
         {
-            Home();
+            mfptSession.Home();
             mfptSession.Do("tap Appointments");
             mfptSession.WaitFor("\"Chiller follow-up at Eastfield Dairy\"");
             mfptSession.Do("tap Chiller follow-up at Eastfield Dairy");
@@ -245,7 +231,7 @@ namespace Ralrivel.MobilePro.Tests.Device
             Assert.DoesNotContain("Label xxamWorkflowActionButtonLabel \"Complete\"", strScreen);
 
             Assert.Equal("Completed", ServerAppointmentValue("ID", "3003", "Status", "Completed"));
-            Assert.Contains("page: MenuPageV10", Home());
+            Assert.Contains("page: MenuPageV10", mfptSession.Home());
         }
     }
 }

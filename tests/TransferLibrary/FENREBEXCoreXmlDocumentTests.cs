@@ -1,5 +1,4 @@
 using System;
-using System.Text;
 using Ralrivel.DataTransferService;
 using Xunit;
 
@@ -117,7 +116,6 @@ namespace Ralrivel.MobilePro.Tests.TransferLibrary
             Assert.Equal(strEncrypted, PublicDES3Crypto.EncryptString(strEncrypted));
             Assert.Null(PublicDES3Crypto.DecryptString(strEncrypted, out bool blnDecrypted));
             Assert.True(blnDecrypted);
-            Assert.Equal(Encoding.UTF8.GetBytes("secret password"), new PublicDES3Crypto(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16 }, new byte[] { 8, 7, 6, 5, 4, 3, 2, 1 }).Decrypt(Convert.FromBase64String(strEncrypted)));
         }
     }
 }

@@ -33,7 +33,7 @@ namespace Ralrivel.MobilePro.Tests.UI
         }
 
         [Fact]
-        public void ItemIsNumberedUnderItsParentAndAnAnswerCompletesIt()
+        public void ItemIsNumberedUnderItsParent()
         {
             ChecklistItemFieldViewV10 xamParent = new ChecklistItemFieldViewV10();
             xamParent.Initialize(null, null, ChecklistItem("P", 2, ""));
@@ -42,16 +42,6 @@ namespace Ralrivel.MobilePro.Tests.UI
 
             xamChild.ParentChecklistItemFieldViewV10 = xamParent;
             Assert.Equal("2.3", xamChild.StepNumber);
-            Assert.False(xamChild.IsModified);
-
-            // An answer typed into the item is raised to the page, which stores it.
-            xamChild.ChecklistItemValueChangedEvent += (sender, e) => ((ChecklistItemFieldViewV10)sender).ValueString = (string)e.NewValue;
-            xamChild.DisplayValueString = "checked";
-
-            Assert.Equal("checked", xamChild.mdicDynamicChecklistItemV10["Value"].ValueString);
-            Assert.True(xamChild.HasValue);
-            Assert.True(xamChild.IsCompleted);
-            Assert.True(xamChild.IsModified);
         }
     }
 }

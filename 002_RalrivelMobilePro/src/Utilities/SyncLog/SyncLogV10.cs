@@ -247,7 +247,7 @@ namespace Ralrivel.MobilePro.Utilities.SyncLog
         }
 
         /// <summary>
-        /// Logs the page when there is at least one record and severity is Regular or higher, or
+        /// Logs the page when there is at least one record and severity is Warning or higher, or
         /// always when severity is Verbose. The &amp;&amp; binds tighter than the ||, which gives
         /// that grouping. On the last attachment the totals are also logged, and the summary is
         /// recorded whether or not anything was logged.
@@ -282,7 +282,7 @@ namespace Ralrivel.MobilePro.Utilities.SyncLog
                             string.Format("Total bytes downloaded {0}\n", this.mintTotalBytesDownloaded))
                         : string.Empty, "\n");
 
-                // Only the final attachment is logged at Regular. Each intermediate attachment is
+                // Only the final attachment is logged at Warning. Each intermediate attachment is
                 // logged at Verbose, so a normal log gets one line per table.
                 ErrorLogger.LogError(pblnIsLastAttachmentToProcess ? ErrorSeverity.Warning : ErrorSeverity.Verbose, strErrorMessage, strErrorMessageDetails, StatusMessageType.Generic, psqlMobileProSqliteTransactionV10);
             
@@ -406,7 +406,7 @@ namespace Ralrivel.MobilePro.Utilities.SyncLog
                                                 " ", string.Format(@"Page #" + mintPageCount.ToString() + @" elapsed FENREBEX WS only M:S.mmm {0:00}:{1:00}.{2:000}] M:S.mmm" + "\n", msysPageWSCallOnlyElapsedTimeSpan.Minutes, msysPageWSCallOnlyElapsedTimeSpan.Seconds, msysPageWSCallOnlyElapsedTimeSpan.Milliseconds),
                                                 "\n");
 
-                // A page with no records is logged at Info, so empty pages drop out of Regular
+                // A page with no records is logged at Info, so empty pages drop out of Warning
                 // logs.
                 ErrorLogger.LogError(RecordCount > 0 ? ErrorSeverity.Warning : ErrorSeverity.Info, strErrorMessage, strErrorMessageDetails, StatusMessageType.Generic);
             }

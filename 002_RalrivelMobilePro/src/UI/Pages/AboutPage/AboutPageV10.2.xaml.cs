@@ -1,5 +1,24 @@
 using System.Data.Common;
 
+using Ralrivel.MobilePro.Misc;
+using Ralrivel.MobilePro.UI.Pages.LoginPage;
+using Ralrivel.MobilePro.UI.Toolkit.CustomFunctions;
+using Ralrivel.MobilePro.UI.Pages.ArchivedContractPage;
+using Ralrivel.MobilePro.UI.Pages.UnarchivedContractPage;
+using Ralrivel.MobilePro.UI.Pages.SettingsPage;
+using Ralrivel.MobilePro.UI.Pages.SettingsAdminPage;
+using Ralrivel.MobilePro.UI.Pages.RequestPage;
+using Ralrivel.MobilePro.UI.Pages.RequestServerPage;
+using Ralrivel.MobilePro.UI.Pages.InspectionsPage;
+using Ralrivel.MobilePro.UI.Pages.ArchivedInspectionsPage;
+using Ralrivel.MobilePro.UI.Pages.NotificationsPage;
+using Ralrivel.MobilePro.UI.Pages.NotificationJobInfoPage;
+using Ralrivel.MobilePro.UI.Pages.JobInformationPage;
+using Ralrivel.MobilePro.UI.Pages.AcknowledgementsPage;
+using Ralrivel.MobilePro.UI.Pages.InformationPage;
+using Ralrivel.MobilePro.UI.Pages.ContractPage;
+using Ralrivel.MobilePro.UI.Pages.TendersPage;
+using Ralrivel.MobilePro.UI.Toolkit.Values;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -8,6 +27,13 @@ using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using System.Timers;
 using Xamarin.Essentials;
+using Ralrivel.MobilePro.UI.Toolkit.CurrentActivityFunctions;
+using Ralrivel.MobilePro.UI.Toolkit.CustomAlert;
+using Ralrivel.MobilePro.UI.Toolkit.ApiCommunications;
+using Ralrivel.MobilePro.UI.Toolkit.ClientSqliteCommunication;
+using Ralrivel.MobilePro.UI.Pages.MyStatusPage;
+using Ralrivel.MobilePro.Model.Database;
+using Ralrivel.DataTransferServiceShared.NetStandard2;
 
 namespace Ralrivel.MobilePro.UI.Pages.AboutPage
 {
