@@ -118,6 +118,15 @@ namespace Ralrivel.MobilePro.Tests.Device
             mfptSession.Do("tap xxamAddProfileImageButton");
             StandInDevice.SendInput("permission", "granted");
             mfptSession.WaitFor("page: LoginPage");
+            // Cancel goes back to the last profile's menu
+            mfptSession.Do("tap xxamCancelButton");
+            mfptSession.WaitFor("page: MenuPageV10", 60);
+
+            OpenSideMenuEntry("My Profile");
+            mfptSession.WaitFor("page: MyProfilePageV10");
+            mfptSession.Do("tap xxamAddProfileImageButton");
+            StandInDevice.SendInput("permission", "granted");
+            mfptSession.WaitFor("page: LoginPage");
             mfptSession.Do("type xxamRalrivelServerURLEntry " + mfptSession.Server.ServerURL);
             mfptSession.Do("type xxamUserIDEntry tech2");
             mfptSession.Do("type xxamUserPasswordEntry tech2123");

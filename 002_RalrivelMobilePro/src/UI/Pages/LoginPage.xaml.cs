@@ -115,7 +115,7 @@ namespace Ralrivel.MobilePro.UI.Pages
 
         private void OnXxamCancelButton_Clicked(object sender, EventArgs e)
         {
-            MobileProApp.Instance.ApplicationReset(pblnRestartApplicationGotoLoginPage: false, pblnDeleteActiveClientProfile: true, pblnSelectActiveClientConfig: true);
+            MobileProApp.Instance.ApplicationReset(pblnRestartApplicationGotoLoginPage: true, pblnDeleteActiveClientProfile: true, pblnSelectActiveClientConfig: true);
         }
 
         private async void OnXxamLoginButton_Clicked(object sender, EventArgs e)
