@@ -49,6 +49,12 @@ namespace Ralrivel.MobilePro.Tests.Device
 
             mfptSession.Do("tap xxamErrorLogContextMenuImageButton");
             mfptSession.Do("answer Share Database");
+            mfptSession.Do("answer OK");
+            mfptSession.WaitFor("[alert] Error: Password cannot be blank.  buttons: OK");
+            mfptSession.Do("answer OK");
+
+            mfptSession.Do("tap xxamErrorLogContextMenuImageButton");
+            mfptSession.Do("answer Share Database");
             mfptSession.Do("type dialog secret1");
             string strScreen = mfptSession.Do("answer OK");
 

@@ -35,7 +35,7 @@ namespace Xamarin.Forms
             if (!IsInitialized)
             {
                 MessagingCenter.Subscribe<Page, AlertArguments>(mobjSubscriber, Page.AlertSignalName, async (page, args) =>
-                    args.SetResult(args.Accept != null && await StandInDevice.Ask("alert", args.Title, args.Message, args.Accept, args.Cancel) == args.Accept));
+                    args.SetResult(await StandInDevice.Ask("alert", args.Title, args.Message, args.Accept, args.Cancel) == args.Accept && args.Accept != null));
                 MessagingCenter.Subscribe<Page, ActionSheetArguments>(mobjSubscriber, Page.ActionSheetSignalName, async (page, args) =>
                     args.SetResult(await StandInDevice.Ask("actionsheet", args.Title, null, new[] { args.Destruction }.Concat(args.Buttons ?? Enumerable.Empty<string>()).Concat(new[] { args.Cancel }).ToArray())));
                 MessagingCenter.Subscribe<Page, PromptArguments>(mobjSubscriber, Page.PromptSignalName, async (page, args) =>
