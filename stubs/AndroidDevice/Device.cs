@@ -241,8 +241,8 @@ namespace AndroidDevice
         {
             switch (pitmItem.Target)
             {
-                case Button btn: ((IButtonController)btn).SendClicked(); return null;
-                case ImageButton ibt: ibt.SendClicked(); return null;
+                case Button btn: Focus(null); ((IButtonController)btn).SendClicked(); return null;
+                case ImageButton ibt: Focus(null); ibt.SendClicked(); return null;
                 case Switch swt: swt.IsToggled = !swt.IsToggled; return null;
                 case CheckBox chk: chk.IsChecked = !chk.IsChecked; return null;
                 case Xamarin.Forms.Maps.Pin pin: pin.SendMarkerClick(); return null;

@@ -162,10 +162,9 @@ namespace Ralrivel.MobilePro.Tests.Device
             mfptSession.Do("tap Transfer Stock");
             Assert.Contains("Entry xxamFieldValueEntry \"VAN-01\"", mfptSession.WaitFor("page: BCStockLocationTransferPageV19"));
 
-            // The quantity is typed first: choosing the source location then takes the focus from it.
-            mfptSession.Do("type Entry#5 3");
             mfptSession.Do("tap xxamFieldValuePicker");
             mfptSession.Do("answer MAIN");
+            mfptSession.Do("type Entry#5 3");
             Assert.Contains("[toast] Successfully transferred 3 items from MAIN to VAN-01.", DoUntilShown("tap xxamFormFieldButton", "[toast]"));
             Assert.Contains("Entry xxamFieldValueEntry \"4\"", mfptSession.Device.ShowScreen());
 
