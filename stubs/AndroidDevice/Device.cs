@@ -191,11 +191,12 @@ namespace AndroidDevice
             return "the app was closed";
         }
 
-        /// <summary>The item on the screen named NAME (x:Name) or showing TEXT: open popups first, top one first, then the page;
+        /// <summary>The item on the screen named NAME (x:Name) or showing TEXT: open popups first, top one first (each in its own order), then the page;
         /// NAME#N is the Nth such item, and KIND#N the N-th view of that kind, for a view with neither name nor text (an empty Entry).</summary>
         ScreenItem Find(Screen pscrScreen, string pstrNameOrText, Func<ScreenItem, bool> pfncAlso = null)
         {
-            var lstItems = Enumerable.Reverse(pscrScreen.PopupItems).Concat(pscrScreen.PageItems).Where(i => !(i.Target is Page) || i.Target is FlyoutPage).ToList();
+            int intPopup = 0;
+            var lstItems = pscrScreen.PopupItems.GroupBy(i => i.Depth == 0 ? ++intPopup : intPopup).Reverse().SelectMany(g => g).Concat(pscrScreen.PageItems).Where(i => !(i.Target is Page) || i.Target is FlyoutPage).ToList();
             var mtcNumbered = Regex.Match(pstrNameOrText, @"^(.+)#(\d+)$");
             if (mtcNumbered.Success)
                 return lstItems.Where(i => string.Equals(i.Name, mtcNumbered.Groups[1].Value, StringComparison.OrdinalIgnoreCase) || string.Equals(i.Text, mtcNumbered.Groups[1].Value, StringComparison.OrdinalIgnoreCase)
