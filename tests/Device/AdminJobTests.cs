@@ -33,6 +33,12 @@ namespace Ralrivel.MobilePro.Tests.Device
 
             mfptSession.Do("tap xxamErrorLogContextMenuImageButton");
             mfptSession.Do("answer Share Database");
+            mfptSession.Do("answer OK");
+            mfptSession.WaitFor("[alert] Error: Password cannot be blank.  buttons: OK");
+            mfptSession.Do("answer OK");
+
+            mfptSession.Do("tap xxamErrorLogContextMenuImageButton");
+            mfptSession.Do("answer Share Database");
             mfptSession.Do("type dialog secret1");
             string strScreen = mfptSession.Do("answer OK");
 
@@ -97,6 +103,15 @@ namespace Ralrivel.MobilePro.Tests.Device
         [Fact]
         public void AProfileIsAddedSwitchedFromAndDeleted()
         {
+            OpenSideMenuEntry("My Profile");
+            mfptSession.WaitFor("page: MyProfilePageV10");
+            mfptSession.Do("tap xxamAddProfileImageButton");
+            StandInDevice.SendInput("permission", "granted");
+            mfptSession.WaitFor("page: LoginPage");
+            // Cancel goes back to the last profile's menu
+            mfptSession.Do("tap xxamCancelButton");
+            mfptSession.WaitFor("page: MenuPageV10", 60);
+
             OpenSideMenuEntry("My Profile");
             mfptSession.WaitFor("page: MyProfilePageV10");
             mfptSession.Do("tap xxamAddProfileImageButton");
