@@ -299,7 +299,8 @@ namespace RalrivelServer
 
         /// <summary>
         /// Moves the quantity of the item from one location to the other, refusing more than the
-        /// source holds, and answers the target location's new quantity.
+        /// source holds, sets the van stock rows of both locations to their new quantity (synced
+        /// next) and answers the target location's new quantity.
         /// </summary>
         private void TransferInventory(FENREBEXRecordXmlNode pfptRequestRecord, FENREBEXRecordXmlNode pfptResponseRecord)
         {
@@ -318,6 +319,8 @@ namespace RalrivelServer
             ExecuteNonQuery("UPDATE ItemLocationQuantity SET Quantity = Quantity - @Quantity WHERE BCItemNumber = @Item AND Location = @Location", intQuantity, strItemNumber, pfptRequestRecord.GetValue("TransferFromLocation"));
             ExecuteNonQuery("INSERT OR IGNORE INTO ItemLocationQuantity (BCItemNumber, Location, Quantity) VALUES (@Item, @Location, 0)", strItemNumber, pfptRequestRecord.GetValue("TransferToLocation"));
             ExecuteNonQuery("UPDATE ItemLocationQuantity SET Quantity = Quantity + @Quantity WHERE BCItemNumber = @Item AND Location = @Location", intQuantity, strItemNumber, pfptRequestRecord.GetValue("TransferToLocation"));
+            ExecuteNonQuery("UPDATE VanStock SET Quantity = (SELECT Quantity FROM ItemLocationQuantity WHERE BCItemNumber = @Item AND Location = StockLocation), ModifyDate = @ModifyDate WHERE ItemERPRecordID = @Item AND StockLocation IN (@From, @To)",
+                strItemNumber, NowText(), pfptRequestRecord.GetValue("TransferFromLocation"), pfptRequestRecord.GetValue("TransferToLocation"));
 
             pfptResponseRecord.SetValue("Status", "Success");
             pfptResponseRecord.SetValue("ErrorMessage", string.Empty);

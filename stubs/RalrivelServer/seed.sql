@@ -116,7 +116,6 @@ INSERT INTO MenuEntry (ID, MenuGroup, Description, Type, Target, Image, DisplayN
  ('6c1d8a20-0000-4000-8000-000000000003', 'Main', 'Today''s appointments on the map', 'map', 'Timesheetdetail', 'menu_map.png', 'Map', 3, 'Appointment'),
  ('6c1d8a20-0000-4000-8000-000000000004', 'Main', 'Tasks and new appointments', 'submenu', 'FieldService', 'menu_submenu.png', 'Field Service', 4, ''),
  ('6c1d8a20-0000-4000-8000-000000000005', 'FieldService', 'Incident tasks and checklists', 'table', 'MPRO_INCIDENTTASKS', 'menu_assign.png', 'Incident Tasks', 1, 'Incident Task'),
- ('6c1d8a20-0000-4000-8000-000000000006', 'FieldService', 'Book a new appointment', 'form', 'MPRO_APPOINTMENT', 'menu_briefcase.png', 'New Appointment', 2, 'Appointment'),
  ('6c1d8a20-0000-4000-8000-000000000008', 'FieldService', 'Parts and prices, live from the server', 'table', 'MPRO_PARTSCATALOG', 'menu_expenses.png', 'Parts Catalog', 3, 'Parts Catalog'),
  ('6c1d8a20-0000-4000-8000-000000000007', 'Main', 'Ralrivel support pages', 'webpage', 'https://support.ralrivel.example/mobilepro', 'menu_external.png', 'Support Website', 5, '');
 
@@ -180,6 +179,7 @@ INSERT INTO FormField (ID, FormName, TabName, FieldName, ControlType, TabOrder, 
  ('0f0d0000-0000-4000-8000-000000000004', 'MPRO_APPOINTMENT', 'General', 'EndDateTime', 'DateTime', 4, 4, 'End', 'DateTime', 1, 0, 0, '', '0f0c0000-0000-4000-8000-000000000001', 4, '0f0b0000-0000-4000-8000-000000000001'),
  ('0f0d0000-0000-4000-8000-000000000005', 'MPRO_APPOINTMENT', 'General', 'FullAddress', 'Text', 5, 5, 'Address', 'String', 0, 0, 0, '', '0f0c0000-0000-4000-8000-000000000001', 5, '0f0b0000-0000-4000-8000-000000000001'),
  ('0f0d0000-0000-4000-8000-000000000006', 'MPRO_APPOINTMENT', 'General', 'Status', 'Text', 6, 6, 'Status', 'String', 0, 1, 0, '', '0f0c0000-0000-4000-8000-000000000001', 6, '0f0b0000-0000-4000-8000-000000000001'),
+ ('0f0d0000-0000-4000-8000-000000000007', 'MPRO_APPOINTMENT', 'General', 'EmployeeCode', 'Text', 7, 7, 'Technician', 'String', 0, 1, 1, '', '0f0c0000-0000-4000-8000-000000000001', 7, '0f0b0000-0000-4000-8000-000000000001'),
  ('0f0d0000-0000-4000-8000-000000000011', 'MPRO_INCIDENT', 'General', 'IncidentNumber', 'Text', 1, 1, 'Incident #', 'String', 1, 1, 0, '', '0f0c0000-0000-4000-8000-000000000002', 1, '0f0b0000-0000-4000-8000-000000000002'),
  ('0f0d0000-0000-4000-8000-000000000012', 'MPRO_INCIDENT', 'General', 'CompanyName', 'Text', 2, 2, 'Company', 'String', 1, 0, 0, '', '0f0c0000-0000-4000-8000-000000000002', 2, '0f0b0000-0000-4000-8000-000000000002'),
  ('0f0d0000-0000-4000-8000-000000000013', 'MPRO_INCIDENT', 'General', 'FullAddress', 'Text', 3, 3, 'Address', 'String', 0, 0, 0, '', '0f0c0000-0000-4000-8000-000000000002', 3, '0f0b0000-0000-4000-8000-000000000002'),
@@ -189,6 +189,10 @@ INSERT INTO FormField (ID, FormName, TabName, FieldName, ControlType, TabOrder, 
  ('0f0d0000-0000-4000-8000-000000000023', 'MPRO_INCIDENTTASK', 'General', 'btn_checklist', 'Button', 3, 3, 'Checklist', 'String', 0, 0, 0, '', '0f0c0000-0000-4000-8000-000000000003', 3, '0f0b0000-0000-4000-8000-000000000003'),
  ('0f0d0000-0000-4000-8000-000000000024', 'MPRO_INCIDENTTASK', 'General', 'EmployeeCode', 'Text', 4, 4, 'Technician', 'String', 1, 1, 0, '', '0f0c0000-0000-4000-8000-000000000003', 4, '0f0b0000-0000-4000-8000-000000000003');
 UPDATE Form SET AllowDelete = 1 WHERE FormName = 'MPRO_APPOINTMENT';
+-- A new appointment is the user's (SessionFilter gives the employee code) and starts at the workflow's first status;
+-- a form in ADD mode fills a field's default when its DependentOnField holds '+'.
+UPDATE FormField SET DefaultValue = 'SessionFilter', DependentOnField = '+' WHERE ID = '0f0d0000-0000-4000-8000-000000000007';
+UPDATE FormField SET DefaultValue = 'Scheduled', DependentOnField = '+' WHERE ID = '0f0d0000-0000-4000-8000-000000000006';
 UPDATE FormField SET BindingType = 'Unbound', OnClick = 'LoadPage(Type:CHECKLIST,Document:MPRO_CHECKLIST,ID:[ID],TITLE:[Description])' WHERE FieldName = 'btn_checklist';
 -- Buttons that hand the incident's contact and address to the phone's apps.
 INSERT INTO FormField (ID, FormName, TabName, FieldName, ControlType, TabOrder, Row, Label, DataType, Required, ReadOnlyModify, Hidden, SelectList, RelativeFormSectionID, RelativeRow, RelativeFormTabID, BindingType, OnClick) VALUES
@@ -223,6 +227,8 @@ INSERT INTO TableDef (TableName, ID, Title, BaseTable, UpdateTable, DefaultSortF
 UPDATE TableDef SET CodeBehindAssembly = 'Ralrivel.MobilePro.UI.SystemTables.NotificationRecipientsTable.NotificationRecipientsTableV18', AllowAdd = 0 WHERE TableName = 'MPRO_NOTIFICATIONRECIPIENT';
 INSERT INTO TableDef (TableName, ID, Title, BaseTable, UpdateTable, DefaultSortField, DefaultSortOrder, LinkField, LabelField, CodeBehindAssembly, AllowAdd, Entity) VALUES
  ('MPRO_INCIDENTHISTORY', '0f0e0000-0000-4000-8000-0000000000a1', 'Work Order History', 'Incident', 'Incident', 'IncidentNumber', 'DESC', 'AddressID', 'IncidentNumber', 'Ralrivel.MobilePro.UI.SystemTables.IncidentHistoryTable.IncidentHistoryTableViewV15', 0, 'Incident');
+-- The incidents list leaves out the history rows, as the menu's count does.
+UPDATE TableDef SET DefaultFilter = 'MOBILEPROISHISTORY = 0' WHERE TableName = 'MPRO_INCIDENTS';
 UPDATE TableDef SET TransferName = 'RalrivelMobileProReadRalrivelApp-PartsCatalog-LiveExport', AllowAdd = 0, AllowModify = 0, Rows = 2 WHERE TableName = 'MPRO_PARTSCATALOG';
 
 CREATE TABLE TableField (ID UNIQUEIDENTIFIER PRIMARY KEY, TableName NVARCHAR NOT NULL, FieldName NVARCHAR NOT NULL, ColumnHeading NVARCHAR NOT NULL, Col INT NOT NULL, Width INT NOT NULL DEFAULT 150,
@@ -236,7 +242,7 @@ CREATE TABLE TableField (ID UNIQUEIDENTIFIER PRIMARY KEY, TableName NVARCHAR NOT
     IsCore INT NOT NULL DEFAULT 1, IsActive INT NOT NULL DEFAULT 1, IsCustomized INT NOT NULL DEFAULT 0, LabelIcon NVARCHAR NOT NULL DEFAULT '', SecurityAllowRead INT NOT NULL DEFAULT 1,
     SecurityAllowModify INT NOT NULL DEFAULT 1, SecurityUserGroup NVARCHAR NOT NULL DEFAULT '');
 INSERT INTO TableField (ID, TableName, FieldName, ColumnHeading, Col, DataType, DetailForm, LinkField) VALUES
- ('0f0f0000-0000-4000-8000-0000000000a1', 'MPRO_INCIDENTHISTORY', 'IncidentNumber', 'Work order', 1, 'String', NULL, ''),
+ ('0f0f0000-0000-4000-8000-0000000000a1', 'MPRO_INCIDENTHISTORY', 'IncidentNumber', 'Work order', 1, 'String', 'MPRO_INCIDENT', 'ID'),
  ('0f0f0000-0000-4000-8000-0000000000a2', 'MPRO_INCIDENTHISTORY', 'Status', 'Status', 2, 'String', NULL, ''),
  ('0f0f0000-0000-4000-8000-000000000001', 'MPRO_APPOINTMENTS', 'Subject', 'Subject', 1, 'String', 'MPRO_APPOINTMENT', 'ID'),
  ('0f0f0000-0000-4000-8000-000000000002', 'MPRO_APPOINTMENTS', 'StartDateTime', 'Start', 2, 'DateTime', NULL, ''),

@@ -169,6 +169,13 @@ namespace Ralrivel.MobilePro.Tests.Device
             Assert.Contains("[toast] Successfully transferred 3 items from MAIN to VAN-01.", DoUntilShown("tap xxamFormFieldButton", "[toast]"));
             Assert.Contains("Entry xxamFieldValueEntry \"4\"", mfptSession.Device.ShowScreen());
 
+            // the van's row changed with the transfer: the list shows it after a sync
+            mfptSession.Do("back");
+            mfptSession.Do("back");
+            mfptSession.Do("tap flyout");
+            mfptSession.Do("tap Sync Now");
+            mfptSession.WaitFor("Label xxamFieldTableFieldViewValueLabel \"4\"");
+
             GoHome();
         }
     }

@@ -173,8 +173,12 @@ namespace Ralrivel.MobilePro.Tests.Device
             mfptSession.Do("type xxamCustomNullableTimePickerV10#2 11:30");
             mfptSession.Do("tap xxamFloatingSaveButton");
             mfptSession.WaitFor("page: SystemFormPage \"Appointment - Filter swap at the depot\"");
+            // it starts at the workflow's first status and is the user's, so the employee's download brings it back
+            Assert.Contains("Label xxamWorkflowActionButtonLabel \"Complete\"", mfptSession.WaitFor("Label xxamFormFieldValueLabel \"Scheduled\""));
 
             Assert.Equal("Filter swap at the depot", ServerAppointmentValue("Subject", "Filter swap at the depot", "Subject", "Filter swap at the depot"));
+            Assert.Equal("EMP001", ServerAppointmentValue("Subject", "Filter swap at the depot", "EmployeeCode", "EMP001"));
+            Assert.Equal("Scheduled", ServerAppointmentValue("Subject", "Filter swap at the depot", "Status", "Scheduled"));
 
             mfptSession.Do("tap mxamEllipsesToolbarItem");
             mfptSession.Do("answer Delete Appointment");
@@ -226,6 +230,13 @@ namespace Ralrivel.MobilePro.Tests.Device
 
             string strScreen = mfptSession.WaitFor("Label xxamFieldTableFieldViewValueLabel \"902\"");
             Assert.DoesNotContain("Label xxamFieldTableFieldViewValueLabel \"901\"", strScreen);
+            mfptSession.Do("tap 902");
+            mfptSession.WaitFor("page: SystemFormPage \"Incident - 902\"");
+
+            // the history row, now on the device, is neither counted in the menu nor listed
+            Assert.Matches("\"Incidents\"\\s+\\S+ xxamMenuEntryItemRecordsCountFrame\\s+Label xxamMenuEntryItemRecordsCountLabel \"3\"", Home());
+            mfptSession.Do("tap Incidents");
+            Assert.DoesNotContain("\"902\"", mfptSession.WaitFor("Total 3 rows"));
             Assert.Contains("page: MenuPageV10", Home());
         }
 

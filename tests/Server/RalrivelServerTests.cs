@@ -171,7 +171,7 @@ namespace Ralrivel.MobilePro.Tests.Server
             Assert.NotNull(xmlAll.UTCTimeStamp);
             var lstNames = Enumerable.Range(0, xmlAll.RecordXmlNodeCount()).Select(i => xmlAll.GetRecordXmlNode(i).GetValue("DisplayName")).ToList();
             Assert.Contains("Field Service", lstNames);
-            Assert.Contains("New Appointment", lstNames);
+            Assert.DoesNotContain("New Appointment", lstNames);
 
             FENREBEXRecordXmlNode xmlThird = xmlAll.GetRecordXmlNode(2);
             FENREBEXCoreXmlDocument xmlRest = Transfer("RalrivelMobileProReadRalrivelSys-MenuEntry-InExport",
