@@ -1,5 +1,8 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Text.RegularExpressions;
+using System.Threading;
 using DeviceHub;
 using Ralrivel.DataTransferService;
 using Ralrivel.MobilePro.Data.MobileProSqliteConnection;
@@ -113,11 +116,15 @@ namespace Ralrivel.MobilePro.Tests.Device
             mfptSession.Do("tap xxamAgreeButton");
 
             mfptSession.WaitFor("page: MenuPageV10", 90);
-            // the menu's record counts come once the first sync has written the records
-            string strMenu = mfptSession.WaitFor("Label xxamMenuEntryItemRecordsCountLabel \"3\"");
+            // the menu counts the three appointments the first sync brought, once it has written them (one count after another)
+            const string cstrAppointmentsCounted = "\"Appointments\"\\s+CustomFrameV10 xxamMenuEntryItemRecordsCountFrame\\s+Label xxamMenuEntryItemRecordsCountLabel \"3\"";
+            string strMenu = mfptSession.Device.ShowScreen();
+            for (Stopwatch sysStopwatch = Stopwatch.StartNew(); !Regex.IsMatch(strMenu, cstrAppointmentsCounted) && sysStopwatch.Elapsed.TotalSeconds < 30; strMenu = mfptSession.Device.ShowScreen())
+            {
+                Thread.Sleep(250);
+            }
+            Assert.Matches(cstrAppointmentsCounted, strMenu);
             Assert.DoesNotContain("ErrorPageV10", strMenu);
-            // the menu counts the three appointments the first sync brought
-            Assert.Matches("\"Appointments\"\\s+CustomFrameV10 xxamMenuEntryItemRecordsCountFrame\\s+Label xxamMenuEntryItemRecordsCountLabel \"3\"", strMenu);
 
             mfptSession.Home();
             mfptSession.Do("tap Appointments");
