@@ -9,10 +9,10 @@ namespace Ralrivel.MobilePro.Tests.UI
     /// </summary>
     public class ChecklistItemFieldViewV10Tests
     {
-        private static DynamicTableRecordV10 ChecklistItem(string pstrID, int pintStepNumber, string pstrValue)
+        private static DynamicTableRecordV10 ChecklistItem(string pstrID, int pintStepNumber)
         {
             DynamicTableRecordV10 dicChecklistItem = new DynamicTableRecordV10();
-            foreach (string strFieldName in new[] { "ID", "ChecklistPageID", "ParentChecklistItemID", "TaskDescription", "CategoryCode", "Notes", "RepeatLabel", "HelpText", "ModifyDate", "CopiedFromChecklistItemID" })
+            foreach (string strFieldName in new[] { "ID", "ChecklistPageID", "ParentChecklistItemID", "TaskDescription", "CategoryCode", "Notes", "RepeatLabel", "HelpText", "ModifyDate", "CopiedFromChecklistItemID", "Value" })
             {
                 dicChecklistItem.Add(strFieldName, new DynamicTableFieldV10());
                 dicChecklistItem[strFieldName].Initialize("", "");
@@ -26,8 +26,6 @@ namespace Ralrivel.MobilePro.Tests.UI
             dicChecklistItem["StepNumber"].Initialize(pintStepNumber, pintStepNumber);
             dicChecklistItem.Add("AnswerFormat", new DynamicTableFieldV10());
             dicChecklistItem["AnswerFormat"].Initialize("Text", "Text");
-            dicChecklistItem.Add("Value", new DynamicTableFieldV10());
-            dicChecklistItem["Value"].Initialize(pstrValue, pstrValue);
             dicChecklistItem["ID"].Initialize(pstrID, pstrID);
             return dicChecklistItem;
         }
@@ -36,9 +34,9 @@ namespace Ralrivel.MobilePro.Tests.UI
         public void ItemIsNumberedUnderItsParent()
         {
             ChecklistItemFieldViewV10 xamParent = new ChecklistItemFieldViewV10();
-            xamParent.Initialize(null, null, ChecklistItem("P", 2, ""));
+            xamParent.Initialize(null, null, ChecklistItem("P", 2));
             ChecklistItemFieldViewV10 xamChild = new ChecklistItemFieldViewV10();
-            xamChild.Initialize(null, null, ChecklistItem("C", 3, ""));
+            xamChild.Initialize(null, null, ChecklistItem("C", 3));
 
             xamChild.ParentChecklistItemFieldViewV10 = xamParent;
             Assert.Equal("2.3", xamChild.StepNumber);
