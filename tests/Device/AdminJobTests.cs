@@ -83,10 +83,11 @@ namespace Ralrivel.MobilePro.Tests.Device
         public void ARecordDeletedOnTheServerIsListedUnderDeletedRecords()
         {
             const string cstrIncidentImport = "RalrivelMobileProUpdateRalrivelApp-Incident-InImport";
-            string strID = ImportOnTheServer(cstrIncidentImport, ("ID", "-1"), ("IncidentNumber", "9901"), ("CompanyName", "Portside Marina"), ("EmployeeCode", "EMP001"),
-                ("FENREBEXCreateRecord", "true")).GetValue("ID");
+            // counted before the office adds its incident, which a first sign-in would already bring
             string strIncidentsCount = "Label xxamMenuEntryItemLabel \"Incidents\"\\s+\\S+ xxamMenuEntryItemRecordsCountFrame\\s+Label xxamMenuEntryItemRecordsCountLabel \"{0}\"";
             int intIncidents = int.Parse(Regex.Match(mfptSession.Home(), string.Format(strIncidentsCount, "(\\d+)")).Groups[1].Value);
+            string strID = ImportOnTheServer(cstrIncidentImport, ("ID", "-1"), ("IncidentNumber", "9901"), ("CompanyName", "Portside Marina"), ("EmployeeCode", "EMP001"),
+                ("FENREBEXCreateRecord", "true")).GetValue("ID");
             SyncUntilMenuMatches(string.Format(strIncidentsCount, intIncidents + 1));
 
             ImportOnTheServer(cstrIncidentImport, ("ID", strID), ("FENREBEXDeleteRecord", "True"));
@@ -100,23 +101,25 @@ namespace Ralrivel.MobilePro.Tests.Device
             mfptSession.Do("back");
         }
 
-        [Fact]
-        public void AProfileIsAddedSwitchedFromAndDeleted()
+        /// <summary>Taps "add profile" on My Profile, with the permission asked granted; waits for the login page.</summary>
+        private void OpenLoginPageToAddAProfile()
         {
             OpenSideMenuEntry("My Profile");
             mfptSession.WaitFor("page: MyProfilePageV10");
             mfptSession.Do("tap xxamAddProfileImageButton");
             StandInDevice.SendInput("permission", "granted");
             mfptSession.WaitFor("page: LoginPage");
+        }
+
+        [Fact]
+        public void AProfileIsAddedSwitchedFromAndDeleted()
+        {
+            OpenLoginPageToAddAProfile();
             // Cancel goes back to the last profile's menu
             mfptSession.Do("tap xxamCancelButton");
             mfptSession.WaitFor("page: MenuPageV10", 60);
 
-            OpenSideMenuEntry("My Profile");
-            mfptSession.WaitFor("page: MyProfilePageV10");
-            mfptSession.Do("tap xxamAddProfileImageButton");
-            StandInDevice.SendInput("permission", "granted");
-            mfptSession.WaitFor("page: LoginPage");
+            OpenLoginPageToAddAProfile();
             mfptSession.Do("type xxamRalrivelServerURLEntry " + mfptSession.Server.ServerURL);
             mfptSession.Do("type xxamUserIDEntry tech2");
             mfptSession.Do("type xxamUserPasswordEntry tech2123");
