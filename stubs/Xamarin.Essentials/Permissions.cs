@@ -1,7 +1,11 @@
 // Stand-in for Xamarin.Essentials (device side): a permission's status is what the person answered on the stand-in
-// device ("permission" input: granted or denied), kept across runs as Android keeps a grant.
+// device ("permission" input: granted or denied), kept across runs as Android keeps a grant. As on Android, each
+// permission stands for Android permissions that the app's manifest (AndroidManifest.xml beside the app) must declare.
 using System;
+using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
+using System.Xml.Linq;
 using DeviceHub;
 
 namespace Xamarin.Essentials
@@ -28,15 +32,35 @@ namespace Xamarin.Essentials
         public static Task<PermissionStatus> RequestAsync<TPermission>() where TPermission : BasePermission, new()
             => new TPermission().RequestAsync();
 
+        static readonly XNamespace mxnsAndroid = "http://schemas.android.com/apk/res/android";
+
+        /// <summary>The app's manifest as the device installed it beside the app; an empty one when there is none.</summary>
+        static XElement AppManifest()
+        {
+            string lstrPath = Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml");
+            return File.Exists(lstrPath) ? XDocument.Load(lstrPath).Root : new XElement("manifest");
+        }
+
+        /// <summary>The Android API level the app's manifest targets (uses-sdk targetSdkVersion, else its minSdkVersion, else 1).</summary>
+        static int TargetSdkVersion()
+        {
+            XElement lxelSdk = AppManifest().Element("uses-sdk");
+            return int.TryParse((string)lxelSdk?.Attribute(mxnsAndroid + "targetSdkVersion") ?? (string)lxelSdk?.Attribute(mxnsAndroid + "minSdkVersion"), out int lintLevel) ? lintLevel : 1;
+        }
+
         public abstract class BasePermission
         {
-            /// <summary>False for what Android gives without asking.</summary>
-            protected virtual bool RequiresGrant => true;
+            /// <summary>The Android permissions this one needs; none for what Android gives without asking.</summary>
+            protected virtual string[] AndroidPermissions => new string[0];
 
-            /// <summary>The current grant: the person's kept answer, Denied until one is given.</summary>
+            /// <summary>The current grant: the person's kept answer, Denied until one is given. Throws when the app's
+            /// manifest does not declare one of its Android permissions.</summary>
             public virtual Task<PermissionStatus> CheckStatusAsync()
             {
-                if (!RequiresGrant) return Task.FromResult(PermissionStatus.Granted);
+                var llstDeclared = AppManifest().Elements("uses-permission").Select(x => (string)x.Attribute(mxnsAndroid + "name")).ToList();
+                string lstrMissing = AndroidPermissions.FirstOrDefault(p => !llstDeclared.Contains(p, StringComparer.OrdinalIgnoreCase));
+                if (lstrMissing != null) throw new PermissionException($"The app's AndroidManifest.xml does not declare the permission {lstrMissing}.");
+                if (AndroidPermissions.Length == 0) return Task.FromResult(PermissionStatus.Granted);
                 return Task.FromResult(Enum.TryParse(mkvlAnswers.Get(GetType().Name), out PermissionStatus lenmStatus) ? lenmStatus : PermissionStatus.Denied);
             }
 
@@ -53,14 +77,26 @@ namespace Xamarin.Essentials
             }
         }
 
-        public class CalendarRead : BasePermission { }
-        public class CalendarWrite : BasePermission { }
-        public class Camera : BasePermission { }
-        public class LocationWhenInUse : BasePermission { }
-        public class LocationAlways : BasePermission { }
-        public class StorageWrite : BasePermission { }
-        /// <summary>Picking photos needs no grant on Android.</summary>
-        public class Photos : BasePermission { protected override bool RequiresGrant => false; }
+        public class CalendarRead : BasePermission { protected override string[] AndroidPermissions => new[] { "android.permission.READ_CALENDAR" }; }
+        public class CalendarWrite : BasePermission { protected override string[] AndroidPermissions => new[] { "android.permission.WRITE_CALENDAR" }; }
+        public class Camera : BasePermission { protected override string[] AndroidPermissions => new[] { "android.permission.CAMERA" }; }
+        public class LocationWhenInUse : BasePermission { protected override string[] AndroidPermissions => new[] { "android.permission.ACCESS_COARSE_LOCATION", "android.permission.ACCESS_FINE_LOCATION" }; }
+        /// <summary>The device runs Android 11: an app that targets Android 10 (API 29) or later also needs background location.</summary>
+        public class LocationAlways : BasePermission
+        {
+            protected override string[] AndroidPermissions => TargetSdkVersion() >= 29
+                ? new[] { "android.permission.ACCESS_BACKGROUND_LOCATION", "android.permission.ACCESS_COARSE_LOCATION", "android.permission.ACCESS_FINE_LOCATION" }
+                : new[] { "android.permission.ACCESS_COARSE_LOCATION", "android.permission.ACCESS_FINE_LOCATION" };
+        }
+        public class StorageWrite : BasePermission { protected override string[] AndroidPermissions => new[] { "android.permission.WRITE_EXTERNAL_STORAGE" }; }
+        /// <summary>Picking photos needs no Android permission.</summary>
+        public class Photos : BasePermission { }
+    }
+
+    /// <summary>A permission that the app's manifest does not declare.</summary>
+    public class PermissionException : UnauthorizedAccessException
+    {
+        public PermissionException(string pstrMessage) : base(pstrMessage) { }
     }
 
     public enum PermissionStatus
