@@ -57,10 +57,11 @@ namespace Xamarin.Essentials
             /// manifest does not declare one of its Android permissions.</summary>
             public virtual Task<PermissionStatus> CheckStatusAsync()
             {
+                string[] larrAndroidPermissions = AndroidPermissions;
                 var llstDeclared = AppManifest().Elements("uses-permission").Select(x => (string)x.Attribute(mxnsAndroid + "name")).ToList();
-                string lstrMissing = AndroidPermissions.FirstOrDefault(p => !llstDeclared.Contains(p, StringComparer.OrdinalIgnoreCase));
+                string lstrMissing = larrAndroidPermissions.FirstOrDefault(p => !llstDeclared.Contains(p, StringComparer.OrdinalIgnoreCase));
                 if (lstrMissing != null) throw new PermissionException($"The app's AndroidManifest.xml does not declare the permission {lstrMissing}.");
-                if (AndroidPermissions.Length == 0) return Task.FromResult(PermissionStatus.Granted);
+                if (larrAndroidPermissions.Length == 0) return Task.FromResult(PermissionStatus.Granted);
                 return Task.FromResult(Enum.TryParse(mkvlAnswers.Get(GetType().Name), out PermissionStatus lenmStatus) ? lenmStatus : PermissionStatus.Denied);
             }
 
