@@ -172,9 +172,8 @@ namespace Ralrivel.DataTransferService
 		/// <param name="pintIndex"></param>
 		public void DeleteRecordXmlNode(int pintIndex)
 		{
-			// The index runs over all child nodes of every kind, not only Record elements, so it
-			// matches GetRecordXmlNode only while every child is a Record.
-			this.ChildTransferXmlNode.RemoveChild(this.ChildTransferXmlNode.ChildNodes[pintIndex]);
+			// The index runs over Record elements only, so it matches GetRecordXmlNode.
+			this.ChildTransferXmlNode.RemoveChild(this.GetXmlNodeByName(pintIndex, "Record"));
 		}
 
 
