@@ -271,8 +271,8 @@ namespace Ralrivel.DataTransferService
 		/// <returns></returns>
 		public string GetFENREBEXBinaryDataText()
 		{
-			// Decodes as UTF-8, while the string overload of SetFENREBEXBinaryData encodes as ASCII,
-			// so non-ASCII text does not come back the same.
+			// Decodes as UTF-8, matching the encoding used by the string overload of
+			// SetFENREBEXBinaryData.
 			return System.Text.Encoding.UTF8.GetString(this.GetFENREBEXBinaryDataBytes());
 		}
 
@@ -331,9 +331,8 @@ namespace Ralrivel.DataTransferService
 		/// <returns></returns>
 		public void SetFENREBEXBinaryData(string pstrFileName, string pstrDataText)
 		{
-			// ASCII encoding turns every character above 127 into '?', so such text cannot be
-			// recovered.
-			this.SetFENREBEXBinaryData(pstrFileName, System.Text.Encoding.ASCII.GetBytes(pstrDataText));
+			// UTF-8 encoding keeps every character, and matches GetFENREBEXBinaryDataText.
+			this.SetFENREBEXBinaryData(pstrFileName, System.Text.Encoding.UTF8.GetBytes(pstrDataText));
 		}
 
 
@@ -362,9 +361,8 @@ namespace Ralrivel.DataTransferService
 		/// <param name="pintIndex"></param>
 		public void DeleteRecordXmlNode(int pintIndex)
 		{
-			// The index runs over all children of Records, including InvalidRecord and
-			// FENREBEXBinaryData elements, not only Record elements.
-			this.RecordsXmlNode.RemoveChild(this.RecordsXmlNode.ChildNodes[pintIndex]);
+			// The index runs over the Record elements of Records only, as in GetRecordXmlNode.
+			this.RecordsXmlNode.RemoveChild(this.GetXmlNodeByName(pintIndex, "Record"));
 		}
 
 
