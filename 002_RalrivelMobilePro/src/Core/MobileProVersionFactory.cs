@@ -64,11 +64,10 @@ namespace Ralrivel.MobilePro.Core
                 // returned.
                 while ((intActiveMobileProVersion = (int)penmActiveMobileProVersion) != 0)
                 {
-                    // Type.GetType with no assembly qualifier searches only the calling assembly
-                    // and core library.
-                    if (Type.GetType(strClassNameBase + (intActiveMobileProVersion).ToString()) != null)
+                    // Looks the name up in the assembly that defines the requested type.
+                    if (psysObjectType.Assembly.GetType(strClassNameBase + (intActiveMobileProVersion).ToString()) != null)
                     {
-                        psysObject = Activator.CreateInstance(Type.GetType(strClassNameBase + (intActiveMobileProVersion).ToString()));
+                        psysObject = Activator.CreateInstance(psysObjectType.Assembly.GetType(strClassNameBase + (intActiveMobileProVersion).ToString()));
                         break;
                     }
                     else
