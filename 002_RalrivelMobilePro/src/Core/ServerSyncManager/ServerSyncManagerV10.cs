@@ -305,9 +305,9 @@ namespace Ralrivel.MobilePro.Core.ServerSyncManager
                             // so a later pass is free to start the lookup again.
                             MobileProApp.Instance.LookupServerSyncThreadInProgress = !sysLookupSyncCancellationToken.IsCancellationRequested;
 
-                            // Passing the token to Task.Run means a cancelled token can stop the
-                            // task before it runs, and then its finally block never decreases the
-                            // count raised above.
+                            // Passing the token to Task.Run lets a cancelled token stop the task
+                            // before it runs; the count raised above is then reset by
+                            // CancelOrKillBackgroundSyncThreads.
                             Task.Run(() =>
                             {
                                 bool blnLookupSyncErrorOccured = false;
@@ -728,6 +728,7 @@ namespace Ralrivel.MobilePro.Core.ServerSyncManager
 
                         ErrorLogger.ShowErrorDialogue(ErrorSeverity.Error, "Error performing metadata synchronization with the Ralrivel Web server",
                                 ex, StatusMessageType.ServerSync);
+                        throw;
                     }
                 }
 
