@@ -127,6 +127,7 @@ namespace Ralrivel.MobilePro.Core.ServerSyncManager
             string strReplacedSQLiteDeleteStatement;
             StringBuilder objDeletedRecordIDsBuilder = new StringBuilder();
             int intNumRecordsDeleted = 0;
+            int intNumRecordsFetched = 0;
             bool blnComplete = false;
 
             System.Diagnostics.Stopwatch stopwatch = new System.Diagnostics.Stopwatch();
@@ -161,18 +162,19 @@ namespace Ralrivel.MobilePro.Core.ServerSyncManager
                 stopwatch.Start();
                 do
                 {
-                    // Each pass refetches the first 50 matches. Rows deleted earlier no longer
-                    // match, so no offset is needed.
+                    // Each pass fetches the next 50 matches. Rows deleted earlier no longer match,
+                    // so the offset only steps past rows skipped in earlier passes.
                     lstDynamicRecords = fptDynamicTableStoreV10.FetchMultiple(
                         sqlMobileProSqliteTransactionV10
                         , psqlMobileDBSchemaModelV11.mstrName
                         , null
                         , strReplacedSQLiteDeleteStatement.TrimEnd(";".ToCharArray())
-                            + string.Format(" LIMIT {0};", cintNumberOfRecordsToDeletePerTransaction)
+                            + string.Format(" LIMIT {0} OFFSET {1};", cintNumberOfRecordsToDeletePerTransaction, intNumRecordsFetched - intNumRecordsDeleted)
                         , null
                         , null); //returns a list of Dynamic Table Objects
-                    // Rows still waiting in the upload queue are left in place. They keep matching
-                    // and are fetched again on every pass.
+                    intNumRecordsFetched += lstDynamicRecords.Count;
+                    // Rows still waiting in the upload queue are left in place. They keep matching,
+                    // so later passes step past them with the offset.
                     foreach (DynamicTableRecordV10 fptDynamicTableRecordV10 in lstDynamicRecords)
                     {
                         //skip records still waiting in the upload queue
