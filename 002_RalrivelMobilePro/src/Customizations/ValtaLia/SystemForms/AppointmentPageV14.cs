@@ -232,7 +232,7 @@ namespace Ralrivel.MobilePro.Customizations.ValtaLia.SystemForms
                     // The query returns the task's cost code, compared without regard to case.
                     // Anything other than LABOR is rejected, and the finally block still disposes
                     // the connection when this throws.
-                    if (connection.ExecuteScalar<string>(commandText, new object[] { this.GetFormFieldView("ProjectTaskID").ValueString }).ToUpper() != "LABOR")
+                    if (connection.ExecuteScalar<string>(commandText, new object[] { this.GetFormFieldView("ProjectTaskID").ValueString })?.ToUpper() != "LABOR")
                     {
                         throw new MobileProException("Appointments can only be added for budget items/project tasks with a cost code of 'Labor'", StatusMessageType.Generic);
                     }
