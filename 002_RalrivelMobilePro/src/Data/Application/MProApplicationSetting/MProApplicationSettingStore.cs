@@ -233,19 +233,25 @@ namespace Ralrivel.MobilePro.Data.Application.MProApplicationSetting
             return blnReturn;
         }
 
-        public string FetchApplicationSettingValue(MobileProSqliteConnectionV10 psqlFPSqliteConnectionV10, string pstrSettingKey, string pstrDefaultValue = null)
+        public string FetchApplicationSettingValue(MobileProSqliteConnectionV10 psqlFPSqliteConnectionV10, string pstrSettingKey)
         {
-            // When DataType is '4' the setting is held in TextValue rather than the 200-character
-            // Value column.
-            string strReturn = psqlFPSqliteConnectionV10.ExecuteScalar<string>(
-                "SELECT CASE WHEN DataType = '4' THEN TextValue ELSE Value END FROM " + cstrTABLENAME + " WHERE SettingKey = '" + pstrSettingKey?.Replace("'", "''") + "'");
-            // ExecuteScalar returns null when no row matches, which is turned into an exception.
-            // pstrDefaultValue is never used, so there is no fallback value.
+            // Without a default value, a missing setting is turned into an exception.
+            string strReturn = FetchApplicationSettingValue(psqlFPSqliteConnectionV10, pstrSettingKey, null);
             if (strReturn == null)
             {
                 throw new Exception("Application setting '" + pstrSettingKey + "' not found in local Sqlite database.");
             }
             return strReturn;
+        }
+
+        public string FetchApplicationSettingValue(MobileProSqliteConnectionV10 psqlFPSqliteConnectionV10, string pstrSettingKey, string pstrDefaultValue)
+        {
+            // When DataType is '4' the setting is held in TextValue rather than the 200-character
+            // Value column.
+            string strReturn = psqlFPSqliteConnectionV10.ExecuteScalar<string>(
+                "SELECT CASE WHEN DataType = '4' THEN TextValue ELSE Value END FROM " + cstrTABLENAME + " WHERE SettingKey = '" + pstrSettingKey?.Replace("'", "''") + "'");
+            // ExecuteScalar returns null when no row matches; pstrDefaultValue is returned then.
+            return strReturn ?? pstrDefaultValue;
         }
 
         public bool FetchApplicationSettingValueBoolean(MobileProSqliteConnectionV10 psqlFPSqliteConnectionV10, string pstrSettingKey)
