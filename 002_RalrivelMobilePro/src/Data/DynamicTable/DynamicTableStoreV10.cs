@@ -299,6 +299,8 @@ namespace Ralrivel.MobilePro.Data.DynamicTable
 				case SqlServerFieldDataType.NVARCHAR:
 				case SqlServerFieldDataType.TEXT:
 				case SqlServerFieldDataType.IMAGE:
+				case SqlServerFieldDataType.TIMESTAMP:
+				case SqlServerFieldDataType.VARBINARY:
 					oneRecordDynamicTableFieldV10.Initialize((SQLiteExtensionMethods.CheckIfNull(psqlSqliteDataReader, pintColumnIndex) ? null : psqlSqliteDataReader.GetString(pintColumnIndex)), intColumnOVIndex > -1 ? (SQLiteExtensionMethods.CheckIfNull(psqlSqliteDataReader, intColumnOVIndex) ? null : psqlSqliteDataReader.GetString(intColumnOVIndex)) : (SQLiteExtensionMethods.CheckIfNull(psqlSqliteDataReader, pintColumnIndex) ? null : psqlSqliteDataReader.GetString(pintColumnIndex)));
 					break;
 			}
@@ -426,7 +428,7 @@ namespace Ralrivel.MobilePro.Data.DynamicTable
 
 						// A record flagged not-new that has no matching row is refused, so an edit
 						// cannot silently turn into an insert.
-						if (dicExistingRecordDynamicTableFieldV10s == null)
+						if (dicExistingRecordDynamicTableFieldV10s == null && recRecordDynamicTableFieldV10s.ContainsKey(DynamicTableStoreV10.cstrEditableTableFieldName_MobileProIsNew))
 						{
 							if (recRecordDynamicTableFieldV10s[DynamicTableStoreV10.cstrEditableTableFieldName_MobileProIsNew].ValueInt == 0)
 							{
@@ -575,6 +577,11 @@ namespace Ralrivel.MobilePro.Data.DynamicTable
 
 						foreach (DynamicTableRecordV10 recRecordDynamicTableFieldV10s in plstDynamicTableRecordV10s)
 						{
+							if (pblnAggregateUpboundSyncQueueRecords == false)
+							{
+								blnHasData = false;
+							}
+
 							// A deleted record that was never uploaded (IsNew == 1) is not sent to
 							// the server, because the server has nothing to delete.
 							if (recRecordDynamicTableFieldV10s.mblnIsDeleted == false || recRecordDynamicTableFieldV10s[DynamicTableStoreV10.cstrEditableTableFieldName_MobileProIsNew].ValueInt != 1)
@@ -695,8 +702,8 @@ namespace Ralrivel.MobilePro.Data.DynamicTable
 								}
 							}
 
-							// blnHasData is never reset between records. Once any record has
-							// produced data, later records in the same call are queued as well.
+							// Without aggregation blnHasData is reset for each record, so only
+							// records that produced data themselves are queued.
 							if (blnHasData == true)
 							{
 								// With aggregation, the shared document is queued once, on the
