@@ -62,7 +62,7 @@ namespace Ralrivel.MobilePro.Data.MobileProSqliteTransaction
 		{
 			VerifySqliteConnection();
 
-			if ( IsTransactionActiveAndOnCurrentThread )
+			if ( mintActiveSqliteTransactionOwnerThreadID == Environment.CurrentManagedThreadId )
 			{
 				throw new Exception( $"Attempted to {nameof( MobileProSqliteTransactionV10 )}.{nameof( BeginSqliteTransaction )}() on a thread already having an active Sqlite transaction. Deadlock condition could result." );
 			}
@@ -88,6 +88,7 @@ namespace Ralrivel.MobilePro.Data.MobileProSqliteTransaction
 			}
 			catch ( Exception ex )
 			{
+				mintActiveSqliteTransactionOwnerThreadID = cintNoActiveSqliteTransaction;
 				msysSemaphoreSlim.Release();
 				
 				// A "locked" message is reported as a timeout caused by another open connection or
@@ -126,16 +127,27 @@ namespace Ralrivel.MobilePro.Data.MobileProSqliteTransaction
 			if ( IsTransactionActiveAndOnCurrentThread )
 			{
 				//--- transaction exists with active connection on this thread
-				msqlSqliteTransaction.Rollback();
-				// The owner is cleared before the semaphore is released so a waiting thread never
-				// finds a stale owner.
-				mintActiveSqliteTransactionOwnerThreadID = cintNoActiveSqliteTransaction;
-				msqlSqliteTransaction.Dispose();
-				msqlSqliteTransaction	= null;
+				try
+				{
+					msqlSqliteTransaction.Rollback();
+				}
+				finally
+				{
+					// The owner is cleared before the semaphore is released so a waiting thread never
+					// finds a stale owner.
+					mintActiveSqliteTransactionOwnerThreadID = cintNoActiveSqliteTransaction;
+					try
+					{
+						msqlSqliteTransaction.Dispose();
+						msqlSqliteTransaction	= null;
 
-				Dispose();
-
-				msysSemaphoreSlim.Release();
+						Dispose();
+					}
+					finally
+					{
+						msysSemaphoreSlim.Release();
+					}
+				}
 			}
 			else if ( msqlSqliteTransaction != null )
 			{
@@ -202,14 +214,22 @@ namespace Ralrivel.MobilePro.Data.MobileProSqliteTransaction
 				{
 					// A transaction owned by another thread is not touched here; that thread must
 					// roll it back or commit it.
+					bool lblnReleaseSemaphore = false;
 					if ( IsTransactionActiveAndOnCurrentThread )
 					{
 						msqlSqliteTransaction.Dispose();
 						msqlSqliteTransaction	= null;
+						lblnReleaseSemaphore = true;
 					}
 
 					//--- dispose of connection which you started
 					base.Dispose( pblnDisposing );
+
+					if ( lblnReleaseSemaphore )
+					{
+						mintActiveSqliteTransactionOwnerThreadID = cintNoActiveSqliteTransaction;
+						msysSemaphoreSlim.Release();
+					}
 				}
 			}
 		}
