@@ -12,10 +12,10 @@ namespace Ralrivel.MobilePro.Data.System.FormSection
     /// </summary>
     public class FormSectionStoreV10 : StaticSqliteStoreV10
     {
-        public const string cstrTABLENAME = "FormTab";
+        public const string cstrTABLENAME = "FormSection";
         private const string cstrSQLITESELECTRECORD = @"SELECT ID,FormName,FormTabID,TabColumn,DisplayOrder,ShowTitle,Title,ColumnSpan,Hidden,NumberOfColumns,CreateDate,ModifyDate,Collapsible,
             InitialState,MaximumWidth,LabelWidth,SectionFeatureIsActive,IsCore,IsActive,IsCustomized FROM FormSection ";
-        private const string cstrSQLITEINSERTORREPLACERECORD = @"INSERT OR REPLACE INTO FormTab (ID,FormName,FormTabID,TabColumn,DisplayOrder,ShowTitle,Title,ColumnSpan,Hidden,NumberOfColumns,CreateDate,ModifyDate,Collapsible,
+        private const string cstrSQLITEINSERTORREPLACERECORD = @"INSERT OR REPLACE INTO FormSection (ID,FormName,FormTabID,TabColumn,DisplayOrder,ShowTitle,Title,ColumnSpan,Hidden,NumberOfColumns,CreateDate,ModifyDate,Collapsible,
             InitialState,MaximumWidth,LabelWidth,SectionFeatureIsActive,IsCore,IsActive,IsCustomized) 
             VALUES (@ID,@FormName,@FormTabID,@TabColumn,@DisplayOrder,@ShowTitle,@Title,@ColumnSpan,@Hidden,@NumberOfColumns,@CreateDate,@ModifyDate,@Collapsible,
             @InitialState,@MaximumWidth,@LabelWidth,@SectionFeatureIsActive,@IsCore,@IsActive,@IsCustomized);";
