@@ -21,7 +21,7 @@ namespace Ralrivel.MobilePro.Data.System.MobileDBSchemaHierarchy
 		    "SELECT ID, ParentMobileDBSchemaName, ChildMobileDBSchemaName, CreateDate, ModifyDate FROM MobileDBSchemaHierarchy";
 
 	    private const string cstrSQLInsertOrReplaceRecord =
-	        "INSERT OR REPLACE INTO MobileDBSchemaColumn ( ID, ParentMobileDBSchemaName, ChildMobileDBSchemaName, CreateDate, ModifyDate ) \r\n" +
+	        "INSERT OR REPLACE INTO MobileDBSchemaHierarchy ( ID, ParentMobileDBSchemaName, ChildMobileDBSchemaName, CreateDate, ModifyDate ) \r\n" +
 	        "            VALUES ( @ID, @ParentMobileDBSchemaName, @ChildMobileDBSchemaName, @CreateDate, @ModifyDate);";
 
         public MobileDBSchemaHierarchyStoreV10()
