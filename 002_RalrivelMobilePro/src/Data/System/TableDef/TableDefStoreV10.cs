@@ -169,7 +169,7 @@ namespace Ralrivel.MobilePro.Data.System.TableDef
                 psqlTableDefModelV10.mguidID = sqlSqliteDataReader.GetGuid((int)(eStoreColumn = FieldListIndexV10.ID).Value);
                 psqlTableDefModelV10.mstrIDField = sqlSqliteDataReader.GetString((int)(eStoreColumn = FieldListIndexV10.IDField).Value);
                 psqlTableDefModelV10.mstrTitle = sqlSqliteDataReader.GetString((int)(eStoreColumn = FieldListIndexV10.Title).Value).Trim();
-                psqlTableDefModelV10.mstrBaseTable = sqlSqliteDataReader.GetString((int)(eStoreColumn = FieldListIndexV10.UpdateTable).Value); // base table is deprecated
+                psqlTableDefModelV10.mstrBaseTable = sqlSqliteDataReader.GetString((int)(eStoreColumn = FieldListIndexV10.BaseTable).Value); // base table is deprecated
                 psqlTableDefModelV10.mstrUpdateTable = sqlSqliteDataReader.GetString((int)(eStoreColumn = FieldListIndexV10.UpdateTable).Value).Trim();
 
                 // Empty or whitespace-only UpdateTable falls back to the value already in
