@@ -30,7 +30,7 @@ namespace Ralrivel.MobilePro.Data.System.TableTab
         /// Insert statement
         /// </summary>
         private const string cstrSQLITEINSERTORREPLACERECORD =
-@"INSERT OR REPLACE INTO FormTab (ID, ObjectName, TabName, Query, ApplySessionFilter, DisplayLabel, CreateDate, ModifyDate, Hidden, TabOrder, CodeBehindAssembly, IsActive, IsCore, IsCustomized) 
+@"INSERT OR REPLACE INTO Tab (ID, ObjectName, TabName, Query, ApplySessionFilter, DisplayLabel, CreateDate, ModifyDate, Hidden, TabOrder, CodeBehindAssembly, IsActive, IsCore, IsCustomized) 
                     VALUES (@ID, @ObjectName, @TabName, @Query, @ApplySessionFilter, @DisplayLabel, @CreateDate, @ModifyDate, @Hidden, @TabOrder, @CodeBehindAssembly, @IsActive, @IsCore, @IsCustomized);";
 
         #endregion Constants
