@@ -77,7 +77,7 @@ namespace Ralrivel.MobilePro
                     // A plain error dialog is shown when the failing record is already open or the
                     // unsynced changes list is already showing, since offering to navigate there
                     // would be pointless.
-                    if (MobileProMainPageV10 != null && MobileProMainPageV10.GetCurrentCenterPage() != null && MobileProMainPageV10.GetCurrentCenterPage().mfptCenterPageConfigV10.ID == sqlUploadSyncQueueModelV10.mstrRecordID || ((FlyoutPage)MobileProMainPageV10).Detail is NavigationPage && (((NavigationPage)((FlyoutPage)MobileProMainPageV10).Detail)).CurrentPage is UploadSyncQueuePageV10)
+                    if (MobileProMainPageV10 != null && MobileProMainPageV10.GetCurrentCenterPage() != null && MobileProMainPageV10.GetCurrentCenterPage().mfptCenterPageConfigV10.ID == sqlUploadSyncQueueModelV10.mstrRecordID || MobileProMainPageV10 != null && ((FlyoutPage)MobileProMainPageV10).Detail is NavigationPage && (((NavigationPage)((FlyoutPage)MobileProMainPageV10).Detail)).CurrentPage is UploadSyncQueuePageV10)
                     {
                         await ErrorPage.ShowErrorDialogue(ErrorSeverity.Error, strErrorMessage, sqlUploadSyncQueueModelV10.mstrErrorMessage, StatusMessageType.ServerSync);
                         return;
@@ -118,7 +118,7 @@ namespace Ralrivel.MobilePro
                 string strErrorMessage;
                 // The check is case-insensitive and looks for the message anywhere in the error
                 // text, so server prefixes before it are allowed.
-                bool recordWasDeleted = pfptUploadSyncErrorEvent.msqlUploadSyncQueueModelV10.mstrErrorMessage.IndexOf("Update action failed to find record to update.", StringComparison.OrdinalIgnoreCase) > 0;
+                bool recordWasDeleted = pfptUploadSyncErrorEvent.msqlUploadSyncQueueModelV10.mstrErrorMessage.IndexOf("Update action failed to find record to update.", StringComparison.OrdinalIgnoreCase) >= 0;
                 // A deleted record cannot be opened, so this case only ever gets an error dialog
                 // without the option to view the record.
                 if (recordWasDeleted)

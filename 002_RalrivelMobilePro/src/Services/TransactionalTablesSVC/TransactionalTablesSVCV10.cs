@@ -703,8 +703,7 @@ namespace Ralrivel.MobilePro.Services.TransactionalTablesSVC
                 }
                 else
                 {
-                    // Matched only at positions after the first character.
-                    if (pstrErrorMessage.IndexOf("Update action failed to find record to update.", StringComparison.OrdinalIgnoreCase) > 0)
+                    if (pstrErrorMessage.IndexOf("Update action failed to find record to update.", StringComparison.OrdinalIgnoreCase) > -1)
                     {
                         blnRetryableError = false;
                     }
