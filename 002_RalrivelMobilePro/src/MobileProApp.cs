@@ -478,22 +478,18 @@ namespace Ralrivel.MobilePro
                                                 //Create a serverSyncManager to kick off the server sync
                                                 ServerSyncManagerV10 fptServerSyncManagerV10 = MobileProVersionFactory.CreateVersionedObject<ServerSyncManagerV10>();
                                                 menmLatestSERVERDATASYNCTYPE = penmSERVERDATASYNCTYPE;
+                                                // A cancelled source cannot be reused, so a new one
+                                                // is made and stored for later cancels.
+                                                if (msysCancellationTokenSource.IsCancellationRequested)
+                                                {
+                                                    msysCancellationTokenSource = new CancellationTokenSource();
+                                                }
                                                 CancellationToken sysCancellationToken = msysCancellationTokenSource.Token;
 
                                                 //On iOS, we need to initiate the Server Sync with a dependency service that will kick off a new task object that
                                                 //allows the long-running process to take up to 10 minutes in the back-ground
                                                 if (Device.RuntimePlatform == "iOS")
                                                 {
-                                                    // A cancelled source cannot be reused, so a new one
-                                                    // is made and stored for later cancels.
-                                                    if (sysCancellationToken.IsCancellationRequested)
-                                                    {
-                                                        //if the current token has already been cancelled, 
-                                                        //we need to create a new cancellation token for the new task
-                                                        msysCancellationTokenSource = new CancellationTokenSource();
-                                                        sysCancellationToken = msysCancellationTokenSource.Token;
-                                                    }
-
                                                     DependencyService.Get<IBackgroundingService>().StartBackgroundTask(() =>
                                                     {
                                                         bool blnServerSyncThreadShouldBeInitiated = false;
