@@ -75,13 +75,13 @@ namespace Ralrivel.MobilePro.Services.TransactionalTablesSVC
 
         /// <summary>
         /// True when the table appears as a parent, at element 1 or later, in any dependency row.
-        /// The scan starts at row 1, so row 0 is not checked.
+        /// The scan starts at row 0, so every row is checked.
         /// </summary>
         public bool IsParentTransactionalTable(string pstrTableName)
         {
             bool blnIsParentTable = false;
 
-            for (int intIndex = 1; intIndex < this.marrTransactionTableParentDependenciesList.Length; intIndex++)
+            for (int intIndex = 0; intIndex < this.marrTransactionTableParentDependenciesList.Length; intIndex++)
             {
                 for (int intChildIndex = 1; intChildIndex < this.marrTransactionTableParentDependenciesList[intIndex].Length && blnIsParentTable != true; intChildIndex++)
                 {
