@@ -131,18 +131,18 @@ namespace Ralrivel.MobilePro.Services.TransactionalTablesSVC
                     {
                         // Only links whose key column holds a value are followed; a null key has
                         // no associated records to look up.
-                        if ((pblnParentCheck && sdyntblDynamicTableRecordV10.ContainsKey(sdbschemacolFKRefModelV17.mstrReferencedColumnName) && sdyntblDynamicTableRecordV10[sdbschemacolFKRefModelV17.mstrReferencedColumnName].Value != null) || (!pblnParentCheck && sdyntblDynamicTableRecordV10.ContainsKey(sdbschemacolFKRefModelV17.mstrColumnName) && sdyntblDynamicTableRecordV10[sdbschemacolFKRefModelV17.mstrColumnName].Value != null))
+                        if ((pblnParentCheck && sdyntblDynamicTableRecordV10.ContainsKey(sdbschemacolFKRefModelV17.mstrColumnName) && sdyntblDynamicTableRecordV10[sdbschemacolFKRefModelV17.mstrColumnName].Value != null) || (!pblnParentCheck && sdyntblDynamicTableRecordV10.ContainsKey(sdbschemacolFKRefModelV17.mstrReferencedColumnName) && sdyntblDynamicTableRecordV10[sdbschemacolFKRefModelV17.mstrReferencedColumnName].Value != null))
                         {
                             // The returned schema model is not used here.
                             MobileProApp.Instance.GetMobileDBSchemaModelV10(sdbschemacolFKRefModelV17.mstrReferencedTableName, psqlMobileProSqliteConnectionV10);
 
                             if (pblnParentCheck)
                             {
-                                larrUploadSyncQueueModelV10 = FetchAssociatedUploadSyncQueueRecords(psqlMobileProSqliteConnectionV10, sdyntblDynamicTableRecordV10, sdbschemacolFKRefModelV17.mstrReferencedTableName, sdbschemacolFKRefModelV17.mstrReferencedColumnName, pintRowID);
+                                larrUploadSyncQueueModelV10 = FetchAssociatedUploadSyncQueueRecords(psqlMobileProSqliteConnectionV10, sdyntblDynamicTableRecordV10, sdbschemacolFKRefModelV17.mstrReferencedTableName, sdbschemacolFKRefModelV17.mstrReferencedColumnName, sdbschemacolFKRefModelV17.mstrColumnName, pintRowID);
                             }
                             else
                             {
-                                larrUploadSyncQueueModelV10 = FetchAssociatedUploadSyncQueueRecords(psqlMobileProSqliteConnectionV10, sdyntblDynamicTableRecordV10, sdbschemacolFKRefModelV17.mstrTableName, sdbschemacolFKRefModelV17.mstrColumnName, pintRowID);
+                                larrUploadSyncQueueModelV10 = FetchAssociatedUploadSyncQueueRecords(psqlMobileProSqliteConnectionV10, sdyntblDynamicTableRecordV10, sdbschemacolFKRefModelV17.mstrTableName, sdbschemacolFKRefModelV17.mstrColumnName, sdbschemacolFKRefModelV17.mstrReferencedColumnName, pintRowID);
                             }
 
                             foreach (UploadSyncQueueModelV10 sulsyncqueModelV10 in larrUploadSyncQueueModelV10)
@@ -174,15 +174,15 @@ namespace Ralrivel.MobilePro.Services.TransactionalTablesSVC
 
         /// <summary>
         /// Looks up queued changes for pstrTableName whose pstrColumnName matches this record's
-        /// value in that same column. The record must contain pstrColumnName, which the caller has
-        /// already checked.
+        /// value in pstrValueColumnName. The record must contain pstrValueColumnName, which the
+        /// caller has already checked.
         /// </summary>
-        private List<UploadSyncQueueModelV10> FetchAssociatedUploadSyncQueueRecords(MobileProSqliteConnectionV10 psqlMobileProSqliteConnectionV10, DynamicTableRecordV10 psqlDynamcTableRecordV10, string pstrTableName, string pstrColumnName, int pintRowID)
+        private List<UploadSyncQueueModelV10> FetchAssociatedUploadSyncQueueRecords(MobileProSqliteConnectionV10 psqlMobileProSqliteConnectionV10, DynamicTableRecordV10 psqlDynamcTableRecordV10, string pstrTableName, string pstrColumnName, string pstrValueColumnName, int pintRowID)
         {
             UploadSyncQueueStoreV10 suplsynqueStoreV10 = MobileProVersionFactory.CreateVersionedObject<UploadSyncQueueStoreV10>();
             MobileDBSchemaModelV10 smobdsysMobileDBSchemaModelV10 = MobileProApp.Instance.GetMobileDBSchemaModelV10(pstrTableName, psqlMobileProSqliteConnectionV10);
 
-            return suplsynqueStoreV10.FetchAssociatedUploadSyncQueueRecords(psqlMobileProSqliteConnectionV10, pstrTableName, pstrColumnName, smobdsysMobileDBSchemaModelV10.mstrIDFieldName, psqlDynamcTableRecordV10[pstrColumnName].Value, pintRowID);
+            return suplsynqueStoreV10.FetchAssociatedUploadSyncQueueRecords(psqlMobileProSqliteConnectionV10, pstrTableName, pstrColumnName, smobdsysMobileDBSchemaModelV10.mstrIDFieldName, psqlDynamcTableRecordV10[pstrValueColumnName].Value, pintRowID);
         }
 
         /// <summary>
