@@ -192,7 +192,7 @@ namespace Ralrivel.MobilePro.Services.TransactionalTablesSVC
 
                         // Should we commit these changes now?
                         // only if there are no other pages remaining to load!
-                        if (xmlFENREBEXResponseXmlDocument.IsLastPageToProcess && !blnMoreKeysExist)
+                        if (xmlFENREBEXResponseXmlDocument.IsLastPageToProcess && !blnMoreKeysExist && pstrPrimaryKey == null)
                         {
                             sqlMobileDBSchemaModelV25.mstrLastOnDemandSyncID = strNewLastOnDemandSyncID;
                             sqlMobileDBSchemaModelV25.mdatLastOnDemandSyncDate = dtmNewUTCLastOnDemandSyncDate.Value;
