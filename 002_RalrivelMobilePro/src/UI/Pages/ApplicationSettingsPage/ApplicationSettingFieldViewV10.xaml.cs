@@ -64,7 +64,7 @@ namespace Ralrivel.MobilePro.UI.Pages.ApplicationSettingsPage
             {
                 xxamAppSettingPicker.IsVisible = false;
                 xxamAppSettingEntry.IsVisible = false;
-                xxamReadOnlyAppSettingLabel.Text = psqlApplicationSettingModelV10.mstrValue;
+                xxamReadOnlyAppSettingLabel.Text = !mblnIsSelectList && psqlApplicationSettingModelV10.menmDataType == ApplicationSettingDataType.Text ? psqlApplicationSettingModelV10.mstrTextValue : psqlApplicationSettingModelV10.mstrValue;
                 xxamReadOnlyAppSettingLabel.IsVisible = true;
             }
         }
@@ -92,7 +92,14 @@ namespace Ralrivel.MobilePro.UI.Pages.ApplicationSettingsPage
 
             // Assigned only after validation passes, so a rejected value leaves the model
             // unchanged.
-            psqlApplicationSettingModelV10.mstrValue = strAppSettingValue;
+            if (!mblnIsSelectList && psqlApplicationSettingModelV10.menmDataType == ApplicationSettingDataType.Text)
+            {
+                psqlApplicationSettingModelV10.mstrTextValue = strAppSettingValue;
+            }
+            else
+            {
+                psqlApplicationSettingModelV10.mstrValue = strAppSettingValue;
+            }
         }
 
         private bool ValidateAppSettingValue(string pstrValue, ApplicationSettingDataType penmApplicationSettingDataType)
