@@ -126,7 +126,8 @@ namespace Ralrivel.MobilePro.UI.Pages.AttachmentViewerPage
             };
 
             // Create Toolbar
-            var pxamToolbarItems = new RadImageEditorToolbar() { ImageEditor = pxamImageEditor, VerticalOptions = LayoutOptions.End, AutoGenerateItems = false }.Items; ;
+            var pxamToolbar = new RadImageEditorToolbar() { ImageEditor = pxamImageEditor, VerticalOptions = LayoutOptions.End, AutoGenerateItems = false };
+            var pxamToolbarItems = pxamToolbar.Items;
 
             // Add Transform Toolbar
             pxamToolbarItems.Add(new TransformsToolbarItem()
@@ -143,6 +144,7 @@ namespace Ralrivel.MobilePro.UI.Pages.AttachmentViewerPage
             // Row 0 is the star-sized row, so the editor takes all the space left over by the
             // auto-sized row.
             xxamContentWindow.Children.Add(pxamImageEditor, 0, 0);
+            xxamContentWindow.Children.Add(pxamToolbar, 0, 1);
             xxamDocumentHeader.Text = mstrDocumentName;
         }
 
