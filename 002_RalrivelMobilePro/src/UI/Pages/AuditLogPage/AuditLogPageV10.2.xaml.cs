@@ -233,6 +233,7 @@ namespace Ralrivel.MobilePro.UI.Pages.AuditLogPage
         {
             ErrorLogV10 fptErrorLogV10;
             String      strTargetFilePath;
+            bool        pageIsBusy = false;
 
             try
             {
@@ -243,9 +244,11 @@ namespace Ralrivel.MobilePro.UI.Pages.AuditLogPage
                     // The archive is built synchronously on this thread while the busy indicator
                     // shows.
                     await this.EnqueuePageIsBusy("Compressing log files");
+                    pageIsBusy = true;
                     strTargetFilePath = ZipMobileProLogs();
                     // The indicator is removed before SendEmail so it does not stay up while the
-                    // mail is being composed. The finally block dequeues again on every path.
+                    // mail is being composed.
+                    pageIsBusy = false;
                     await this.DequeuePageIsBusy(false);
 
                     await fptErrorLogV10.SendEmail("See attached error logs", strTargetFilePath);
@@ -259,7 +262,10 @@ namespace Ralrivel.MobilePro.UI.Pages.AuditLogPage
             }
             finally
             {
-                await this.DequeuePageIsBusy(false);
+                if (pageIsBusy)
+                {
+                    await this.DequeuePageIsBusy(false);
+                }
             }
         }
 
@@ -356,6 +362,7 @@ namespace Ralrivel.MobilePro.UI.Pages.AuditLogPage
         {
             String strTargetFilePath,
                    strUserProvidedPassword;
+            bool pageIsBusy = false;
 
             try
             {
@@ -382,10 +389,12 @@ namespace Ralrivel.MobilePro.UI.Pages.AuditLogPage
                         if (String.IsNullOrEmpty(strUserProvidedPassword) == false)
                         {
                             await this.EnqueuePageIsBusy("Compressing DB file");
+                            pageIsBusy = true;
                             // Zipping runs synchronously while the busy indicator shows. The
                             // indicator is removed before the success alert so the alert is
                             // visible.
                             strTargetFilePath = ZipMobileProSqliteDB(strUserProvidedPassword);
+                            pageIsBusy = false;
                             await this.DequeuePageIsBusy(false);
 
                             await DisplayAlert("Success",
@@ -403,7 +412,10 @@ namespace Ralrivel.MobilePro.UI.Pages.AuditLogPage
             }
             finally
             {
-                await this.DequeuePageIsBusy(false);
+                if (pageIsBusy)
+                {
+                    await this.DequeuePageIsBusy(false);
+                }
             }
         }
 
@@ -450,11 +462,14 @@ namespace Ralrivel.MobilePro.UI.Pages.AuditLogPage
         private async Task ExportErrorLogsOniOSDevice()
         {
             String strTargetFilePath;
+            bool pageIsBusy = false;
 
             try
             {
                 await this.EnqueuePageIsBusy("Compressing log files");
+                pageIsBusy = true;
                 strTargetFilePath = ZipMobileProLogs();
+                pageIsBusy = false;
                 await this.DequeuePageIsBusy(false);
 
                 // This method runs on both platforms, and the success text points to the
@@ -474,9 +489,11 @@ namespace Ralrivel.MobilePro.UI.Pages.AuditLogPage
             }
             finally
             {
-                // This runs on every path, so the indicator is also cleared when zipping throws
-                // before line 402.
-                await this.DequeuePageIsBusy(false);
+                // The indicator is also cleared when zipping throws.
+                if (pageIsBusy)
+                {
+                    await this.DequeuePageIsBusy(false);
+                }
             }
         }
         #endregion

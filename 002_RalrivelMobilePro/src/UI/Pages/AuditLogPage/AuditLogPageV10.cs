@@ -24,12 +24,15 @@ namespace Ralrivel.MobilePro.UI.Pages.AuditLogPage
         /// </summary>
         private async Task ShareMobileProLogs()
         {
+            bool pageIsBusy = false;
             try
             {
                 await this.EnqueuePageIsBusy("Compressing log files");
+                pageIsBusy = true;
                 string logFileZipPath = this.ZipMobileProLogs();
                 // Clears the busy indicator before the share sheet opens, so it does not stay over
                 // the sheet while the user picks a target.
+                pageIsBusy = false;
                 await this.DequeuePageIsBusy();
 
                 ShareFileRequest shareFileRequest = new ShareFileRequest();
@@ -46,7 +49,10 @@ namespace Ralrivel.MobilePro.UI.Pages.AuditLogPage
             {
                 // Runs on failure too, so an exception during compression still clears the busy
                 // indicator.
-                await this.DequeuePageIsBusy();
+                if (pageIsBusy)
+                {
+                    await this.DequeuePageIsBusy();
+                }
             }
         }
 
@@ -69,11 +75,14 @@ namespace Ralrivel.MobilePro.UI.Pages.AuditLogPage
                 return;
             }
 
+            bool pageIsBusy = false;
             try
             {
                 await this.EnqueuePageIsBusy("Compressing database file");
+                pageIsBusy = true;
                 // Only reached with a non-empty password.
                 string databaseZipFile = this.ZipMobileProSqliteDB(password);
+                pageIsBusy = false;
                 await this.DequeuePageIsBusy();
 
                 ShareFileRequest shareFileRequest = new ShareFileRequest();
@@ -88,7 +97,10 @@ namespace Ralrivel.MobilePro.UI.Pages.AuditLogPage
             }
             finally
             {
-                await this.DequeuePageIsBusy();
+                if (pageIsBusy)
+                {
+                    await this.DequeuePageIsBusy();
+                }
             }
         }
 
