@@ -185,7 +185,7 @@ namespace Ralrivel.MobilePro.UI.Pages.ChecklistPage {
             {
                 xamParentPage = pxamChecklistPageViewV10;
             }
-            xamChecklistItemFieldViewV10.Initialize(this, pxamChecklistPageViewV10, pdicChecklistItemDynamicTableFieldV10s, null);
+            xamChecklistItemFieldViewV10.Initialize(this, xamParentPage, pdicChecklistItemDynamicTableFieldV10s, null);
 
             InsertChecklistItem(xamChecklistItemFieldViewV10, xamParentPage, pblnSelectInsertedItem);
         }
