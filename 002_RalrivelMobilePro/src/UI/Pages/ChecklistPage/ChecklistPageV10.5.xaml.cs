@@ -247,6 +247,7 @@ namespace Ralrivel.MobilePro.UI.Pages.ChecklistPage
                                 // it. If nothing matches, for example because of search or
                                 // visibility rules, the loop moves on to the next page.
                                 await Task.Delay(100);
+                                sqlMobileProSqliteConnectionV10 = MobileProApp.Instance.OpenSqliteConnection();
 
                                 /* Get newly populated list of checklist items and break loop when matching checklist item is found */
                                 List<ChecklistItemFieldViewV10> lstFilteredChecklistItems = xamLoopChecklistPageViewV10.mlstChecklistItemFieldViewV10s.FindAll((ChecklistItemFieldViewV10 xamChecklistItemFieldViewV10) =>
