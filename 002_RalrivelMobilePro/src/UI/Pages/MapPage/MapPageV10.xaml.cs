@@ -174,9 +174,9 @@ namespace Ralrivel.MobilePro.UI.Pages.MapPage
                         if (this.mintFilterTimeFrameIndex == 2)
                         {
                             // This Week
-                            var ldtStartOfThisWeek = DateTime.Today.AddDays(-(int)DateTime.Today.DayOfWeek + 1); 
+                            var ldtStartOfThisWeek = DateTime.Today.AddDays(-(((int)DateTime.Today.DayOfWeek + 6) % 7)); 
                             // The week starts on Monday. Example: on a Wednesday, DayOfWeek is 3,
-                            // so the offset is -3 + 1 = -2 days, which gives Monday. The end is 7
+                            // so the offset is -((3 + 6) % 7) = -2 days, which gives Monday. The end is 7
                             // days later minus one second, Sunday 23:59:59.
                             var ldtEndOfThisWeek = ldtStartOfThisWeek.AddDays(7).AddSeconds(-1);
                             llstParams.Add(ldtStartOfThisWeek);
@@ -186,7 +186,7 @@ namespace Ralrivel.MobilePro.UI.Pages.MapPage
                         else if (this.mintFilterTimeFrameIndex == 3)
                         {
                             // Next Week
-                            var ldtEndOfCurrWeek = DateTime.Today.AddDays(-(int)DateTime.Today.DayOfWeek + 1);
+                            var ldtEndOfCurrWeek = DateTime.Today.AddDays(-(((int)DateTime.Today.DayOfWeek + 6) % 7));
                             // Despite its name, ldtEndOfCurrWeek holds this week's Monday, so
                             // adding 7 days gives next Monday.
                             var ldtStartOfNextWeek = ldtEndOfCurrWeek.AddDays(7);
@@ -283,7 +283,7 @@ namespace Ralrivel.MobilePro.UI.Pages.MapPage
                 else if (this.mintFilterTimeFrameIndex == 1)
                 {
                     // Tomorrow
-                    lbdyStringBuilder.Append($" AND date(Date(), '+1 day') = date(StartDateTime, '+0 day', 'localtime') ");
+                    lbdyStringBuilder.Append($" AND date('now', 'localtime', '+1 day') = date(StartDateTime, '+0 day', 'localtime') ");
                 }
                 else
                 {
