@@ -201,9 +201,8 @@ namespace Ralrivel.MobilePro.UI.Pages.MyProfilePage
             }
             catch (Exception mfptException)
             {
-                throw new MobileProException(
-                    "Error loading MobilePro client profiles", mfptException, StatusMessageType.Generic,
-                    MobileProExceptionDisplayType.DEFAULT);
+                ErrorLogger.ShowErrorDialogue(ErrorSeverity.Error,
+                    "Error loading MobilePro client profiles", mfptException, StatusMessageType.Generic);
             }
             finally
 			{
