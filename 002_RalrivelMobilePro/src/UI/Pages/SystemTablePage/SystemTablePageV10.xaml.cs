@@ -90,8 +90,11 @@ namespace Ralrivel.MobilePro.UI.Pages.SystemTablePage
 
 			await mxamMProTableView.LoadTable(pfptLoaderPageModelV10.Document, true, TABLEMODE.STANDARD, pfptLoaderPageModelV10, ROWSELECTIONMODE.SINGLE);
 			// The view is added only after LoadTable finishes, so it is never shown half-loaded. A
-			// repeated LoadPage adds it to the stack again.
-			xxamSystemPageStackLayout.Children.Add(mxamMProTableView);
+			// repeated LoadPage leaves it in the stack once.
+			if (!xxamSystemPageStackLayout.Children.Contains(mxamMProTableView))
+			{
+				xxamSystemPageStackLayout.Children.Add(mxamMProTableView);
+			}
 		}
 
 		public override async Task RefreshPage(string pstrEntity, bool pblnRefreshDataImmediately, bool pblnLoadDirtyFormFields = true)
