@@ -165,11 +165,21 @@ namespace Ralrivel.MobilePro.UI.Pages.UploadSyncQueuePage
                     Device.BeginInvokeOnMainThread(async () =>
                     {
                         // The static semaphore lets only one sync-triggered reload run at a time,
-                        // even across page instances. Release is not in a finally, so if LoadData
-                        // throws, the semaphore stays taken.
+                        // even across page instances. Release is in a finally, so it runs even if
+                        // LoadData throws.
                         await msysSerializeMessageCentreSemaphoreSlim.WaitAsync();
-                        await LoadData(blnShowLoader: true);
-                        msysSerializeMessageCentreSemaphoreSlim.Release();
+                        try
+                        {
+                            await LoadData(blnShowLoader: true);
+                        }
+                        catch (Exception ex)
+                        {
+                            ErrorLogger.ShowErrorDialogue(ErrorSeverity.Error, "Error trying to load page data.", ex);
+                        }
+                        finally
+                        {
+                            msysSerializeMessageCentreSemaphoreSlim.Release();
+                        }
                     });
                 }
                 else
@@ -208,12 +218,13 @@ namespace Ralrivel.MobilePro.UI.Pages.UploadSyncQueuePage
                 var sysUploadSyncQueueStoreV10 = MobileProVersionFactory.CreateVersionedObject<UploadSyncQueueStoreV10>();
                 //Open connexion
                 sqlSQLiteDBConnectionV10 = MobileProApp.Instance.OpenSqliteConnection();
-                //Fetch the sync queue records of the current page
-                List<UploadSyncQueueModelV10> lstUploadSyncQueueModelV10s = sysUploadSyncQueueStoreV10.FetchAll(sqlSQLiteDBConnectionV10, GetPaginationQueryString());
-                mblnSyncQueueDataAvailable = (lstUploadSyncQueueModelV10s != null && lstUploadSyncQueueModelV10s.Count > 0);
 
                 //Build pagination
                 BuildPaging(sqlSQLiteDBConnectionV10, sysUploadSyncQueueStoreV10);
+
+                //Fetch the sync queue records of the current page
+                List<UploadSyncQueueModelV10> lstUploadSyncQueueModelV10s = sysUploadSyncQueueStoreV10.FetchAll(sqlSQLiteDBConnectionV10, GetPaginationQueryString());
+                mblnSyncQueueDataAvailable = (lstUploadSyncQueueModelV10s != null && lstUploadSyncQueueModelV10s.Count > 0);
 
                 //Load data
                 for (int intRow = 0; intRow < mintPageSize; intRow++)
@@ -277,6 +288,7 @@ namespace Ralrivel.MobilePro.UI.Pages.UploadSyncQueuePage
                 // Example: 26 rows / 20 = 1.3, which rounds up to 2 pages. An empty queue still
                 // reports 1 page, so the label reads "Page 1 of 1" and not "of 0".
                 mintPageCount = (mlngTotalRows > 0) ? Convert.ToInt32(Math.Ceiling(Convert.ToDouble(mlngTotalRows) / Convert.ToDouble(mintPageSize))) : 1;
+                if (mintCurrentPageNumber > mintPageCount) mintCurrentPageNumber = mintPageCount;
                 //Build pagination toolbar
                 BuildPagingToolbar();
             }
@@ -332,26 +344,54 @@ namespace Ralrivel.MobilePro.UI.Pages.UploadSyncQueuePage
             // This does not check bounds itself. It relies on BuildPagingToolbar disabling Next on
             // the last page.
             mintCurrentPageNumber = mintCurrentPageNumber + 1;
-            await LoadData(true);
+            try
+            {
+                await LoadData(true);
+            }
+            catch (Exception ex)
+            {
+                ErrorLogger.ShowErrorDialogue(ErrorSeverity.Error, "Error trying to load page data.", ex);
+            }
         }
 
         private async void OnXxamFirstPageButton_Clicked(object sender, EventArgs e)
         {
             mintCurrentPageNumber = 1;
-            await LoadData(true);
+            try
+            {
+                await LoadData(true);
+            }
+            catch (Exception ex)
+            {
+                ErrorLogger.ShowErrorDialogue(ErrorSeverity.Error, "Error trying to load page data.", ex);
+            }
         }
 
         private async void OnXxamLastPageButton_Clicked(object sender, EventArgs e)
         {
             mintCurrentPageNumber = mintPageCount;
-            await LoadData(true);
+            try
+            {
+                await LoadData(true);
+            }
+            catch (Exception ex)
+            {
+                ErrorLogger.ShowErrorDialogue(ErrorSeverity.Error, "Error trying to load page data.", ex);
+            }
         }
 
         private async void OnXxamPrevPageButton_Clicked(object sender, EventArgs e)
         {
             // This relies on Prev being disabled on page 1 so the page number never reaches 0.
             mintCurrentPageNumber = mintCurrentPageNumber - 1;
-            await LoadData(true);
+            try
+            {
+                await LoadData(true);
+            }
+            catch (Exception ex)
+            {
+                ErrorLogger.ShowErrorDialogue(ErrorSeverity.Error, "Error trying to load page data.", ex);
+            }
         }
 
         #endregion
