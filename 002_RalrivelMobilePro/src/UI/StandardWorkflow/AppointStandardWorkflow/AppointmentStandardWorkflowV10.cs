@@ -391,8 +391,8 @@ namespace Ralrivel.MobilePro.UI.StandardWorkflow.AppointStandardWorkflow
                 TimeSpan xamTimeSpan = pdateTimeEndDateTime - pdateTimeStartDateTime;
                 xamDurationInMinutes = (int)xamTimeSpan.TotalMinutes;
                 FormFieldViewV10 xamFormFieldView = this.GetFormFieldView(pstrFieldNameForTheHoursUpdate);
-                // A null total plus minutes stays null, since nullable int addition yields null.
-                xamFormFieldView.ValueInt += xamDurationInMinutes;
+                // A null total is counted as zero before the minutes are added.
+                xamFormFieldView.ValueInt = xamFormFieldView.ValueInt.GetValueOrDefault() + xamDurationInMinutes;
                 if (xamDurationInMinutes > 0)
                 {
                     this.ReCalculateAppointmentDurationAndAdjustStartTimeAndEndTimeAccordingly();
