@@ -158,11 +158,11 @@ namespace Ralrivel.MobilePro.UI.SystemPages.AppointmentPage
                         if (!extEndTimeFormFieldViewV10.IsEmpty)
                         {
                             // An end before the new start is pulled up to the start, which leaves
-                            // a zero duration. Otherwise the existing duration is kept and the end
-                            // is shifted with the start.
+                            // a zero duration. Otherwise an existing duration is kept and the end
+                            // is shifted with the start; with no duration the end stays as it is.
                             if (extEndTimeFormFieldViewV10.ValueDateTime < extStartTimeFormFieldViewV10.ValueDateTime)
                                 extEndTimeFormFieldViewV10.ValueDateTime = extStartTimeFormFieldViewV10.ValueDateTime;
-                            else
+                            else if (extDurationFormFieldViewV10.ValueInt != null)
                                 extEndTimeFormFieldViewV10.ValueDateTime = extStartTimeFormFieldViewV10.ValueDateTime.Value.AddMinutes(extDurationFormFieldViewV10.ValueInt.Value);
 
                             // The duration is always re-derived from the two times, so it matches
