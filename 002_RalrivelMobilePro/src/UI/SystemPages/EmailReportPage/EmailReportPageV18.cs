@@ -73,10 +73,12 @@ namespace Ralrivel.MobilePro.UI.SystemPages.EmailReportPage
 
                                 if (sqlEmailTemplateDynamicTableRecordV10 != null)
                                 {
-                                    GetFormFieldView(strRecipientEntityablePrefix + "emailsubject").Value =
-                                        ReplaceParameters(sqlEmailTemplateDynamicTableRecordV10["Subject"].ValueString, DynamicTableFieldRecordV10);
-                                    GetFormFieldView(strRecipientEntityablePrefix + "emailbody").Value =
-                                        ReplaceParameters(sqlEmailTemplateDynamicTableRecordV10["Body"].ValueString, DynamicTableFieldRecordV10);
+                                    if (FormFieldExists(strRecipientEntityablePrefix + "emailsubject"))
+                                        GetFormFieldView(strRecipientEntityablePrefix + "emailsubject").Value =
+                                            ReplaceParameters(sqlEmailTemplateDynamicTableRecordV10["Subject"].ValueString, DynamicTableFieldRecordV10);
+                                    if (FormFieldExists(strRecipientEntityablePrefix + "emailbody"))
+                                        GetFormFieldView(strRecipientEntityablePrefix + "emailbody").Value =
+                                            ReplaceParameters(sqlEmailTemplateDynamicTableRecordV10["Body"].ValueString, DynamicTableFieldRecordV10);
                                 }
 
                                 // Entity names are compared in lower case. All three listed
