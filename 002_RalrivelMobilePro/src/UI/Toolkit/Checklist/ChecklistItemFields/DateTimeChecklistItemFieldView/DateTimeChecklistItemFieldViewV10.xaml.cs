@@ -27,10 +27,14 @@ namespace Ralrivel.MobilePro.UI.Toolkit.Checklist.ChecklistItemFields.DateTimeCh
                 if (string.IsNullOrWhiteSpace(value) == false)
                 {
                     // DateTime.Parse uses the current culture and throws FormatException on a
-                    // non-blank string it cannot read. Events stay on, so setting the date and
-                    // then the time reports twice.
-                    DisplayValueDate = DateTime.Parse(value);
-                    DisplayValueTime = DateTime.Parse(value).TimeOfDay;
+                    // non-blank string it cannot read. Events are switched off while the date and
+                    // the time are set and then restored, so neither half reports a change.
+                    DateTime mydtmParsedValue = DateTime.Parse(value);
+                    bool myblnFieldValueChangeEventIsDisabled = FieldValueChangeEventIsDisabled;
+                    FieldValueChangeEventIsDisabled = true;
+                    DisplayValueDate = mydtmParsedValue;
+                    DisplayValueTime = mydtmParsedValue.TimeOfDay;
+                    FieldValueChangeEventIsDisabled = myblnFieldValueChangeEventIsDisabled;
                 }
                 else
                 {
