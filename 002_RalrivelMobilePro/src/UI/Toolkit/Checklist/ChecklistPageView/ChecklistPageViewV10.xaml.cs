@@ -187,8 +187,8 @@ namespace Ralrivel.MobilePro.UI.Toolkit.Checklist.ChecklistPageView
         /// <summary>
         /// Walks the full visible-item list from the starting index and inserts each item not yet
         /// shown at that same index, so the shown cells keep the order of GetAllVisibleItems. The
-        /// loop ends through the break once the index passes the last visible item. A starting
-        /// index of -1 means continue after the cells already shown; for example, with 20 cells
+        /// loop ends once pintNumberOfRecords items are inserted, or through the break once the
+        /// index passes the last visible item. A starting index of -1 means continue after the cells already shown; for example, with 20 cells
         /// shown, insertion starts at index 20.
         /// </summary>
         private void LoadVisibleRecords(int pintNumberOfRecords, int pintStartingIndex = -1)
@@ -217,6 +217,7 @@ namespace Ralrivel.MobilePro.UI.Toolkit.Checklist.ChecklistPageView
                     if (!VisibleChecklistItemContainerViewCells.Contains(lstVisibleChecklistItems[intItemIndex]))
                     {
                         VisibleChecklistItemContainerViewCells.Insert(intItemIndex, lstVisibleChecklistItems[intItemIndex]);
+                        intCountItemsInsert++;
                     }
                     intItemIndex++;
                 }
@@ -352,6 +353,7 @@ namespace Ralrivel.MobilePro.UI.Toolkit.Checklist.ChecklistPageView
                     // Handle changes in CollectionView Item Selection
                     if (xxamChecklistItemCollectionView.SelectedItem is ChecklistItemFieldViewV10)
                     {
+                        mxamCurrentChecklistItemFieldViewV10 = xxamChecklistItemCollectionView.SelectedItem as ChecklistItemFieldViewV10;
                         mxamParentChecklistPageV10.OnXamChecklistPage_SelectionChanged(xxamChecklistItemCollectionView.SelectedItem as ChecklistItemFieldViewV10, null);
 
                         if (e.PreviousSelection.FirstOrDefault() is ChecklistItemFieldViewV10)
@@ -428,6 +430,8 @@ namespace Ralrivel.MobilePro.UI.Toolkit.Checklist.ChecklistPageView
         /// Siblings under the same parent are walked in order. Each one that comes before the new
         /// item adds 1 for itself, plus the count of its own descendants from the recursive call.
         /// For example, if two earlier top-level siblings each have 3 descendants, the result is 8.
+        /// Below the top level, step numbers are compared only among the children of an ancestor
+        /// of the new item; the subtree of any other earlier sibling comes first in full.
         /// </summary>
         public int CalculateChecklistItemIndex(ChecklistItemFieldViewV10 pxamNewChecklistItemFieldViewV10, string pstrParentChecklistID = null)
         {
@@ -444,8 +448,9 @@ namespace Ralrivel.MobilePro.UI.Toolkit.Checklist.ChecklistPageView
                 // Step numbers are compared only when both items are the same kind, or when the
                 // existing item is a non-template and the new item is a template. A non-template
                 // item is never placed after a template item by step number alone.
-                if (pxamExistingChecklistItemFieldViewV10.IsTemplateItem == pxamNewChecklistItemFieldViewV10.IsTemplateItem ||
-                    (!pxamExistingChecklistItemFieldViewV10.IsTemplateItem && pxamNewChecklistItemFieldViewV10.IsTemplateItem))
+                if ((pstrParentChecklistID == null || IsAncestorChecklistItemID(pstrParentChecklistID, pxamNewChecklistItemFieldViewV10)) &&
+                    (pxamExistingChecklistItemFieldViewV10.IsTemplateItem == pxamNewChecklistItemFieldViewV10.IsTemplateItem ||
+                    (!pxamExistingChecklistItemFieldViewV10.IsTemplateItem && pxamNewChecklistItemFieldViewV10.IsTemplateItem)))
                 {
                     if (mxamParentChecklistPageV10.CompareStepNumber(pxamExistingChecklistItemFieldViewV10.StepNumber, pxamNewChecklistItemFieldViewV10.StepNumber) > -1)
                     {
@@ -463,6 +468,18 @@ namespace Ralrivel.MobilePro.UI.Toolkit.Checklist.ChecklistPageView
                 intCurrentOffset += CalculateChecklistItemIndex(pxamNewChecklistItemFieldViewV10, pxamExistingChecklistItemFieldViewV10.ItemID);
             }
             return intCurrentOffset;
+        }
+
+        private bool IsAncestorChecklistItemID(string pstrAncestorID, ChecklistItemFieldViewV10 pxamChecklistItemFieldViewV10)
+        {
+            string strParentID = pxamChecklistItemFieldViewV10.ParentChecklistItemID;
+            while (!string.IsNullOrWhiteSpace(strParentID))
+            {
+                if (strParentID == pstrAncestorID) { return true; }
+                if (!mxamParentChecklistPageV10.mdicChecklistItemFieldViewV10s.ContainsKey(strParentID)) { break; }
+                strParentID = mxamParentChecklistPageV10.mdicChecklistItemFieldViewV10s[strParentID].ParentChecklistItemID;
+            }
+            return false;
         }
 
         /// <summary>
@@ -504,7 +521,7 @@ namespace Ralrivel.MobilePro.UI.Toolkit.Checklist.ChecklistPageView
 
                     if (VisibleChecklistItemContainerViewCells.Count >= intNewIndex)
                     {
-                        VisibleChecklistItemContainerViewCells.Insert(intNewIndex, pxamNewChecklistItemFieldViewV10);
+                        if (!VisibleChecklistItemContainerViewCells.Contains(pxamNewChecklistItemFieldViewV10)) { VisibleChecklistItemContainerViewCells.Insert(intNewIndex, pxamNewChecklistItemFieldViewV10); }
 
                         if (pblnSelectInsertedItem) { SetSelectedItem(pxamNewChecklistItemFieldViewV10); }
                     }
