@@ -169,8 +169,8 @@ namespace Ralrivel.MobilePro.UI.Toolkit.CustomMap
 			{
 				string strLabel;
 
-				// For any other pin type, ID, Label and Address stay unset, but the position
-				// lookup and save still run, and the save targets "Incident".
+				// For any other pin type, ID, Label and Address stay unset; the position
+				// lookup still runs, but nothing is saved.
 				switch (penmMapPinType)
 				{
 					// Label falls back from CompanyName to CustomerName to a placeholder.
@@ -231,16 +231,20 @@ namespace Ralrivel.MobilePro.UI.Toolkit.CustomMap
 					psqlDynamicTableRecordV10["Longitude"].OriginalValueDouble = Position.Longitude;
 					psqlDynamicTableRecordV10["Longitude"].mblnSyncToRalrivel = false;
 
-					DynamicTableStoreV10 sqlDynamicTableStoreV10 =
-						MobileProVersionFactory.CreateVersionedObject<DynamicTableStoreV10>();
+					if (penmMapPinType == CUSTOMMAPPINTYPE.APPOINTMENT ||
+						penmMapPinType == CUSTOMMAPPINTYPE.INCIDENT)
+					{
+						DynamicTableStoreV10 sqlDynamicTableStoreV10 =
+							MobileProVersionFactory.CreateVersionedObject<DynamicTableStoreV10>();
 
-					sqlMobileProSqliteTransactionV10 = MobileProApp.Instance.BeginSqliteTransaction();
-					sqlDynamicTableStoreV10.InsertUpdateDelete(
-						sqlMobileProSqliteTransactionV10,
-						penmMapPinType == CUSTOMMAPPINTYPE.APPOINTMENT ? "TimesheetDetail" : "Incident",
-						psqlDynamicTableRecordV10, true);
-					sqlMobileProSqliteTransactionV10.CommitSqliteTransaction();
-					MobileProSqliteTransaction.MobileProSqliteTransactionV10.RollbackAndDisposeTransaction(sqlMobileProSqliteTransactionV10);
+						sqlMobileProSqliteTransactionV10 = MobileProApp.Instance.BeginSqliteTransaction();
+						sqlDynamicTableStoreV10.InsertUpdateDelete(
+							sqlMobileProSqliteTransactionV10,
+							penmMapPinType == CUSTOMMAPPINTYPE.APPOINTMENT ? "TimesheetDetail" : "Incident",
+							psqlDynamicTableRecordV10, true);
+						sqlMobileProSqliteTransactionV10.CommitSqliteTransaction();
+						MobileProSqliteTransaction.MobileProSqliteTransactionV10.RollbackAndDisposeTransaction(sqlMobileProSqliteTransactionV10);
+					}
 				}
 
 				// iOS only. This runs after the save, so the stored row keeps (0,0) while the pin
