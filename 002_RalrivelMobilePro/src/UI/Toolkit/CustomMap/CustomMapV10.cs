@@ -357,7 +357,7 @@ namespace Ralrivel.MobilePro.UI.Toolkit.CustomMap
             // The pin ID must exist; otherwise GetIndexOfMapPin returns -1 and Move throws.
             if (pintMoveToIndex > -1 && pintMoveToIndex <= msysCustomMapPinsCollection.Count)
             {
-                msysCustomMapPinsCollection.Move(GetIndexOfMapPin(pstrMapPinID), pintMoveToIndex);
+                msysCustomMapPinsCollection.Move(GetIndexOfMapPin(pstrMapPinID), Math.Min(pintMoveToIndex, msysCustomMapPinsCollection.Count - 1));
             }
         }
 
