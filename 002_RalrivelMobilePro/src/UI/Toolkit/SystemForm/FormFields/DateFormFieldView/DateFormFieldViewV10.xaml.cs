@@ -86,6 +86,9 @@ namespace Ralrivel.MobilePro.UI.Toolkit.SystemForm.FormFields.DateFormFieldView
         /// <param name="args">EventArgs.</param>
         public void OnXxamDatePicker_Unfocused(Object sender, EventArgs args)
         {
+            if (FieldValueChangeEventIsDisabled)
+                return;
+
             // An empty picker is reported as the 1900-01-01 minimum rather than null, so a cleared
             // field and the Clear button send the same value to FieldValueChanged.
             DateTime? datValue = FENREBEXRecordXmlNode.MIN_SQLDATETIME_1900_1_1;
