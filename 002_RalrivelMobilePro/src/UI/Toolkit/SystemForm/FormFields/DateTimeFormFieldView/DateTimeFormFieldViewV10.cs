@@ -2,12 +2,8 @@ namespace Ralrivel.MobilePro.UI.Toolkit.SystemForm.FormFields.DateTimeFormFieldV
     [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
     public partial class DateTimeFormFieldViewV10 : global::Ralrivel.MobilePro.UI.Toolkit.SystemForm.FormFields.FormFieldView.FormFieldViewV10 {
         
-        /// <summary>
-        /// Orientation is checked again on each display change, such as a rotation.
-        /// </summary>
         public DateTimeFormFieldViewV10() {
             this.InitializeComponent();
-            Xamarin.Essentials.DeviceDisplay.MainDisplayInfoChanged += SetDateTimePickerValueStackLayoutOrientation;
             // iOS edits through a single combined date-time picker and commits on unfocus. Android
             // uses separate date and time pickers that raise their own change events. The pickers
             // a platform does not use are disabled.
@@ -120,9 +116,27 @@ namespace Ralrivel.MobilePro.UI.Toolkit.SystemForm.FormFields.DateTimeFormFieldV
         public override void Initialize(Ralrivel.MobilePro.UI.Pages.SystemFormPage.SystemFormPage pxamSystemFormPage, Ralrivel.MobilePro.Data.System.FormField.FormFieldModelV10 psqlFormFieldModelV10)
         {
             base.Initialize(pxamSystemFormPage, psqlFormFieldModelV10);
+            OnSystemFormPageAppearing(pxamSystemFormPage, System.EventArgs.Empty);
+            pxamSystemFormPage.Appearing += OnSystemFormPageAppearing;
+            pxamSystemFormPage.Disappearing += OnSystemFormPageDisappearing;
             // Orientation is set once after the base initialisation, since the read-only state it
             // depends on can change during that step.
             SetDateTimePickerValueStackLayoutOrientation();
+        }
+        
+        /// <summary>
+        /// While the form page is shown, orientation is checked again on each display change, such
+        /// as a rotation.
+        /// </summary>
+        private void OnSystemFormPageAppearing(object sender, System.EventArgs e)
+        {
+            Xamarin.Essentials.DeviceDisplay.MainDisplayInfoChanged -= SetDateTimePickerValueStackLayoutOrientation;
+            Xamarin.Essentials.DeviceDisplay.MainDisplayInfoChanged += SetDateTimePickerValueStackLayoutOrientation;
+        }
+        
+        private void OnSystemFormPageDisappearing(object sender, System.EventArgs e)
+        {
+            Xamarin.Essentials.DeviceDisplay.MainDisplayInfoChanged -= SetDateTimePickerValueStackLayoutOrientation;
         }
         
         protected override System.DateTime? DisplayValueDateTime 
