@@ -148,25 +148,12 @@ namespace Ralrivel.MobilePro.UI.Toolkit.SystemForm.FormFields.EmailFormFieldView
         /// </summary>
         private async Task AddEmailListEntryView()
         {
-            string strFieldValue = xxamFieldValueEntry.Text;
+            string strFieldValue;
             string strEmailAddress = xxamEmailEntry.Text;
 
             //Check if there's an email address to add
             if (string.IsNullOrWhiteSpace(strEmailAddress) == false)
             {
-                //Add to value field text
-                if (string.IsNullOrWhiteSpace(strFieldValue))
-                {
-                    strFieldValue = strEmailAddress;
-                }
-                else
-                {
-                    if (strFieldValue.EndsWith(";") == false)
-                        strFieldValue = strFieldValue + ";" + strEmailAddress;
-                    else
-                        strFieldValue += strEmailAddress;
-                }
-
                 // Each view gets a fresh Guid key, so typed entries never collide with lookup
                 // records, which are keyed by their own selection keys.
                 string strEmailAddressGuid = Guid.NewGuid().ToString();
@@ -190,6 +177,20 @@ namespace Ralrivel.MobilePro.UI.Toolkit.SystemForm.FormFields.EmailFormFieldView
                 // Registered only after the animation has finished, so a removal cannot find it
                 // before it has fully appeared.
                 mdicEmailListEntryViewV10s.Add(strEmailAddressGuid, xamEmailListEntryViewV10);
+
+                //Add to value field text
+                strFieldValue = xxamFieldValueEntry.Text;
+                if (string.IsNullOrWhiteSpace(strFieldValue))
+                {
+                    strFieldValue = strEmailAddress;
+                }
+                else
+                {
+                    if (strFieldValue.EndsWith(";") == false)
+                        strFieldValue = strFieldValue + ";" + strEmailAddress;
+                    else
+                        strFieldValue += strEmailAddress;
+                }
 
                 //Clear Entry
                 xxamEmailEntry.Text = "";
