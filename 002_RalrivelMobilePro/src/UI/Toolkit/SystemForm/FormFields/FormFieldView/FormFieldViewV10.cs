@@ -928,9 +928,9 @@ namespace Ralrivel.MobilePro.UI.Toolkit.SystemForm.FormFields.FormFieldView
                 }
                 else if (DefaultValue.Equals("time()", StringComparison.OrdinalIgnoreCase))
                 {
-                    // Gives only the minutes part of the current time, 0 to 59: at 14:35 this is
-                    // 35.
-                    lobjDefaultValue = DateTime.Now.TimeOfDay.Minutes;
+                    // Gives the current time of day in whole minutes since midnight: at 14:35 this
+                    // is 875.
+                    lobjDefaultValue = (int)DateTime.Now.TimeOfDay.TotalMinutes;
                 }
                 else if (DefaultValue.Equals("uniquenumber", StringComparison.OrdinalIgnoreCase))
                 {
