@@ -61,34 +61,33 @@ namespace Ralrivel.MobilePro.UI.Toolkit.SystemForm.FormFields.SelectFormFieldVie
 
                         switch (lstrSelectListTokens.Length) 
                         {
-                            // Two or fewer tokens cannot name both a table and a return field.
+                            // Fewer than two tokens cannot name both a table and a return field.
                             case 0:
                             case 1:
-                            case 2:
                                 throw new MobileProException("'" + this.msqlFormFieldModelV10.mstrSelectList + "' does not conform to the SelectList format.", StatusMessageType.Generic, MobileProExceptionDisplayType.DEFAULT);
-                            case 3:
+                            case 2:
                                 this.menumSELECT_LIST_TYPE = SELECT_LIST_TYPE.SELECT_3_PARAM_SIMPLE;
-                                this.mstrBaseTable = lstrSelectListTokens[1];
-                                this.mstrReturnField = lstrSelectListTokens[2];
+                                this.mstrBaseTable = lstrSelectListTokens[0];
+                                this.mstrReturnField = lstrSelectListTokens[1];
                                 break;
                             //Show field1, but return field2 value
-                            case 4:
+                            case 3:
                                 this.menumSELECT_LIST_TYPE = SELECT_LIST_TYPE.SELECT_4_PARAM_DISPLAYFIELD;
-                                this.mstrBaseTable = lstrSelectListTokens[1];
-                                this.mstrReturnField = lstrSelectListTokens[2];
-                                this.mstrCompareOrDisplayField = lstrSelectListTokens[3]; 
+                                this.mstrBaseTable = lstrSelectListTokens[0];
+                                this.mstrReturnField = lstrSelectListTokens[1];
+                                this.mstrCompareOrDisplayField = lstrSelectListTokens[2]; 
                                 break;
 
                             //Same as '4 parameter display field' but filtered
-                            case 5:
+                            case 4:
                                 this.menumSELECT_LIST_TYPE = SELECT_LIST_TYPE.SELECT_5_PARAM_FILTERED;
-                                this.mstrBaseTable = lstrSelectListTokens[1];
-                                this.mstrReturnField = lstrSelectListTokens[2];
-                                this.mstrCompareOrDisplayField = lstrSelectListTokens[3];
-                                this.mstrFormFieldToCompare = lstrSelectListTokens[4];
+                                this.mstrBaseTable = lstrSelectListTokens[0];
+                                this.mstrReturnField = lstrSelectListTokens[1];
+                                this.mstrCompareOrDisplayField = lstrSelectListTokens[2];
+                                this.mstrFormFieldToCompare = lstrSelectListTokens[3];
                                 break;
 
-                            // Six or more tokens only set the type. No table or fields are stored,
+                            // Five or more tokens only set the type. No table or fields are stored,
                             // and LoadPickerItemsValues has no case for this type, so no items are
                             // loaded.
                             default:
@@ -353,7 +352,7 @@ namespace Ralrivel.MobilePro.UI.Toolkit.SystemForm.FormFields.SelectFormFieldVie
                     }
                     else
                     {
-                        this.FieldValueChanged(this.Value, this.GetReturnValueFromUI());
+                        this.FieldValueChanged(this.Value, this.DisplayValueString);
                     }
                 }
             }
@@ -435,9 +434,9 @@ namespace Ralrivel.MobilePro.UI.Toolkit.SystemForm.FormFields.SelectFormFieldVie
 
                 if (this.xxamFieldValuePicker.SelectedIndex > -1)
                 {
-                    // With no dictionary yet, the picker only holds the single fallback item, so
-                    // that item's text is returned as it stands.
-                    if (mdictSelectListValues != null)
+                    // Unless the full list is shown, the picker only holds the single fallback
+                    // item, so that item's text is returned as it stands.
+                    if (mdictSelectListValues != null && mblnPickerItemsAreLoaded && this.mblnFilterFieldFound)
                     {
                         if (this.xxamFieldValuePicker.Items[this.xxamFieldValuePicker.SelectedIndex] != null)
                         {
