@@ -120,7 +120,7 @@ namespace Ralrivel.MobilePro.UI.Toolkit.SystemForm.FormFields.SignatureFormField
         /// <summary>
         /// Gets a value indicating whether this instance is dirty.
         /// </summary>
-        public override bool IsDirty => marrSignatureByteArray != null || msqlSignatureNameDynamicTableFieldV10.ValueString != null;
+        public override bool IsDirty => marrSignatureByteArray != null || msqlSignatureNameDynamicTableFieldV10?.ValueString != null;
 
         public void ClearFieldValue()
         {
@@ -160,10 +160,10 @@ namespace Ralrivel.MobilePro.UI.Toolkit.SystemForm.FormFields.SignatureFormField
                 xxamSignatureNameEntry.Text = "";
                 msysSignatureDataStream = null;
                 mxamSignaturePoints = null;
-                msqlSignatureNameDynamicTableFieldV10.ValueString = null;
-                msqlSignatureDateTimeDynamicTableFieldV10.ValueDateTime = null;
-                msqlSignaturePictureDynamicTableFieldV10.ValueString = null;
-                msqlReportNameDynamicTableFieldV10.ValueString = null;
+                if (msqlSignatureNameDynamicTableFieldV10 != null) msqlSignatureNameDynamicTableFieldV10.ValueString = null;
+                if (msqlSignatureDateTimeDynamicTableFieldV10 != null) msqlSignatureDateTimeDynamicTableFieldV10.ValueDateTime = null;
+                if (msqlSignaturePictureDynamicTableFieldV10 != null) msqlSignaturePictureDynamicTableFieldV10.ValueString = null;
+                if (msqlReportNameDynamicTableFieldV10 != null) msqlReportNameDynamicTableFieldV10.ValueString = null;
                 xxamSignatureEntrySignaturePad.IsVisible = true;
                 xxamExistingSignatureImage.Source = null;
                 xxamExistingSignatureImage.IsVisible = false;
