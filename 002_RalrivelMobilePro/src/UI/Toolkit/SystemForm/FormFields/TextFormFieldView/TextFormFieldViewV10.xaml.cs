@@ -421,7 +421,7 @@ namespace Ralrivel.MobilePro.UI.Toolkit.SystemForm.FormFields.TextFormFieldView
                                     {
                                         if( int.Parse(lstrNewText.Substring(lstrNewText.Length - 2, 1)) >= 6 )
                                         {
-                                            lstrNewText = int.Parse(lstrNewText.Substring(lstrNewText.Length - 1, 1)) < 6 ? lstrNewText.Substring(lstrNewText.Length - 2, 1) + ":" + lstrNewText.Substring(lstrNewText.Length - 1, 1) : lstrNewText + ":";
+                                            lstrNewText = int.Parse(lstrNewText.Substring(lstrNewText.Length - 1, 1)) < 6 ? ( lblnIsNegative ? "-" : string.Empty ) + lstrNewText.Substring(lstrNewText.Length - 2, 1) + ":" + lstrNewText.Substring(lstrNewText.Length - 1, 1) : lstrNewText + ":";
                                             lintCursorPosition += 2;
                                         }
                                         else 
