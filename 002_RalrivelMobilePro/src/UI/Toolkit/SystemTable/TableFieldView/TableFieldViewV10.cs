@@ -98,10 +98,9 @@ namespace Ralrivel.MobilePro.UI.Toolkit.SystemTable.TableFieldView
             // tap then raises the handler once per recognizer.
             if (string.IsNullOrEmpty(msqlTableFieldModelV10.mstrOnClick) == false)
             {
-                // This chain needs the embedded label view to exist. If FindByName finds no label
-                // view, it returns null and the second lookup throws before the null check below
-                // is reached.
-                Label lblValue = this.FindByName<TableLabelViewV10>("xxamTableLabelViewV10").FindByName<Label>("xxamTableFieldViewLabel");
+                // If FindByName finds no embedded label view, the chain yields null and the null
+                // check below skips the styling.
+                Label lblValue = this.FindByName<TableLabelViewV10>("xxamTableLabelViewV10")?.FindByName<Label>("xxamTableFieldViewLabel");
                 if (lblValue != null)
                 {
                     lblValue.Style = Application.Current.Resources["TableFieldLinkLabelStyle"] as Style;
