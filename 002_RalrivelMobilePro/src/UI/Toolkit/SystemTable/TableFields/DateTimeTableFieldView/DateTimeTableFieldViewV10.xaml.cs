@@ -55,7 +55,7 @@ namespace Ralrivel.MobilePro.UI.Toolkit.SystemTable.TableFields.DateTimeTableFie
 				{
 					// The row header shows the date part only, in the current culture's short date
 					// format.
-					mxamParentTableRowViewV10.mstrRowHeaderText = value.Value.Date.ToString("d");
+					mxamParentTableRowViewV10.mstrRowHeaderText = value.HasValue ? value.Value.ToLocalTime().Date.ToString("d") : String.Empty;
 				}
 			}
 		}
