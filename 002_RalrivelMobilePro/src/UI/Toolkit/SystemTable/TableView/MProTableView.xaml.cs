@@ -1099,10 +1099,9 @@ namespace Ralrivel.MobilePro.UI.Toolkit.SystemTable.TableView
                 {
                     if (this.menmRowSelectionMode == ROWSELECTIONMODE.MULTI && ((TableTabModelV10)this.xxamTableTabPicker.SelectedItem).mstrTabName == "MultiRowSelectionSelectedRows")
                     {
-                        // The unary "|" ORs the two flags: either flag means a clause already
-                        // exists, so " AND " is needed first. This joining is separate from the
-                        // default-filter joining below, which checks the builder length instead.
-                        if (blnLinkFieldIsPopulated | blnTableSearchIsPopulated == true)
+                        // When a clause has already been written, " AND " is needed first. Like
+                        // the default-filter joining below, this checks the builder length.
+                        if (sblTableDefSearchClause.Length > 0)
                         {
                             sblTableDefSearchClause.Append(" AND ");
                         }
@@ -1114,7 +1113,7 @@ namespace Ralrivel.MobilePro.UI.Toolkit.SystemTable.TableView
                     }
                     else if (!string.IsNullOrWhiteSpace(((TableTabModelV10)this.xxamTableTabPicker.SelectedItem).mstrQuery))
                     {
-                        if (blnLinkFieldIsPopulated | blnTableSearchIsPopulated == true)
+                        if (sblTableDefSearchClause.Length > 0)
                         {
                             sblTableDefSearchClause.Append(" AND ");
                         }
