@@ -391,15 +391,18 @@ namespace Ralrivel.MobilePro.UI.Toolkit.ToastControl
                         {
                             lock (mobjToastLock)
                             {
-                                if (intActiveClientProfileCounterAtTimerStart == MobileProApp.Instance.mintActiveClientProfileCounter)
+                                if (intActiveClientProfileCounterAtTimerStart != MobileProApp.Instance.mintActiveClientProfileCounter)
                                 {
                                     mintNumberOfToasts = 0;
                                     msysConcurrentQueue = new ConcurrentQueue<Tuple<string, Acr.UserDialogs.ToastPosition>>();
                                 }
-                                else if (msysConcurrentQueue.TryDequeue(out tplToastMessageAndPosition))
+                                else
                                 {
-                                    mintNumberOfToasts--;
-                                    RenderToastInUI(tplToastMessageAndPosition.Item1, tplToastMessageAndPosition.Item2);
+                                    if (mintNumberOfToasts > 0) mintNumberOfToasts--;
+                                    if (msysConcurrentQueue.TryDequeue(out tplToastMessageAndPosition))
+                                    {
+                                        RenderToastInUI(tplToastMessageAndPosition.Item1, tplToastMessageAndPosition.Item2);
+                                    }
                                 }
                                 return mintNumberOfToasts > 0;
                             }
