@@ -108,8 +108,8 @@ namespace Ralrivel.MobilePro.Utilities.CalendarIntegrationManager
 
         /// <summary>
         /// Pushes only appointments modified since the last sync date. The sync date is advanced
-        /// inside the same transaction, so it moves forward only when every appointment was sent
-        /// and the commit succeeds.
+        /// inside the same transaction, so it moves forward only when the commit succeeds. An
+        /// appointment that fails to convert or send is reported and skipped.
         /// </summary>
         public override void SyncAppointmentsToCalendar()
         {
@@ -127,17 +127,31 @@ namespace Ralrivel.MobilePro.Utilities.CalendarIntegrationManager
                 List<DynamicTableRecordV10> aflAppointmentDynamicTableRecords = fptDynamicTableStoreV10.FetchMultiple(sqlMobileProSqliteTransactionV10, "TimeSheetDetail", pstrFilterClause: "MOBILEPROISHISTORY = 0 AND EmployeeCode = @EmployeeCode AND ModifyDate > @LastCalendarSyncDate",
                                                                                    parrFilterClauseParameters: new object[] { MobileProApp.Instance.msqlMProUserProfileModelV10.mstrEmployeeCode, lastCalendarSyncDate });
 
-                // If any appointment throws, the loop stops and the transaction rolls back. The
-                // sync date then stays put and the whole batch is retried on the next sync.
+                // If an appointment throws, it is skipped, so one record cannot hold back the rest
+                // of the batch or the sync date. The first error is reported after the commit, as
+                // logging it opens a transaction of its own.
+                Exception lexFirstRecordException = null;
                 for (int intDynamicTableRecord = 0; intDynamicTableRecord < aflAppointmentDynamicTableRecords.Count; intDynamicTableRecord++)
                 {
-                    InertOrUpdateCalendarEvent(aflAppointmentDynamicTableRecords[intDynamicTableRecord]);
+                    try
+                    {
+                        InertOrUpdateCalendarEvent(aflAppointmentDynamicTableRecords[intDynamicTableRecord]);
+                    }
+                    catch (Exception lexRecordException)
+                    {
+                        lexFirstRecordException = lexFirstRecordException ?? lexRecordException;
+                    }
                 }
 
                 // Set after the loop and before commit. Anything modified during the loop may fall
                 // before the new stamp and be skipped next time.
                 profileHelper.SetLastCalendarSyncDateToCurrentDateTime(sqlMobileProSqliteTransactionV10);
                 sqlMobileProSqliteTransactionV10.CommitSqliteTransaction();
+
+                if (lexFirstRecordException != null)
+                {
+                    ErrorLogger.ShowErrorDialogue(ErrorSeverity.Error, "Error trying to sync an Appointment to Calendar.", lexFirstRecordException, StatusMessageType.Generic);
+                }
             }
             catch (Exception lexException)
             {
