@@ -227,6 +227,9 @@ namespace Ralrivel.MobilePro.Utilities.ClientProfile {
                 foreach (String strClientProfilesFolderName in this.GetClientProfileFolderNames()) {
 
                     psqlFPServerConfigModel = psqlFPServerConfigStore.FetchByClientProfileName(strClientProfilesFolderName);
+                    if (psqlFPServerConfigModel == null) {
+                        continue;
+                    }
 
                     // Default to the first client profile name found that the user is not locked out of
                     if (String.IsNullOrEmpty(strActiveClientProfileFolderName) && !psqlFPServerConfigModel.IsUserLockedOut) {
@@ -337,6 +340,7 @@ namespace Ralrivel.MobilePro.Utilities.ClientProfile {
 
                     try {
                         if (psqlMobileProSqliteConnectionV10 == null) {
+                            psqlMobileProSqliteConnectionV10_1 = null;
                             if (!String.IsNullOrEmpty(strSqlitePath) && File.Exists(strSqlitePath)) {
                                 // The caller's connection is used as given. Otherwise a read-only
                                 // connection is opened only when the db3 file exists.
