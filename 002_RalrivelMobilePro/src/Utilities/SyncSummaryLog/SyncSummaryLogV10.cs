@@ -60,6 +60,8 @@ namespace Ralrivel.MobilePro.Utilities.SyncSummaryLog
             // The severity is read once, before the lock is taken, and decides whether the
             // readable summary is written for this call.
             ErrorSeverity czenmErrorSeverity = MobileProVersionFactory.CreateVersionedObject<ErrorLogV10>().ActiveErrorLogSeverity(null);
+            StringBuilder sbSyncLogSummary = null;
+            int intActiveSyncCount;
 
             lock (mobjSyncLogSummaryLockObject)
             {
@@ -85,9 +87,7 @@ namespace Ralrivel.MobilePro.Utilities.SyncSummaryLog
 
                         if (czenmErrorSeverity >= ErrorSeverity.Info)
                         {
-                            string cstrCaption = "Server Sync Summary";
-
-                            StringBuilder sbSyncLogSummary = new StringBuilder();
+                            sbSyncLogSummary = new StringBuilder();
                             sbSyncLogSummary.AppendLine("Start at\t" + mdatStartDateTimeUTC.ToString("yyyy-MM-ddTHH:mm:ss.fff") + " UTC");
                             sbSyncLogSummary.AppendLine("End at\t" + mdatEndDateTimeUTC.ToString("yyyy-MM-ddTHH:mm:ss.fff") + " UTC");
 
@@ -124,16 +124,22 @@ namespace Ralrivel.MobilePro.Utilities.SyncSummaryLog
 
                             sbSyncLogSummary.Append("\n-------------------------------------------------------------------------------------------------------------------------\n");
                             sbSyncLogSummary.Append("Save Text above the line to a text file and import into Excel using it's Data->Import from Text/CSV feature\n");
-
-                            ErrorLogger.LogError(ErrorSeverity.Info, cstrCaption, sbSyncLogSummary.ToString(), StatusMessageType.Generic, psqlMobileProSqliteTransactionV10);
                         }
                     }
                     // The list is cleared whenever the count reaches 0, even when nothing was
                     // logged, so the next batch of syncs starts empty.
                     mlstSummaryLogEntryList.Clear();
                 }
-                return mintActiveSyncCount;
+                intActiveSyncCount = mintActiveSyncCount;
             }
+
+            // Logged after the lock is released: LogError may wait for the SQLite transaction,
+            // which a sync thread can hold while it waits for this lock in LogSyncInfo.
+            if (sbSyncLogSummary != null)
+            {
+                ErrorLogger.LogError(ErrorSeverity.Info, "Server Sync Summary", sbSyncLogSummary.ToString(), StatusMessageType.Generic, psqlMobileProSqliteTransactionV10);
+            }
+            return intActiveSyncCount;
         }
 
         /// <summary>
@@ -142,7 +148,7 @@ namespace Ralrivel.MobilePro.Utilities.SyncSummaryLog
         /// </summary>
         public void LogSyncInfo(SyncLogV10 ppftLogSyncV10)
         {
-            mlstSummaryLogEntryList.Add(new SummaryLogEntry()
+            lock (mobjSyncLogSummaryLockObject) mlstSummaryLogEntryList.Add(new SummaryLogEntry()
             {
                 menmSyncDirection = ppftLogSyncV10.SyncDirection,
                 menmSERVERSYNCTYPE = ppftLogSyncV10.ServerSyncType,
@@ -170,7 +176,7 @@ namespace Ralrivel.MobilePro.Utilities.SyncSummaryLog
         /// </summary>
         public void LogDeletedRecords(string pstrTableName, int pintRecordsDeletedCount)
         {
-            foreach (SummaryLogEntry fptSummaryLogEntry in mlstSummaryLogEntryList)
+            lock (mobjSyncLogSummaryLockObject) foreach (SummaryLogEntry fptSummaryLogEntry in mlstSummaryLogEntryList)
             {
                 if (fptSummaryLogEntry.mstrDBTableName.Equals(pstrTableName, StringComparison.OrdinalIgnoreCase))
                 {
