@@ -336,6 +336,7 @@ namespace Ralrivel.MobilePro.Utilities.SysUtils
 			{
 				case FieldDataType.Date:
 				case FieldDataType.DateTime:
+				case FieldDataType.MonthYear:
 
 					#region Format Date or DateTime
 
@@ -354,9 +355,8 @@ namespace Ralrivel.MobilePro.Utilities.SysUtils
 							case FieldDataType.DateTime:
 								pstrFormattedValue = ldatTest > new DateTime(1900, 1, 1) == true ? ldatTest.ToShortDateString() + ldatTest.ToString(" HH:mm") : string.Empty;
 								break;
-							// MonthYear never reaches this branch because the outer switch routes
-							// only Date and DateTime here; a MonthYear value falls to the default
-							// case and is returned as given.
+							// MonthYear shows the month name and year; a date on or before
+							// 1900/1/1 shows as blank.
 							case FieldDataType.MonthYear:
 								pstrFormattedValue = ldatTest > new DateTime(1900, 1, 1) == true ? ldatTest.ToString(SysUtilsV10.CSTR_MONTHYEAR) : string.Empty;
 								break;
@@ -580,10 +580,10 @@ namespace Ralrivel.MobilePro.Utilities.SysUtils
 						pobjUnformattedValue = 0;
 					else if (Int32.TryParse(pstrFormattedValue, out lintUnformattedValue))
 					{
-						// A bare integer is read as hours when it has at most two characters and
+						// A bare integer is read as hours when it has at most two digits and
 						// as hours plus two minute digits otherwise: "5" gives 300, "130" gives
 						// 90, "-130" gives -90; a last pair of 60 or more is invalid.
-						if (pstrFormattedValue.Length <= 2)
+						if (pstrFormattedValue.TrimStart('-', '+').Length <= 2)
 							pobjUnformattedValue = lintUnformattedValue * 60;
 						else if ((int.Parse(pstrFormattedValue.Substring(pstrFormattedValue.Length - 2, 2)) < 60))
 							pobjUnformattedValue = int.Parse(pstrFormattedValue.Substring(0, pstrFormattedValue.Length - 2)) * 60
