@@ -38,6 +38,6 @@ namespace Java.Util
         TimeZone(TimeZoneInfo psysTimeZone) { msysTimeZone = psysTimeZone; }
 
         public static TimeZone Default => new TimeZone(TimeZoneInfo.Local);
-        public override string ToString() => msysTimeZone.Id;
+        public string ID => msysTimeZone.Id;
     }
 }

@@ -84,7 +84,7 @@ namespace Ralrivel.MobilePro.Droid.Dependencies
                 Android.Database.ICursor cursor = CrossCurrentActivity.Current.Activity.BaseContext.ContentResolver.Query(Android.Provider.CalendarContract.Events.ContentUri, arrstrEventFields, string.Format("calendar_id={0}", mlngCalendarID), null, "dtstart ASC");
                 while (cursor.MoveToNext())
                 {
-                    strEventDescription = cursor.GetString(DATA_TITLE);
+                    strEventDescription = cursor.GetString(DATA_TITLE) ?? string.Empty;
 
                     // Only events whose title contains the "#|#" marker are tracked; the text
                     // after the first marker is taken as the appointment id.
@@ -124,8 +124,8 @@ namespace Ralrivel.MobilePro.Droid.Dependencies
                 andEventValues.Put(Android.Provider.CalendarContract.EventsColumns.EventLocation, fptCalendarAppointmentModelV15.Location);
                 andEventValues.Put(Android.Provider.CalendarContract.EventsColumns.CustomAppUri, fptCalendarAppointmentModelV15.CustomAppUri);
                 andEventValues.Put(Android.Provider.CalendarContract.EventsColumns.CustomAppPackage, AppInfo.PackageName);
-                andEventValues.Put(Android.Provider.CalendarContract.EventsColumns.EventTimezone, Java.Util.TimeZone.Default.ToString());                
-                andEventValues.Put(Android.Provider.CalendarContract.EventsColumns.EventEndTimezone, Java.Util.TimeZone.Default.ToString());
+                andEventValues.Put(Android.Provider.CalendarContract.EventsColumns.EventTimezone, Java.Util.TimeZone.Default.ID);                
+                andEventValues.Put(Android.Provider.CalendarContract.EventsColumns.EventEndTimezone, Java.Util.TimeZone.Default.ID);
                 Android.Net.Uri uri;
                 // Several device events may map to the same appointment id, for example after
                 // repeated inserts.
