@@ -129,6 +129,44 @@ namespace Ralrivel.MobilePro.Tests.App
         }
 
         [Fact]
+        public void ATableThatIsAParentOnlyInTheFirstDependencyRowIsAParent()
+        {
+            SignInAndSyncSchemaSettingsAndMetadata();
+
+            TransactionalTablesSVCV10 fptTransactionalTablesSVC = MobileProVersionFactory.CreateVersionedObject<TransactionalTablesSVCV10>();
+            using (MobileProSqliteConnectionV10 sqlConnection = mfptMobileProApp.OpenSqliteConnection())
+            {
+                fptTransactionalTablesSVC.InitializeParentTransactionalTablesList(sqlConnection);
+            }
+
+            Assert.Equal("Incident", fptTransactionalTablesSVC.marrTransactionTableParentDependenciesList[0][1]);
+            Assert.True(fptTransactionalTablesSVC.IsParentTransactionalTable("Incident"));
+        }
+
+        [Fact]
+        public void SavingTwoAppointmentsQueuesOnlyTheChangedOne()
+        {
+            SignInAndSyncSchemaSettingsAndMetadata();
+            DownloadTransactionalData();
+
+            DynamicTableStoreV10 fptDynamicTableStore = MobileProVersionFactory.CreateVersionedObject<DynamicTableStoreV10>();
+            MobileProSqliteTransactionV10 sqlTransaction = mfptMobileProApp.BeginSqliteTransaction();
+            try
+            {
+                List<DynamicTableRecordV10> lstAppointments = fptDynamicTableStore.FetchMultiple(sqlTransaction, "Timesheetdetail", pstrFilterClause: "ID IN (3001, 3002)", pstrOrderByClause: "ID");
+                lstAppointments[0]["Subject"].ValueString = "Pump inspection, moved to the afternoon";
+                fptDynamicTableStore.InsertUpdateDelete(sqlTransaction, "Timesheetdetail", lstAppointments);
+                sqlTransaction.CommitSqliteTransaction();
+            }
+            finally
+            {
+                MobileProSqliteTransactionV10.RollbackAndDisposeTransaction(sqlTransaction);
+            }
+
+            Assert.Equal(new long[] { 3001 }, ReadIDs("SELECT CAST(RecordID AS INTEGER) FROM UploadSyncQueue WHERE MobileDBSchemaName = 'Timesheetdetail'"));
+        }
+
+        [Fact]
         public void AttachmentSyncSavesTheServersDocumentAndMarksItDownloaded()
         {
             SignInAndSyncSchemaSettingsAndMetadata();
