@@ -148,7 +148,8 @@ namespace Ralrivel.MobilePro.Tests.Device
         public void AChangedSettingIsSavedAfterItsWarning()
         {
             OpenSideMenuEntry("Settings");
-            mfptSession.WaitFor("page: ApplicationSettingsPageV10");
+            // a locked text setting shows its text
+            Assert.Contains("Label xxamReadOnlyAppSettingLabel \"Ralrivel MobilePro terms and conditions.", mfptSession.WaitFor("page: ApplicationSettingsPageV10"));
             mfptSession.Do("type xxamAppSettingPicker Verbose");
             string strScreen = mfptSession.Do("tap xxamSettingsCloseButton");
             Assert.Contains("Verbose error logging should only be used while troubleshooting", strScreen);
