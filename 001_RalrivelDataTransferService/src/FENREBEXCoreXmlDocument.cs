@@ -530,26 +530,26 @@ namespace Ralrivel.DataTransferService
 		/// <summary>
 		/// used to add a new xmlattribute to a FENREBEXXml xmlnode
 		/// </summary>
-		/// <param name="pxmlPipelineStageXmlNode"></param>
+		/// <param name="pxmlXmlNode"></param>
 		/// <param name="pstrAttributeName"></param>
 		/// <param name="pstrAttributeValue"></param>
-		public void AppendAttribute(XmlNode pxmlPipelineStageXmlNode, string pstrAttributeName, string pstrAttributeValue)
+		public void AppendAttribute(XmlNode pxmlXmlNode, string pstrAttributeName, string pstrAttributeValue)
 		{
 			// Creates the attribute or overwrites an existing value, so it can be used both to set
 			// and to update.
 			XmlAttribute xmlAttribute;
 
 			//creates/updates the attribute
-			if (pxmlPipelineStageXmlNode.Attributes[pstrAttributeName] == null)
+			if (pxmlXmlNode.Attributes[pstrAttributeName] == null)
 			{
 				xmlAttribute = this.CreateAttribute(pstrAttributeName);
 
 				xmlAttribute.Value = pstrAttributeValue;
-				pxmlPipelineStageXmlNode.Attributes.Append(xmlAttribute);
+				pxmlXmlNode.Attributes.Append(xmlAttribute);
 			}
 			else
 			{
-				xmlAttribute = pxmlPipelineStageXmlNode.Attributes[pstrAttributeName];
+				xmlAttribute = pxmlXmlNode.Attributes[pstrAttributeName];
 				xmlAttribute.Value = pstrAttributeValue;
 			}
 		}
@@ -558,24 +558,24 @@ namespace Ralrivel.DataTransferService
 		/// <summary>
 		/// used to get a xml attribute value from a FENREBEXXml xmlnode
 		/// </summary>
-		/// <param name="pxmlPipelineStageXmlNode"></param>
+		/// <param name="pxmlXmlNode"></param>
 		/// <param name="pstrAttributeName"></param>
 		/// <returns></returns>
-		public string GetAttributeValue(XmlNode pxmlPipelineStageXmlNode, string pstrAttributeName)
+		public string GetAttributeValue(XmlNode pxmlXmlNode, string pstrAttributeName)
 		{
-			return this.GetAttributeValue(pxmlPipelineStageXmlNode, pstrAttributeName, string.Empty);
+			return this.GetAttributeValue(pxmlXmlNode, pstrAttributeName, string.Empty);
 		}
 
 
 		/// <summary>
 		/// used to get a xml attribute value from a FENREBEXXml xmlnode
 		/// </summary>
-		/// <param name="pxmlPipelineStageXmlNode"></param>
+		/// <param name="pxmlXmlNode"></param>
 		/// <param name="pstrAttributeName"></param>
 		/// <returns></returns>
-		public string GetAttributeValue(XmlNode pxmlPipelineStageXmlNode, string pstrAttributeName, string pstrDefaultValue)
+		public string GetAttributeValue(XmlNode pxmlXmlNode, string pstrAttributeName, string pstrDefaultValue)
 		{
-			return ((pxmlPipelineStageXmlNode == null) || (pxmlPipelineStageXmlNode.Attributes[pstrAttributeName] == null)) ? pstrDefaultValue : pxmlPipelineStageXmlNode.Attributes[pstrAttributeName].Value;
+			return ((pxmlXmlNode == null) || (pxmlXmlNode.Attributes[pstrAttributeName] == null)) ? pstrDefaultValue : pxmlXmlNode.Attributes[pstrAttributeName].Value;
 		}
 
 
@@ -583,23 +583,23 @@ namespace Ralrivel.DataTransferService
 		/// True only when the attribute is present and not empty. The default value parameter is
 		/// not used.
 		/// </summary>
-		public bool AttributeExists(XmlNode pxmlPipelineStageXmlNode, string pstrAttributeName, string pstrDefaultValue)
+		public bool AttributeExists(XmlNode pxmlXmlNode, string pstrAttributeName, string pstrDefaultValue)
 		{
-			return ((pxmlPipelineStageXmlNode == null) || (pxmlPipelineStageXmlNode.Attributes[pstrAttributeName] == null)) ? false : !string.IsNullOrEmpty(pxmlPipelineStageXmlNode.Attributes[pstrAttributeName].Value);
+			return ((pxmlXmlNode == null) || (pxmlXmlNode.Attributes[pstrAttributeName] == null)) ? false : !string.IsNullOrEmpty(pxmlXmlNode.Attributes[pstrAttributeName].Value);
 		}
 
 
 		/// <summary>
 		/// used to remove the attribute from a FENREBEXXml xmlnode
 		/// </summary>
-		/// <param name="pxmlPipelineStageXmlNode"></param>
+		/// <param name="pxmlXmlNode"></param>
 		/// <param name="pstrAttributeName"></param>
 		/// <returns></returns>
-		public void RemoveAttribute(XmlNode pxmlPipelineStageXmlNode, string pstrAttributeName, string pstrDefaultValue)
+		public void RemoveAttribute(XmlNode pxmlXmlNode, string pstrAttributeName, string pstrDefaultValue)
 		{
 			// Does nothing when the attribute is not present. The default value parameter is not
 			// used.
-			pxmlPipelineStageXmlNode.Attributes.RemoveNamedItem(pstrAttributeName);
+			pxmlXmlNode.Attributes.RemoveNamedItem(pstrAttributeName);
 		}
 		#endregion
 
@@ -676,7 +676,7 @@ namespace Ralrivel.DataTransferService
 		/// This is used when paging is in affect and we have determined to not send back records that need processing
 		/// The connector will send back more records to process and set this attribute to true
 		/// This needed because an error will get sent back to the initiating system and we don't want this to happen
-		/// when the processing finishes correctly.  Jira WFS-718
+		/// when the processing finishes correctly.
 		/// </summary>
 		public bool IgnorePageCountProcessMoreRecords
 		{
@@ -798,11 +798,11 @@ namespace Ralrivel.DataTransferService
 
 
 		/// <summary>
-		/// Sets the RalrivelUserId attribute, even though the parameter is named for an IP address.
+		/// Sets the RalrivelUserId attribute.
 		/// </summary>
-		public void SetRalrivelUserId(string pstrExternalIpAddress)
+		public void SetRalrivelUserId(string pstrRalrivelUserId)
 		{
-			this.AppendAttribute(this.DocumentElement, "RalrivelUserId", pstrExternalIpAddress);
+			this.AppendAttribute(this.DocumentElement, "RalrivelUserId", pstrRalrivelUserId);
 		}
 
 

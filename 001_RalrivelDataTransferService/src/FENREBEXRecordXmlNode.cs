@@ -75,7 +75,7 @@ namespace Ralrivel.DataTransferService
                 return null;
             }
 
-            return new FENREBEXChildTransferXmlNode((XmlNode)XmlNode[pstrChildFENREBEXTransferName]);
+            return new FENREBEXChildTransferXmlNode(XmlNode[pstrChildFENREBEXTransferName]);
         }
 
         public bool FPDSTSChildTransferXmlNodeExists(String pstrChildFENREBEXTransferName)
@@ -90,23 +90,23 @@ namespace Ralrivel.DataTransferService
 
         public void DeleteFPDSTSChildTransferXmlNode(String pstrChildFENREBEXTransferName)
         {
-            XmlNode.RemoveChild((XmlNode)XmlNode[pstrChildFENREBEXTransferName]);
+            XmlNode.RemoveChild(XmlNode[pstrChildFENREBEXTransferName]);
         }
 
         // Get a list the child transfers (not the values)
         public List<String> GetAllChildTransferNodeNames()
         {
-            List<String> lstYXmlNodeEnumerable = new List<string>();
+            List<String> lstChildTransferNodeNames = new List<string>();
 
             foreach (XmlNode xmlChildXmlNode in GetChildElements(XmlNode))
             {
                 if (FENREBEXChildTransferXmlNode.IsFENREBEXChildTransferXmlNode(xmlChildXmlNode) == true)
                 {
-                    lstYXmlNodeEnumerable.Add(xmlChildXmlNode.Name);
+                    lstChildTransferNodeNames.Add(xmlChildXmlNode.Name);
                 }
             }
 
-            return lstYXmlNodeEnumerable;
+            return lstChildTransferNodeNames;
         }
 
         public List<FENREBEXChildTransferXmlNode> GetFPDSTSChildTransferXmlNodes()
@@ -150,9 +150,9 @@ namespace Ralrivel.DataTransferService
                 strErrorMessage += "\n" + astrErrorMessage;
             }
 
-            foreach (FENREBEXChildTransferXmlNode fptYChildTransferXmlNode in GetFPDSTSChildTransferXmlNodes())
+            foreach (FENREBEXChildTransferXmlNode fptChildTransferXmlNode in GetFPDSTSChildTransferXmlNodes())
             {
-                strErrorMessage += fptYChildTransferXmlNode.ResponseErrorMessage();
+                strErrorMessage += fptChildTransferXmlNode.ResponseErrorMessage();
             }
 
             return strErrorMessage;
@@ -161,17 +161,17 @@ namespace Ralrivel.DataTransferService
 
         public List<String> GetAllValueFieldNames()
         {
-            List<String> lstYXmlNodeEnumerable = new List<String>();
+            List<String> lstValueFieldNames = new List<String>();
 
             foreach (XmlNode xmlChildXmlNode in GetChildElements(XmlNode))
             {
                 if (FENREBEXChildTransferXmlNode.IsFENREBEXChildTransferXmlNode(xmlChildXmlNode) == false)
                 {
-                    lstYXmlNodeEnumerable.Add(xmlChildXmlNode.Name);
+                    lstValueFieldNames.Add(xmlChildXmlNode.Name);
                 }
             }
 
-            return lstYXmlNodeEnumerable;
+            return lstValueFieldNames;
         }
 
         public bool ValueExists(String pstrFieldName)
@@ -183,7 +183,7 @@ namespace Ralrivel.DataTransferService
         public void RemoveValue(string pstrFieldName)
         {
             if (XmlNode[pstrFieldName] != null)
-                XmlNode[pstrFieldName].ParentNode.RemoveChild((XmlNode)XmlNode[pstrFieldName]);
+                XmlNode[pstrFieldName].ParentNode.RemoveChild(XmlNode[pstrFieldName]);
         }
 
         public bool ValueIsEmpty(String pstrFieldName)

@@ -54,9 +54,7 @@ namespace Ralrivel.DataTransferService
 
         public static XmlNode GetXmlNodeUsingXPath(XmlDocument pxmlXmlDocument, string pstrXPath)
         {
-            XmlNode xmlXmlNode = pxmlXmlDocument.SelectSingleNode(pstrXPath);
-
-            return xmlXmlNode;
+            return pxmlXmlDocument.SelectSingleNode(pstrXPath);
         }
     }
 }

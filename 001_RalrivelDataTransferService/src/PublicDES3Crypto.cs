@@ -159,7 +159,7 @@ namespace Ralrivel.DataTransferService
             // Read the memory stream and convert it back into byte array format
             objMemoryStream.Position = 0;
             byte[] arrOutput = new byte[Convert.ToInt32(objMemoryStream.Length - 1) + 1];
-            objMemoryStream.Read(arrOutput, 0, Convert.ToInt32(arrOutput.Length));
+            objMemoryStream.Read(arrOutput, 0, arrOutput.Length);
 
             // Clean up and go home
             objMemoryStream.Close();

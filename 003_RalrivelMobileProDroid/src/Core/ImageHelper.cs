@@ -38,43 +38,42 @@ namespace Ralrivel.MobilePro.Droid.Core
                 int intHeight = andOriginalBitmap.Height;
                 int intWidth = andOriginalBitmap.Width;
 
-                // The names are swapped: fltHeightRatio holds the output width and fltWidthRatio
-                // the output height. Example for a 3000x4000 portrait into 800x1000: the height is
-                // first set to 1000 and the multiplier is 4, giving width 750; that is within 800,
-                // so the result is 750x1000.
+                // Example for a 3000x4000 portrait into 800x1000: the height is first set to 1000
+                // and the multiplier is 4, giving width 750; that is within 800, so the result is
+                // 750x1000.
                 if (intHeight > intWidth)
                 {
-                    fltWidthRatio = pintHeight;
+                    fltHeightRatio = pintHeight;
                     fltRatioMultiplier = (float)intHeight / pintHeight;
-                    fltHeightRatio = intWidth / fltRatioMultiplier;
+                    fltWidthRatio = intWidth / fltRatioMultiplier;
 
                     // When the longer side is fitted first, the other side can still overflow its
                     // limit; it is then clamped and the first side shrinks by the same factor.
-                    if (fltHeightRatio > pintWidth)
+                    if (fltWidthRatio > pintWidth)
                     {
-                        fltRatioMultiplier = fltHeightRatio / pintWidth;
-                        fltHeightRatio = pintWidth;
-                        fltWidthRatio = fltWidthRatio / fltRatioMultiplier;
+                        fltRatioMultiplier = fltWidthRatio / pintWidth;
+                        fltWidthRatio = pintWidth;
+                        fltHeightRatio = fltHeightRatio / fltRatioMultiplier;
                     }
                 }
                 else
                 {
-                    fltHeightRatio = pintWidth;
+                    fltWidthRatio = pintWidth;
                     fltRatioMultiplier = (float)intWidth / pintWidth;
-                    fltWidthRatio = intHeight / fltRatioMultiplier;
+                    fltHeightRatio = intHeight / fltRatioMultiplier;
 
-                    if (fltWidthRatio > pintHeight)
+                    if (fltHeightRatio > pintHeight)
                     {
-                        fltRatioMultiplier = fltWidthRatio / pintHeight;
-                        fltWidthRatio = pintHeight;
-                        fltHeightRatio = fltHeightRatio / fltRatioMultiplier;
+                        fltRatioMultiplier = fltHeightRatio / pintHeight;
+                        fltHeightRatio = pintHeight;
+                        fltWidthRatio = fltWidthRatio / fltRatioMultiplier;
                     }
                 }
 
                 // The output sizes are truncated to int, so a very thin image can round to 0,
                 // which CreateScaledBitmap does not accept.
-                andResizedBitmap = Bitmap.CreateScaledBitmap (andOriginalBitmap, (int)fltHeightRatio,
-                    (int)fltWidthRatio, true);
+                andResizedBitmap = Bitmap.CreateScaledBitmap (andOriginalBitmap, (int)fltWidthRatio,
+                    (int)fltHeightRatio, true);
 
                 using (MemoryStream andResizedImageMemoryStream = new MemoryStream ())
                 {

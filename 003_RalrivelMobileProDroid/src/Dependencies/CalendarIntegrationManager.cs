@@ -28,7 +28,7 @@ namespace Ralrivel.MobilePro.Droid.Dependencies
         /// <returns>true if the calendar ID was found, false if not.</returns>
         public bool InitializeCalendar(string pstrCalendarDisplayName, int pintCalendarReminderOffsetMins)
         {
-            string[] arrstrEventFields = new string[] { Android.Provider.CalendarContract.Calendars.InterfaceConsts.Id, Android.Provider.CalendarContract.Calendars.InterfaceConsts.CalendarDisplayName, Android.Provider.CalendarContract.Calendars.InterfaceConsts.AccountName, Android.Provider.CalendarContract.Calendars.InterfaceConsts.OwnerAccount };
+            string[] arrstrCalendarFields = new string[] { Android.Provider.CalendarContract.Calendars.InterfaceConsts.Id, Android.Provider.CalendarContract.Calendars.InterfaceConsts.CalendarDisplayName, Android.Provider.CalendarContract.Calendars.InterfaceConsts.AccountName, Android.Provider.CalendarContract.Calendars.InterfaceConsts.OwnerAccount };
             int DATA_ID = 0;
             int DATA_DISPLAYNAME = 1;
 
@@ -41,7 +41,7 @@ namespace Ralrivel.MobilePro.Droid.Dependencies
 
                 string displayName;
 
-                Android.Database.ICursor cursor = CrossCurrentActivity.Current.Activity.BaseContext.ContentResolver.Query(Android.Provider.CalendarContract.Calendars.ContentUri, arrstrEventFields, null, null, null);
+                Android.Database.ICursor cursor = CrossCurrentActivity.Current.Activity.BaseContext.ContentResolver.Query(Android.Provider.CalendarContract.Calendars.ContentUri, arrstrCalendarFields, null, null, null);
                 while (cursor.MoveToNext())
                 {
                     displayName = cursor.GetString(DATA_DISPLAYNAME);
@@ -69,7 +69,7 @@ namespace Ralrivel.MobilePro.Droid.Dependencies
         /// </summary>
         public void GetAllEventsInCalendar()
         {
-            string strEventDescription;
+            string strEventTitle;
             string strAppointmentID;
             long lngCalendarEventID;
              
@@ -84,14 +84,14 @@ namespace Ralrivel.MobilePro.Droid.Dependencies
                 Android.Database.ICursor cursor = CrossCurrentActivity.Current.Activity.BaseContext.ContentResolver.Query(Android.Provider.CalendarContract.Events.ContentUri, arrstrEventFields, string.Format("calendar_id={0}", mlngCalendarID), null, "dtstart ASC");
                 while (cursor.MoveToNext())
                 {
-                    strEventDescription = cursor.GetString(DATA_TITLE) ?? string.Empty;
+                    strEventTitle = cursor.GetString(DATA_TITLE) ?? string.Empty;
 
                     // Only events whose title contains the "#|#" marker are tracked; the text
                     // after the first marker is taken as the appointment id.
-                    int index = strEventDescription.IndexOf("#|#");
+                    int index = strEventTitle.IndexOf("#|#");
                     if (index > -1)
                     {
-                        strAppointmentID = strEventDescription.Substring(index + "#|#".Length);
+                        strAppointmentID = strEventTitle.Substring(index + "#|#".Length);
                         lngCalendarEventID = cursor.GetLong(DATA_ID);
                         // Add throws on a duplicate event id; the event ids from one query are
                         // expected to be unique.
