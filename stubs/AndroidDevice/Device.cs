@@ -49,7 +49,7 @@ namespace AndroidDevice
         public bool Start(out string pstrMessage)
         {
             var typActivity = FindLauncherActivity();
-            pstrMessage = typActivity == null ? "The app has no launcher activity (MainActivity is not in the build yet)." : null;
+            pstrMessage = typActivity == null ? "The app has no launcher activity." : null;
             if (typActivity == null) return false;
 
             mthdUI.Crashed += ex => StandInDevice.Show("crash", ex.GetType().Name + ": " + ex.Message + Environment.NewLine + ex.StackTrace);

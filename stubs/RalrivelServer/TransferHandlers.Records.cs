@@ -116,17 +116,17 @@ namespace RalrivelServer
         {
             List<string> lstConditions = new List<string>();
             List<object> lstValues = new List<object>();
-            string strID = "[" + pfptSchemaTable.mstrIDFieldName + "]";
+            string strIDColumn = "[" + pfptSchemaTable.mstrIDFieldName + "]";
             string strLastExportedPrimaryKey = pfptRequestRecord.GetValue("LastExportedPrimaryKey", string.Empty);
 
-            lstConditions.Add("(ModifyDate > @Date OR (ModifyDate = @Date AND " + strID + " > @Key))");
+            lstConditions.Add("(ModifyDate > @Date OR (ModifyDate = @Date AND " + strIDColumn + " > @Key))");
             lstValues.Add(NormalizeDateTime(pfptRequestRecord.GetValue("LastExportedModifyDate", FENREBEXRecordXmlNode.MIN_SQLDATETIMELITERAL_1900_1_1)));
             lstValues.Add(pfptSchemaTable.IsIntegerID ? (object)(long.TryParse(strLastExportedPrimaryKey, out long lngKey) ? lngKey : long.MinValue) : strLastExportedPrimaryKey);
 
             string strPrimaryKeys = pfptRequestRecord.GetValue("PrimaryKeys", string.Empty);
             if (strPrimaryKeys.Length > 0)
             {
-                lstConditions.Add(InCondition(strID, strPrimaryKeys, lstValues));
+                lstConditions.Add(InCondition(strIDColumn, strPrimaryKeys, lstValues));
             }
             else
             {
@@ -177,7 +177,7 @@ namespace RalrivelServer
 
             int intRowCount = 0;
             using (SqliteDataReader sqlRowReader = ExecuteReader("SELECT * FROM [" + pfptSchemaTable.mstrSQLTableName + "] WHERE " + string.Join(" AND ", lstConditions) +
-                " ORDER BY ModifyDate, " + strID + " LIMIT " + (cintExportPageSize + 1), lstValues.ToArray()))
+                " ORDER BY ModifyDate, " + strIDColumn + " LIMIT " + (cintExportPageSize + 1), lstValues.ToArray()))
             {
                 while (sqlRowReader.Read() && intRowCount < cintExportPageSize)
                 {
@@ -223,15 +223,15 @@ namespace RalrivelServer
                 NormalizeDateTime(pfptRequestRecord.GetValue("LastExportedCreateDate", FENREBEXRecordXmlNode.MIN_SQLDATETIMELITERAL_1900_1_1)),
                 long.TryParse(pfptRequestRecord.GetValue("LastExportedPrimaryKey", "0"), out long lngKey) ? lngKey : 0L
             };
-            string strAddresses = InCondition("AddressID", pfptRequestRecord.GetValue("AddressIDList", string.Empty), lstValues);
-            string strIncidentNumbers = InCondition("IncidentNumber", pfptRequestRecord.GetValue("IncidentNumberList", string.Empty), lstValues);
+            string strAddressCondition = InCondition("AddressID", pfptRequestRecord.GetValue("AddressIDList", string.Empty), lstValues);
+            string strIncidentNumberCondition = InCondition("IncidentNumber", pfptRequestRecord.GetValue("IncidentNumberList", string.Empty), lstValues);
             lstValues.Add(pfptRequestRecord.GetValueInteger("HistoryRecordCount", 5));
 
             int intRowCount = 0;
             using (SqliteDataReader sqlRowReader = ExecuteReader(
                 "SELECT * FROM (SELECT i.*, i.CreateDate AS MobileProRecordDate, i.ID AS MobileProRecordID, " +
                 "row_number() OVER (PARTITION BY i.AddressID ORDER BY i.CreateDate DESC) AS AddressRank FROM Incident i " +
-                "WHERE i.Status = 'Closed' AND (i.CreateDate > @Date OR (i.CreateDate = @Date AND i.ID > @Key)) AND (" + strAddresses + " OR " + strIncidentNumbers + ")) " +
+                "WHERE i.Status = 'Closed' AND (i.CreateDate > @Date OR (i.CreateDate = @Date AND i.ID > @Key)) AND (" + strAddressCondition + " OR " + strIncidentNumberCondition + ")) " +
                 "WHERE AddressRank <= @HistoryRecordCount ORDER BY CreateDate, ID LIMIT " + (cintExportPageSize + 1), lstValues.ToArray()))
             {
                 while (sqlRowReader.Read() && intRowCount < cintExportPageSize)
@@ -380,19 +380,19 @@ namespace RalrivelServer
         private object ImportRecord(SchemaTable pfptSchemaTable, FENREBEXRecordXmlNode pfptRequestRecord)
         {
             string strTable = "[" + pfptSchemaTable.mstrSQLTableName + "]";
-            string strID = "[" + pfptSchemaTable.mstrIDFieldName + "]";
+            string strIDColumn = "[" + pfptSchemaTable.mstrIDFieldName + "]";
             object objID = ConvertValue(pfptRequestRecord.GetValue(pfptSchemaTable.mstrIDFieldName), pfptSchemaTable.mstrIDFieldDataType);
-            bool blnExists = Convert.ToInt64(ExecuteScalar("SELECT COUNT(*) FROM " + strTable + " WHERE " + strID + " = @ID", objID)) > 0;
+            bool blnExists = Convert.ToInt64(ExecuteScalar("SELECT COUNT(*) FROM " + strTable + " WHERE " + strIDColumn + " = @ID", objID)) > 0;
 
             if (pfptRequestRecord.GetValueBoolean("FENREBEXDeleteRecord", false))
             {
                 if (pfptSchemaTable.mdicColumnTypes.ContainsKey("MobileProRecordIsDeleted"))
                 {
-                    ExecuteNonQuery("UPDATE " + strTable + " SET MobileProRecordIsDeleted = 1, ModifyDate = @ModifyDate WHERE " + strID + " = @ID", NowText(), objID);
+                    ExecuteNonQuery("UPDATE " + strTable + " SET MobileProRecordIsDeleted = 1, ModifyDate = @ModifyDate WHERE " + strIDColumn + " = @ID", NowText(), objID);
                 }
                 else
                 {
-                    ExecuteNonQuery("DELETE FROM " + strTable + " WHERE " + strID + " = @ID", objID);
+                    ExecuteNonQuery("DELETE FROM " + strTable + " WHERE " + strIDColumn + " = @ID", objID);
                 }
                 return objID;
             }
@@ -402,9 +402,9 @@ namespace RalrivelServer
                 if (pfptSchemaTable.IsIntegerID)
                 {
                     // A new record comes with the device's temporary ID; the server gives the next one.
-                    objID = Convert.ToInt64(ExecuteScalar("SELECT coalesce(max(" + strID + "), 0) + 1 FROM " + strTable));
+                    objID = Convert.ToInt64(ExecuteScalar("SELECT coalesce(max(" + strIDColumn + "), 0) + 1 FROM " + strTable));
                 }
-                ExecuteNonQuery("INSERT INTO " + strTable + " (" + strID + ", ModifyDate) VALUES (@ID, @ModifyDate)", objID, NowText());
+                ExecuteNonQuery("INSERT INTO " + strTable + " (" + strIDColumn + ", ModifyDate) VALUES (@ID, @ModifyDate)", objID, NowText());
             }
 
             // The action is checked against the status the server holds, and then owns the status
@@ -412,7 +412,7 @@ namespace RalrivelServer
             string strWorkflowStatusField = string.Empty;
             if (pfptRequestRecord.ValueExists("FENREBEXWorkflowProcessCode") && pfptRequestRecord.ValueExists("FENREBEXWorkflowProcessAction"))
             {
-                strWorkflowStatusField = ApplyWorkflowAction(strTable, strID, objID, pfptRequestRecord.GetValue("FENREBEXWorkflowProcessCode"), pfptRequestRecord.GetValue("FENREBEXWorkflowProcessAction"));
+                strWorkflowStatusField = ApplyWorkflowAction(strTable, strIDColumn, objID, pfptRequestRecord.GetValue("FENREBEXWorkflowProcessCode"), pfptRequestRecord.GetValue("FENREBEXWorkflowProcessAction"));
             }
 
             foreach (string strFieldName in pfptRequestRecord.GetAllValueFieldNames())
@@ -428,7 +428,7 @@ namespace RalrivelServer
                         StoreDocument(objID, strFieldName == "Document" ? "Content" : "Thumbnail", Convert.FromBase64String(objValue.ToString()));
                         objValue = string.Empty;
                     }
-                    ExecuteNonQuery("UPDATE " + strTable + " SET [" + strFieldName + "] = @Value WHERE " + strID + " = @ID", objValue, objID);
+                    ExecuteNonQuery("UPDATE " + strTable + " SET [" + strFieldName + "] = @Value WHERE " + strIDColumn + " = @ID", objValue, objID);
                 }
                 else if (strFieldName.StartsWith("Signature_", StringComparison.Ordinal) && strFieldName.EndsWith("_Base64Image", StringComparison.Ordinal) && pfptRequestRecord.ValueIsEmpty(strFieldName) == false)
                 {
@@ -437,7 +437,7 @@ namespace RalrivelServer
             }
 
             CheckRequiredFields(pfptSchemaTable, objID);
-            ExecuteNonQuery("UPDATE " + strTable + " SET ModifyDate = @ModifyDate WHERE " + strID + " = @ID", NowText(), objID);
+            ExecuteNonQuery("UPDATE " + strTable + " SET ModifyDate = @ModifyDate WHERE " + strIDColumn + " = @ID", NowText(), objID);
             return objID;
         }
 
@@ -446,7 +446,7 @@ namespace RalrivelServer
         /// record's current status.
         /// </summary>
         /// <returns>the status field of the workflow process</returns>
-        private string ApplyWorkflowAction(string pstrTable, string pstrID, object pobjID, string pstrWorkflowProcessCode, string pstrActionName)
+        private string ApplyWorkflowAction(string pstrTable, string pstrIDColumn, object pobjID, string pstrWorkflowProcessCode, string pstrActionName)
         {
             string strStatusField = Convert.ToString(ExecuteScalar("SELECT StatusField FROM WorkflowProcess WHERE WorkFlowProcessCode = @Code", pstrWorkflowProcessCode));
             object objNextStatus = ExecuteScalar("SELECT NextStatusCode FROM WorkFlowActions WHERE WorkFlowProcessCode = @Code AND ActionName = @Action", pstrWorkflowProcessCode, pstrActionName);
@@ -455,13 +455,13 @@ namespace RalrivelServer
                 throw new Exception("Workflow action '" + pstrActionName + "' of process '" + pstrWorkflowProcessCode + "' does not exist.");
             }
 
-            string strStatus = Convert.ToString(ExecuteScalar("SELECT [" + strStatusField + "] FROM " + pstrTable + " WHERE " + pstrID + " = @ID", pobjID));
+            string strStatus = Convert.ToString(ExecuteScalar("SELECT [" + strStatusField + "] FROM " + pstrTable + " WHERE " + pstrIDColumn + " = @ID", pobjID));
             if (Convert.ToInt64(ExecuteScalar("SELECT COUNT(*) FROM WorkflowActionSourceStatus WHERE WorkFlowProcessCode = @Code AND ActionName = @Action AND StatusCode = @Status", pstrWorkflowProcessCode, pstrActionName, strStatus)) == 0)
             {
                 throw new Exception("Workflow action '" + pstrActionName + "' cannot be applied to a record in status '" + strStatus + "'.");
             }
 
-            ExecuteNonQuery("UPDATE " + pstrTable + " SET [" + strStatusField + "] = @Status WHERE " + pstrID + " = @ID", objNextStatus, pobjID);
+            ExecuteNonQuery("UPDATE " + pstrTable + " SET [" + strStatusField + "] = @Status WHERE " + pstrIDColumn + " = @ID", objNextStatus, pobjID);
             return strStatusField;
         }
 

@@ -81,11 +81,11 @@ namespace SignaturePad.Forms
         }
 
         /// <summary>
-        /// An image of the strokes in pstrokeColor on pfillColor, or null when nothing is drawn. trimCanvas cuts
+        /// An image of the strokes in pxamStrokeColor on pxamFillColor, or null when nothing is drawn. trimCanvas cuts
         /// the image to the strokes (plus a stroke width around them), else it starts at the pad's corner and
         /// covers the pad. resize fits the image into the pad's size, keeping its shape; else one unit is one pixel.
         /// </summary>
-        public Task<Stream> GetImageStreamAsync(SignatureImageFormat penmFormat, Color pstrokeColor, Color pfillColor, bool trimCanvas, bool resize)
+        public Task<Stream> GetImageStreamAsync(SignatureImageFormat penmFormat, Color pxamStrokeColor, Color pxamFillColor, bool trimCanvas, bool resize)
         {
             if (IsBlank) return Task.FromResult<Stream>(null);
 
@@ -110,10 +110,10 @@ namespace SignaturePad.Forms
             int lintHeight = Math.Max(1, (int)Math.Ceiling((ldblBottom - ldblTop) * ldblScale));
 
             using (SKSurface lskSurface = SKSurface.Create(new SKImageInfo(lintWidth, lintHeight)))
-            using (SKPaint lskPaint = new SKPaint { Color = ToSKColor(pstrokeColor), StrokeWidth = StrokeWidth, IsAntialias = true, StrokeCap = SKStrokeCap.Round, StrokeJoin = SKStrokeJoin.Round, Style = SKPaintStyle.Stroke })
+            using (SKPaint lskPaint = new SKPaint { Color = ToSKColor(pxamStrokeColor), StrokeWidth = StrokeWidth, IsAntialias = true, StrokeCap = SKStrokeCap.Round, StrokeJoin = SKStrokeJoin.Round, Style = SKPaintStyle.Stroke })
             {
                 SKCanvas lskCanvas = lskSurface.Canvas;
-                lskCanvas.Clear(ToSKColor(pfillColor));
+                lskCanvas.Clear(ToSKColor(pxamFillColor));
                 lskCanvas.Scale((float)ldblScale);
                 lskCanvas.Translate((float)-ldblLeft, (float)-ldblTop);
                 foreach (Point[] larrStroke in mlstStrokes)

@@ -25,8 +25,8 @@ namespace Ralrivel.MobilePro.Tests.Device
         {
             mfptSession.Home();
             mfptSession.Do("tap mxamCustomMapV10");
-            string strScreen = mfptSession.WaitFor("page: MapPageV10");
-            strScreen = mfptSession.WaitFor("of 2\"");
+            mfptSession.WaitFor("page: MapPageV10");
+            string strScreen = mfptSession.WaitFor("of 2\"");
 
             Assert.Contains("CustomMapPinV10 \"Portside Marina / 12 Harbour Road, Portside\" (marker)", strScreen);
             Assert.Contains("CustomMapPinV10 \"Eastfield Dairy / 480 Mill Lane, Eastfield\" (marker)", strScreen);

@@ -21,7 +21,7 @@ namespace Ralrivel.MobilePro.Tests.Device
         /// <summary>A field of the Timesheetdetail record whose key field holds the key value, as the server holds it, once it equals the expected value or the time is up.</summary>
         private string ServerAppointmentValue(string pstrKeyField, string pstrKeyValue, string pstrFieldName, string pstrExpected)
         {
-            string strValue = null;
+            string strValue;
             Stopwatch sysStopwatch = Stopwatch.StartNew();
             do
             {
@@ -80,7 +80,7 @@ namespace Ralrivel.MobilePro.Tests.Device
             mfptSession.Do("tap xxamTableSearchClearButton");
             mfptSession.Do("tap xxamTableTabPicker");
             mfptSession.Do("answer Today");
-            strScreen = mfptSession.WaitFor("Picker xxamTableTabPicker \"Today\"");
+            mfptSession.WaitFor("Picker xxamTableTabPicker \"Today\"");
             strScreen = mfptSession.WaitFor("\"Pump inspection at Portside Marina\"");
             Assert.DoesNotContain("\"Chiller follow-up at Eastfield Dairy\"", strScreen);
             Assert.Contains("xxamDateTimeTableFieldValueLabel \"" + DateTime.Today.ToString("MM/dd/yyyy"), strScreen);
@@ -108,7 +108,7 @@ namespace Ralrivel.MobilePro.Tests.Device
             mfptSession.WaitFor("\"Mechanical seal kit\"");
 
             StandInDevice.SendInput("scan", "FILTER-20");
-            strScreen = mfptSession.Do("tap xxamTableSearchBarcodeButton");
+            mfptSession.Do("tap xxamTableSearchBarcodeButton");
             // The camera is allowed when the app asks; an older request (location) may be answered first.
             for (int i = 0; i < 4 && !mfptSession.Do("wait 1").Contains("Entry xxamTableSearchEntry \"FILTER-20\""); i++)
             {
