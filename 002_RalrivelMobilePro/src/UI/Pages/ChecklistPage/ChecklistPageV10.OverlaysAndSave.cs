@@ -60,7 +60,7 @@ namespace Ralrivel.MobilePro.UI.Pages.ChecklistPage
                         }
                     }
                     //Unload the last checklist page that is being cached
-                    if (mlstCachedChecklistPageIDs.Count > 1)
+                    if (mlstCachedChecklistPageIDs.Count > cintMaxCachedChecklistPages)
                     {
                         string strChecklistPageIDToRemove = mlstCachedChecklistPageIDs[0];
                         if (strChecklistPageIDToRemove != null)

@@ -38,7 +38,8 @@ namespace Ralrivel.MobilePro.UI.Pages.ChecklistPage
         public Dictionary<string, ChecklistItemFieldViewV10> mdicChecklistItemFieldViewV10s = new Dictionary<string, ChecklistItemFieldViewV10>(StringComparer.CurrentCultureIgnoreCase);
         protected Dictionary<string, ChecklistPageButtonViewV10> mdicChecklistPageButtonViewV10s = new Dictionary<string, ChecklistPageButtonViewV10>(StringComparer.CurrentCultureIgnoreCase);
         /// <summary>
-        /// The cache size limit and the ID list are not read by the members shown here.
+        /// When a page switch leaves more than this many IDs in mlstCachedChecklistPageIDs, the
+        /// oldest cached page is unloaded (at most one per switch).
         /// </summary>
         const int cintMaxCachedChecklistPages = 1;
         private List<string> mlstCachedChecklistPageIDs = new List<string>();

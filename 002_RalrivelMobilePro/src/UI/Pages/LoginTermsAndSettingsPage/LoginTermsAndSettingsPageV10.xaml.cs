@@ -22,7 +22,7 @@ namespace Ralrivel.MobilePro.UI.Pages.LoginTermsAndSettingsPage
         private Dictionary<string,MProApplicationSettingModelV10> mdictApplicationSettingModels;
 		private ApplicationSettingFieldViewContainerV10 mfptApplicationSettingsFieldViewContainerV10;
 		private RalrivelServerAuthenticateUserResultV10 mfptRalrivelServerLoginResult;
-		private TaskCompletionSource<bool> mblnTaskCompletionSource;
+		private TaskCompletionSource<bool> mTaskCompletionSource;
 
         public LoginTermsAndSettingsPageV10()
         {
@@ -97,7 +97,7 @@ namespace Ralrivel.MobilePro.UI.Pages.LoginTermsAndSettingsPage
 						// The popup is popped before the result is set, so the awaiting caller
 						// resumes with the popup already removed.
 						await PopupNavigation.Instance.PopAsync(true);
-						mblnTaskCompletionSource.SetResult(true);
+						mTaskCompletionSource.SetResult(true);
 					}
                 }
                 finally
@@ -128,7 +128,7 @@ namespace Ralrivel.MobilePro.UI.Pages.LoginTermsAndSettingsPage
                     // Reset the application after declining settings
                     MobileProApp.Instance.ApplicationReset(true, true, true);
 
-                    mblnTaskCompletionSource.SetResult(false);
+                    mTaskCompletionSource.SetResult(false);
 				}
                 finally
                 {
@@ -189,7 +189,7 @@ namespace Ralrivel.MobilePro.UI.Pages.LoginTermsAndSettingsPage
 
 			// Created after LoadPage and before the push, so the Agree and Decline handlers can
 			// complete it. The caller's await below stays pending until one of them does.
-			mblnTaskCompletionSource = new TaskCompletionSource<bool>();
+			mTaskCompletionSource = new TaskCompletionSource<bool>();
 
 			//Only display the page if Terms and Conditions or application settings are present
 			if (!string.IsNullOrWhiteSpace(mstrTermsAndConditions) || mfptApplicationSettingsFieldViewContainerV10.mdictApplicationSettingFields.Count > 0)
@@ -198,11 +198,11 @@ namespace Ralrivel.MobilePro.UI.Pages.LoginTermsAndSettingsPage
 			}
 			else
 			{
-				mblnTaskCompletionSource.SetResult(true);
+				mTaskCompletionSource.SetResult(true);
 			}
 
 			// Resolves true on Agree or when nothing is shown, and false on Decline.
-			return await mblnTaskCompletionSource.Task;
+			return await mTaskCompletionSource.Task;
 		}
 
 		private async void OnXxamTnCTitleStackLayout_Tapped(object sender, EventArgs e)

@@ -35,6 +35,7 @@ using Ralrivel.MobilePro.UI.Pages.SystemTablePage;
 using Ralrivel.MobilePro.UI.Toolkit.CustomTabbedPage;
 using Ralrivel.MobilePro.UI.Toolkit.SystemTable.TableView;
 using Ralrivel.MobilePro.Utilities;
+using Ralrivel.MobilePro.Utilities.SysUtils;
 using Ralrivel.MobilePro.Data;
 
 namespace Ralrivel.MobilePro.UI.Pages.MainDetailTabbedPage
@@ -1008,22 +1009,22 @@ namespace Ralrivel.MobilePro.UI.Pages.MainDetailTabbedPage
         {
             try
             {
-                if (pdicKeyVal.ContainsKey("addresses") && !string.IsNullOrEmpty(((string)pdicKeyVal["addresses"])))
+                if (pdicKeyVal.ContainsKey("addresses") && !string.IsNullOrEmpty(pdicKeyVal["addresses"]))
                 {
                     EmailV10 mobjEmail = MobileProVersionFactory.CreateVersionedObject<EmailV10>();
                     EmailMessage message = new EmailMessage
                     {
-                        To = ((string)pdicKeyVal["addresses"]).Split(',').ToList(),
+                        To = pdicKeyVal["addresses"].Split(',').ToList(),
                     };
 
                     if (pdicKeyVal.ContainsKey("body"))
                     {
-                        message.Body = (string)pdicKeyVal["body"];
+                        message.Body = pdicKeyVal["body"];
                     }
 
                     if (pdicKeyVal.ContainsKey("subject"))
                     {
-                        message.Subject = (string)pdicKeyVal["subject"];
+                        message.Subject = pdicKeyVal["subject"];
                     }
 
                     await mobjEmail.ComposeEmailAsync(message);
@@ -1031,7 +1032,7 @@ namespace Ralrivel.MobilePro.UI.Pages.MainDetailTabbedPage
             }
             catch (Exception ex)
             {
-                throw new MobileProException("Error initiating email to " + ((string)pdicKeyVal["addresses"]),
+                throw new MobileProException("Error initiating email to " + pdicKeyVal["addresses"],
                     ex, StatusMessageType.Generic);
             }
         }
@@ -1040,15 +1041,15 @@ namespace Ralrivel.MobilePro.UI.Pages.MainDetailTabbedPage
         {
             try
             {
-                if (pdicKeyVal.ContainsKey("phonenumber") && !string.IsNullOrEmpty(((string)pdicKeyVal["phonenumber"])))
+                if (pdicKeyVal.ContainsKey("phonenumber") && !string.IsNullOrEmpty(pdicKeyVal["phonenumber"]))
                 {
                     PhoneV10 mobjPhone = MobileProVersionFactory.CreateVersionedObject<PhoneV10>();
-                    mobjPhone.OpenPhoneDialer(((string)pdicKeyVal["phonenumber"]));
+                    mobjPhone.OpenPhoneDialer(pdicKeyVal["phonenumber"]);
                 }
             }
             catch (Exception ex)
             {
-                throw new MobileProException("Error initiating phone call to " + ((string)pdicKeyVal["phonenumber"]), ex, StatusMessageType.Generic);
+                throw new MobileProException("Error initiating phone call to " + pdicKeyVal["phonenumber"], ex, StatusMessageType.Generic);
             }
 
         }
@@ -1057,24 +1058,24 @@ namespace Ralrivel.MobilePro.UI.Pages.MainDetailTabbedPage
         {
             try
             {
-                if (pdicKeyVal.ContainsKey("phonenumber") && !string.IsNullOrEmpty(((string)pdicKeyVal["phonenumber"])))
+                if (pdicKeyVal.ContainsKey("phonenumber") && !string.IsNullOrEmpty(pdicKeyVal["phonenumber"]))
                 {
                     PhoneV10 mobjPhone = MobileProVersionFactory.CreateVersionedObject<PhoneV10>();
-                    if (pdicKeyVal.ContainsKey("message") && !string.IsNullOrEmpty(((string)pdicKeyVal["message"])))
+                    if (pdicKeyVal.ContainsKey("message") && !string.IsNullOrEmpty(pdicKeyVal["message"]))
                     {
 
-                        await mobjPhone.SendSms(((string)pdicKeyVal["phonenumber"]), (string)pdicKeyVal["message"]);
+                        await mobjPhone.SendSms(pdicKeyVal["phonenumber"], pdicKeyVal["message"]);
                     }
                     else
                     {
-                        await mobjPhone.SendSms(((string)pdicKeyVal["phonenumber"]), "");
+                        await mobjPhone.SendSms(pdicKeyVal["phonenumber"], "");
 
                     }
                 }
             }
             catch (Exception ex)
             {
-                throw new MobileProException("Error initiating phone call to " + ((string)pdicKeyVal["phonenumber"]), ex, StatusMessageType.Generic);
+                throw new MobileProException("Error initiating phone call to " + pdicKeyVal["phonenumber"], ex, StatusMessageType.Generic);
             }
 
         }
@@ -1185,7 +1186,7 @@ namespace Ralrivel.MobilePro.UI.Pages.MainDetailTabbedPage
 
                     DynamicTableRecordV10 mobjPaymentTransactionRecord = mobjDynamicTableStore.NewRecord("PaymentTransaction", sqlMobileProSqliteTransaction);
 
-                    DynamicTableRecordV10 mobjInvoiceRecord = mobjDynamicTableStore.Fetch((MobileProSqliteConnectionV10)sqlMobileProSqliteTransaction,
+                    DynamicTableRecordV10 mobjInvoiceRecord = mobjDynamicTableStore.Fetch(sqlMobileProSqliteTransaction,
                         "Invoice", xamPaymentComplete.PurchaseOrderNumber);
 
                     int? SmallestRecordPrimaryKey = mobjDynamicTableStore.FetchSmallestIntegerPrimaryKey(
@@ -1194,7 +1195,7 @@ namespace Ralrivel.MobilePro.UI.Pages.MainDetailTabbedPage
 
                     if (SmallestRecordPrimaryKey == null || SmallestRecordPrimaryKey > -1)
                     {
-                        SmallestRecordPrimaryKey = -1;
+                        SmallestRecordPrimaryKey = SysUtilsV10.cintInitialValueForNewIntegerPrimaryKeyRecords;
                     }
                     else
                     {

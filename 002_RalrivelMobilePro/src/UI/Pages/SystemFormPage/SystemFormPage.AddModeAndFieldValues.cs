@@ -94,7 +94,7 @@ namespace Ralrivel.MobilePro.UI.Pages.SystemFormPage
                     // temp ID is -1. Example: local lowest -3 and Ralrivel lowest -5 gives -6.
                     if ((lintID == null) || (lintID > -1))
                     {
-                        lintID = -1;
+                        lintID = SysUtilsV10.cintInitialValueForNewIntegerPrimaryKeyRecords;
                     }
                     else
                     {

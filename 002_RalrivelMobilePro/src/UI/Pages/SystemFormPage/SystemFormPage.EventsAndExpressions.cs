@@ -707,9 +707,7 @@ namespace Ralrivel.MobilePro.UI.Pages.SystemFormPage
             // of each.
             pstrOnClickMetadata = pstrOnClickMetadata.TrimStart(new char[] { '(' }).TrimEnd(new char[] { ')' });
 
-            var tmpVariable = pstrOnClickMetadata.Split(',');
-
-            foreach (var strAssignment in tmpVariable)
+            foreach (var strAssignment in pstrOnClickMetadata.Split(','))
             {
                 if (strAssignment.Contains("="))
                 {

@@ -314,9 +314,9 @@ namespace Ralrivel.MobilePro.UI.Pages.SystemFormPage
                     // The user is not allowed to add new records with this form
                     if (mfptCenterPageConfigV10.Mode == MODE.INQUIRE)
                     {
-                        if (menumOrignalMode == MODE.SELECTLISTQUICKADD && ((mxamParentCenterPageV10 as CenterPageV10) != null) && ((mxamParentCenterPageV10 as CenterPageV10) is SystemFormPage))
+                        if (menumOrignalMode == MODE.SELECTLISTQUICKADD && (mxamParentCenterPageV10 != null) && (mxamParentCenterPageV10 is SystemFormPage))
                         {
-                            await ((mxamParentCenterPageV10 as CenterPageV10) as SystemFormPage).OnDependentChildFormClosed(mfptCenterPageConfigV10);
+                            await (mxamParentCenterPageV10 as SystemFormPage).OnDependentChildFormClosed(mfptCenterPageConfigV10);
                         }
                         MessagingCenter.Send<object, CenterPageV10>(this, "MAINDETAILPAGEV1_MESSAGE__UNLOADPAGE", this);
 

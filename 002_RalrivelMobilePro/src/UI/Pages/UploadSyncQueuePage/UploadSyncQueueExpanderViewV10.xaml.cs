@@ -35,7 +35,7 @@ namespace Ralrivel.MobilePro.UI.Pages.UploadSyncQueuePage
         public void LoadData(UploadSyncQueuePageV10 pxamUploadSyncQueuePageV10, 
 			UploadSyncQueueModelV10 psqlUploadSyncQueueModelV10, MobileProSqliteConnectionV10 psqlMobileProSqliteConnectionV10)
         {
-            FormStoreV10 fpaFormStoreV10 = MobileProVersionFactory.CreateVersionedObject<FormStoreV10>();
+            FormStoreV10 sqlFormStoreV10 = MobileProVersionFactory.CreateVersionedObject<FormStoreV10>();
 
             mxamUploadSyncQueuePageV10 = pxamUploadSyncQueuePageV10;
             msqlUploadSyncQueueModelV10 = psqlUploadSyncQueueModelV10;
@@ -52,7 +52,7 @@ namespace Ralrivel.MobilePro.UI.Pages.UploadSyncQueuePage
                 xxamExpanderViewToggleErrorDetailsButton.IsVisible = false;
             }
 
-            String strDocumentTitle = fpaFormStoreV10.FetchDefaultFormTitleForMobileDBSchemaRecord(psqlMobileProSqliteConnectionV10,
+            String strDocumentTitle = sqlFormStoreV10.FetchDefaultFormTitleForMobileDBSchemaRecord(psqlMobileProSqliteConnectionV10,
                 msqlUploadSyncQueueModelV10.mstrMobileDBSchemaName, msqlUploadSyncQueueModelV10.mstrRecordID);
 
             xxamExpanderViewRowIDLabel.Text = msqlUploadSyncQueueModelV10.mintRowID.ToString();
@@ -183,8 +183,8 @@ namespace Ralrivel.MobilePro.UI.Pages.UploadSyncQueuePage
                     String strDocument = "";
                     using (MobileProSqliteConnectionV10 psqlSqliteConnectionV10 = MobileProApp.Instance.OpenSqliteConnection())
                     {
-                        FormStoreV10 fpaFormStoreV10 = MobileProVersionFactory.CreateVersionedObject<FormStoreV10>();
-                        strDocument = fpaFormStoreV10.FetchDefaultMobileDBSchemaFormName(psqlSqliteConnectionV10, msqlUploadSyncQueueModelV10.mstrMobileDBSchemaName);
+                        FormStoreV10 sqlFormStoreV10 = MobileProVersionFactory.CreateVersionedObject<FormStoreV10>();
+                        strDocument = sqlFormStoreV10.FetchDefaultMobileDBSchemaFormName(psqlSqliteConnectionV10, msqlUploadSyncQueueModelV10.mstrMobileDBSchemaName);
                     }
 
                     // If the schema has no default form name, the tap does nothing.

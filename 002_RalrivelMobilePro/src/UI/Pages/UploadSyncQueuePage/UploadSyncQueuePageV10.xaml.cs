@@ -129,10 +129,10 @@ namespace Ralrivel.MobilePro.UI.Pages.UploadSyncQueuePage
                 // controls on every page change.
                 for (int intRow = 0; intRow < mintPageSize; intRow++)
                 {
-                    UploadSyncQueueExpanderViewV10 pagerece = MobileProVersionFactory.CreateVersionedObject<UploadSyncQueueExpanderViewV10>(); 
-                    pagerece.IsVisible = false;
-                    mlstUploadSyncQueueExpanderViewV1s.Add(pagerece);
-                    this.xxamUploadSyncQueueRecordsStackLayout.Children.Add(pagerece);
+                    UploadSyncQueueExpanderViewV10 xamUploadSyncQueueExpanderViewV10 = MobileProVersionFactory.CreateVersionedObject<UploadSyncQueueExpanderViewV10>(); 
+                    xamUploadSyncQueueExpanderViewV10.IsVisible = false;
+                    mlstUploadSyncQueueExpanderViewV1s.Add(xamUploadSyncQueueExpanderViewV10);
+                    this.xxamUploadSyncQueueRecordsStackLayout.Children.Add(xamUploadSyncQueueExpanderViewV10);
                 }
             }
             catch (Exception pex)
@@ -485,8 +485,8 @@ namespace Ralrivel.MobilePro.UI.Pages.UploadSyncQueuePage
             UploadSyncQueueStoreV10 sysUploadSyncQueueStoreV10;
             UploadSyncQueueModelV10 sqlUploadSyncQueueModelV10 = null;
 
-            // This view instance is not used in this method.
-            var pysUploadSyncQueueExpanderViewV10 = MobileProVersionFactory.CreateVersionedObject<UploadSyncQueueExpanderViewV10>();
+            // The returned view instance is not used in this method.
+            MobileProVersionFactory.CreateVersionedObject<UploadSyncQueueExpanderViewV10>();
 
             string strAlertMessage = (pblnClearErrorsOnly == true) ? 
                 "Clear records that failed to sync and revert offline changes for those records?" 
@@ -498,7 +498,8 @@ namespace Ralrivel.MobilePro.UI.Pages.UploadSyncQueuePage
                 if (await this.ShowConfirmationDialogue(ErrorSeverity.Warning, strAlertMessage, StatusMessageType.Generic))
                 {
                     sysUploadSyncQueueStoreV10 = MobileProVersionFactory.CreateVersionedObject<UploadSyncQueueStoreV10>();
-                    var syndynDynamicTableStoreV10 = MobileProVersionFactory.CreateVersionedObject<DynamicTableStoreV10>();
+                    // The returned store is not used here.
+                    MobileProVersionFactory.CreateVersionedObject<DynamicTableStoreV10>();
 
                     // Each pass opens its own transaction, takes one matching queue record,
                     // reverts it and commits. The loop ends when a fetch returns null. A failure

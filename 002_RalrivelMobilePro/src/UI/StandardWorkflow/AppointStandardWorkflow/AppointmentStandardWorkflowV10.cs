@@ -305,28 +305,28 @@ namespace Ralrivel.MobilePro.UI.StandardWorkflow.AppointStandardWorkflow
             try
             {
                 strCrewTimesheetDetailID = this.GetFormFieldView("CrewTimesheetDetailID").ValueString;
-                DynamicTableStoreV10 tdtbDynamicTableStoreV10 = MobileProVersionFactory.CreateVersionedObject<DynamicTableStoreV10>();
+                DynamicTableStoreV10 sqlDynamicTableStoreV10 = MobileProVersionFactory.CreateVersionedObject<DynamicTableStoreV10>();
 
-                var lstDynamicTableRecordV10 = tdtbDynamicTableStoreV10.FetchMultiple(sqliteOriginalTransaction, "TimeSheetDetail", null, "CrewTimesheetDetailID = @ID", new object[] { strCrewTimesheetDetailID });
-                foreach (DynamicTableRecordV10 tdbdrecDynamicTableRecordV10 in lstDynamicTableRecordV10)
+                var lstDynamicTableRecordV10 = sqlDynamicTableStoreV10.FetchMultiple(sqliteOriginalTransaction, "TimeSheetDetail", null, "CrewTimesheetDetailID = @ID", new object[] { strCrewTimesheetDetailID });
+                foreach (DynamicTableRecordV10 dicDynamicTableRecordV10 in lstDynamicTableRecordV10)
                 {
-                    tdbdrecDynamicTableRecordV10["LaborHours"].ValueInt = this.GetFormFieldView("LaborHours").ValueInt;
-                    tdbdrecDynamicTableRecordV10["BreakHours"].ValueInt = this.GetFormFieldView("BreakHours").ValueInt;
-                    tdbdrecDynamicTableRecordV10["LunchHours"].ValueInt = this.GetFormFieldView("LunchHours").ValueInt;
-                    tdbdrecDynamicTableRecordV10["StartDateTime"].ValueDateTime = this.GetFormFieldView("StartDateTime").ValueDateTime;
-                    tdbdrecDynamicTableRecordV10["EndDateTime"].ValueDateTime = this.GetFormFieldView("EndDateTime").ValueDateTime;
+                    dicDynamicTableRecordV10["LaborHours"].ValueInt = this.GetFormFieldView("LaborHours").ValueInt;
+                    dicDynamicTableRecordV10["BreakHours"].ValueInt = this.GetFormFieldView("BreakHours").ValueInt;
+                    dicDynamicTableRecordV10["LunchHours"].ValueInt = this.GetFormFieldView("LunchHours").ValueInt;
+                    dicDynamicTableRecordV10["StartDateTime"].ValueDateTime = this.GetFormFieldView("StartDateTime").ValueDateTime;
+                    dicDynamicTableRecordV10["EndDateTime"].ValueDateTime = this.GetFormFieldView("EndDateTime").ValueDateTime;
                     if (blnWithTravelHours)
                     {
-                        tdbdrecDynamicTableRecordV10["TravelFromHours"].ValueInt = this.GetFormFieldView("TravelFromHours").ValueInt;
-                        tdbdrecDynamicTableRecordV10["TravelToHours"].ValueInt = this.GetFormFieldView("TravelToHours").ValueInt;
+                        dicDynamicTableRecordV10["TravelFromHours"].ValueInt = this.GetFormFieldView("TravelFromHours").ValueInt;
+                        dicDynamicTableRecordV10["TravelToHours"].ValueInt = this.GetFormFieldView("TravelToHours").ValueInt;
                     }
 
                     // The unmodified status is copied, so crew rows get the status held before
                     // this action.
-                    tdbdrecDynamicTableRecordV10["Status"].ValueString = this.GetFormFieldView("Status").UnmodifiedValueString;
+                    dicDynamicTableRecordV10["Status"].ValueString = this.GetFormFieldView("Status").UnmodifiedValueString;
                 }
                 
-                tdtbDynamicTableStoreV10.InsertUpdateDelete(sqliteOriginalTransaction, "TimeSheetDetail", lstDynamicTableRecordV10);
+                sqlDynamicTableStoreV10.InsertUpdateDelete(sqliteOriginalTransaction, "TimeSheetDetail", lstDynamicTableRecordV10);
             }
             catch (Exception xamException)
             {

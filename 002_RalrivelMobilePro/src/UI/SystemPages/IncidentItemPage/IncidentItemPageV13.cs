@@ -37,7 +37,7 @@ namespace Ralrivel.MobilePro.UI.SystemPages.IncidentItemPage
 
         public async override Task LoadPageData(CenterPageConfigV10 pfptCenterPageConfigV10,
             string pstrSqliteDBSchemaTableName = "*", bool pblnLoadDataImmediately = true,
-            bool pblnLoadDataIntoModifiedFormFields = true, MobileProSqliteTransactionV10 mobileProSqliteTransactionV1psqlM = null)
+            bool pblnLoadDataIntoModifiedFormFields = true, MobileProSqliteTransactionV10 psqlMobileProSqliteTransactionV10 = null)
         {
             MobileProSqliteConnectionV10 sqlMobileProSqliteConnectionV10 = null;
             var xamStockLocationFormFieldV10 = GetFormFieldView("StockLocation");

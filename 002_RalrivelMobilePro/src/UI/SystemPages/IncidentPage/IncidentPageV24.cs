@@ -367,13 +367,13 @@ namespace Ralrivel.MobilePro.UI.SystemPages.IncidentPage
         /// </summary>
         private void ValidateCompany(bool pblnIsBillingCompany)
         {
-            FormFieldViewV10 psvFormFieldViewRalriVelFormFieldView = GetFormFieldView("CompanyCode");
-            FormFieldViewV10 psvFormFieldViewRalriVelFormFieldView1 = GetFormFieldView("CompanyID");
-            FormFieldViewV10 psvFormFieldViewRalriVelFormFieldView2 = GetFormFieldView("AddressCode");
-            FormFieldViewV10 psvFormFieldViewRalriVelFormFieldView3 = GetFormFieldView("AddressID");
-            FormFieldViewV10 psvFormFieldViewRalriVelFormFieldView4 = GetFormFieldView("BillingCompanyCode");
-            FormFieldViewV10 psvFormFieldViewRalriVelFormFieldView5 = GetFormFieldView("BillingCompanyID");
-            FormFieldViewV10 psvFormFieldViewRalriVelFormFieldView6 = GetFormFieldView("BillingAddressID");
+            FormFieldViewV10 psvCompanyCodeFormFieldViewV10 = GetFormFieldView("CompanyCode");
+            FormFieldViewV10 psvCompanyIDFormFieldViewV10 = GetFormFieldView("CompanyID");
+            FormFieldViewV10 psvAddressCodeFormFieldViewV10 = GetFormFieldView("AddressCode");
+            FormFieldViewV10 psvAddressIDFormFieldViewV10 = GetFormFieldView("AddressID");
+            FormFieldViewV10 psvBillingCompanyCodeFormFieldViewV10 = GetFormFieldView("BillingCompanyCode");
+            FormFieldViewV10 psvBillingCompanyIDFormFieldViewV10 = GetFormFieldView("BillingCompanyID");
+            FormFieldViewV10 psvBillingAddressIDFormFieldViewV10 = GetFormFieldView("BillingAddressID");
 
             MobileProSqliteConnectionV10 psqlMobileProSqliteConnectionV10 = null;
             string psvCompanyValidationLevel = "";
@@ -382,7 +382,7 @@ namespace Ralrivel.MobilePro.UI.SystemPages.IncidentPage
             {
                 psqlMobileProSqliteConnectionV10 = MobileProApp.Instance.OpenSqliteConnection();
                 // Validation always uses CompanyCode, even for the billing company.
-                bool psvIsValidCompany = IsValidCompany(psqlMobileProSqliteConnectionV10, psvFormFieldViewRalriVelFormFieldView.ValueString, ref psvCompanyValidationLevel);
+                bool psvIsValidCompany = IsValidCompany(psqlMobileProSqliteConnectionV10, psvCompanyCodeFormFieldViewV10.ValueString, ref psvCompanyValidationLevel);
                 MobileProSqliteConnectionV10.Dispose(psqlMobileProSqliteConnectionV10);
 
                 if (!psvIsValidCompany)
@@ -397,18 +397,18 @@ namespace Ralrivel.MobilePro.UI.SystemPages.IncidentPage
                         {
                             // The service-side company, address and their codes are cleared
                             // together, so no half-filled pair is left behind.
-                            psvFormFieldViewRalriVelFormFieldView.ValueString = "";
-                            psvFormFieldViewRalriVelFormFieldView2.ValueString = "";
-                            psvFormFieldViewRalriVelFormFieldView1.ValueString = "";
-                            psvFormFieldViewRalriVelFormFieldView3.ValueString = "";
+                            psvCompanyCodeFormFieldViewV10.ValueString = "";
+                            psvAddressCodeFormFieldViewV10.ValueString = "";
+                            psvCompanyIDFormFieldViewV10.ValueString = "";
+                            psvAddressIDFormFieldViewV10.ValueString = "";
                         }
                         else
                         {
                             // On the billing side, the code, ID and address are cleared; no
                             // billing address code field is used here.
-                            psvFormFieldViewRalriVelFormFieldView4.ValueString = "";
-                            psvFormFieldViewRalriVelFormFieldView5.ValueString = "";
-                            psvFormFieldViewRalriVelFormFieldView6.ValueString = "";
+                            psvBillingCompanyCodeFormFieldViewV10.ValueString = "";
+                            psvBillingCompanyIDFormFieldViewV10.ValueString = "";
+                            psvBillingAddressIDFormFieldViewV10.ValueString = "";
                         }
                     }
                 }

@@ -30,9 +30,9 @@ namespace Ralrivel.MobilePro.UI.SystemPages.ProjectExpensePage
         {
             // When the incident changes, the project, task number and task link are cleared, since
             // they belonged to the previous incident.
-            FormFieldViewV10 zfptProjectNumberView = null;
-            FormFieldViewV10 zfptTaskNumberView = null;
-            FormFieldViewV10 zfptProjectTaskIDView = null;
+            FormFieldViewV10 fptProjectNumberView = null;
+            FormFieldViewV10 fptTaskNumberView = null;
+            FormFieldViewV10 fptProjectTaskIDView = null;
 
             // The base handling runs first, so the fields are cleared after it has processed the
             // changed incident value.
@@ -42,22 +42,22 @@ namespace Ralrivel.MobilePro.UI.SystemPages.ProjectExpensePage
             {
                 // Each field is cleared only when it exists on this form; a missing field is
                 // skipped.
-                zfptProjectNumberView = GetFormFieldView("projectnumber");
-                if (zfptProjectNumberView != null)
+                fptProjectNumberView = GetFormFieldView("projectnumber");
+                if (fptProjectNumberView != null)
                 {
-                    zfptProjectNumberView.Value = null;
+                    fptProjectNumberView.Value = null;
                 }
 
-                zfptTaskNumberView = GetFormFieldView("tasknumber");
-                if (zfptTaskNumberView != null)
+                fptTaskNumberView = GetFormFieldView("tasknumber");
+                if (fptTaskNumberView != null)
                 {
-                    zfptTaskNumberView.Value = null;
+                    fptTaskNumberView.Value = null;
                 }
 
-                zfptProjectTaskIDView = GetFormFieldView(cstrProjectTaskIDFieldName);
-                if (zfptProjectTaskIDView != null)
+                fptProjectTaskIDView = GetFormFieldView(cstrProjectTaskIDFieldName);
+                if (fptProjectTaskIDView != null)
                 {
-                    zfptProjectTaskIDView.Value = null;
+                    fptProjectTaskIDView.Value = null;
                 }
             }
 

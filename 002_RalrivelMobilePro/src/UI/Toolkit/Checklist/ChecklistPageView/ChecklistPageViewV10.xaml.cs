@@ -114,7 +114,7 @@ namespace Ralrivel.MobilePro.UI.Toolkit.Checklist.ChecklistPageView
                     int intSelectedIndex = VisibleChecklistItemContainerViewCells.IndexOf(xamSmartAnswerChecklistItemFieldViewV10.ParentChecklistItemFieldViewV10);
                     // Visible cells are filled again starting at the question's position, so the
                     // newly copied follow-up items appear right after it.
-                    LoadVisibleRecords(10, intSelectedIndex);
+                    LoadVisibleRecords(cintNewPageSize, intSelectedIndex);
 
                     // Selection moves to the first follow-up item that is neither an answer option
                     // nor deleted. If there is none, the question itself stays selected.
@@ -334,7 +334,7 @@ namespace Ralrivel.MobilePro.UI.Toolkit.Checklist.ChecklistPageView
         {
             try
             {
-                LoadVisibleRecords(10);
+                LoadVisibleRecords(cintNewPageSize);
             }
             catch (Exception ex)
             {
@@ -387,7 +387,7 @@ namespace Ralrivel.MobilePro.UI.Toolkit.Checklist.ChecklistPageView
 
                 while (VisibleChecklistItemContainerViewCells.IndexOf(pxamChecklistItemFieldViewV10) < 0 && VisibleChecklistItemContainerViewCells.Count < intTotalVisibleItems)
                 {
-                    LoadVisibleRecords(10);
+                    LoadVisibleRecords(cintNewPageSize);
                 }
 
                 var xamPreviousSelection = mxamCurrentChecklistItemFieldViewV10;

@@ -139,8 +139,8 @@ namespace Ralrivel.MobilePro.UI.Toolkit.SystemTable.TableFieldView
                 // before it is parsed into a page configuration. The result is sent as a load-page
                 // message, not used to navigate directly.
                 string strOnClick_ColumnNamesReplaced = mxamParentTableView.mxamParentCenterPageV10.ReplaceParameters(msqlTableFieldModelV10.mstrOnClick, mxamParentTableRowViewV10.mdicDynamicTableRecordV10);
-                CenterPageConfigV10 qqfptCenterPageConfigV10 = mxamParentTableView.mxamParentCenterPageV10.InitializeCenterPageConfigFromOnClick(strOnClick_ColumnNamesReplaced);
-                MessagingCenter.Send<Object, CenterPageConfigV10>(this, "MAINDETAILPAGEV1_MESSAGE__LOADPAGE", qqfptCenterPageConfigV10);
+                CenterPageConfigV10 fptCenterPageConfigV10 = mxamParentTableView.mxamParentCenterPageV10.InitializeCenterPageConfigFromOnClick(strOnClick_ColumnNamesReplaced);
+                MessagingCenter.Send<Object, CenterPageConfigV10>(this, "MAINDETAILPAGEV1_MESSAGE__LOADPAGE", fptCenterPageConfigV10);
             }
             catch (Exception ex)
             {

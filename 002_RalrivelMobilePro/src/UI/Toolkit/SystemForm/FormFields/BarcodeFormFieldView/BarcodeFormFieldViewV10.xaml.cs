@@ -168,21 +168,21 @@ namespace Ralrivel.MobilePro.UI.Toolkit.SystemForm.FormFields.BarcodeFormFieldVi
             {
                 if (!this.IsValueNull() || !string.IsNullOrEmpty(this.xxamFieldValueEntry.Text))
                 {
-                    double? vdblDisplayValueInt = null;
+                    double? vdblDisplayValueDouble = null;
 
                     if (string.IsNullOrEmpty(this.xxamFieldValueEntry.Text))
                     {
                         // Empty text with a non-null model value reads as 0.0 rather than null.
-                        vdblDisplayValueInt = 0;
+                        vdblDisplayValueDouble = 0;
                     }
                     else
                     {
                         // double.Parse uses the current culture, so the decimal separator depends
                         // on the device locale.
-                        vdblDisplayValueInt = double.Parse(this.xxamFieldValueEntry.Text);
+                        vdblDisplayValueDouble = double.Parse(this.xxamFieldValueEntry.Text);
                     }
 
-                    return vdblDisplayValueInt;
+                    return vdblDisplayValueDouble;
                 }
                 else
                 {
@@ -243,18 +243,18 @@ namespace Ralrivel.MobilePro.UI.Toolkit.SystemForm.FormFields.BarcodeFormFieldVi
                     // set the Entry again without need.
                     if (!(this.xxamFieldValueEntry.Text == null || this.xxamFieldValueEntry.Text.Equals(vsysFormattedStringValue)))
                     {
-                        this.xxamFieldValueEntry.Text = (string)vsysFormattedStringValue;
+                        this.xxamFieldValueEntry.Text = vsysFormattedStringValue;
                     }
 
                     // Notification is turned back on before the change check so that
                     // FieldValueChanged can fire.
                     this.FieldValueChangeEventIsDisabled = false;
 
-                    if (!((string)vsysFormattedStringValue).Equals(vCurrentFormattedValue))
+                    if (!vsysFormattedStringValue.Equals(vCurrentFormattedValue))
                     {
                         // When the original value was null and the field is still blank, nothing
                         // is reported, so an untouched empty field does not show up as a change.
-                        if (vUnmodifiedFormattedValue != null || (string)vsysFormattedStringValue != string.Empty)
+                        if (vUnmodifiedFormattedValue != null || vsysFormattedStringValue != string.Empty)
                         {
                             FieldValueChanged(this.Value, SysUtilsV10.UnformatValue(this.xxamFieldValueEntry.Text, this.msqlFormFieldModelV10.menmDataType));
                         }

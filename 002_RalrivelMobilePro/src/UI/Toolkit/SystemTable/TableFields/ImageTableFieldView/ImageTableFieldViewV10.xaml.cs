@@ -245,9 +245,9 @@ namespace Ralrivel.MobilePro.UI.Toolkit.SystemTable.TableFields.ImageTableFieldV
                                     // indicator is still dequeued by the outer finally.
                                     AttachmentUtilities.SyncAttachmentFromServer(pintDocumentIndex: intRecordId.Value);
                                 }
-                                catch   (Exception e1231231579)
+                                catch   (Exception ex)
                                 {
-                                    ErrorLogger.ShowErrorDialogue(ErrorSeverity.Error, "Error occurred syncing attachment'.", e1231231579, StatusMessageType.Generic);
+                                    ErrorLogger.ShowErrorDialogue(ErrorSeverity.Error, "Error occurred syncing attachment'.", ex, StatusMessageType.Generic);
                                 }
                             }
                             finally
@@ -273,9 +273,9 @@ namespace Ralrivel.MobilePro.UI.Toolkit.SystemTable.TableFields.ImageTableFieldV
                             this.mblnLoadingPage    =   true;        // This prevents the headers from be unlocked prematurely on the new page
                         }
                     }
-                    catch   (Exception e12312569789)
+                    catch   (Exception ex)
                     {
-                        ErrorLogger.ShowErrorDialogue(ErrorSeverity.Error, "Error displaying image/attachement", e12312569789, StatusMessageType.Generic);
+                        ErrorLogger.ShowErrorDialogue(ErrorSeverity.Error, "Error displaying image/attachement", ex, StatusMessageType.Generic);
                     }
                     finally
                     {
