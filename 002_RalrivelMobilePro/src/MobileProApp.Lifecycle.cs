@@ -175,7 +175,7 @@ namespace Ralrivel.MobilePro
                     Utilities.ErrorLogger.LogTrace("OnResume Triggered");
 
                     // Delete older error logs
-                    Utilities.ErrorLogger.DeleteErrorLogs(7);
+                    Utilities.ErrorLogger.DeleteErrorLogs(cintDaysToKeepErrorLogInPast);
 
                     // Delete older GPS Activities
                     GPSTrackingV10.DeleteGPSActivities(cintDaysToKeepGPSActivityInPast);

@@ -255,7 +255,7 @@ namespace Ralrivel.MobilePro
                 // Besides the version window, this step also requires the active MobilePro version
                 // enum to be at least 17, so older configurations skip it even when the app
                 // version qualifies.
-                if ((int)Instance.msqlRalrivelServerConfigModel.ActiveMobileProVersion >= 17 && string.Compare(strAppVersion, "000001.000017.000003") > -1 && string.Compare(strActiveMobileProVersion, "000001.000017.000003") < 0)
+                if (Instance.msqlRalrivelServerConfigModel.ActiveMobileProVersion >= MobileProVersion.SEVENTEEN && string.Compare(strAppVersion, "000001.000017.000003") > -1 && string.Compare(strActiveMobileProVersion, "000001.000017.000003") < 0)
                 {
                     MProUserProfileStoreV17 sqlMProUserProfileStore = new MProUserProfileStoreV17();
                     sqlMProUserProfileStore.UpdateExistingMProUserProfileDate(psqlMobileProSqliteTransactionV10);

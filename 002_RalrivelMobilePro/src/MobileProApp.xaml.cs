@@ -889,7 +889,7 @@ namespace Ralrivel.MobilePro
             var sqlMobileProSqliteConnectionV10 = (MobileProSqliteConnection.MobileProSqliteConnectionV10)null;
             
             if((msqlRalrivelServerConfigModel != null) &&
-               (msqlRalrivelServerConfigModel.ActiveMobileProVersion > 0))
+               (msqlRalrivelServerConfigModel.ActiveMobileProVersion > MobileProVersion.UNINITIALIZED))
             {
                 try
                 {

@@ -180,9 +180,9 @@ namespace Ralrivel.MobilePro.Core
                 Type psysType = psyAssembly.GetType(string.Format("{0}.{1}", strLoadAssembly, strType), true);
                 return MobileProVersionFactory.CreateVersionedObject(psysType);
             }
-            catch (Exception puex1)
+            catch (Exception psysException)
             {
-                throw new MobileProException("Failed to load custom code behind assembly " + pstrCustomAssembly + ". Ensure you have the latest Mobile Pro version from the " + ((Device.RuntimePlatform == "iOS") ? "Apple App Store " : "Google Play Store"), "Failed to load custom code behind assembly " + pstrCustomAssembly + ". Ensure you have the latest Mobile Pro version from the " + ((Device.RuntimePlatform == "iOS") ? "Apple App Store. " : "Google Play Store. ") + "Ralrivel administrators please ensure that Form and Table 'Assembly' metadata only references MobilePro assemblies, not Ralrivel portal assemblies.", puex1, StatusMessageType.Generic, MobileProExceptionDisplayType.DEFAULT);
+                throw new MobileProException("Failed to load custom code behind assembly " + pstrCustomAssembly + ". Ensure you have the latest Mobile Pro version from the " + ((Device.RuntimePlatform == "iOS") ? "Apple App Store " : "Google Play Store"), "Failed to load custom code behind assembly " + pstrCustomAssembly + ". Ensure you have the latest Mobile Pro version from the " + ((Device.RuntimePlatform == "iOS") ? "Apple App Store. " : "Google Play Store. ") + "Ralrivel administrators please ensure that Form and Table 'Assembly' metadata only references MobilePro assemblies, not Ralrivel portal assemblies.", psysException, StatusMessageType.Generic, MobileProExceptionDisplayType.DEFAULT);
             }
         }
     }

@@ -215,9 +215,9 @@ namespace Ralrivel.MobilePro.Core
         {
             get
             {
-                // Casts via object; throws InvalidCastException if the node was not created as the
-                // V17 type.
-                return ((FMTReadUserAuthenticationInfoIntExpResponseXmlNodeV17)(object)mfptFMTReadUserAuthenticationInfoIntExpResponseXmlNodeV10).UserProfileMobileDeviceRecordID;
+                // Downcasts the node; throws InvalidCastException if it was not created as the V17
+                // type.
+                return ((FMTReadUserAuthenticationInfoIntExpResponseXmlNodeV17)mfptFMTReadUserAuthenticationInfoIntExpResponseXmlNodeV10).UserProfileMobileDeviceRecordID;
             }
         }
     }
@@ -230,7 +230,7 @@ namespace Ralrivel.MobilePro.Core
             get
             {
                 // Same cast pattern; requires a V19 response node.
-                return ((FMTReadUserAuthenticationInfoIntExpResponseXmlNodeV19)(object)mfptFMTReadUserAuthenticationInfoIntExpResponseXmlNodeV10).RalrivelVersion;
+                return ((FMTReadUserAuthenticationInfoIntExpResponseXmlNodeV19)mfptFMTReadUserAuthenticationInfoIntExpResponseXmlNodeV10).RalrivelVersion;
             }
         }
     }

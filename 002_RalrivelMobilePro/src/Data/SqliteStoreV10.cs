@@ -4,7 +4,6 @@ using System;
 namespace Ralrivel.MobilePro.Data
 {
 	//--- SqliteStoreV10 
-	//--- TDMJ-33285 - Client Sync Phase 8: Immediate and Delayed Callbacks and Uploads - 2020-04-12 to 2020-04-?? - moving from SqliteDBConnection.cs - SqliteDBConnectionV9.cs
 	public abstract class SqliteStoreV10
 	{
 		#region Properties
@@ -32,7 +31,6 @@ namespace Ralrivel.MobilePro.Data
 			Exception ex
 		)
 		{
-			//--- TDMJ-36074 - Start
 			String	strExceptionMsg = "Sqlite error fetching '" + SQLTableName + "' record";
 
 			// A null record name adds nothing, while an empty one is shown as "(blank)" so it
@@ -53,14 +51,12 @@ namespace Ralrivel.MobilePro.Data
 
 			return strExceptionMsg;
 		}
-		//--- TDMJ-36074 - End
 
 		#endregion
 	}
 
 
 	//--- SqliteStoreSqliteDBDataUpdateEvent
-	//--- TDMJ-33285 - Client Sync Phase 8: Immediate and Delayed Callbacks and Uploads - 2020-04-12 to 2020-04-?? - moving from MobileProApp.cs - MobileProApp.cs
 	public class SqliteStoreSqliteDBDataUpdateEvent
 	{
 		#region Members
@@ -104,7 +100,7 @@ namespace Ralrivel.MobilePro.Data
 
 
 	//--- ServerSyncRecordPrimaryKeySwappedEvent
-	//--- 2021-21-08 - DE368995	- support swapping Primary Keys (ID fields) during client sync without reliance on Mongo _PROTOServerVersion_
+	//--- support swapping Primary Keys (ID fields) during client sync without reliance on Mongo _PROTOServerVersion_
 	//--- statefully maintain built-up list of records where the ID (i.e., Primary key) changed for Apply in SqliteDBConnection.SyncUpdateStagedRecordIDs() 
 	//--- changing a Primary Key occurs when the staged record is an INSERT during client sync
 	public class ServerSyncRecordPrimaryKeySwappedEvent
@@ -152,7 +148,6 @@ namespace Ralrivel.MobilePro.Data
 	}
 
 
-	//--- TDMJ-33285 - Client Sync Phase 8: Immediate and Delayed Callbacks and Uploads - 2020-04-12 to 2020-04-??
 	//--- from SqliteDBConnection.cs's SqliteDBConnectionV9
 	//------------------------------------------------------------------------------------------------------------
 	public class UploadSyncQueueErrorEvent
@@ -179,11 +174,7 @@ namespace Ralrivel.MobilePro.Data
 			// The profile counter is read now, at construction, and not when the event is handled.
 			mblnIsRepeatedError				= pblnIsRepeatedError;
 			msqlUploadSyncQueueModelV10		= psqlUploadSyncQueueModelV10;
-			//--- TDMJ-33520 - Start 
-			//--- TDMJ-34116 - Start
 			mintActiveClientProfileCounterAtEvent = MobileProApp.Instance.mintActiveClientProfileCounter;
-			//--- TDMJ-34116 - End
-			//--- TDMJ-33520 - End
 		}
 
 		#endregion

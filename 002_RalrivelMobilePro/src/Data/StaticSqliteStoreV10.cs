@@ -5,7 +5,6 @@ using System.IO;
 
 namespace Ralrivel.MobilePro.Data
 {
-	//--- TDMJ-33285 - Client Sync Phase 8: Immediate and Delayed Callbacks and Uploads - 2020-04-12 to 2020-04-?? - moving from SqliteDBConnection.cs - SqliteDBConnectionV9.cs
 	public class StaticSqliteStoreV10 : SqliteStoreV10
 	{
 		#region Properties
@@ -31,7 +30,6 @@ namespace Ralrivel.MobilePro.Data
 		#region Methods
 		#region Connections and Transactions
 		//------------------------------------------------------------------------------------------------------------
-		//--- TDMJ-33285 - Client Sync Phase 8: Immediate and Delayed Callbacks and Uploads - 2020-04-12 to 2020-04-?? 
 		//--- BEGIN for DescriptiveValuesSqliteStore.cs and StatusProgressSqliteStore.cs which were in separate projects prior to migrating into one "Core" project
 		//--- OpenConnectionByClientProfileName new method is for use with StaticSqliteStore classes when ActiveClientProfile is used.
 		protected MobileProSqliteConnection.MobileProSqliteConnectionV10 OpenConnectionByClientProfileName( string pstrClientProfileName )

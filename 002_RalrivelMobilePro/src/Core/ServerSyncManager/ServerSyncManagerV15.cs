@@ -23,16 +23,16 @@ namespace Ralrivel.MobilePro.Core.ServerSyncManager
         {
             if (MobileProApp.Instance.FetchApplicationSettingValue("MobilePro.HistoryRecordCount", null) != null && MobileProApp.Instance.FetchApplicationSettingValueInt("MobilePro.HistoryRecordCount") > 0)
             {
-                TransactionalHistorySVCV15 fptTransactionalHistorySVCV12 = MobileProVersionFactory.CreateVersionedObject<TransactionalHistorySVCV15>();
+                TransactionalHistorySVCV15 fptTransactionalHistorySVCV15 = MobileProVersionFactory.CreateVersionedObject<TransactionalHistorySVCV15>();
 
                 // Initial syncs first do the full initial history pull, then the regular history
                 // sync.
                 if (penmSERVERSYNCTYPE == SERVERSYNCTYPE.Initial)
                 {
-                    fptTransactionalHistorySVCV12.PerformInitialHistorySync(psysCancellationToken);
+                    fptTransactionalHistorySVCV15.PerformInitialHistorySync(psysCancellationToken);
                 }
 
-                fptTransactionalHistorySVCV12.SyncAllTransactionalHistoryDataFromServer(psysCancellationToken);
+                fptTransactionalHistorySVCV15.SyncAllTransactionalHistoryDataFromServer(psysCancellationToken);
             }
         }
     }

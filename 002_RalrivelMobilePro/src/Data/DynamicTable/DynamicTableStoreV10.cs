@@ -588,7 +588,7 @@ namespace Ralrivel.MobilePro.Data.DynamicTable
 							{
 								// With aggregation, every record is appended to one shared
 								// document. Without it, each record starts its own document.
-								if ((pblnAggregateUpboundSyncQueueRecords == false || (object)doc == null))
+								if ((pblnAggregateUpboundSyncQueueRecords == false || doc == null))
 								{
 									// The first host address is recorded in the request. An empty
 									// string is used when the device reports no address.

@@ -6,7 +6,6 @@ using System.Data.Common;
 
 namespace Ralrivel.MobilePro.Data.MobileProSqliteTransaction
 {
-	//--- TDMJ-34096 - Client Sync Phase 84: SQLite Database Locking again and again on iOS and Android 
 	//--- new MobileProSqliteTransaction with SQLite commands wrapped with semaphore-lock
 	public class MobileProSqliteTransactionV10 : MobileProSqliteConnection.MobileProSqliteConnectionV10
 	{
@@ -29,7 +28,6 @@ namespace Ralrivel.MobilePro.Data.MobileProSqliteTransaction
 		//--------------------------------------	
 		public SqliteTransaction msqlSqliteTransaction;
 
-		//--- TDMJ-34096 - Client Sync Phase 84: SQLite Database Locking again and again on iOS and Android 
 		private static volatile SemaphoreSlim msysSemaphoreSlim = new SemaphoreSlim( 1, 1 );
 		//--------------------------------------	
 		#endregion

@@ -8,7 +8,6 @@ using Ralrivel.MobilePro.Utilities;
 
 namespace Ralrivel.MobilePro.Data.SqliteSchemaUtil
 {
-	//--- TDMJ-33285 - Client Sync Phase 8: Immediate and Delayed Callbacks and Uploads - 2020-04-12 to 2020-04-?? - moving from SqliteDBConnection.cs - SqliteDBConnectionV9.cs
 	/// <summary>
 	/// Helper utility for creating, querying and dropping tables and fields.
 	/// </summary>
@@ -16,7 +15,7 @@ namespace Ralrivel.MobilePro.Data.SqliteSchemaUtil
 	{
 		#region Constants
 		//------------------------------------------------------------------------------------------------------------
-		//--- SuFE3x - TDMJ-18343 - support option for server-stored OriginalValue columns to ship to mobile and support Client Edits to Mobile DB dataset
+		//--- support option for server-stored OriginalValue columns to ship to mobile and support Client Edits to Mobile DB dataset
 		public const string cstrORIGINALVALUECOLUMNNAMEPOSTFIX_OV = "_OV";
 
 		#endregion
@@ -121,7 +120,6 @@ namespace Ralrivel.MobilePro.Data.SqliteSchemaUtil
 			// ('0') and NVARCHAR gives DEFAULT ('').
 			psbCreateTableSqlStatement.Append(" COLLATE NOCASE NULL DEFAULT ('" + DefaultColumnValue(penmSqlServerFieldDataType) + "')");
 
-			//--- SuFE3x - TDMJ-18343
 			if (pblnGenerateOriginalValueColumn)
 			{
 				// The original-value column follows its source column with the same type but
@@ -188,8 +186,7 @@ namespace Ralrivel.MobilePro.Data.SqliteSchemaUtil
 
 				case SqlServerFieldDataType.UNIQUEIDENTIFIER:
 					// Guid.Empty gives the all-zero text form as the default.
-					Guid guidEmptyGig = Guid.Empty;
-					strDefaultColumnValue = guidEmptyGig.ToString();
+					strDefaultColumnValue = Guid.Empty.ToString();
 					break;
 
 				case SqlServerFieldDataType.VARCHAR:
@@ -224,7 +221,6 @@ namespace Ralrivel.MobilePro.Data.SqliteSchemaUtil
 		}//AddDBColumnToSQLiteDBTable
 
 		//------------------------------------------------------------------------------------------------------------
-		//--- TDMJ-33285 - Client Sync Phase 8: Immediate and Delayed Callbacks and Uploads - 2020-04-12  
 		public static string GetDefaultColumnValue( SqlServerFieldDataType penmSqlServerFieldDataType )
 		{
 			SqliteSchemaUtilV10	lclsSqliteSchemaUtil = MobileProVersionFactory.CreateVersionedObject<SqliteSchemaUtilV10>();

@@ -620,14 +620,14 @@ namespace Ralrivel.MobilePro.Services.MobileDBSchemaSVC
                     //Get The Response Data Item which is a big data item with pregenerated sql in it
                     xmlResponseFENREBEXRecordXmlNode = pxmlResponseFENREBEXCoreXmlDocument.GetRecordXmlNode(0);
 
-                    pstrLastExportedPrimaryKey = xmlResponseFENREBEXRecordXmlNode.GetValue("LastExportedPrimaryKey", (string)null);
+                    pstrLastExportedPrimaryKey = xmlResponseFENREBEXRecordXmlNode.GetValue("LastExportedPrimaryKey", null);
                     pdatLastExportedModifiedDate = xmlResponseFENREBEXRecordXmlNode.GetValueDateTime("LastExportedModifyDate", null);
-                    strStaticSQliteSqliteStatement = xmlResponseFENREBEXRecordXmlNode.GetValue("StaticSQliteSqliteStatement", (string)null);
+                    strStaticSQliteSqliteStatement = xmlResponseFENREBEXRecordXmlNode.GetValue("StaticSQliteSqliteStatement", null);
                     // Statements are separated by newlines, so newlines inside a statement arrive
                     // as "<<CRLF>>" or "<<LF>>" tokens and are restored below. Empty lines are
                     // skipped.
-                    strSQLGenerationStrings = xmlResponseFENREBEXRecordXmlNode.GetValue("SqliteStatements", (string)null).Split('\n');
-                    strDeleteSQLGenerationStrings = xmlResponseFENREBEXRecordXmlNode.GetValue("DeleteSqliteStatements", (string)null).Split('\n');
+                    strSQLGenerationStrings = xmlResponseFENREBEXRecordXmlNode.GetValue("SqliteStatements", null).Split('\n');
+                    strDeleteSQLGenerationStrings = xmlResponseFENREBEXRecordXmlNode.GetValue("DeleteSqliteStatements", null).Split('\n');
 
                     //
                     //Loop
@@ -1033,7 +1033,7 @@ namespace Ralrivel.MobilePro.Services.MobileDBSchemaSVC
                                             // the record as new on the device.
                                             if (fptDynamicTableRecordV10 == null)
                                             {
-                                                fptDynamicTableRecordV10 = ousDynamicTableStoreV10.Fetch(psqlMobileProSqliteTransactionV10, psqlMobileDBSchemaModelV10.mstrName, xmlResponseFENREBEXRecordXmlNode.GetValue(strIDColumnName, (string)null));
+                                                fptDynamicTableRecordV10 = ousDynamicTableStoreV10.Fetch(psqlMobileProSqliteTransactionV10, psqlMobileDBSchemaModelV10.mstrName, xmlResponseFENREBEXRecordXmlNode.GetValue(strIDColumnName, null));
                                             }
 
                                             // The history flag is set only during a history pull,
@@ -1047,7 +1047,7 @@ namespace Ralrivel.MobilePro.Services.MobileDBSchemaSVC
                                         {
                                             if (fptDynamicTableRecordV10 == null)
                                             {
-                                                fptDynamicTableRecordV10 = ousDynamicTableStoreV10.Fetch(psqlMobileProSqliteTransactionV10, psqlMobileDBSchemaModelV10.mstrName, xmlResponseFENREBEXRecordXmlNode.GetValue(strIDColumnName, (string)null));
+                                                fptDynamicTableRecordV10 = ousDynamicTableStoreV10.Fetch(psqlMobileProSqliteTransactionV10, psqlMobileDBSchemaModelV10.mstrName, xmlResponseFENREBEXRecordXmlNode.GetValue(strIDColumnName, null));
                                             }
 
                                             // The history-sync-complete state is carried over from
@@ -1059,7 +1059,7 @@ namespace Ralrivel.MobilePro.Services.MobileDBSchemaSVC
                                         {
                                             if (fptDynamicTableRecordV10 == null)
                                             {
-                                                fptDynamicTableRecordV10 = ousDynamicTableStoreV10.Fetch(psqlMobileProSqliteTransactionV10, psqlMobileDBSchemaModelV10.mstrName, xmlResponseFENREBEXRecordXmlNode.GetValue(strIDColumnName, (string)null));
+                                                fptDynamicTableRecordV10 = ousDynamicTableStoreV10.Fetch(psqlMobileProSqliteTransactionV10, psqlMobileDBSchemaModelV10.mstrName, xmlResponseFENREBEXRecordXmlNode.GetValue(strIDColumnName, null));
                                             }
 
                                             // An automatic pull writes the minimum date, which
@@ -1101,7 +1101,7 @@ namespace Ralrivel.MobilePro.Services.MobileDBSchemaSVC
                                             {
                                                 if (xmlResponseFENREBEXRecordXmlNode.ValueIsNull(fptMobileDBSchemaColumnModelV10.mstrColumnName) == false)
                                                 {
-                                                    fstlSqliteParameterValues.Add(svrWSRSqliteSchemaUtilV10.ConvertTextToCSharpType(xmlResponseFENREBEXRecordXmlNode.GetValue(fptMobileDBSchemaColumnModelV10.mstrColumnName, (string)null), fptMobileDBSchemaColumnModelV10.menmDataType));
+                                                    fstlSqliteParameterValues.Add(svrWSRSqliteSchemaUtilV10.ConvertTextToCSharpType(xmlResponseFENREBEXRecordXmlNode.GetValue(fptMobileDBSchemaColumnModelV10.mstrColumnName, null), fptMobileDBSchemaColumnModelV10.menmDataType));
                                                 }
                                                 else
                                                 {
@@ -1128,7 +1128,7 @@ namespace Ralrivel.MobilePro.Services.MobileDBSchemaSVC
                                             }
                                             else
                                             {
-                                                fstlSqliteParameterValues.Add(svrWSRSqliteSchemaUtilV10.ConvertTextToCSharpType(xmlResponseFENREBEXRecordXmlNode.GetValue(fptMobileDBSchemaColumnModelV10.mstrColumnName, (string)null), fptMobileDBSchemaColumnModelV10.menmDataType));
+                                                fstlSqliteParameterValues.Add(svrWSRSqliteSchemaUtilV10.ConvertTextToCSharpType(xmlResponseFENREBEXRecordXmlNode.GetValue(fptMobileDBSchemaColumnModelV10.mstrColumnName, null), fptMobileDBSchemaColumnModelV10.menmDataType));
 
                                                 //Beware! Editable tables do not have MobilePro support columns, so make sure you don't reference any of the MobilePro support columns while processing editable tables
                                                 if (psqlMobileDBSchemaModelV10.mblnIsEditableTable == true &&
@@ -1176,7 +1176,7 @@ namespace Ralrivel.MobilePro.Services.MobileDBSchemaSVC
                             else
                             {
                                 //Delete the SQLite Record
-                                objIDOfRecordDeleted = svrWSRSqliteSchemaUtilV10.ConvertTextToCSharpType(xmlResponseFENREBEXRecordXmlNode.GetValue(strIDColumnName, (string)null), psqlMobileDBSchemaModelV10.menmIDFieldDataType);
+                                objIDOfRecordDeleted = svrWSRSqliteSchemaUtilV10.ConvertTextToCSharpType(xmlResponseFENREBEXRecordXmlNode.GetValue(strIDColumnName, null), psqlMobileDBSchemaModelV10.menmIDFieldDataType);
                                 // The ID is logged only when the delete reports exactly one
                                 // affected row. A record already gone locally is skipped silently.
                                 if (DeleteStdFENREBEXXmlFormatRecordFromSqliteDB(psqlMobileProSqliteTransactionV10, psqlMobileDBSchemaModelV10, objIDOfRecordDeleted))
@@ -1248,7 +1248,7 @@ namespace Ralrivel.MobilePro.Services.MobileDBSchemaSVC
 
                     // The paging cursor is the last record on the page, even if that record was a
                     // delete. Both values come from that record, so the server resumes after it.
-                    pstrLastExportedPrimaryKey = xmlResponseFENREBEXRecordXmlNode.GetValue(strIDColumnName, (string)null);
+                    pstrLastExportedPrimaryKey = xmlResponseFENREBEXRecordXmlNode.GetValue(strIDColumnName, null);
                     // The record's own modify date is preferred, and the generic ModifyDate field
                     // is used only when it is absent.
                     pdatLastExportedModifiedDate = (xmlResponseFENREBEXRecordXmlNode.ValueExists(cstrMobileProRecordModifyDate) ? xmlResponseFENREBEXRecordXmlNode.GetValueDateTime(cstrMobileProRecordModifyDate, null) : xmlResponseFENREBEXRecordXmlNode.GetValueDateTime("ModifyDate", null));
@@ -1264,8 +1264,8 @@ namespace Ralrivel.MobilePro.Services.MobileDBSchemaSVC
                     strRecordErrorMessage = "\n" +
                                             "Column: " + fptMobileDBSchemaColumnModelV10.mstrColumnName + "\n" +
                                             "DataType: " + fptMobileDBSchemaColumnModelV10.menmDataType.ToString() + "\n" +
-                                            "Value: " + (xmlResponseFENREBEXRecordXmlNode.ValueExists(fptMobileDBSchemaColumnModelV10.mstrColumnName) ? (xmlResponseFENREBEXRecordXmlNode.ValueIsNull(fptMobileDBSchemaColumnModelV10.mstrColumnName) ? "Value is NULL" : "'" + xmlResponseFENREBEXRecordXmlNode.GetValue(fptMobileDBSchemaColumnModelV10.mstrColumnName, (string)null) + "'") : "Value is missing from FENREBEX Record XML") + "\n" +
-                                            "ID: " + (xmlResponseFENREBEXRecordXmlNode.ValueExists(psqlMobileDBSchemaModelV10.mstrIDFieldName) ? (xmlResponseFENREBEXRecordXmlNode.ValueIsNull(psqlMobileDBSchemaModelV10.mstrIDFieldName) ? "Value is NULL" : "'" + xmlResponseFENREBEXRecordXmlNode.GetValue(psqlMobileDBSchemaModelV10.mstrIDFieldName, (string)null) + "'") : "Value is missing from FENREBEX Record XML");
+                                            "Value: " + (xmlResponseFENREBEXRecordXmlNode.ValueExists(fptMobileDBSchemaColumnModelV10.mstrColumnName) ? (xmlResponseFENREBEXRecordXmlNode.ValueIsNull(fptMobileDBSchemaColumnModelV10.mstrColumnName) ? "Value is NULL" : "'" + xmlResponseFENREBEXRecordXmlNode.GetValue(fptMobileDBSchemaColumnModelV10.mstrColumnName, null) + "'") : "Value is missing from FENREBEX Record XML") + "\n" +
+                                            "ID: " + (xmlResponseFENREBEXRecordXmlNode.ValueExists(psqlMobileDBSchemaModelV10.mstrIDFieldName) ? (xmlResponseFENREBEXRecordXmlNode.ValueIsNull(psqlMobileDBSchemaModelV10.mstrIDFieldName) ? "Value is NULL" : "'" + xmlResponseFENREBEXRecordXmlNode.GetValue(psqlMobileDBSchemaModelV10.mstrIDFieldName, null) + "'") : "Value is missing from FENREBEX Record XML");
                 }
 
                 throw new Exception("\nUnable to Update Or Insert MobileDBSchema metadata record '" + psqlMobileDBSchemaModelV10.mstrName + "' into Sqlite database." +

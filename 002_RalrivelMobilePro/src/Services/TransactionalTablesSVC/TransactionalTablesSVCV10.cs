@@ -131,7 +131,7 @@ namespace Ralrivel.MobilePro.Services.TransactionalTablesSVC
             bool blnCommitSqliteTransaction;
             string strSyncErrorTextLog = String.Empty;
             string strEventErrors = String.Empty;
-            bool blnYellow;
+            bool blnSyncErrorOccured;
 
             Dictionary<string, SyncLogV10> sqlSyncLogs = new Dictionary<string, SyncLogV10>();
             SyncLogV10 sqlSyncLog;
@@ -328,11 +328,11 @@ namespace Ralrivel.MobilePro.Services.TransactionalTablesSVC
                                     //status will be not set if web server doesn't use FENREBEX Transfer
                                     if (xmlResponseFENREBEXRecordXmlNode != null && xmlResponseFENREBEXRecordXmlNode.ValueExists("Status") && !xmlResponseFENREBEXRecordXmlNode.ValueIsNull("Status") && !xmlResponseFENREBEXRecordXmlNode.ValueIsEmpty("Status"))
                                     {
-                                        blnYellow = xmlResponseFENREBEXRecordXmlNode.GetValue("Status").Equals("Error", StringComparison.OrdinalIgnoreCase);
+                                        blnSyncErrorOccured = xmlResponseFENREBEXRecordXmlNode.GetValue("Status").Equals("Error", StringComparison.OrdinalIgnoreCase);
                                     }
                                     else
                                     {
-                                        blnYellow = syncException != null;
+                                        blnSyncErrorOccured = syncException != null;
                                     }
 
                                     qDynamicTableRecordV10 = qDynamicTableStoreV10.Fetch(qMobileProSqliteTransactionV10, qUploadSyncQueueModelV10.mstrMobileDBSchemaName, objIDFieldValue);
@@ -341,7 +341,7 @@ namespace Ralrivel.MobilePro.Services.TransactionalTablesSVC
                                         // Errored record: pending workflow events after this row
                                         // are dropped and the status change is undone. The
                                         // sync-error flag and text are stored on the local row.
-                                        if (blnYellow)
+                                        if (blnSyncErrorOccured)
                                         {
                                             if (qUploadSyncQueueModelV10.mblnIsWorkflowTransition)
                                             {
@@ -440,7 +440,7 @@ namespace Ralrivel.MobilePro.Services.TransactionalTablesSVC
                                     // A successfully synced NoteDetail is deleted locally. This
                                     // assumes the row can still be fetched by the queued record
                                     // ID.
-                                    if (!blnYellow && qUploadSyncQueueModelV10.mstrMobileDBSchemaName.Equals("NoteDetail", StringComparison.OrdinalIgnoreCase))
+                                    if (!blnSyncErrorOccured && qUploadSyncQueueModelV10.mstrMobileDBSchemaName.Equals("NoteDetail", StringComparison.OrdinalIgnoreCase))
                                     {
                                         if (qDynamicTableRecordV10 == null)
                                         {
@@ -450,7 +450,7 @@ namespace Ralrivel.MobilePro.Services.TransactionalTablesSVC
                                         qDynamicTableStoreV10.InsertUpdateDelete(qMobileProSqliteTransactionV10, "NoteDetail", qDynamicTableRecordV10, true, null, false);
                                     }
 
-                                    if (!blnYellow && qUploadSyncQueueModelV10.mstrMobileDBSchemaName.Equals("ChecklistItem", StringComparison.OrdinalIgnoreCase))
+                                    if (!blnSyncErrorOccured && qUploadSyncQueueModelV10.mstrMobileDBSchemaName.Equals("ChecklistItem", StringComparison.OrdinalIgnoreCase))
                                     {
                                         if (xmlResponseFENREBEXRecordXmlNode == null)
                                         {

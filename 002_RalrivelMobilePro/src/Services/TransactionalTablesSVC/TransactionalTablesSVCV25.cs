@@ -477,7 +477,7 @@ namespace Ralrivel.MobilePro.Services.TransactionalTablesSVC
                             case SqlServerFieldDataType.NVARCHAR:
                             case SqlServerFieldDataType.TEXT:
                             case SqlServerFieldDataType.IMAGE:
-                                sqlDynamicTableFieldV10.ValueString = pxmlFENREBEXRecordXmlNode.ValueIsNull(strFENREBEXFieldName) ? null : pxmlFENREBEXRecordXmlNode.GetValue(strFENREBEXFieldName, (string)null);
+                                sqlDynamicTableFieldV10.ValueString = pxmlFENREBEXRecordXmlNode.ValueIsNull(strFENREBEXFieldName) ? null : pxmlFENREBEXRecordXmlNode.GetValue(strFENREBEXFieldName, null);
                                 break;
                         }
 

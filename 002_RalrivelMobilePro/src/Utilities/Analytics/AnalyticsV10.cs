@@ -33,7 +33,7 @@ namespace Ralrivel.MobilePro.Utilities.Analytics
 
         public void SetUserProperties(MobileProSqliteConnectionV10 psqlMobileProSqliteConnectionV10)
         {
-            UriBuilder planatemURIBuilder = null;
+            UriBuilder sysRalrivelServerURIBuilder = null;
             string pstrCalendarEnabledValue = "false";
             string pstrGPSEnabledValue = "false";
 
@@ -43,7 +43,7 @@ namespace Ralrivel.MobilePro.Utilities.Analytics
 
                 // The whole server URL goes through UriBuilder, and only its Host is reported. If
                 // the URL is null or malformed, this throws and no user properties are sent.
-                planatemURIBuilder = new UriBuilder(MobileProApp.Instance.msqlRalrivelServerConfigModel.RalrivelWebServerURL);
+                sysRalrivelServerURIBuilder = new UriBuilder(MobileProApp.Instance.msqlRalrivelServerConfigModel.RalrivelWebServerURL);
 
                 // Each flag is "true" only when the setting exists and equals "Yes", ignoring
                 // case. A missing setting, or any other value such as "Y", leaves it "false".
@@ -63,15 +63,15 @@ namespace Ralrivel.MobilePro.Utilities.Analytics
                 // characters. For example, a 10-character ID plus "_" plus a 30-character host
                 // gives 41 characters, so the last 5 are dropped. The same user on two servers
                 // therefore gets two ids, unless the cut removes the host part.
-                mfptFirebaseAnalyticsService?.SetUserProperties((MobileProApp.Instance.MProUserProfileModelV19.mstrUserID + "_" + planatemURIBuilder.Host).Length > 36 ? 
-                    (MobileProApp.Instance.MProUserProfileModelV19.mstrUserID + "_" + planatemURIBuilder.Host).Substring(0, 36) :
-                    MobileProApp.Instance.MProUserProfileModelV19.mstrUserID + "_" + planatemURIBuilder.Host, 
+                mfptFirebaseAnalyticsService?.SetUserProperties((MobileProApp.Instance.MProUserProfileModelV19.mstrUserID + "_" + sysRalrivelServerURIBuilder.Host).Length > 36 ? 
+                    (MobileProApp.Instance.MProUserProfileModelV19.mstrUserID + "_" + sysRalrivelServerURIBuilder.Host).Substring(0, 36) :
+                    MobileProApp.Instance.MProUserProfileModelV19.mstrUserID + "_" + sysRalrivelServerURIBuilder.Host, 
                     new Dictionary<string, string>
                     {
                         { "employee_code" , MobileProApp.Instance.MProUserProfileModelV19.mstrEmployeeCode },
                         { "fp_user_id" , MobileProApp.Instance.MProUserProfileModelV19.mstrUserID },
                         { "user_type" , MobileProApp.Instance.MProUserProfileModelV19.mstrUserType },
-                        { "server_url" , planatemURIBuilder.Host.Length > 36 ? planatemURIBuilder.Host.Substring(0, 36) : planatemURIBuilder.Host },
+                        { "server_url" , sysRalrivelServerURIBuilder.Host.Length > 36 ? sysRalrivelServerURIBuilder.Host.Substring(0, 36) : sysRalrivelServerURIBuilder.Host },
                         { "device_timezone" , TimeZoneInfo.Local.DisplayName },
                         { "gps_app_setting", pstrGPSEnabledValue },
                         { "calendar_app_setting", pstrCalendarEnabledValue },

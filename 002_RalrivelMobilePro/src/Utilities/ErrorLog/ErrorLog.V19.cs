@@ -24,7 +24,7 @@ namespace Ralrivel.MobilePro.Utilities.ErrorLog {
         //
         /*
         * This method constructs the MobilePro user details that is used int the error report email
-        * pstrServerURLEntry: The ClientProfileSetting entered by the user in the mOparationInputTxtBox
+        * pstrServerURLEntry: The ClientProfileSetting entered by the user in the xxamRalrivelServerURLEntry
         * pstrUserIDEntry: The User ID entered by the user in the mclsMProUserProfile
         * pstrEmployeeCode: The Employee Code entered by the user in the mclsMProUserProfile
         */

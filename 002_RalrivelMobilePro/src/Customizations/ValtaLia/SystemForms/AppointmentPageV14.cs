@@ -39,7 +39,7 @@ namespace Ralrivel.MobilePro.Customizations.ValtaLia.SystemForms
             int invalidTimesheetCount = 0;
             int timesheetNumber = 0;
 
-            #region FMR #19139: Appointments can no longer be deleted unless the timesheet to which they are attached is in 'Entered' or 'Rejected' status.
+            #region Appointments can no longer be deleted unless the timesheet to which they are attached is in 'Entered' or 'Rejected' status.
 
             if (this.FormFieldExists("TimesheetNumber") && !this.GetFormFieldView("TimesheetNumber").IsValueNull())
             {
@@ -111,7 +111,7 @@ namespace Ralrivel.MobilePro.Customizations.ValtaLia.SystemForms
         /// </summary>
         private void ValidateIncidentNumberOrProjectTaskID()
         {
-            // FMR #18771 - One of the incident number or project task ID must be set:
+            // One of the incident number or project task ID must be set:
 
             if (this.FormFieldExists("IncidentNumber") && this.GetFormFieldView("IncidentNumber").IsValueNull() &&
                 this.FormFieldExists("ProjectTaskID") && this.GetFormFieldView("ProjectTaskID").IsValueNull())
@@ -131,7 +131,7 @@ namespace Ralrivel.MobilePro.Customizations.ValtaLia.SystemForms
             string employeeCode = string.Empty;
             int invalidTimesheetCount = 0;
 
-            // FMR #18768: Prevent adding appointments where they would be added to a submitted timesheet:
+            // Prevent adding appointments where they would be added to a submitted timesheet:
 
             if (this.mfptCenterPageConfigV10.Mode == MODE.ADD)
             {
@@ -191,7 +191,7 @@ namespace Ralrivel.MobilePro.Customizations.ValtaLia.SystemForms
 
             int isBankedWithdrawalTaskCodeChanged = 0;
 
-            #region FMR #19139: A withdrawal must have a pay code of Bankw
+            #region A withdrawal must have a pay code of Bankw
 
             if (this.FormFieldExists("PayCode") && !this.GetFormFieldView("PayCode").IsValueNull() &&
                 this.FormFieldExists("ProjectTaskID") && !this.GetFormFieldView("ProjectTaskID").IsValueNull() &&
@@ -219,7 +219,7 @@ namespace Ralrivel.MobilePro.Customizations.ValtaLia.SystemForms
             MobileProSqliteConnectionV10 connection = null;
             string commandText;
 
-            #region FMR #18767 - Appointments can only be added for items/task codes with a cost code of 'Labor'
+            #region Appointments can only be added for items/task codes with a cost code of 'Labor'
 
             if (this.FormFieldExists("ProjectTaskID") && !this.GetFormFieldView("ProjectTaskID").IsValueNull())
             {
@@ -272,7 +272,7 @@ namespace Ralrivel.MobilePro.Customizations.ValtaLia.SystemForms
 
             bool checkTimesheetStatus = false;
 
-            // FMR #19212 - Allow only closeout notes changes when the timesheet for this appointment is not entered or rejected.
+            // Allow only closeout notes changes when the timesheet for this appointment is not entered or rejected.
             // Since the check is only if anything changed, the whole code only executes on modify/close mode (which is the same for this page):
 
             if (this.mfptCenterPageConfigV10.Mode == MODE.MODIFY)
@@ -325,7 +325,7 @@ namespace Ralrivel.MobilePro.Customizations.ValtaLia.SystemForms
         {
             string commandText;
 
-            // FMR #18768 - Check resource settings against Standby and other pay codes/shift codes
+            // Check resource settings against Standby and other pay codes/shift codes
 
             string shiftCode = string.Empty,
                    payCode = string.Empty,

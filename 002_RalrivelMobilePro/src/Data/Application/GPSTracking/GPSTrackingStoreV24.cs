@@ -1,4 +1,5 @@
 using Ralrivel.MobilePro.Data.MobileProSqliteTransaction;
+using Ralrivel.MobilePro.Utilities.SysUtils;
 
 namespace Ralrivel.MobilePro.Data.Application.GPSTracking
 {
@@ -12,7 +13,7 @@ namespace Ralrivel.MobilePro.Data.Application.GPSTracking
         {
             int? nintSmallestRecord = FetchSmallestIntegerPrimaryKey(psqlMobileProSqliteTransactionV10, cstrMobileGPSActivityTable, "record");
 
-            return nintSmallestRecord.HasValue && nintSmallestRecord.Value < 0 ? nintSmallestRecord.Value - 1 : -1;
+            return nintSmallestRecord.HasValue && nintSmallestRecord.Value < 0 ? nintSmallestRecord.Value - 1 : SysUtilsV10.cintInitialValueForNewIntegerPrimaryKeyRecords;
         }
     }
 }

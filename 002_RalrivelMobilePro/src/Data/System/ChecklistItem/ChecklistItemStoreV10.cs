@@ -66,10 +66,7 @@ namespace Ralrivel.MobilePro.Data.System.ChecklistItem
 			bool result;
 			if (valueOfAllReturnedRows.HasValue)
 			{
-				int? num = valueOfAllReturnedRows;
-				int num2 = 0;
-				bool flag = ((num.GetValueOrDefault() > num2) & (num != null));
-				result = flag;
+				result = valueOfAllReturnedRows.Value > 0;
 			}
 			else
 			{

@@ -42,7 +42,7 @@ namespace Ralrivel.MobilePro.Data.System.ChecklistPage
         public ChecklistPageModelV10 FetchByID(MobileProSqliteConnectionV10 psqlMobileProSqliteConnectionV10, string pstrChecklistPageID)
         {
             ChecklistPageModelV10 result = null;
-            using (SqliteDataReader sqlSqliteDataReader = (SqliteDataReader)psqlMobileProSqliteConnectionV10.ExecuteDataReader("SELECT ID, IncidentTaskID, PageNumber, Name, CreateDate, ModifyDate FROM ChecklistPage " + " where ID = @ID", new object[]
+            using (SqliteDataReader sqlSqliteDataReader = psqlMobileProSqliteConnectionV10.ExecuteDataReader("SELECT ID, IncidentTaskID, PageNumber, Name, CreateDate, ModifyDate FROM ChecklistPage " + " where ID = @ID", new object[]
             {
                 pstrChecklistPageID
             }))
@@ -62,16 +62,14 @@ namespace Ralrivel.MobilePro.Data.System.ChecklistPage
         public List<ChecklistPageModelV10> FetchByIncidentTaskID(MobileProSqliteConnectionV10 psqlMobileProSqliteConnectionV10, string pstrIncidentTaskID)
         {
             List<ChecklistPageModelV10> list = new List<ChecklistPageModelV10>();
-            ChecklistPageModelV10 item = null;
-            using (SqliteDataReader sqlSqliteDataReader = (SqliteDataReader)psqlMobileProSqliteConnectionV10.ExecuteDataReader("SELECT ID, IncidentTaskID, PageNumber, Name, CreateDate, ModifyDate FROM ChecklistPage " + " where IncidentTaskID = @IncidentTaskID ORDER BY PageNumber ASC", new object[]
+            using (SqliteDataReader sqlSqliteDataReader = psqlMobileProSqliteConnectionV10.ExecuteDataReader("SELECT ID, IncidentTaskID, PageNumber, Name, CreateDate, ModifyDate FROM ChecklistPage " + " where IncidentTaskID = @IncidentTaskID ORDER BY PageNumber ASC", new object[]
             {
                 pstrIncidentTaskID
             }))
             {
                 while (sqlSqliteDataReader.Read())
                 {
-                    item = this.LoadModelFromSqlDataReader(sqlSqliteDataReader);
-                    list.Add(item);
+                    list.Add(this.LoadModelFromSqlDataReader(sqlSqliteDataReader));
                 }
             }
             return list;
@@ -90,12 +88,12 @@ namespace Ralrivel.MobilePro.Data.System.ChecklistPage
             try
             {
                 result = MobileProVersionFactory.CreateVersionedObject<ChecklistPageModelV10>();
-                result.mstrID = psqlSqliteDataReader.GetString((int)(fieldListIndex = new ChecklistPageStoreV10.FieldListIndex?(ChecklistPageStoreV10.FieldListIndex.ID)).Value);
-                result.mstrIncidentTaskID = psqlSqliteDataReader.GetString((int)(fieldListIndex = new ChecklistPageStoreV10.FieldListIndex?(ChecklistPageStoreV10.FieldListIndex.IncidentTaskID)).Value);
-                result.mintPageNumber = psqlSqliteDataReader.GetInt32((int)(fieldListIndex = new ChecklistPageStoreV10.FieldListIndex?(ChecklistPageStoreV10.FieldListIndex.PageNumber)).Value);
-                result.mstrName = psqlSqliteDataReader.GetString((int)(fieldListIndex = new ChecklistPageStoreV10.FieldListIndex?(ChecklistPageStoreV10.FieldListIndex.Name)).Value);
-                result.mdtCreateDate = psqlSqliteDataReader.GetDateTime((int)(fieldListIndex = new ChecklistPageStoreV10.FieldListIndex?(ChecklistPageStoreV10.FieldListIndex.CreateDate)).Value);
-                result.mdtModifyDate = psqlSqliteDataReader.GetDateTime((int)(fieldListIndex = new ChecklistPageStoreV10.FieldListIndex?(ChecklistPageStoreV10.FieldListIndex.ModifyDate)).Value);
+                result.mstrID = psqlSqliteDataReader.GetString((int)(fieldListIndex = FieldListIndex.ID).Value);
+                result.mstrIncidentTaskID = psqlSqliteDataReader.GetString((int)(fieldListIndex = FieldListIndex.IncidentTaskID).Value);
+                result.mintPageNumber = psqlSqliteDataReader.GetInt32((int)(fieldListIndex = FieldListIndex.PageNumber).Value);
+                result.mstrName = psqlSqliteDataReader.GetString((int)(fieldListIndex = FieldListIndex.Name).Value);
+                result.mdtCreateDate = psqlSqliteDataReader.GetDateTime((int)(fieldListIndex = FieldListIndex.CreateDate).Value);
+                result.mdtModifyDate = psqlSqliteDataReader.GetDateTime((int)(fieldListIndex = FieldListIndex.ModifyDate).Value);
             }
             catch (Exception ex)
             {

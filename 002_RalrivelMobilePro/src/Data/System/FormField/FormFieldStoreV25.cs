@@ -86,15 +86,15 @@ namespace Ralrivel.MobilePro.Data.System.FormField
             base.InitializeSqlFormFieldModel(psqlFormFieldModelV10, psqlSqliteDataReader);
 
             //---------------------------------------------------
-            FormFieldModelV25 psqlFormFieldModelV24;
+            FormFieldModelV25 sqlFormFieldModelV25;
 
             // Access Implmentation Specific Members.
             if (psqlFormFieldModelV10 is FormFieldModelV25)
             {
-                psqlFormFieldModelV24 = (FormFieldModelV25)psqlFormFieldModelV10;
+                sqlFormFieldModelV25 = (FormFieldModelV25)psqlFormFieldModelV10;
                 // The static type is now FormFieldModelV25, so this calls the V25 overload, not
                 // this method again. Models of other types never get the new column read.
-                InitializeSqlFormFieldModel(psqlFormFieldModelV24, psqlSqliteDataReader);
+                InitializeSqlFormFieldModel(sqlFormFieldModelV25, psqlSqliteDataReader);
             }
         } //-- InitializeSqlFormFieldModel
 

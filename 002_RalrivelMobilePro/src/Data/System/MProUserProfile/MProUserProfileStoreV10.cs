@@ -121,21 +121,21 @@ namespace Ralrivel.MobilePro.Data.System.MProUserProfile
 
     protected virtual void InitializeSqlMProUserProfileModel(MProUserProfileModelV10 psqlMProUserProfileModelV10, SqliteDataReader sqlSqliteDataReader)
     {
-      FieldListIndex? currentePropertyValuetIndex = null;
+      FieldListIndex? enmFieldListIndex = null;
       try
       {
-        psqlMProUserProfileModelV10.mstrUserID = sqlSqliteDataReader.GetString((int)(currentePropertyValuetIndex = FieldListIndex.UserID));
-        psqlMProUserProfileModelV10.Password = sqlSqliteDataReader.GetString((int)(currentePropertyValuetIndex = FieldListIndex.Password));
-        psqlMProUserProfileModelV10.mstrEmployeeCode = sqlSqliteDataReader.GetString((int)(currentePropertyValuetIndex = FieldListIndex.EmployeeCode));
-        psqlMProUserProfileModelV10.mstrSessionInfoToken = sqlSqliteDataReader.GetString((int)(currentePropertyValuetIndex = FieldListIndex.SessionInfoToken));
-        psqlMProUserProfileModelV10.mdatLastUserAuthenticationDate = sqlSqliteDataReader.GetDateTime((int)(currentePropertyValuetIndex = FieldListIndex.LastUserAuthenticationDate));
-        psqlMProUserProfileModelV10.mstrKBAccess = sqlSqliteDataReader.GetString((int)(currentePropertyValuetIndex = FieldListIndex.KBAccess));
-        psqlMProUserProfileModelV10.mstrUserType = sqlSqliteDataReader.GetString((int)(currentePropertyValuetIndex = FieldListIndex.UserType));
+        psqlMProUserProfileModelV10.mstrUserID = sqlSqliteDataReader.GetString((int)(enmFieldListIndex = FieldListIndex.UserID));
+        psqlMProUserProfileModelV10.Password = sqlSqliteDataReader.GetString((int)(enmFieldListIndex = FieldListIndex.Password));
+        psqlMProUserProfileModelV10.mstrEmployeeCode = sqlSqliteDataReader.GetString((int)(enmFieldListIndex = FieldListIndex.EmployeeCode));
+        psqlMProUserProfileModelV10.mstrSessionInfoToken = sqlSqliteDataReader.GetString((int)(enmFieldListIndex = FieldListIndex.SessionInfoToken));
+        psqlMProUserProfileModelV10.mdatLastUserAuthenticationDate = sqlSqliteDataReader.GetDateTime((int)(enmFieldListIndex = FieldListIndex.LastUserAuthenticationDate));
+        psqlMProUserProfileModelV10.mstrKBAccess = sqlSqliteDataReader.GetString((int)(enmFieldListIndex = FieldListIndex.KBAccess));
+        psqlMProUserProfileModelV10.mstrUserType = sqlSqliteDataReader.GetString((int)(enmFieldListIndex = FieldListIndex.UserType));
       }
       catch (Exception fptGenericProcessException)
       {
         throw new MobileProException(
-          this.FormatFetchDataExceptionMessage((psqlMProUserProfileModelV10 == null) ? (string)null : psqlMProUserProfileModelV10.mstrUserID, (string)null, (currentePropertyValuetIndex != null) ? currentePropertyValuetIndex.ToString() : (string)null, fptGenericProcessException),
+          this.FormatFetchDataExceptionMessage((psqlMProUserProfileModelV10 == null) ? null : psqlMProUserProfileModelV10.mstrUserID, null, (enmFieldListIndex != null) ? enmFieldListIndex.ToString() : null, fptGenericProcessException),
           fptGenericProcessException, StatusMessageType.Generic, MobileProExceptionDisplayType.DEFAULT);
       }
     }
@@ -209,7 +209,7 @@ namespace Ralrivel.MobilePro.Data.System.MProUserProfile
     #region Upgrade
 
     //--------------------------------------------------------------------------
-    //  Ticket 9821 - Changing table name from UserProfile to MProUserProfile.
+    //  Changing table name from UserProfile to MProUserProfile.
     //--------------------------------------------------------------------------
     public void UpgradeMProUserProfileToV1_13_4(MobileProSqliteTransactionV10 psqlMobileProSqliteTransactionV10)
     {
@@ -258,7 +258,7 @@ namespace Ralrivel.MobilePro.Data.System.MProUserProfile
     #endregion
 
     //--------------------------------------------------------------------------
-    //  Ticket 11017 - Notify users in advance about the app version deadline
+    //  Notify users in advance about the app version deadline
     //--------------------------------------------------------------------------
     public virtual DateTime GetMinAppVersionDeadlineLastReminderDate(MobileProSqliteConnectionV10 psqlFPSqliteConnectionV10) => DateTime.MaxValue;
 

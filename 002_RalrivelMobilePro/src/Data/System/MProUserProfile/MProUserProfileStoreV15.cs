@@ -127,17 +127,17 @@ namespace Ralrivel.MobilePro.Data.System.MProUserProfile
 
     private void InitializeSqlFormModel(MProUserProfileModelV15 psqlMProUserProfileModelV15, SqliteDataReader psqlSqliteDataReader)
     {
-      FieldListIndex? currentePropertyValuetIndex = null;
+      FieldListIndex? enmFieldListIndex = null;
 
       try
       {
-        psqlMProUserProfileModelV15.mstrFPMobileGPSTracking = psqlSqliteDataReader.GetString((int)(currentePropertyValuetIndex = FieldListIndex.FPMobileGPSTracking));
-        psqlMProUserProfileModelV15.mblnMobileGPSTrackingEnabled = psqlSqliteDataReader.GetBoolean((int)(currentePropertyValuetIndex = FieldListIndex.MobileGPSTrackingEnabled));
+        psqlMProUserProfileModelV15.mstrFPMobileGPSTracking = psqlSqliteDataReader.GetString((int)(enmFieldListIndex = FieldListIndex.FPMobileGPSTracking));
+        psqlMProUserProfileModelV15.mblnMobileGPSTrackingEnabled = psqlSqliteDataReader.GetBoolean((int)(enmFieldListIndex = FieldListIndex.MobileGPSTrackingEnabled));
       }
       catch (Exception fptGenericProcessException)
       {
         throw new MobileProException(
-          this.FormatFetchDataExceptionMessage((psqlMProUserProfileModelV15 == null) ? (string)null : psqlMProUserProfileModelV15.mstrUserID, (string)null, (currentePropertyValuetIndex != null) ? currentePropertyValuetIndex.ToString() : (string)null, fptGenericProcessException),
+          this.FormatFetchDataExceptionMessage((psqlMProUserProfileModelV15 == null) ? null : psqlMProUserProfileModelV15.mstrUserID, null, (enmFieldListIndex != null) ? enmFieldListIndex.ToString() : null, fptGenericProcessException),
           fptGenericProcessException, StatusMessageType.Generic, MobileProExceptionDisplayType.DEFAULT);
       }
     }

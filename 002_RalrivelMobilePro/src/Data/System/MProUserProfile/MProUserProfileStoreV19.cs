@@ -114,24 +114,24 @@ namespace  Ralrivel.MobilePro.Data.System.MProUserProfile
         {
             // Set to each ordinal just before it is read, so on failure the exception names the
             // column that failed; null means no read began.
-            FieldListIndex? fredFieldListIndex = null;
+            FieldListIndex? enmFieldListIndex = null;
 
             try
             {
                 // GetString and GetDateTime throw on a NULL value; the schema defaults keep these
                 // columns filled for rows it creates.
-                psqlMProUserProfileModelV19.mstrRalrivelVersion = psqlSqliteDataReader.GetString((int)(fredFieldListIndex = FieldListIndex.RalrivelVersion).Value);
-                psqlMProUserProfileModelV19.mdatMinAppVersionDeadlineLastReminderDate = psqlSqliteDataReader.GetDateTime((int)(fredFieldListIndex = FieldListIndex.MinAppVersionDeadlineLastReminderDate).Value);
+                psqlMProUserProfileModelV19.mstrRalrivelVersion = psqlSqliteDataReader.GetString((int)(enmFieldListIndex = FieldListIndex.RalrivelVersion).Value);
+                psqlMProUserProfileModelV19.mdatMinAppVersionDeadlineLastReminderDate = psqlSqliteDataReader.GetDateTime((int)(enmFieldListIndex = FieldListIndex.MinAppVersionDeadlineLastReminderDate).Value);
 
-                psqlMProUserProfileModelV19.mintFENREBEXSequenceNumber = psqlSqliteDataReader.GetInt32((int)(fredFieldListIndex = FieldListIndex.FENREBEXSequenceNumber).Value);
-                psqlMProUserProfileModelV19.mstrUserProfileMobileDeviceRecordID = psqlSqliteDataReader.GetString((int)(fredFieldListIndex = FieldListIndex.UserProfileMobileDeviceRecordID).Value);
+                psqlMProUserProfileModelV19.mintFENREBEXSequenceNumber = psqlSqliteDataReader.GetInt32((int)(enmFieldListIndex = FieldListIndex.FENREBEXSequenceNumber).Value);
+                psqlMProUserProfileModelV19.mstrUserProfileMobileDeviceRecordID = psqlSqliteDataReader.GetString((int)(enmFieldListIndex = FieldListIndex.UserProfileMobileDeviceRecordID).Value);
             }
             catch (Exception psqlException)
             {
                 // Any read failure is rewrapped with the user ID and the failing column name,
                 // keeping the inner exception.
                 throw new MobileProException(
-                    FormatFetchDataExceptionMessage(psqlMProUserProfileModelV19?.mstrUserID, null, fredFieldListIndex.HasValue ? fredFieldListIndex.ToString() : null, psqlException),
+                    FormatFetchDataExceptionMessage(psqlMProUserProfileModelV19?.mstrUserID, null, enmFieldListIndex.HasValue ? enmFieldListIndex.ToString() : null, psqlException),
                     psqlException,
                     StatusMessageType.Generic,
                     MobileProExceptionDisplayType.DEFAULT

@@ -111,17 +111,17 @@ namespace Ralrivel.MobilePro.Data.System.MobileDBSchema
 
             // Holds the column being read, so the error message can name the field that failed. It
             // stays null if nothing has been read yet.
-            FieldListIndexV21? renFieldListIndexV21 = null;
+            FieldListIndexV21? enmFieldListIndexV21 = null;
             try {
-				sqlMobileDBSchemaModelV21.mblnIsReferenced = psqlSqliteDataReader.GetBoolean((int)(renFieldListIndexV21 = FieldListIndexV21.IsReferenced));
-				sqlMobileDBSchemaModelV21.mblnIsRequired = psqlSqliteDataReader.GetBoolean((int)(renFieldListIndexV21 = FieldListIndexV21.IsRequired));
-				sqlMobileDBSchemaModelV21.mblnIsActive = psqlSqliteDataReader.GetBoolean((int)(renFieldListIndexV21 = FieldListIndexV21.IsActive));
+				sqlMobileDBSchemaModelV21.mblnIsReferenced = psqlSqliteDataReader.GetBoolean((int)(enmFieldListIndexV21 = FieldListIndexV21.IsReferenced));
+				sqlMobileDBSchemaModelV21.mblnIsRequired = psqlSqliteDataReader.GetBoolean((int)(enmFieldListIndexV21 = FieldListIndexV21.IsRequired));
+				sqlMobileDBSchemaModelV21.mblnIsActive = psqlSqliteDataReader.GetBoolean((int)(enmFieldListIndexV21 = FieldListIndexV21.IsActive));
 
 			}
 			catch (global::System.Exception ex) {
 				// The model's name fields may already be set by the base mapping. They are
 				// null-checked here because the error can come from any column.
-				throw new MobileProException(FormatFetchDataExceptionMessage(sqlMobileDBSchemaModelV21?.UserFriendyMobileDBSchemaName, sqlMobileDBSchemaModelV21?.mstrName, renFieldListIndexV21.HasValue? renFieldListIndexV21.ToString():string.Empty, ex), ex, StatusMessageType.Generic, MobileProExceptionDisplayType.DEFAULT);
+				throw new MobileProException(FormatFetchDataExceptionMessage(sqlMobileDBSchemaModelV21?.UserFriendyMobileDBSchemaName, sqlMobileDBSchemaModelV21?.mstrName, enmFieldListIndexV21.HasValue? enmFieldListIndexV21.ToString():string.Empty, ex), ex, StatusMessageType.Generic, MobileProExceptionDisplayType.DEFAULT);
 			}
 		}
 

@@ -141,7 +141,7 @@ namespace Ralrivel.MobilePro.Data.System.MobileDBSchemaHierarchy
         {
             MobileDBSchemaHierarchyModelV10 sqlMobileDBSchemaHierarchyModelV10 = null;
             // Holds the ordinal being read so the error message can name the failing column.
-            FieldListIndex? fredFieldListIndex = null;
+            FieldListIndex? enmFieldListIndex = null;
 
             try
             {
@@ -150,11 +150,11 @@ namespace Ralrivel.MobilePro.Data.System.MobileDBSchemaHierarchy
                 sqlMobileDBSchemaHierarchyModelV10 = MobileProVersionFactory .CreateVersionedObject<MobileDBSchemaHierarchyModelV10>();
 
                 // GetString throws on a NULL column value, so every column must be filled.
-                sqlMobileDBSchemaHierarchyModelV10.mstrID = psqlSqliteDataReader .GetString((int)(fredFieldListIndex = FieldListIndex.ID).Value);
-                sqlMobileDBSchemaHierarchyModelV10.mstrParentMobileDBSchemaName = psqlSqliteDataReader .GetString((int)(fredFieldListIndex = FieldListIndex.ParentMobileDBSchemaName).Value);
-                sqlMobileDBSchemaHierarchyModelV10.mstrChildMobileDBSchemaName = psqlSqliteDataReader .GetString((int)(fredFieldListIndex = FieldListIndex.ChildMobileDBSchemaName).Value);
-                sqlMobileDBSchemaHierarchyModelV10.mdatCreateDate = psqlSqliteDataReader .GetDateTime((int)(fredFieldListIndex = FieldListIndex.CreateDate).Value);
-                sqlMobileDBSchemaHierarchyModelV10.mdatModifyDate = psqlSqliteDataReader .GetDateTime((int)(fredFieldListIndex = FieldListIndex.ModifyDate).Value);
+                sqlMobileDBSchemaHierarchyModelV10.mstrID = psqlSqliteDataReader .GetString((int)(enmFieldListIndex = FieldListIndex.ID).Value);
+                sqlMobileDBSchemaHierarchyModelV10.mstrParentMobileDBSchemaName = psqlSqliteDataReader .GetString((int)(enmFieldListIndex = FieldListIndex.ParentMobileDBSchemaName).Value);
+                sqlMobileDBSchemaHierarchyModelV10.mstrChildMobileDBSchemaName = psqlSqliteDataReader .GetString((int)(enmFieldListIndex = FieldListIndex.ChildMobileDBSchemaName).Value);
+                sqlMobileDBSchemaHierarchyModelV10.mdatCreateDate = psqlSqliteDataReader .GetDateTime((int)(enmFieldListIndex = FieldListIndex.CreateDate).Value);
+                sqlMobileDBSchemaHierarchyModelV10.mdatModifyDate = psqlSqliteDataReader .GetDateTime((int)(enmFieldListIndex = FieldListIndex.ModifyDate).Value);
 
             }
             catch (Exception sqlException)
@@ -164,7 +164,7 @@ namespace Ralrivel.MobilePro.Data.System.MobileDBSchemaHierarchy
                 throw new MobileProException(
                     FormatFetchDataExceptionMessage(sqlMobileDBSchemaHierarchyModelV10?.mstrParentMobileDBSchemaName, 
                                                                                               sqlMobileDBSchemaHierarchyModelV10?.mstrID,
-                                                                                              fredFieldListIndex.HasValue ? fredFieldListIndex.ToString() : null, 
+                                                                                              enmFieldListIndex.HasValue ? enmFieldListIndex.ToString() : null, 
                                                                                               sqlException),
                     sqlException,
                     StatusMessageType.Generic,

@@ -73,20 +73,20 @@ namespace Ralrivel.MobilePro.Data.System.WorkflowAction {
         protected virtual void InitializeSqlWorkflowActionModel(SqliteDataReader psqlSqliteDataReader, WorkflowActionModelV18 psqlWorkflowActionModelV10) {
             // Set just before each read, so the catch reports the column whose read threw rather
             // than a fixed name.
-            FieldListIndexV18? feldListReader = null;
+            FieldListIndexV18? enmFieldListIndexV18 = null;
             try {
-                feldListReader = FieldListIndexV18.ReportName;
-                psqlWorkflowActionModelV10.mstrReportName = psqlSqliteDataReader.GetString((int)feldListReader);
+                enmFieldListIndexV18 = FieldListIndexV18.ReportName;
+                psqlWorkflowActionModelV10.mstrReportName = psqlSqliteDataReader.GetString((int)enmFieldListIndexV18);
 
-                feldListReader = FieldListIndexV18.EmailTemplate;
+                enmFieldListIndexV18 = FieldListIndexV18.EmailTemplate;
                 // EmailTemplate is read as a 32-bit integer, after ReportName is read as text. A
                 // failure here leaves ReportName already assigned on the model.
-                psqlWorkflowActionModelV10.mintEmailTemplate = psqlSqliteDataReader.GetInt32((int)feldListReader);
+                psqlWorkflowActionModelV10.mintEmailTemplate = psqlSqliteDataReader.GetInt32((int)enmFieldListIndexV18);
             }
             catch (Exception excException) {
-                // Same wrapping as V16, but the column name comes from feldListReader, so it tells
+                // Same wrapping as V16, but the column name comes from enmFieldListIndexV18, so it tells
                 // the ReportName failure apart from the EmailTemplate one.
-                throw new MobileProException(FormatFetchDataExceptionMessage(psqlWorkflowActionModelV10?.mstrActionName, psqlWorkflowActionModelV10?.mstrWorkFlowActionID, feldListReader?.ToString(), excException), excException,
+                throw new MobileProException(FormatFetchDataExceptionMessage(psqlWorkflowActionModelV10?.mstrActionName, psqlWorkflowActionModelV10?.mstrWorkFlowActionID, enmFieldListIndexV18?.ToString(), excException), excException,
                                                 StatusMessageType.Generic, MobileProExceptionDisplayType.DEFAULT);
             }
         }

@@ -47,10 +47,10 @@ namespace Ralrivel.Website.Services.UserAuthenticationSVC
             // The install date is sent on every call, whether or not a profile is active.
             fptFENREBEXRecordXmlNode.SetValue("AppInstallDate", ClientProfile.GetAppInstallDateUTC());
 
-            // The version is cast to an integer so it compares numerically. The profile store is
-            // only read when the server version supports it.
+            // The enum values match the version numbers, so it compares numerically. The profile
+            // store is only read when the server version supports it.
             if (MobileProApp.Instance.HasActiveClientProfile() &&
-                    (Int32)MobileProApp.Instance.msqlRalrivelServerConfigModel.ActiveMobileProVersion >= 17)
+                    MobileProApp.Instance.msqlRalrivelServerConfigModel.ActiveMobileProVersion >= MobileProVersion.SEVENTEEN)
             {
                 MProUserProfileStoreV17 mdlMProUserProfileStoreV17 = MobileProVersionFactory.
                         CreateVersionedObject<MProUserProfileStoreV17>();
