@@ -170,11 +170,7 @@ namespace Ralrivel.MobilePro.UI.Pages.UploadSyncQueuePage
                         await msysSerializeMessageCentreSemaphoreSlim.WaitAsync();
                         try
                         {
-                            await LoadData(blnShowLoader: true);
-                        }
-                        catch (Exception ex)
-                        {
-                            ErrorLogger.ShowErrorDialogue(ErrorSeverity.Error, "Error trying to load page data.", ex);
+                            await LoadDataOrShowError();
                         }
                         finally
                         {
@@ -344,46 +340,34 @@ namespace Ralrivel.MobilePro.UI.Pages.UploadSyncQueuePage
             // This does not check bounds itself. It relies on BuildPagingToolbar disabling Next on
             // the last page.
             mintCurrentPageNumber = mintCurrentPageNumber + 1;
-            try
-            {
-                await LoadData(true);
-            }
-            catch (Exception ex)
-            {
-                ErrorLogger.ShowErrorDialogue(ErrorSeverity.Error, "Error trying to load page data.", ex);
-            }
+            await LoadDataOrShowError();
         }
 
         private async void OnXxamFirstPageButton_Clicked(object sender, EventArgs e)
         {
             mintCurrentPageNumber = 1;
-            try
-            {
-                await LoadData(true);
-            }
-            catch (Exception ex)
-            {
-                ErrorLogger.ShowErrorDialogue(ErrorSeverity.Error, "Error trying to load page data.", ex);
-            }
+            await LoadDataOrShowError();
         }
 
         private async void OnXxamLastPageButton_Clicked(object sender, EventArgs e)
         {
             mintCurrentPageNumber = mintPageCount;
-            try
-            {
-                await LoadData(true);
-            }
-            catch (Exception ex)
-            {
-                ErrorLogger.ShowErrorDialogue(ErrorSeverity.Error, "Error trying to load page data.", ex);
-            }
+            await LoadDataOrShowError();
         }
 
         private async void OnXxamPrevPageButton_Clicked(object sender, EventArgs e)
         {
             // This relies on Prev being disabled on page 1 so the page number never reaches 0.
             mintCurrentPageNumber = mintCurrentPageNumber - 1;
+            await LoadDataOrShowError();
+        }
+
+        /// <summary>
+        /// Loads the current page and shows a failure to the user, so it does not escape the
+        /// event handler that asked for the load.
+        /// </summary>
+        private async Task LoadDataOrShowError()
+        {
             try
             {
                 await LoadData(true);
