@@ -121,6 +121,12 @@ namespace Ralrivel.MobilePro.Tests.Device
 
             OpenLoginPageToAddAProfile();
             mfptSession.Do("type xxamRalrivelServerURLEntry " + mfptSession.Server.ServerURL);
+            // the seed user's profile is on the device, but a wrong password still goes to the server, which refuses it
+            mfptSession.Do("type xxamUserIDEntry " + DeviceSession.cstrUserID);
+            mfptSession.Do("type xxamUserPasswordEntry not-the-password");
+            mfptSession.Do("tap xxamLoginButton");
+            mfptSession.WaitFor("Label xxamErrorMessageLabel \"Incorrect username or password\"");
+            mfptSession.Do("tap xxamErrorOKButton");
             mfptSession.Do("type xxamUserIDEntry tech2");
             mfptSession.Do("type xxamUserPasswordEntry tech2123");
             mfptSession.Do("tap xxamLoginButton");

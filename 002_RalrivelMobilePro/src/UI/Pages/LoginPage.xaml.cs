@@ -135,7 +135,10 @@ namespace Ralrivel.MobilePro.UI.Pages
                     {
 
                         sClientProfileFolderName = MobileProApp.Instance.mfptClientProfileHelperAPI.GetClientProfileFolderName(xxamRalrivelServerURLEntry.Text, xxamUserIDEntry.Text, out RalrivelServerConfigModel safFPServerConfigModel, out MProUserProfileModelV10 safUserProfileModel);
-                        if (!string.IsNullOrEmpty(sClientProfileFolderName) && !safFPServerConfigModel.IsUserLockedOut)
+                        // The stored password may be kept encrypted; EncryptString leaves an encrypted value as it is,
+                        // so both sides compare in the same form. A different password goes to the server login.
+                        if (!string.IsNullOrEmpty(sClientProfileFolderName) && !safFPServerConfigModel.IsUserLockedOut
+                            && DataTransferService.PublicDES3Crypto.EncryptString(xxamUserPasswordEntry.Text ?? string.Empty) == DataTransferService.PublicDES3Crypto.EncryptString(safUserProfileModel.Password))
                         {
                             MobileProApp.Instance.mfptClientProfileHelperAPI.SetActiveClientProfile(sClientProfileFolderName);
                         }
