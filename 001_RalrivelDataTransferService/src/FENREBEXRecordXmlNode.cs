@@ -341,7 +341,7 @@ namespace Ralrivel.DataTransferService
 
             string strFieldValue = GetValue(pstrFieldName, pdatDefaultValue.HasValue ? FormatFENREBEXDateTime(pdatDefaultValue.Value) : null);
 
-            var dateTimeStyles = strFieldValue.Trim().ToLower().EndsWith("z") ? DateTimeStyles.AssumeUniversal : DateTimeStyles.None;
+            var dateTimeStyles = strFieldValue.Trim().ToLower().EndsWith("z") ? DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal : DateTimeStyles.None;
             if (DateTime.TryParse(strFieldValue, csysCurrentServerCultureInfo, dateTimeStyles, out dteValue) == false)
             {
                 throw new Exception(FormatInvalidFieldValueErrorMessage("DateTime", strFieldValue, pstrFieldName));
@@ -454,6 +454,8 @@ namespace Ralrivel.DataTransferService
                     }
                     else
                     {
+                        // SetValue refuses a field that is null here, so the null mark goes first.
+                        SetValueNull(name, false);
                         SetValue(name, pfptFENREBEXRecordXmlNode.GetValue(name));
                     }
                 }

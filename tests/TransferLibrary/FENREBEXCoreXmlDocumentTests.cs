@@ -59,6 +59,32 @@ namespace Ralrivel.MobilePro.Tests.TransferLibrary
         }
 
         [Fact]
+        public void AValueMergedIntoANullFieldReplacesTheNull()
+        {
+            var xmlDocument = new FENREBEXCoreXmlDocument(TransferDirection.OUTBOUND, "T");
+            FENREBEXRecordXmlNode xmlTarget = xmlDocument.AppendRecordXmlNode();
+            xmlTarget.SetValueNull("Notes");
+            FENREBEXRecordXmlNode xmlSource = xmlDocument.AppendRecordXmlNode();
+            xmlSource.SetValue("Notes", "Checked");
+
+            xmlTarget.MergeRecordValues(xmlSource);
+
+            Assert.False(xmlTarget.ValueIsNull("Notes"));
+            Assert.Equal("Checked", xmlTarget.GetValue("Notes"));
+        }
+
+        [Fact]
+        public void AUtcTimeReadAndWrittenBackStaysTheSameUtcTime()
+        {
+            FENREBEXRecordXmlNode xmlRecord = new FENREBEXCoreXmlDocument(TransferDirection.INBOUND, "T").AppendRecordXmlNode();
+            xmlRecord.SetValue("ModifyDate", "2026-03-04T05:06:07.890Z");
+
+            xmlRecord.SetValue("ModifyDate", xmlRecord.GetValueDateTime("ModifyDate"));
+
+            Assert.Equal("2026-03-04T05:06:07.890Z", xmlRecord.GetValue("ModifyDate"));
+        }
+
+        [Fact]
         public void ErrorRecordsAndInvalidFieldsMakeTheResponseMessage()
         {
             var xmlResponse = new FENREBEXCoreXmlDocument(TransferDirection.INBOUND, "RalrivelMobileProReadUserAuthenticationInfo-IntExport");
