@@ -53,63 +53,68 @@ namespace Ralrivel.MobilePro.UI.Toolkit.ConfirmationPage
 
             // Serialize access to methods that display alert and message dialogs
             await msysSerializeMessageCentreSemaphoreSlim.WaitAsync();
-
-            // Get App version
-            string xxamAppVersion = "v" + DependencyService.Get<IAppVersionProvider>().AppVersion;
-
-            // Set the version in the dialogue
-            string xxamAppVersionTitle = "MobilePro " + xxamAppVersion;
-            xxamAppVersionNumber.Text = xxamAppVersionTitle;
-
-            // Set up completion process
-            ErrorLogger.LogTrace("Confirmation Dialogue Message: \t" + pfptErrorInfo.mstrErrorMessage);
-            // A fresh completion source is needed for every showing, because SetResult on a
-            // completed source throws. The buttons' catch blocks would swallow that throw, and the
-            // new caller would never be answered.
-            this.mTaskCompletionSource = new TaskCompletionSource<bool>();
-
-            // Style display's main panel and title bar color              
-            if (pfptErrorInfo.menmErrorSeverity == ErrorSeverity.Info)
+            try
             {
-                xxamMainConfirmationPageStackLayout.BackgroundColor = (Color)Application.Current.Resources["InfoColor"];
-                xxamErrorTitle.Text = "Information";
+                // Get App version
+                string xxamAppVersion = "v" + DependencyService.Get<IAppVersionProvider>().AppVersion;
+
+                // Set the version in the dialogue
+                string xxamAppVersionTitle = "MobilePro " + xxamAppVersion;
+                xxamAppVersionNumber.Text = xxamAppVersionTitle;
+
+                // Set up completion process
+                ErrorLogger.LogTrace("Confirmation Dialogue Message: \t" + pfptErrorInfo.mstrErrorMessage);
+                // A fresh completion source is needed for every showing, because SetResult on a
+                // completed source throws. The buttons' catch blocks would swallow that throw, and the
+                // new caller would never be answered.
+                this.mTaskCompletionSource = new TaskCompletionSource<bool>();
+
+                // Style display's main panel and title bar color              
+                if (pfptErrorInfo.menmErrorSeverity == ErrorSeverity.Info)
+                {
+                    xxamMainConfirmationPageStackLayout.BackgroundColor = (Color)Application.Current.Resources["InfoColor"];
+                    xxamErrorTitle.Text = "Information";
+                }
+                else if (pfptErrorInfo.menmErrorSeverity == ErrorSeverity.Verbose)
+                {
+                    xxamMainConfirmationPageStackLayout.BackgroundColor = (Color)Application.Current.Resources["VerboseColor"];
+                }
+                else if (pfptErrorInfo.menmErrorSeverity == ErrorSeverity.Error)
+                {
+                    xxamMainConfirmationPageStackLayout.BackgroundColor = (Color)Application.Current.Resources["ErrorColor"];
+                }
+                else if (pfptErrorInfo.menmErrorSeverity == ErrorSeverity.Warning)
+                {
+                    xxamMainConfirmationPageStackLayout.BackgroundColor = (Color)Application.Current.Resources["WarningColor"];
+                }
+
+                xxamConfirmationCancelButton.IsVisible = !pblnNoCancel;
+
+                // Set title bar
+                xxamErrorTitle.Text = pfptErrorInfo.menmErrorSeverity.ToString();
+
+                mfptErrorInfo = pfptErrorInfo;
+                mblnExpanded = false;
+                // With mblnExpanded cleared, ToggleExpand takes the collapse path, which resets the
+                // details panel and the clipboard button left over from the previous showing.
+                await ToggleExpand();
+
+                // Make sure OK button is clickable after each popup
+                xxamErrorOKButton.IsEnabled = true;
+
+                // Display dialog
+                await PopupNavigation.Instance.PushAsync(this, true);
+
+                // Caller will be called back with returned value
+                var result = await this.mTaskCompletionSource.Task;
+                return result;
             }
-            else if (pfptErrorInfo.menmErrorSeverity == ErrorSeverity.Verbose)
+            finally
             {
-                xxamMainConfirmationPageStackLayout.BackgroundColor = (Color)Application.Current.Resources["VerboseColor"];
+                // The semaphore is released once the user answers, or when showing the dialog
+                // fails, so a failure does not leave every later dialog waiting.
+                msysSerializeMessageCentreSemaphoreSlim.Release();
             }
-            else if (pfptErrorInfo.menmErrorSeverity == ErrorSeverity.Error)
-            {
-                xxamMainConfirmationPageStackLayout.BackgroundColor = (Color)Application.Current.Resources["ErrorColor"];
-            }
-            else if (pfptErrorInfo.menmErrorSeverity == ErrorSeverity.Warning)
-            {
-                xxamMainConfirmationPageStackLayout.BackgroundColor = (Color)Application.Current.Resources["WarningColor"];
-            }
-
-            xxamConfirmationCancelButton.IsVisible = !pblnNoCancel;
-
-            // Set title bar
-            xxamErrorTitle.Text = pfptErrorInfo.menmErrorSeverity.ToString();
-
-            mfptErrorInfo = pfptErrorInfo;
-            mblnExpanded = false;
-            // With mblnExpanded cleared, ToggleExpand takes the collapse path, which resets the
-            // details panel and the clipboard button left over from the previous showing.
-            await ToggleExpand();
-
-            // Make sure OK button is clickable after each popup
-            xxamErrorOKButton.IsEnabled = true;
-
-            // Display dialog
-            await PopupNavigation.Instance.PushAsync(this, true);
-
-            // Caller will be called back with returned value
-            var result = await this.mTaskCompletionSource.Task;
-            // The semaphore is released only after the user answers. If the result task never
-            // completes, every later dialog waits here forever.
-            msysSerializeMessageCentreSemaphoreSlim.Release();
-            return result;
         }
 
         public async void OnXxamConfirmationOKButton_Clicked(object sender, EventArgs e)
@@ -149,15 +154,13 @@ namespace Ralrivel.MobilePro.UI.Toolkit.ConfirmationPage
             if (xxamConfirmationCancelButton.IsVisible == true)
             {
                 // Popping runs off the UI thread so this override can return synchronously. The
-                // result is set only after the pop finishes.
+                // result is set only after the pop finishes. The press is reported as handled, so
+                // the popup library does not pop a second page as well.
                 Task.Run(async () =>
                 {
                     await PopupNavigation.Instance.PopAsync(true);
                     mTaskCompletionSource.SetResult(false);
                 });
-                // Returning false lets the back press through only when Cancel is allowed.
-                // Otherwise the press is swallowed and the dialog stays open.
-                handled = false;
             }
 
             return handled;
