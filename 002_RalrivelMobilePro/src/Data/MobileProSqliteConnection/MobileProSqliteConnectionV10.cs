@@ -148,7 +148,7 @@ namespace Ralrivel.MobilePro.Data.MobileProSqliteConnection
                     throw new Exception($"Sqlite ExecuteScalar<T>() error. C# type <{typeof(T).Name}> does not support NULL value returned from query '{psqlSqliteCommand.CommandText}'");
                 }
             }
-            else if (typeof(T) == typeof(DateTime) && resultObj.GetType() == typeof(string))
+            else if ((typeof(T) == typeof(DateTime) || typeof(T) == typeof(DateTime?)) && resultObj.GetType() == typeof(string))
             {
                 //Convert DateTime string into C# DateTime object
                 resultObj = ((string)resultObj).Equals(FENREBEXRecordXmlNode.MIN_UTCSQLDATETIMELITERAL_1900_1_1) ? FENREBEXRecordXmlNode.MIN_SQLDATETIME_1900_1_1 : DateTime.Parse((string)resultObj);

@@ -280,6 +280,7 @@ namespace Ralrivel.MobilePro.Data.SqliteSchemaUtil
 				case SqlServerFieldDataType.VARCHAR:
 				case SqlServerFieldDataType.NVARCHAR:
 				case SqlServerFieldDataType.TEXT:
+				case SqlServerFieldDataType.CHAR:
 				case SqlServerFieldDataType.IMAGE:
 				case SqlServerFieldDataType.TIMESTAMP:
 				case SqlServerFieldDataType.VARBINARY:

@@ -105,8 +105,8 @@ namespace Ralrivel.MobilePro.Utilities.SysUtils
 		{
 			string lstrFormattedValue = string.Empty;
 
-			// Only int, DateTime, double and long get type-specific formatting; any other
-			// non-string value fails the string cast and throws.
+			// Strings are formatted like the other types; any other non-string value fails the
+			// string cast and throws.
 			if (pobjUnformatedValue is int)
 				lstrFormattedValue =FormatValue((int?)pobjUnformatedValue, penmFIELD_DATA_TYPE);
 			else if(pobjUnformatedValue is DateTime)
@@ -116,7 +116,7 @@ namespace Ralrivel.MobilePro.Utilities.SysUtils
 			else if (pobjUnformatedValue is long)
 				lstrFormattedValue = FormatValue((long?)pobjUnformatedValue, penmFIELD_DATA_TYPE);
 			else
-				lstrFormattedValue = (string)pobjUnformatedValue;
+				lstrFormattedValue = FormatValue((string)pobjUnformatedValue, penmFIELD_DATA_TYPE);
 
 			return lstrFormattedValue;
 		}
