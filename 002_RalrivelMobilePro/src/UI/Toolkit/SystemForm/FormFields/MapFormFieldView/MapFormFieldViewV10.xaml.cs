@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
+using Ralrivel.DataTransferService;
 using Ralrivel.MobilePro.Core;
 using Ralrivel.MobilePro.Data.System.FormField;
 using Ralrivel.MobilePro.UI.Pages;
@@ -101,8 +103,8 @@ namespace Ralrivel.MobilePro.UI.Toolkit.SystemForm.FormFields.MapFormFieldView
         #region Local functions
         /// <summary>
         /// Splits a value of the form "lat;lon;address", for example "51.5;-0.12;High St;Unit 4"
-        /// gives 51.5, -0.12 and "High St;Unit 4". Values with fewer than two semicolons, or with
-        /// an empty lat or lon, become the address unchanged.
+        /// gives 51.5, -0.12 and "High St;Unit 4". Values with fewer than two semicolons, or whose
+        /// lat or lon is not a number in the server's format, become the address unchanged.
         /// </summary>
         private void ExtractLatLonAddressFromValue(string pstrFieldValue)
         {
@@ -126,11 +128,12 @@ namespace Ralrivel.MobilePro.UI.Toolkit.SystemForm.FormFields.MapFormFieldView
                 // address.
                 strExtractedFieldValue = strExtractedFieldValue.Remove(0, strLon.Length + 1);
 
-                // If lat and lon has text
-                if (!string.IsNullOrEmpty(strLat) && !string.IsNullOrEmpty(strLon))
+                // If lat and lon are numbers
+                if (double.TryParse(strLat, NumberStyles.Float, FENREBEXRecordXmlNode.csysCurrentServerCultureInfo, out double dblLat)
+                    && double.TryParse(strLon, NumberStyles.Float, FENREBEXRecordXmlNode.csysCurrentServerCultureInfo, out double dblLon))
                 {
                     // Store extracted values
-                    mmapPosition = new Position(Convert.ToDouble(strLat), Convert.ToDouble(strLon));
+                    mmapPosition = new Position(dblLat, dblLon);
                     mstrAddress = strExtractedFieldValue;
                 }
                 else
