@@ -172,6 +172,13 @@ namespace Ralrivel.MobilePro.Tests.App
             SignInAndSyncSchemaSettingsAndMetadata();
             DownloadTransactionalData();
 
+            // a document that cannot be written is an error, and the record stays to download
+            string strAttachmentsFolder = mfptMobileProApp.mfptClientProfileHelperAPI.GetAttachmentsFolderPath();
+            Directory.Delete(strAttachmentsFolder, true);
+            Assert.ThrowsAny<Exception>(() => new AttachmentSVCV10().SyncAllAttachmentDataFromServer(CancellationToken.None));
+            Assert.Equal(new long[] { 0 }, ReadIDs("SELECT MobileProIsDownloaded FROM Attachment WHERE DocumentIndex = 5001"));
+            Directory.CreateDirectory(strAttachmentsFolder);
+
             new AttachmentSVCV10().SyncAllAttachmentDataFromServer(CancellationToken.None);
 
             string strFilePath;

@@ -101,8 +101,8 @@ namespace Ralrivel.MobilePro.Utilities.AttachmentUtility
         }
 
         /// <summary>
-        /// Only disk-full errors are rethrown. Every other write failure is swallowed, and the
-        /// caller sees no sign that the file was not written.
+        /// A disk-full error becomes the "Device storage full" message; every other write
+        /// failure reaches the caller as it is.
         /// </summary>
         public void SaveByteArrayAsAttachment(byte[] parrAttachmentToSave, string pstrFilePath)
         {
@@ -117,6 +117,7 @@ namespace Ralrivel.MobilePro.Utilities.AttachmentUtility
                 {
                     throw new MobileProException("Device storage full", StatusMessageType.Generic, MobileProExceptionDisplayType.DEFAULT);
                 }
+                throw;
             }
         }
 
