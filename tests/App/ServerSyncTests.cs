@@ -18,6 +18,7 @@ using Ralrivel.MobilePro.Droid.Dependencies;
 using Ralrivel.MobilePro.Services.AttachmentSVC;
 using Ralrivel.MobilePro.Services.LookupTablesSVC;
 using Ralrivel.MobilePro.Services.TransactionalTablesSVC;
+using Ralrivel.MobilePro.Utilities;
 using RalrivelServer;
 using Xamarin.Forms;
 using Xunit;
@@ -188,7 +189,14 @@ namespace Ralrivel.MobilePro.Tests.App
                 strFilePath = mfptMobileProApp.mfptClientProfileHelperAPI.GetAttachmentAbsoluteFilePath(
                     sqlConnection.ExecuteScalar<string>("SELECT MobileProFilePath FROM Attachment WHERE DocumentIndex = 5001"));
             }
-            Assert.Equal(mfptServer.ReadDocument("5001", mfptMobileProApp.msqlMProUserProfileModelV10.mstrSessionInfoToken, false), File.ReadAllBytes(strFilePath));
+            byte[] arrServerDocument = mfptServer.ReadDocument("5001", mfptMobileProApp.msqlMProUserProfileModelV10.mstrSessionInfoToken, false);
+            Assert.Equal(arrServerDocument, File.ReadAllBytes(strFilePath));
+
+            // changed twice on the device, the server's document is still the one kept to revert to
+            AttachmentUtilities.UpdateAttachmentFile(strFilePath, Convert.ToBase64String(new byte[] { 1 }), ".txt", false).Wait();
+            AttachmentUtilities.UpdateAttachmentFile(strFilePath, Convert.ToBase64String(new byte[] { 2 }), ".txt", false).Wait();
+            Assert.Equal(new byte[] { 2 }, File.ReadAllBytes(strFilePath));
+            Assert.Equal(arrServerDocument, File.ReadAllBytes(AttachmentUtilities.GetOVFilePath(strFilePath)));
         }
     }
 }

@@ -443,12 +443,17 @@ namespace Ralrivel.MobilePro.Utilities.AttachmentUtility
             try
             {
                 // The current file and its thumbnail are moved to "_OV" backups before the new
-                // content is written under the same base name.
+                // content is written under the same base name. A backup that is already there
+                // holds the original from before the first change and is kept.
+                bool blnKeepOVFiles = GetMatchingFileExcludingExtension(GetOVFilePath(pstrCurrentFilePath)) != null;
                 if (File.Exists(pstrCurrentFilePath))
                 {
                     byte[] arrFileData = File.ReadAllBytes(pstrCurrentFilePath);
                     File.Delete(pstrCurrentFilePath);
-                    AttachmentUtilities.SaveByteArrayAsAttachment(arrFileData, AttachmentUtilities.GetOVFilePath(pstrCurrentFilePath));
+                    if (!blnKeepOVFiles)
+                    {
+                        AttachmentUtilities.SaveByteArrayAsAttachment(arrFileData, AttachmentUtilities.GetOVFilePath(pstrCurrentFilePath));
+                    }
                 }
 
                 if (File.Exists(AttachmentUtilities.GetThumbnailPath(pstrCurrentFilePath)))
@@ -456,7 +461,10 @@ namespace Ralrivel.MobilePro.Utilities.AttachmentUtility
                     string strThumbnailPath = AttachmentUtilities.GetThumbnailPath(pstrCurrentFilePath);
                     byte[] arrFileData = File.ReadAllBytes(strThumbnailPath);
                     File.Delete(strThumbnailPath);
-                    AttachmentUtilities.SaveByteArrayAsAttachment(arrFileData, AttachmentUtilities.GetOVFilePath(strThumbnailPath));
+                    if (!blnKeepOVFiles)
+                    {
+                        AttachmentUtilities.SaveByteArrayAsAttachment(arrFileData, AttachmentUtilities.GetOVFilePath(strThumbnailPath));
+                    }
                 }
 
                 // Keeps the base name and applies the target extension, so the attachment path
