@@ -224,11 +224,11 @@ namespace Ralrivel.DataTransferService
         {
             if (pdatDateTime.Kind == DateTimeKind.Utc)
             {
-                return pdatDateTime.ToString(cstrFPDTSUTCDateTimeFormat);
+                return pdatDateTime.ToString(cstrFPDTSUTCDateTimeFormat, csysCurrentServerCultureInfo);
             }
             else
             {
-                return pdatDateTime.ToString(cstrFENREBEXDateTimeFormat);
+                return pdatDateTime.ToString(cstrFENREBEXDateTimeFormat, csysCurrentServerCultureInfo);
             }
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Ralrivel.DataTransferService;
 using Xunit;
 
@@ -74,7 +75,7 @@ namespace Ralrivel.MobilePro.Tests.TransferLibrary
         }
 
         [Fact]
-        public void AUtcTimeReadAndWrittenBackStaysTheSameUtcTime()
+        public void ATimeIsWrittenInTheServersFormatAndAUtcTimeKeepsItsInstant()
         {
             FENREBEXRecordXmlNode xmlRecord = new FENREBEXCoreXmlDocument(TransferDirection.INBOUND, "T").AppendRecordXmlNode();
             xmlRecord.SetValue("ModifyDate", "2026-03-04T05:06:07.890Z");
@@ -82,6 +83,19 @@ namespace Ralrivel.MobilePro.Tests.TransferLibrary
             xmlRecord.SetValue("ModifyDate", xmlRecord.GetValueDateTime("ModifyDate"));
 
             Assert.Equal("2026-03-04T05:06:07.890Z", xmlRecord.GetValue("ModifyDate"));
+
+            // a phone set to Thai, with its own calendar, writes the same text
+            CultureInfo sysPhoneCulture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+            try
+            {
+                xmlRecord.SetValue("When", new DateTime(2026, 3, 4, 5, 6, 7, 890));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = sysPhoneCulture;
+            }
+            Assert.Equal("2026-03-04T05:06:07.890", xmlRecord.GetValue("When"));
         }
 
         [Fact]
