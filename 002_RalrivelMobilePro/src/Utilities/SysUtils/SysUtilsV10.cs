@@ -222,14 +222,15 @@ namespace Ralrivel.MobilePro.Utilities.SysUtils
 			else if ((objValue.GetType() == typeof(DateTime?)) && (((DateTime?)objValue) != null))
 			{
 				// Local times are written without a zone; other kinds get a "T" separator and a
-				// zone offset suffix, so the two kinds stay distinguishable in storage.
+				// zone offset suffix in hours and minutes, so the two kinds stay distinguishable in
+				// storage and a half-hour offset reads back as the same time.
 				lstrRet = ((DateTime?)objValue)?.ToString((((DateTime?)objValue).Value.Kind == DateTimeKind.Local 
-														? @"yyyy/MM/dd HH:mm:ss" : @"yyyy/MM/ddTHH:mm:ssz")) ?? null;
+														? @"yyyy/MM/dd HH:mm:ss" : @"yyyy/MM/ddTHH:mm:sszzz")) ?? null;
 			}
 			else if (objValue.GetType() == typeof(DateTime))
 			{
 				lstrRet = ((DateTime)objValue).ToString((((DateTime)objValue).Kind == DateTimeKind.Local
-											? @"yyyy/MM/dd HH:mm:ss" : @"yyyy/MM/ddTHH:mm:ssz"));
+											? @"yyyy/MM/dd HH:mm:ss" : @"yyyy/MM/ddTHH:mm:sszzz"));
 			}
 			else
 			{
