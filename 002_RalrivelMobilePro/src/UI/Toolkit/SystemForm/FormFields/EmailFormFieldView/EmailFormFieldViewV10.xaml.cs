@@ -426,10 +426,11 @@ namespace Ralrivel.MobilePro.UI.Toolkit.SystemForm.FormFields.EmailFormFieldView
 
                         await Task.Delay(50);
 
-                        // Reuses the table view left in the overlay if it shows the same table,
-                        // which avoids reloading its definition. It is still reset to multi-select,
-                        // to this field and to this page, because another field may have used it last.
-                        if ((xamSystemFormOverlayStackLayout.Children.Count > 0) && (xamSystemFormOverlayStackLayout.Children[0] is MProTableView) && ((xamSystemFormOverlayStackLayout.Children[0] as MProTableView).mstrTableName == strLookupTable))
+                        // Reuses the table view left in the overlay if it shows the same table and
+                        // was loaded for multi-select (only loading shows its OK bar and check
+                        // boxes), which avoids reloading its definition. It is still reset to this
+                        // field and to this page, because another field may have used it last.
+                        if ((xamSystemFormOverlayStackLayout.Children.Count > 0) && (xamSystemFormOverlayStackLayout.Children[0] is MProTableView) && ((xamSystemFormOverlayStackLayout.Children[0] as MProTableView).mstrTableName == strLookupTable) && ((xamSystemFormOverlayStackLayout.Children[0] as MProTableView).menmRowSelectionMode == ROWSELECTIONMODE.MULTI))
                         {
                             //Check if MProTableView is still in the layout from the last time opened
                             this.mxamMProTableView = xamSystemFormOverlayStackLayout.Children[0] as MProTableView;
