@@ -148,8 +148,6 @@ namespace Ralrivel.MobilePro.UI.Toolkit.ConfirmationPage
 
         protected override bool OnBackButtonPressed()
         {
-            var handled = true;
-
             // Correspond to clicking outside the dialog or hitting cancel on the dialog only if cancel is allowed
             if (xxamConfirmationCancelButton.IsVisible == true)
             {
@@ -163,7 +161,7 @@ namespace Ralrivel.MobilePro.UI.Toolkit.ConfirmationPage
                 });
             }
 
-            return handled;
+            return true;
         }
 
         public async Task ToggleExpand()

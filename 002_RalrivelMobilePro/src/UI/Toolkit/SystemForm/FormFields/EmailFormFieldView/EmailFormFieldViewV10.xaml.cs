@@ -434,7 +434,6 @@ namespace Ralrivel.MobilePro.UI.Toolkit.SystemForm.FormFields.EmailFormFieldView
                         {
                             //Check if MProTableView is still in the layout from the last time opened
                             this.mxamMProTableView = xamSystemFormOverlayStackLayout.Children[0] as MProTableView;
-                            this.mxamMProTableView.menmRowSelectionMode = ROWSELECTIONMODE.MULTI;
                             this.mxamMProTableView.mxamFormFieldViewV10 = this;
                             this.mxamMProTableView.mxamParentCenterPageV10 = mxamSystemFormPage;
                         }
